@@ -1,0 +1,11 @@
+using UnityEngine;
+
+internal class BlenderLidChangedEvent
+{
+    public bool LidOn;
+
+    public BlenderLidChangedEvent(bool lidOn)
+    {
+        LidOn = lidOn;
+    }
+}

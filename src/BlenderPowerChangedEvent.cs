@@ -1,0 +1,11 @@
+using UnityEngine;
+
+internal class BlenderPowerChangedEvent
+{
+    public float Speed;
+
+    public BlenderPowerChangedEvent(float speed)
+    {
+        Speed = speed;
+    }
+}

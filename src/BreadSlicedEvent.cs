@@ -1,0 +1,6 @@
+/// <summary>
+/// Carries no data; only its type identifies the event.
+/// </summary>
+class BreadSlicedEvent
+{
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+using AlphaECS;
+using AlphaECS.Unity;
+
+using UniRx;
+
+using AVG.EventExt;
+
+/// <summary>
+/// Carries a camera effect to request.
+/// </summary>
+public class CameraVFXEvent
+{
+	public	CameraVFX	VFX;
+}

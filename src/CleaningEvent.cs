@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CleaningEvent
+{
+    public bool IsFinished;
+
+    public CleaningEvent(bool isFinished)
+    {
+        IsFinished = isFinished;
+    }
+}

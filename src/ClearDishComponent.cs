@@ -1,0 +1,9 @@
+using UnityEngine;
+using AlphaECS.Unity;
+/// <summary>
+/// Clear dish component.
+/// </summary>
+public class ClearDishComponent : ComponentBehaviour
+{
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CoinsRemovedEvent
+{
+    public int Amount;
+
+    public CoinsRemovedEvent(int amount)
+    {
+        Amount = amount;
+    }
+}

@@ -1,0 +1,11 @@
+using AlphaECS;
+using AlphaECS.Unity;
+using DG.Tweening;
+using Thinksquirrel.GrangeEditor;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+public class CombineMeshComponent : AlphaECS.Unity.ComponentBehaviour
+{
+    public LayerMask layerMask;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CookerUnitChangedEvent
+{
+    public HeatType HeatType;
+
+    public CookerUnitChangedEvent(HeatType heatType)
+    {
+        HeatType = heatType;
+    }
+}

@@ -1,0 +1,34 @@
+using DRATEREX.IAP.Overlay.UI;
+using UnityEngine;
+
+namespace DRATEREX.IAP.Overlay.Unity
+{
+    /// <summary>
+    /// Holds the landscape and portrait versions of each screen. Callers pick one by orientation.
+    /// </summary>
+    public class UnityUIStorage : MonoBehaviour
+    {
+        [SerializeField]
+        private UnityStarterUI _starterLandscape;
+
+        [SerializeField]
+        private UnityStarterUI _starterPortrait;
+
+        [SerializeField]
+        private UnityStoreUI _storeLandscape;
+
+        [SerializeField]
+        private UnityStoreUI _storePortrait;
+
+        public IStarterUI GetStarterUI(bool isLandscape)
+        {
+            // The cast gives both branches of the conditional the interface type.
+            return isLandscape ? _starterLandscape : (IStarterUI)_starterPortrait;
+        }
+
+        public IStoreUI GetStoreUI(bool isLandscape)
+        {
+            return isLandscape ? _storeLandscape : (IStoreUI)_storePortrait;
+        }
+    }
+}

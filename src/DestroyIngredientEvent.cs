@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DestroyIngredientEvent
+{
+    public GameObject Ingredient;
+
+	public DestroyIngredientEvent(GameObject ingredient)
+	{
+		Ingredient = ingredient;
+	}
+}

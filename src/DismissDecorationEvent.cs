@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DismissDecorationEvent
+{
+    public DecorationObjectComponent Target;
+
+    public DismissDecorationEvent(DecorationObjectComponent target)
+    {
+        Target = target;
+    }
+}

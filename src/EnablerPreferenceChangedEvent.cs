@@ -1,0 +1,13 @@
+using AlphaECS;
+using UniRx;
+using UnityEngine;
+
+public class EnablerPreferenceChangedEvent
+{
+    public EnablerPreferenceReactiveProperty Preference;
+
+    public EnablerPreferenceChangedEvent(EnablerPreferenceReactiveProperty preference)
+    {
+        Preference = preference;
+    }
+}

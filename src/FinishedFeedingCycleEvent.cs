@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class FinishedFeedingCycleEvent
+{
+    public bool CustomersRemaining;
+
+    public FinishedFeedingCycleEvent(bool customersRemaining)
+    {
+        CustomersRemaining = customersRemaining;
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Marker event with no data; publishing it hides the customer portrait.
+/// </summary>
+public class FoodMenuPageTurnedEvent
+{
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class HeaterEnabledEvent
+{
+    public HeatType HeatType;
+
+    public HeaterEnabledEvent(HeatType heatType)
+    {
+        HeatType = heatType;
+    }
+}

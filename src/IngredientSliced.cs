@@ -1,0 +1,10 @@
+using UnityEngine;
+using AlphaECS;
+
+public class IngredientSliced {
+    public IEntity Entity;
+
+    public IngredientSliced (IEntity entity) {
+        Entity = entity;
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class IntroAudioEvent
+{
+    public bool HasPlayedIntro;
+
+	public IntroAudioEvent(bool hasPlayedIntro)
+	{
+        HasPlayedIntro = hasPlayedIntro;
+	}
+}

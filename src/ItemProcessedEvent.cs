@@ -1,0 +1,6 @@
+using AlphaECS;
+using AlphaECS.Unity;
+using UnityEngine;
+
+public class ItemProcessedEvent {
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class KnifeChangedEvent
+{
+	public KnifeType Type;
+
+	public KnifeChangedEvent(KnifeType type)
+	{
+		Type = type;
+	}
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+using AlphaECS.Unity;
+
+/// <summary>
+/// Values are saved as integers, so keep the existing values in order.
+/// </summary>
+public enum PastaBoxType
+{
+    None = 0,
+    Plastic,
+    Paper
+}
+
+public static class PastaBoxUtilities
+{
+	/// <summary>
+	/// Every member needs an entry, because AsString throws KeyNotFoundException on a missing key.
+	/// </summary>
+	private static System.Collections.Generic.Dictionary<PastaBoxType, string> IDStringTable = new System.Collections.Generic.Dictionary<PastaBoxType, string>
+	{
+		{PastaBoxType.None, "None"},
+		{PastaBoxType.Plastic, "Plastic"},
+		{PastaBoxType.Paper, "Paper"}
+	};
+
+	public static string AsString(this PastaBoxType value)
+	{
+		return IDStringTable[value];
+	}
+}
+
+public class PastaBoxComponent : ComponentBehaviour
+{
+	public PastaBoxType Type;
+}

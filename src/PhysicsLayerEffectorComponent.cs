@@ -1,0 +1,8 @@
+using UnityEngine;
+using AlphaECS;
+using AlphaECS.Unity;
+
+public class PhysicsLayerEffectorComponent : AlphaECS.Unity.ComponentBehaviour
+{
+    public LayerMask Layers;
+}

@@ -1,0 +1,6 @@
+public enum PourState
+{
+	None,
+	Start,
+	Completed
+}

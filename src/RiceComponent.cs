@@ -1,0 +1,8 @@
+using UnityEngine;
+using AlphaECS.Unity;
+/// <summary>
+/// Rice component.
+/// </summary>
+public class RiceComponent : ComponentBehaviour
+{
+}

@@ -1,0 +1,8 @@
+using AlphaECS;
+using AlphaECS.Unity;
+using UnityEngine;
+
+public class SceneSetupComponent : AlphaECS.Unity.ComponentBehaviour
+{
+    public MultiSceneSetup MultiSceneSetup;
+}

@@ -1,0 +1,7 @@
+using AlphaECS;
+using AlphaECS.Unity;
+using UnityEngine;
+
+public class SimpleIngredientComponent : AlphaECS.Unity.ComponentBehaviour
+{
+}

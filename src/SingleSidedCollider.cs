@@ -1,0 +1,10 @@
+using AlphaECS;
+using AlphaECS.Unity;
+using UnityEngine;
+
+public class SingleSidedCollider : AlphaECS.Unity.ComponentBehaviour
+{
+    public Collider MainCollider;
+    public Collider EntryTrigger;
+    public Collider ExitTrigger;
+}

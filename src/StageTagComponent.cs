@@ -1,0 +1,10 @@
+using AlphaECS;
+using UnityEngine;
+using UniRx;
+using AlphaECS.Unity;
+
+public class StageTagComponent : AlphaECS.Unity.ComponentBehaviour
+{
+    [HideInInspector]
+    public StepStage State;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using AlphaECS.Unity;
+
+/// <summary>
+/// Groups the stick decorations that belong to one bottle.
+/// </summary>
+public class StickDecorationGroup : ComponentBehaviour
+{
+    public StickDecorationComponent[] Stick;
+    public GameObject Bottle;
+}
