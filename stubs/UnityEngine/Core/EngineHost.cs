@@ -43,9 +43,12 @@ namespace UnityEngine
             Resetting?.Invoke();
         }
 
+        public static void RegisterScene(string nameOrPath, Action build) => SceneManager.Register(nameOrPath, build);
+
         public static void Step(float deltaTime = 1f / 60f)
         {
             Time.Advance(deltaTime);
+            SceneManager.Process();
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {
                 Time.BeginFixed();
