@@ -40,6 +40,8 @@ namespace UnityEngine
             QuitRequested = false;
             Time.Reset();
             SceneManager.ResetScenes();
+            Resources.assets.Clear();
+            PlayerPrefs.Forget();
             Resetting?.Invoke();
         }
 

@@ -72,20 +72,21 @@ namespace UnityEngine.SceneManagement
 
         static int Find(string nameOrPath) => registered.FindIndex(r => r.key == nameOrPath || System.IO.Path.GetFileNameWithoutExtension(r.key) == nameOrPath);
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(Find(sceneName), mode, sceneName);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneBuildIndex, mode, "#" + sceneBuildIndex);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(Find(sceneName), mode, sceneName);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneBuildIndex, mode, "#" + sceneBuildIndex);
+        // LoadScene loads whole at the next frame; LoadSceneAsync over the next frames.
+        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(Find(sceneName), mode, sceneName, 0.9f);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneBuildIndex, mode, "#" + sceneBuildIndex, 0.9f);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(Find(sceneName), mode, sceneName, 0f);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneBuildIndex, mode, "#" + sceneBuildIndex, 0f);
 
-        // The scene loads over the next frames: progress 0.9 first, then (when activation is allowed) its objects are built.
-        static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode, string asked)
+        // Progress goes to 0.9 at the first frame, then (when activation is allowed) the scene's objects are built.
+        static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode, string asked, float progress)
         {
             if (index < 0 || index >= registered.Count)
             {
                 Debug.LogError("Scene '" + asked + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
                 return null;
             }
-            var op = new AsyncOperation();
+            var op = new AsyncOperation { progress = progress };
             Action step = null;
             step = () =>
             {
