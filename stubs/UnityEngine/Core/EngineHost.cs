@@ -120,7 +120,7 @@ namespace UnityEngine
         internal static MethodInfo FindMethod(Type type, string name)
         {
             if (methods.TryGetValue((type, name), out var m)) return m;
-            for (var k = type; k != null && m == null && k != typeof(Object); k = k.BaseType)
+            for (var k = type; k != null && m == null && !Object.EngineBases.Contains(k); k = k.BaseType)
                 m = k.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .Where(x => x.Name == name && x.GetParameters().Length <= 1).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
             return methods[(type, name)] = m;

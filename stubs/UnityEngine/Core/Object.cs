@@ -50,7 +50,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) =>
             EngineHost.AllGameObjects().Where(g => g.activeInHierarchy)
-                .SelectMany(g => type == typeof(GameObject) ? new Object[] { g } : (IEnumerable<Object>) g.components.Where(c => type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)))
+                .SelectMany(g => type == typeof(GameObject) ? new Object[] { g } : (IEnumerable<Object>) g.components.Where(type.IsInstanceOfType))
                 .ToArray();
 
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null);
@@ -106,7 +106,7 @@ namespace UnityEngine
             return go;
         }
 
-        static readonly Type[] EngineBases = { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
+        internal static readonly Type[] EngineBases = { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
 
         // The fields Unity's serializer keeps: public or [SerializeField], of a serializable type. Stand-ins of engine
         // types (declared in this assembly, not MonoBehaviours) keep their state in private fields: those are kept too.
