@@ -31,6 +31,7 @@ namespace UnityEngine
         {
             string text = message == null ? "Null" : message.ToString();
             Console.WriteLine(type == LogType.Log || type == LogType.Exception ? text : type + ": " + text);
+            if (stackTrace != null) Console.WriteLine(stackTrace);
             Application.RaiseLog(text, stackTrace ?? "", type);
         }
     }

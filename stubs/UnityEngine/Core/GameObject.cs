@@ -63,7 +63,8 @@ namespace UnityEngine
         {
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.gameObject = this;
-            components.Add(c);
+            if (c is Transform t) t.Replace(transform);   // a RectTransform takes the place of the Transform
+            else components.Add(c);
             InitSerialized(c);
             if (c is MonoBehaviour m) EngineHost.behaviours.Add(m);
             return c;

@@ -81,7 +81,7 @@ namespace UnityEngine
             {
                 root = CopyTree(src, parent, map);
                 foreach (var pair in map.ToList())
-                    if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map);
+                    if (pair.Key is Component c && c.GetType() != typeof(Transform)) CopyFields(c, pair.Value, map);
             }
             finally { EngineHost.loading--; }
             root.objectName = src.objectName + "(Clone)";
@@ -95,7 +95,7 @@ namespace UnityEngine
         static GameObject CopyTree(GameObject src, Transform parent, Dictionary<Object, Object> map)
         {
             var go = new GameObject(src.objectName, parent) { activeSelf = src.activeSelf, layer = src.layer, tag = src.tag };
-            Transform t = go.transform, s = src.transform;
+            Transform s = src.transform, t = s.GetType() == typeof(Transform) ? go.transform : (Transform)go.AddComponentRaw(s.GetType());
             map[src] = go;
             map[s] = t;
             t.localPosition = s.localPosition;
@@ -106,7 +106,7 @@ namespace UnityEngine
             return go;
         }
 
-        internal static readonly Type[] EngineBases = { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
+        internal static readonly Type[] EngineBases = { typeof(Object), typeof(Component), typeof(Transform), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
 
         // The fields Unity's serializer keeps: public or [SerializeField], of a serializable type. Stand-ins of engine
         // types (declared in this assembly, not MonoBehaviours) keep their state in private fields: those are kept too.

@@ -135,6 +135,15 @@ namespace UnityEngine
             if (p != null) { scene = null; p.children.Add(this); }
             else { scene ??= SceneManager.ActiveScene; scene.roots.Add(this); }
         }
+        internal void Replace(Transform old)
+        {
+            (parentField, scene, lp, lr, ls) = (old.parentField, old.scene, old.lp, old.lr, old.ls);
+            var siblings = Siblings;
+            siblings[siblings.IndexOf(old)] = this;
+            foreach (var c in old.children) { c.parentField = this; children.Add(c); }
+            gameObject.components[0] = this;
+            old.destroyed = true;
+        }
         internal void MoveToScene(SceneData s)
         {
             scene.roots.Remove(this);
