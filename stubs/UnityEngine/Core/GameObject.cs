@@ -136,7 +136,15 @@ namespace UnityEngine
             foreach (var g in Ancestors(false).ToList()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
         }
 
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
+        // The mesh, renderer and collider parts are the engine-rest stand-ins, found by name.
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            string collider = type == PrimitiveType.Cube ? "BoxCollider" : type == PrimitiveType.Sphere ? "SphereCollider" : type <= PrimitiveType.Cylinder ? "CapsuleCollider" : "MeshCollider";
+            foreach (var n in new[] { "MeshFilter", "MeshRenderer", collider })
+                if (typeof(GameObject).Assembly.GetType("UnityEngine." + n) is Type t) go.AddComponent(t);
+            return go;
+        }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
