@@ -69,7 +69,8 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             if (src == null)
             {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                var copy = original is ScriptableObject ? (Object)Activator.CreateInstance(original.GetType(), true) : (Object)original.MemberwiseClone();
+                copy.id = ++nextId;
                 map[original] = copy;
                 CopyFields(original, copy, map);
                 copy.objectName = original.name + "(Clone)";
