@@ -1,0 +1,146 @@
+// Stand-in for Unity's UnityEngine.EventSystems: event data, the handler interfaces and ExecuteEvents, which calls
+// the handlers on a GameObject's components. No input module runs: the host or a test builds the event data and
+// sends it with ExecuteEvents.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current { get; set; }
+
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+
+        protected virtual void OnEnable() { current = this; }
+
+        protected virtual void OnDisable() { if (current == this) current = null; }
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem) { }
+
+        public bool used { get; private set; }
+
+        public void Use() { used = true; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject;
+        public float distance;
+        public Vector3 worldPosition;
+        public Vector3 worldNormal;
+        public Vector2 screenPosition;
+
+        public bool isValid { get { return gameObject != null; } }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left, Right, Middle }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public int pointerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public InputButton button { get; set; }
+        public int clickCount { get; set; }
+        public float clickTime { get; set; }
+        public bool dragging { get; set; }
+        public bool eligibleForClick { get; set; }
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerPress { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
+        public RaycastResult pointerPressRaycast { get; set; }
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
+    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
+
+    public static class ExecuteEvents
+    {
+        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
+        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
+        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
+        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp((PointerEventData)d);
+        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
+        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag((PointerEventData)d);
+        public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag((PointerEventData)d);
+        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag((PointerEventData)d);
+        public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop((PointerEventData)d);
+        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll((PointerEventData)d);
+        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
+
+        // Calls the handler on each component of target that implements T (a Behaviour only while active and
+        // enabled); true if any did. An exception in a handler is logged and the others still run.
+        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+        {
+            var handlers = new List<T>();
+            if (target != null)
+            {
+                foreach (var component in target.GetComponents<Component>())
+                {
+                    if (Handles<T>(component)) handlers.Add((T)(object)component);
+                }
+            }
+            foreach (var handler in handlers)
+            {
+                try { functor(handler, eventData); }
+                catch (System.Exception e) { Debug.LogException(e); }
+            }
+            return handlers.Count > 0;
+        }
+
+        // Sends to the first object from root up its parents that has a handler for T; returns that object.
+        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
+        {
+            var target = GetEventHandler<T>(root);
+            Execute(target, eventData, callbackFunction);
+            return target;
+        }
+
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            for (var t = root == null ? null : root.transform; t != null; t = t.parent)
+            {
+                foreach (var component in t.GetComponents<Component>())
+                {
+                    if (Handles<T>(component)) return t.gameObject;
+                }
+            }
+            return null;
+        }
+
+        static bool Handles<T>(Component component)
+        {
+            return component is T && (!(component is Behaviour behaviour) || behaviour.isActiveAndEnabled);
+        }
+    }
+
+    // Stand-in for Unity's EventTrigger: a component the game observes through UniRx's pointer triggers.
+    public class EventTrigger : MonoBehaviour
+    {
+    }
+}
