@@ -1,7 +1,10 @@
-// Stand-in for UniRx's CompositeDisposable: disposes what it holds on Clear and on Dispose; an item
-// added after Dispose is disposed at once.
+// Stand-in for UniRx's CompositeDisposable and AddTo: the container disposes what it holds on Clear
+// and on Dispose (an item added after Dispose is disposed at once); AddTo an engine object disposes
+// when the GameObject is destroyed (through its ObservableDestroyTrigger), or at once if it is gone.
 using System;
 using System.Collections.Generic;
+using UniRx.Triggers;
+using UnityEngine;
 
 namespace UniRx
 {
@@ -38,12 +41,23 @@ namespace UniRx
         }
     }
 
-    public static partial class DisposableExtensions
+    public static class DisposableExtensions
     {
         public static T AddTo<T>(this T disposable, CompositeDisposable container) where T : IDisposable
         {
             container.Add(disposable);
             return disposable;
         }
+
+        public static T AddTo<T>(this T disposable, GameObject gameObject) where T : IDisposable
+        {
+            if (gameObject == null)
+                disposable.Dispose();
+            else
+                gameObject.OnDestroyAsObservable().Subscribe(_ => disposable.Dispose());
+            return disposable;
+        }
+
+        public static T AddTo<T>(this T disposable, Component component) where T : IDisposable => disposable.AddTo(component == null ? null : component.gameObject);
     }
 }
