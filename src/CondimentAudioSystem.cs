@@ -2,7 +2,6 @@ using System;
 using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
-using UniRx.Diagnostics;
 using UniRx.Triggers;
 using UnityEngine;
 using Zenject;

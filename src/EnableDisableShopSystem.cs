@@ -64,16 +64,16 @@ public class EnableDisableShopSystem : AlphaECS.Unity.SystemBehaviour
 		// Each DelayFrame shifts the sources merged before it by one more frame, so exit toggles
 		// arrive five frames late and camera changes one frame after the throttle. Every source
 		// only triggers a recheck; its value is ignored.
-		this.ExitButton.isOn.DistinctUntilChanged<bool>().Where((bool _) => !this.SpongeButton.isOn.Value).Select((bool _) => true).DelayFrame(1, FrameCountType.Update).Merge(new UniRx.IObservable<bool>[]
+		this.ExitButton.isOn.DistinctUntilChanged<bool>().Where((bool _) => !this.SpongeButton.isOn.Value).Select((bool _) => true).DelayFrame(1, FrameCountType.Update).Merge(new IObservable<bool>[]
 		{
 			this.DecorationsPanel.isOn.DistinctUntilChanged<bool>().Select((bool _) => true)
-		}).DelayFrame(1, FrameCountType.Update).Merge(new UniRx.IObservable<bool>[]
+		}).DelayFrame(1, FrameCountType.Update).Merge(new IObservable<bool>[]
 		{
 			this.StreamSystem.FoodMenuStream.Select((bool _) => true)
-		}).DelayFrame(1, FrameCountType.Update).Merge(new UniRx.IObservable<bool>[]
+		}).DelayFrame(1, FrameCountType.Update).Merge(new IObservable<bool>[]
 		{
 			this.StreamSystem.DataProxyStream.Select((DataProxy _) => true)
-		}).DelayFrame(1, FrameCountType.Update).Merge(new UniRx.IObservable<bool>[]
+		}).DelayFrame(1, FrameCountType.Update).Merge(new IObservable<bool>[]
 		{
 			this.StreamSystem.CameraStream.Throttle(timeSpan).Select((CameraComponent _) => true)
 		}).DelayFrame(1, FrameCountType.Update).Subscribe(delegate(bool isOn)

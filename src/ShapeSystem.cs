@@ -21,7 +21,7 @@ public class ShapeSystem : SystemBehaviour
     /// Fires with the entity whose displayed mesh must be rebuilt after a drag, undo, fixed slice
     /// or recovery.
     /// </summary>
-    public UniRx.IObservable<IEntity> OnUpdateMesh;
+    public System.IObservable<IEntity> OnUpdateMesh;
     public IGroup ShapeEntities;
     public override void Initialize(IEventSystem eventSystem, IPoolManager poolManager, GroupFactory groupFactory)
     {

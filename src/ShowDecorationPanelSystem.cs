@@ -1,3 +1,4 @@
+using System;
 using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;

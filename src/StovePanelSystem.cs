@@ -1,3 +1,4 @@
+using System;
 using AlphaECS.Unity;
 using UniRx;
 using UnityEngine;
