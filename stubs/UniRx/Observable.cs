@@ -1,6 +1,7 @@
 // Stand-in for UniRx's Observable operators: each operator the game calls, handed on to
 // System.Reactive (the game imports only UniRx, so the extension methods live here).
 using System;
+using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
 using Rx = System.Reactive.Linq.Observable;
 
@@ -35,6 +36,8 @@ namespace UniRx
             others.CopyTo(sources, 1);
             return Rx.Merge(sources);
         }
+
+        public static IObservable<T> Merge<T>(this IEnumerable<IObservable<T>> sources) => Rx.Merge(sources);
 
         public static IObservable<TResult> CombineLatest<T1, T2, TResult>(this IObservable<T1> first, IObservable<T2> second, Func<T1, T2, TResult> selector)
         {
