@@ -57,7 +57,6 @@ namespace UniRx
         public IObservable<int> ObserveCountChanged() => countChanged ??= new Subject<int>();
     }
 
-    [Serializable]
     public class ReactiveDictionary<TKey, TValue> : Dictionary<TKey, TValue>
     {
     }
