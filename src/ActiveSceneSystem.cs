@@ -1,5 +1,6 @@
 using AlphaECS;
 using AlphaECS.Unity;
+using UniRx;
 using UnityEngine.SceneManagement;
 using Zenject;
 

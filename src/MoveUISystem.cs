@@ -1,4 +1,5 @@
 using System;
+using AlphaECS;
 using AlphaECS.Unity;
 using DG.Tweening;
 using UniRx;
