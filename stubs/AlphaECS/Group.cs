@@ -28,6 +28,7 @@ namespace AlphaECS
         readonly Subject<IEntity> preRemoved = new Subject<IEntity>();
         readonly Subject<IEntity> removed = new Subject<IEntity>();
         readonly Dictionary<IEntity, IDisposable> candidates = new Dictionary<IEntity, IDisposable>();
+        Type[] types;
 
         public IEventSystem EventSystem { get; private set; }
 
@@ -43,6 +44,7 @@ namespace AlphaECS
         public virtual void Initialize(IEventSystem eventSystem, IPoolManager poolManager)
         {
             EventSystem = eventSystem;
+            types = Components.ToArray();
             Disposer.Add(eventSystem.OnEvent<EntityChangedEvent>().Subscribe(e => Check(e.Entity)));
             Disposer.Add(eventSystem.OnEvent<EntityRemovedEvent>().Subscribe(e => Leave(e.Entity)));
             foreach (var entity in poolManager.Pools.SelectMany(p => p.Entities).ToList()) Check(entity);
@@ -50,7 +52,7 @@ namespace AlphaECS
 
         void Check(IEntity entity)
         {
-            var matches = entity.HasComponents(Components.ToArray());
+            var matches = entity.HasComponents(types);
             if (matches == candidates.ContainsKey(entity)) return;
             if (!matches)
             {
