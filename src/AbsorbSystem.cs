@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AlphaECS;
 using AlphaECS.Unity;
-using Data.CloudContent.Extension;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;

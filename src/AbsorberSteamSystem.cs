@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AlphaECS.Unity;
-using MV;
 using UniRx;
 using UnityEngine;
 using UniRx.Triggers;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using AlphaECS;
-using AssemblyCSharp;
 using UniRx;
 using UnityEngine;
 

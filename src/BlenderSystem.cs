@@ -4,7 +4,6 @@ using System.Linq;
 using UniRx;
 using UniRx.Triggers;
 using DG.Tweening;
-using UnityEngine.Purchasing.MiniJSON;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using AlphaECS;

@@ -1,7 +1,6 @@
 using System;
 using AlphaECS;
 using AlphaECS.Unity;
-using Sirenix.OdinInspector;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;

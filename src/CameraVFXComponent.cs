@@ -6,7 +6,6 @@ using AlphaECS.Unity;
 
 using UniRx;
 
-using AVG.EventExt;
 
 /// <summary>
 /// Settings for camera shake and fade, plus the effect currently requested.

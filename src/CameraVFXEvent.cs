@@ -6,7 +6,6 @@ using AlphaECS.Unity;
 
 using UniRx;
 
-using AVG.EventExt;
 
 /// <summary>
 /// Carries a camera effect to request.

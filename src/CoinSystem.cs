@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using AIToolbox.Utilities;
 using AlphaECS;
 using AlphaECS.Unity;
 using DG.Tweening;

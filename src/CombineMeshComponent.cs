@@ -1,7 +1,6 @@
 using AlphaECS;
 using AlphaECS.Unity;
 using DG.Tweening;
-using Thinksquirrel.GrangeEditor;
 using UnityEngine;
 using UnityEngine.Serialization;
 

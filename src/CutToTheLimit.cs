@@ -3,7 +3,6 @@ using AlphaECS.Unity;
 using DG.Tweening;
 using UnityEngine;
 using UniRx;
-using Unity.Mathematics;
 using UnityEngine.Rendering;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using AlphaECS;
-using AssemblyCSharp;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;

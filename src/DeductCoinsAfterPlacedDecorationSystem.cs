@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using AlphaECS;
-using AssemblyCSharp;
 using Fabric;
 using UniRx;
 using UnityEngine;

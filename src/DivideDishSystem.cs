@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using Alpha;
 using AlphaECS;
 using AlphaECS.Unity;
-using Sirenix.OdinInspector;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;

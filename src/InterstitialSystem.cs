@@ -1,5 +1,4 @@
 using AlphaECS.Unity;
-using DataKeys;
 using DRATEREX.Base;
 using DRATEREX.Interstitial;
 using DRATEREX.Interstitial.Core;

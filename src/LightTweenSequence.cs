@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.Purchasing.MiniJSON;
-using UnityEngine.UI.Extensions;
 using DG.Tweening;
 using AlphaECS;
 using AlphaECS.Unity;

@@ -1,7 +1,6 @@
 using AlphaECS;
 using AlphaECS.Unity;
 using DG.Tweening;
-using Spine.Unity;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using AlphaECS.Unity;
 using AlphaECS;
-using Inertia;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -5,7 +5,6 @@ using UnityEngine;
 using AlphaECS.Unity;
 using DG.Tweening;
 using DG.Tweening.Core;
-using Up.Utils;
 
 /// <summary>
 /// Starts baking visuals for each pizza once it sits in an oven entity that is switched on and the

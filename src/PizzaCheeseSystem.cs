@@ -1,7 +1,6 @@
 using System;
 using AlphaECS;
 using AlphaECS.Unity;
-using Up.Utils;
 using UniRx;
 using UnityEngine;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Up.Utils;
 
 /// <summary>
 /// Pairs a food type with a free-form data string for one pizza ingredient.

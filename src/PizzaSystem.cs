@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AlphaECS;
 using AlphaECS.Unity;
-using Common.Identifiers;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using AlphaECS;
 using AlphaECS.Unity;
-using Inertia;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;

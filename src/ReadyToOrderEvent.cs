@@ -1,5 +1,4 @@
 using AlphaECS.Unity;
-using Inertia;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AlphaECS.Unity;
 using AlphaECS;
-using Inertia;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -4,8 +4,6 @@ using AlphaECS.Unity;
 using UniRx;
 using UnityEngine;
 using Zenject;
-using Common.Identifiers;
-using IngredientType = SpawnableIngredientTypes;
 
 /// <summary>
 /// Subscribes to dishes as they are added; the handler takes no action.

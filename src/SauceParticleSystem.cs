@@ -1,6 +1,5 @@
 using AlphaECS;
 using AlphaECS.Unity;
-using Condiments;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;

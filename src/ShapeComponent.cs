@@ -1,6 +1,5 @@
 using AlphaECS;
 using DG.Tweening;
-using ProceduralToolkit;
 using System;
 using UniRx;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using Assets.Scripts.Helpers;
 
 using TMPro;
 
@@ -14,19 +13,14 @@ using UnityEngine.Assertions;
 using AlphaECS;
 using AlphaECS.Unity;
 
-using P31;
 
 using UniRx;
 using UniRx.Triggers;
 
 using DG.Tweening;
-using MyBox;
 
 using Zenject;
-using EvsaRex;
 
-using Animation.Base;
-using P31.Animators.Curves;
 
 
 public class SkewerSystem : SystemBehaviour {

@@ -1,9 +1,7 @@
 using AlphaECS;
 using AlphaECS.Unity;
 using DG.Tweening;
-using HedgehogTeam.EasyTouch;
 using System;
-using Unity.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using FluffyUnderware.DevTools;
 using UniRx;
 using System;
 

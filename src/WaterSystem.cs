@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using AlphaECS;
 using AlphaECS.Unity;
-using HedgehogTeam.EasyTouch;
 using UniRx;
 using UnityEngine;
 
