@@ -1,0 +1,90 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Text;
+using DPBackend;
+using DRATEREX.Base.Data;
+using DRATEREX.IAP;
+using DRATEREX.IAP.Promises;
+using UnityEngine;
+
+namespace DRATEREX.Base
+{
+    /// <summary>
+    /// Core of the SDK, one object kept across scenes. The first launch loads and initializes the
+    /// modules; every launch tells its listeners a frame later, so a listener added right after the
+    /// call still hears it. It also fetches the modules' data from the backend and runs the tasks
+    /// of the SDK.
+    /// </summary>
+    public class DPBase : MonoBehaviour
+    {
+        private static DPBase instance;
+        private readonly List<IDPBaseModuleProxy> modules = new List<IDPBaseModuleProxy>();
+
+        public static DPBase Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    GameObject gameObject = new GameObject("DPBase");
+                    DontDestroyOnLoad(gameObject);
+                    instance = gameObject.AddComponent<DPBase>();
+                }
+
+                return instance;
+            }
+        }
+
+        /// <summary>
+        /// True while a module shows something over the game. Asking does not create DPBase.
+        /// </summary>
+        public static bool IsOnScreen
+        {
+            get { return instance != null && instance.modules.Exists(module => module.IsModuleOnScreen()); }
+        }
+
+        public event Action OnUtilitiesAndModulesLaunched;
+
+        public DPBaseRuntimeCoreData RuntimeCoreData { get; } = new DPBaseRuntimeCoreData();
+
+        public void LaunchUtilitiesAndModules()
+        {
+            if (modules.Count == 0)
+            {
+                modules.Add(new IAPModule());
+                foreach (IDPBaseModuleProxy module in modules)
+                {
+                    DPLogger.Log("DPBase: launching " + module.GetModuleKey());
+                    module.LoadAndInitializeModule();
+                }
+            }
+
+            StartCoroutine(RaiseLaunchedNextFrame());
+        }
+
+        private IEnumerator RaiseLaunchedNextFrame()
+        {
+            yield return null;
+            OnUtilitiesAndModulesLaunched?.Invoke();
+        }
+
+        /// <summary>
+        /// Asks the backend for the data of one module (a DPModulesDataServicesKeys value). The
+        /// promise is rejected when the backend can't be reached.
+        /// </summary>
+        public IPromise<string> FetchModuleData(string dataKey)
+        {
+            Promise<string> promise = new Promise<string>();
+            BackendServer.Request(dataKey,
+                content => promise.Resolve(Encoding.UTF8.GetString(content)),
+                error => promise.Reject(new PromiseException(error)));
+            return promise;
+        }
+
+        private void Update()
+        {
+            DPBaseThreadManager.RunQueuedActions();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace DRATEREX.Deploy.FullSerializer
+{
+	/// <summary>
+	/// The version info an AOT converter reports. Nothing here reads it yet, so it carries no
+	/// members.
+	/// </summary>
+	public struct fsAotVersionInfo
+	{
+	}
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine.Purchasing;
+
+namespace DRATEREX.IAP.Base
+{
+    /// <summary>
+    /// A platform's store, reached through Unity IAP. Setup takes the items sold as the store's
+    /// products, each marked bought when the store holds it as owned; purchases and restores are
+    /// the store's answers.
+    /// </summary>
+    public abstract class IAPStore : IStore
+    {
+        private List<IAPVendorData> _products = new List<IAPVendorData>();
+
+        public event Action OnSetupSucceeded;
+        public event Action<List<IAPVendorData>> OnRestoringSucceeded;
+        public event Action<RestoreIAPBaseError> OnRestoringFailed;
+        public event Action<InitializeIAPBaseError> OnSetupFailed;
+        public event Action<IAPVendorData> OnPurchasingSucceeded;
+        public event Action<IAPVendorData, IAPBasePurchaseError> OnPurchasingFailed;
+
+        /// <summary>
+        /// Whether the platform's store lets the user restore purchases by hand.
+        /// </summary>
+        protected virtual bool CanRestore
+        {
+            get { return false; }
+        }
+
+        public void Setup(List<IAPVendorData> itemsSold)
+        {
+            if (itemsSold.Count == 0)
+            {
+                OnSetupFailed?.Invoke(InitializeIAPBaseError.NoIAPItems);
+                return;
+            }
+
+            _products = itemsSold;
+            foreach (IAPVendorData product in _products)
+            {
+                product.SetItemBought(StoreService.IsOwned(product.ID));
+            }
+
+            OnSetupSucceeded?.Invoke();
+        }
+
+        public List<IAPVendorData> GetProducts()
+        {
+            return _products;
+        }
+
+        public List<IAPVendorData> GetBoughtProducts()
+        {
+            return _products.FindAll(product => StoreService.IsOwned(product.ID));
+        }
+
+        public bool CanPurchase(IAPVendorData itemData)
+        {
+            return _products.Contains(itemData);
+        }
+
+        public void Purchase(IAPVendorData itemData)
+        {
+            StoreService.Purchase(itemData.ID, failure =>
+            {
+                if (failure == null)
+                {
+                    OnPurchasingSucceeded?.Invoke(itemData);
+                }
+                else
+                {
+                    OnPurchasingFailed?.Invoke(itemData, failure == PurchaseFailureReason.DuplicateTransaction
+                        ? IAPBasePurchaseError.DuplicateTransaction
+                        : IAPBasePurchaseError.PaymentDeclined);
+                }
+            });
+        }
+
+        public void RestorePurchases()
+        {
+            if (CanRestore)
+            {
+                OnRestoringSucceeded?.Invoke(GetBoughtProducts());
+            }
+            else
+            {
+                OnRestoringFailed?.Invoke(RestoreIAPBaseError.NotImplemented);
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace DRATEREX.IAP.Promises
+{
+    public interface IRejectable
+    {
+        void Reject(Exception ex);
+    }
+}
