@@ -33,7 +33,7 @@ public class AudioSystem : SystemBehaviour
         base.OnEnable();
         // During a scene fade only sounds flagged to play through it, stops and fade-outs get
         // through.
-        EventSystem.OnEvent<AudioEvent>().Where(evt => SceneLoadingSystem.FadingState.Value == SceneFadingState.None || evt.Options.PlayDuringFade || evt.Options.PlayType == PlayType.Stop || evt.Options.PlayType == PlayType.FadeOut)
+        EventSystem.OnEvent<AudioEvent>().Where(evt => SceneLoadingSystem.FadingState.Value == FadeState.FadedIn || evt.Options.PlayDuringFade || evt.Options.PlayType == PlayType.Stop || evt.Options.PlayType == PlayType.FadeOut)
             .Subscribe(evt => 
         {
             if (Mathf.Approximately(evt.Options.Delay, 0))

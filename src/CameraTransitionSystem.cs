@@ -46,7 +46,7 @@ public class CameraTransitionSystem : SystemBehaviour
                 {
                     // Every camera under the main one shares the same field of view: 40 on a 16:10
                     // screen, 35 otherwise.
-                    c.fieldOfView = Devices.AspectRatio == AspectRatio.Wide_16_10 ? 40 : 35;
+                    c.fieldOfView = Devices.AspectRatio == AspectRatio.Monitor16to10 ? 40 : 35;
                 }
                 
                 CameraTarget previousCameraTarget = null;

@@ -67,7 +67,7 @@ public class CharacterSpawningSystem : SystemBehaviour
 			.StartWith(QualitySettingsSystem.Performance.Value)
 			.Subscribe( performance => {
 				// Devices below Mid performance get 2 characters, the rest 4.
-				MaxCharacters = performance < DevicePerformance.Mid ? 2 : 4;
+				MaxCharacters = performance < DevicePerformance.Medium ? 2 : 4;
 
 				int diff = SpawnedCharacters.Count - MaxCharacters;
 				// Only missing characters are spawned here; a surplus is removed as characters

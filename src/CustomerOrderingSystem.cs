@@ -40,7 +40,7 @@ public class CustomerOrderingSystem : SystemBehaviour {
 
 				// On 4:3 screens the menu sits 0.03 units lower; the offset is changed in place,
 				// so each added menu entity shifts once.
-				if (Devices.AspectRatio == AspectRatio.FourToThree) {
+				if (Devices.AspectRatio == AspectRatio.iPad4to3) {
 
 					foodMenu.Offset += -0.03f*Vector3.up;
 				}

@@ -63,11 +63,11 @@ public class FixedSliceSystem : SystemBehaviour
     /// </summary>
     private static readonly Dictionary<DevicePerformance, float> SliceFactors = new Dictionary<DevicePerformance, float>
                                                                           {
-                                                                                  { DevicePerformance.UltraSlow, 2f },
-                                                                                  { DevicePerformance.VerySlow, 2f },
-                                                                                  { DevicePerformance.Slow, 2f },
-                                                                                  { DevicePerformance.Medium, 1f },
-                                                                                  { DevicePerformance.Fast, 1f },
+                                                                                  { DevicePerformance.VeryLow, 2f },
+                                                                                  { DevicePerformance.Low, 2f },
+                                                                                  { DevicePerformance.Medium, 2f },
+                                                                                  { DevicePerformance.High, 1f },
+                                                                                  { DevicePerformance.VeryHigh, 1f },
                                                                           };
     
     /// <summary>
@@ -75,11 +75,11 @@ public class FixedSliceSystem : SystemBehaviour
     /// </summary>
     private static readonly Dictionary<DevicePerformance, int> ShredNumbers = new Dictionary<DevicePerformance,int>
                                                                           {
-                                                                                  { DevicePerformance.UltraSlow, 2 },
-                                                                                  { DevicePerformance.VerySlow, 2 },
-                                                                                  { DevicePerformance.Slow, 2 },
-                                                                                  { DevicePerformance.Medium, 3 },
-                                                                                  { DevicePerformance.Fast, 3 },
+                                                                                  { DevicePerformance.VeryLow, 2 },
+                                                                                  { DevicePerformance.Low, 2 },
+                                                                                  { DevicePerformance.Medium, 2 },
+                                                                                  { DevicePerformance.High, 3 },
+                                                                                  { DevicePerformance.VeryHigh, 3 },
                                                                           };
 
     /// <summary>

@@ -51,7 +51,7 @@ public class InterstitialSystem : SystemBehaviour
                     // The ad shows only for a returning player who has entered the kitchen before,
                     // owns nothing, and has quality above Low; every other case goes straight to
                     // the kitchen.
-                    if (DPInterstitial.InterstitialData.interstitialEnabled && !IsUnlocked && GameDataSystem.HasEnteredKitchenAnySession.Value == true && QualitySettingsSystem.Performance.Value > QualityPerformance.Low)
+                    if (DPInterstitial.InterstitialData.interstitialEnabled && !IsUnlocked && GameDataSystem.HasEnteredKitchenAnySession.Value == true && QualitySettingsSystem.Performance.Value > DevicePerformance.Low)
                     {
                         DPInterstitial.ShowInterstitial();
                         // LoadScenes removes this handler itself, so the kitchen loads once when

@@ -140,7 +140,7 @@ public class SauceParticleSystem : SystemBehaviour
             {
                 this.WarmUpScale = 0.75f;
             }
-            else if (performance == DevicePerformance.Light)
+            else if (performance == DevicePerformance.Low)
             {
                 this.WarmUpScale = 0.5f;
             }

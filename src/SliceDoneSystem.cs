@@ -21,11 +21,11 @@ public class SliceDoneSystem : SystemBehaviour
 	/// </summary>
 	private static Dictionary<DevicePerformance, int> MaxCounts = new Dictionary<DevicePerformance, int>()
 	{
+		{ DevicePerformance.VeryLow, 5 },
 		{ DevicePerformance.Low, 5 },
-		{ DevicePerformance.Low1, 5 },
 		{ DevicePerformance.Medium, 8 },
-		{ DevicePerformance.Medium1, 8 },
-		{ DevicePerformance.High, 8 }
+		{ DevicePerformance.High, 8 },
+		{ DevicePerformance.VeryHigh, 8 }
 	};
 
 	[SerializeField]

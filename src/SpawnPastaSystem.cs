@@ -25,22 +25,22 @@ public class SpawnPastaSystem : SystemBehaviour
     /// changes, so these keys must cover every DevicePerformance value or the lookup throws.
     /// </summary>
     private static Dictionary<DevicePerformance, int> MaxCounts = new Dictionary<DevicePerformance, int>() {
-        { DevicePerformance.LOWER, 16 },
-        { DevicePerformance.LOW, 16 },
-        { DevicePerformance.MEDIUM, 24 },
-        { DevicePerformance.HIGH, 48 },
-        { DevicePerformance.HIGHER, 48 },
+        { DevicePerformance.VeryLow, 16 },
+        { DevicePerformance.Low, 16 },
+        { DevicePerformance.Medium, 24 },
+        { DevicePerformance.High, 48 },
+        { DevicePerformance.VeryHigh, 48 },
     };
     /// <summary>
-    /// Lower tiers get fewer but larger pieces, e.g. LOW spawns at most 16 pieces at 1.35 times the
+    /// Lower tiers get fewer but larger pieces, e.g. Low spawns at most 16 pieces at 1.35 times the
     /// prefab scale.
     /// </summary>
     private static Dictionary<DevicePerformance, float> Scales = new Dictionary<DevicePerformance, float>() {
-        { DevicePerformance.LOWER, 1.35f },
-        { DevicePerformance.LOW, 1.35f },
-        { DevicePerformance.MEDIUM, 1.25f },
-        { DevicePerformance.HIGH, 1f },
-        { DevicePerformance.HIGHER, 1f },
+        { DevicePerformance.VeryLow, 1.35f },
+        { DevicePerformance.Low, 1.35f },
+        { DevicePerformance.Medium, 1.25f },
+        { DevicePerformance.High, 1f },
+        { DevicePerformance.VeryHigh, 1f },
     };
     public int MaxCount = 48;
     public float ScaleFactor = 1f;
