@@ -14,7 +14,7 @@ public class CameraInteractableSystem : SystemBehaviour
 {
     #region Fields
 
-    Sequencer.Sequence Sequence;
+    DG.Tweening.Sequence Sequence;
 
     #endregion
 

@@ -92,14 +92,14 @@ public class CameraMoveSystem : SystemBehaviour
 		// end to start and turns toward startPoint.
 		if (positive)
 		{
-			MoveSystem.DoPath(target, path.curve, loopRewind: false, 
-			duration: duration, ease: Ease.Linear, pathStartPercent: 0f, pathEndPercent: 1f);
+			MoveSystem.DoPath(target, path.curve, orienttopath: false, 
+			duration: duration, easetype: Ease.Linear, start: 0f, end: 1f);
 			target.DORotateQuaternion(path.endPoint.rotation, duration);
 		}
 		else
 		{
-			MoveSystem.DoPath(target, path.curve, loopRewind: false,  
-			duration: duration, ease: Ease.Linear, pathStartPercent: 1f, pathEndPercent: 0f);
+			MoveSystem.DoPath(target, path.curve, orienttopath: false,  
+			duration: duration, easetype: Ease.Linear, start: 1f, end: 0f);
 			target.DORotateQuaternion(path.startPoint.rotation, duration);
 		}
 

@@ -256,7 +256,7 @@ public class CustomerSystem : SystemBehaviour
             // Frees the seat once this customer's animator reaches the Stand state, so the seat no
             // longer points at a customer who got up.
             EventSystem.OnEvent<AnimatorStateEvent>()
-            .Where(evt => evt.Animator == animator && evt.State == HashState.States.Hashed && evt.PathHash == CharacterStates.Stand)
+            .Where(evt => evt.Animator == animator && evt.State == AnimatorState.Enter && evt.PathHash == CharacterStates.Stand)
             .ObserveOnMainThread()
             .Subscribe(delegate (AnimatorStateEvent _)
             {

@@ -1,20 +1,6 @@
 using UnityEngine;
 using AlphaECS.Unity;
 
-/// <summary>
-/// Values start at 0 in declaration order. Reordering them changes the saved values.
-/// </summary>
-public enum KnifeType
-{
-    PizzaKnife = 0,
-	ChefsKnife,
-	Cleaver,
-    BreadKnife,
-	Slicer,
-    Grater,
-	None
-}
-
 public static class KnifeTypeUtilites
 {
 	/// <summary>

@@ -164,7 +164,7 @@ public class IntroSceneSystem : SystemBehaviour
                 else
                 {
                     EventSystem.OnEvent<AnimatorStateEvent>()
-                        .Where(evt => evt.Animator == UIAnimator && evt.State == AnimatorStateEnum.Entry && evt.PathHash == IntroStates.Idle)
+                        .Where(evt => evt.Animator == UIAnimator && evt.State == AnimatorState.Enter && evt.PathHash == IntroStates.Idle)
                         .FirstOrDefault()
                         .ObserveOnMainThread()
                         .Subscribe(_ =>

@@ -98,7 +98,7 @@ public class MichelinStarFXSystem : SystemBehaviour
                     EventSystem.OnEvent<AnimatorStateEvent>()
                         .Where(
                             evt => evt.Animator == parentAnimator &&
-                            evt.State == MainLayerAnimatorStates.Base &&
+                            evt.State == AnimatorState.Enter &&
                             evt.PathHash == interactableHash
                         )
                         .FirstOrDefault()

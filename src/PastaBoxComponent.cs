@@ -1,16 +1,6 @@
 using UnityEngine;
 using AlphaECS.Unity;
 
-/// <summary>
-/// Values are saved as integers, so keep the existing values in order.
-/// </summary>
-public enum PastaBoxType
-{
-    None = 0,
-    Plastic,
-    Paper
-}
-
 public static class PastaBoxUtilities
 {
 	/// <summary>

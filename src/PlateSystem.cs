@@ -162,7 +162,7 @@ public class PlateSystem : AlphaECS.Unity.SystemBehaviour
 
             // Fires once per serving: turning the toggle off first stops a second Eat change from
             // spawning another dirty copy.
-            this.EventSystem.OnEvent<StepStageChangedEvent>().Where(e => e.State.Step == StepType.Eat && toggle.IsOn).Subscribe(_ =>
+            this.EventSystem.OnEvent<StepStageChangedEvent>().Where(e => e.State.Step == Step.Step4 && toggle.IsOn).Subscribe(_ =>
             {
                  toggle.IsOn = false;
 

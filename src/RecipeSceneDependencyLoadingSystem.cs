@@ -57,7 +57,7 @@ public class RecipeSceneDependencyLoadingSystem : SystemBehaviour
 
         // The condition is read once on enable; a quality change later does not add or remove the
         // unload on completion and restart.
-        if (QualitySettingsSystem.Performance.Value <= Models.QualityLevel.Medium)
+        if (QualitySettingsSystem.Performance.Value <= DevicePerformance.Medium)
             StreamSystem
             .RecipeCompletedAndFaded
             .Where (name => name != null)

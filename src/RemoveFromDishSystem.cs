@@ -5,7 +5,7 @@ using UniRx;
 using UnityEngine;
 using Zenject;
 using Common.Identifiers;
-using IngredientType = SpawnableIngredientTypes;
+using IngredientType = FoodType;
 
 /// <summary>
 /// Subscribes to dishes as they are added; the handler takes no action.

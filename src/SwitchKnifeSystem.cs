@@ -55,7 +55,7 @@ public class SwitchKnifeSystem : SystemBehaviour
                 .Subscribe(type =>
                 {
                     // A bread knife uses the chef knife's cutting board.
-                    type = type == KnifeType.BreadKnife ? KnifeType.ChefKnife : type;
+                    type = type == KnifeType.BreadKnife ? KnifeType.ChefsKnife : type;
                     CuttingBoardEntities.Entities
                         .ForEachRun(e =>
                     {
