@@ -4,6 +4,7 @@ using AlphaECS.Unity;
 using UniRx;
 using UnityEngine;
 using Zenject;
+using IngredientType = FoodType;
 
 /// <summary>
 /// Subscribes to dishes as they are added; the handler takes no action.
