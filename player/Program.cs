@@ -1,7 +1,0 @@
-public static class Program
-{
-    public static int Main(string[] args)
-    {
-        return 0;
-    }
-}
