@@ -1,10 +1,14 @@
 // Stand-in for Unity's Camera (a simple perspective or orthographic projection over the host's screen size), Light,
 // LineRenderer and TrailRenderer: settings kept, nothing drawn.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
+    [Flags]
+    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+
     public sealed class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
@@ -20,6 +24,8 @@ namespace UnityEngine
         public float depth { get; set; }
 
         public int cullingMask { get; set; } = -1;
+
+        public DepthTextureMode depthTextureMode { get; set; }
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
@@ -93,6 +99,10 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
+        public Color startColor { get; set; } = Color.white;
+
+        public Color endColor { get; set; } = Color.white;
+
         readonly List<Vector3> positions = new List<Vector3> { Vector3.zero, Vector3.zero };
 
         public int positionCount

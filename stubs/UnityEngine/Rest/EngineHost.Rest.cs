@@ -59,8 +59,17 @@ namespace UnityEngine
         // Sends OnCollisionEnter/OnCollisionStay/OnCollisionExit to both sides, each told of the other and one contact.
         public static void SendCollision(string message, Collider a, Collider b, Vector3 point, Vector3 normal, Vector3 relativeVelocity)
         {
-            SendPhysics(a, message, new Collision(b, new[] { new ContactPoint(point, normal, a, b) }, relativeVelocity));
-            SendPhysics(b, message, new Collision(a, new[] { new ContactPoint(point, -normal, b, a) }, -relativeVelocity));
+            SendPhysics(a, message, new Collision(b, new[] { new ContactPoint { point = point, normal = normal, thisCollider = a, otherCollider = b } }, relativeVelocity));
+            SendPhysics(b, message, new Collision(a, new[] { new ContactPoint { point = point, normal = -normal, thisCollider = b, otherCollider = a } }, -relativeVelocity));
+        }
+
+        // Keeps the events for system.GetCollisionEvents(other) and sends OnParticleCollision to the system's object
+        // (told of the other object) and to the other object (told of the system's), as Unity's simulation would.
+        public static void SendParticleCollision(ParticleSystem system, GameObject other, params ParticleCollisionEvent[] events)
+        {
+            system.collisionEvents[other] = (ParticleCollisionEvent[])events.Clone();
+            system.gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
+            other.SendMessage("OnParticleCollision", system.gameObject, SendMessageOptions.DontRequireReceiver);
         }
 
         // To the collider's object and, as in Unity, to its rigidbody's object when that is another one.

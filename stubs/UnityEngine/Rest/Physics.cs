@@ -170,21 +170,13 @@ namespace UnityEngine
 
     public struct ContactPoint
     {
-        public ContactPoint(Vector3 point, Vector3 normal, Collider thisCollider, Collider otherCollider)
-        {
-            this.point = point;
-            this.normal = normal;
-            this.thisCollider = thisCollider;
-            this.otherCollider = otherCollider;
-        }
+        public Vector3 point { get; set; }
 
-        public Vector3 point { get; }
+        public Vector3 normal { get; set; }
 
-        public Vector3 normal { get; }
+        public Collider thisCollider { get; set; }
 
-        public Collider thisCollider { get; }
-
-        public Collider otherCollider { get; }
+        public Collider otherCollider { get; set; }
     }
 
     // What a collision message tells about the other side; built by EngineHost.SendCollision.
@@ -210,6 +202,7 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
     }
 
+    [Serializable]
     public struct LayerMask
     {
         // The layer names, index = layer; Unity's built-in ones unless the host sets others.

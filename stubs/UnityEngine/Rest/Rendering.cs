@@ -32,10 +32,41 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
+
+        // Takes the size from a PNG or JPEG header; false for other data. The pixels are not decoded: nothing is drawn.
+        public bool LoadImage(byte[] data)
+        {
+            if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
+            {
+                width = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
+                height = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
+                return true;
+            }
+            if (data.Length < 4 || data[0] != 0xFF || data[1] != 0xD8) return false;
+            // JPEG: walk the segments to the frame header (SOF0 to SOF15 but DHT, JPG and DAC).
+            for (int i = 2; i + 8 < data.Length && data[i] == 0xFF; i += 2 + (data[i + 2] << 8 | data[i + 3]))
+            {
+                int marker = data[i + 1];
+                if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                {
+                    height = data[i + 5] << 8 | data[i + 6];
+                    width = data[i + 7] << 8 | data[i + 8];
+                    return true;
+                }
+            }
+            return false;
+        }
     }
 
     public class Sprite : Object
     {
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+        }
+
+        public Vector2 pivot { get; set; }
+
         public Texture2D texture { get; set; }
 
         public Rect rect { get; set; }
@@ -70,6 +101,15 @@ namespace UnityEngine
         public void SetFloat(int nameID, float value) { properties[nameID] = value; }
 
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
+
+        // Whether the property was given a value: the shader's own property list is not known here.
+        public bool HasProperty(int nameID) { return properties.ContainsKey(nameID); }
+
+        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
+
+        public void SetVector(int nameID, Vector4 value) { properties[nameID] = value; }
+
+        public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 
         public Color GetColor(int nameID) { return properties.TryGetValue(nameID, out var v) ? (Color)v : new Color(0f, 0f, 0f, 0f); }
 

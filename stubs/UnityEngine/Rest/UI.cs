@@ -12,9 +12,9 @@ namespace UnityEngine.UI
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 
-        public bool raycastTarget { get; set; } = true;
+        [field: SerializeField] public bool raycastTarget { get; set; } = true;
 
-        public virtual Material material { get; set; }
+        [field: SerializeField] public virtual Material material { get; set; }
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
 
@@ -66,13 +66,13 @@ namespace UnityEngine.UI
 
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
-        float m_FillAmount = 1f;
+        [SerializeField] float m_FillAmount = 1f;
 
-        public Sprite sprite { get; set; }
+        [field: SerializeField] public Sprite sprite { get; set; }
 
-        public Type type { get; set; }
+        [field: SerializeField] public Type type { get; set; }
 
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
+        [field: SerializeField] public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
 
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
@@ -83,6 +83,6 @@ namespace UnityEngine.UI
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 
-        public int fontSize { get; set; } = 14;
+        [field: SerializeField] public int fontSize { get; set; } = 14;
     }
 }

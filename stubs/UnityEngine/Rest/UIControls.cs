@@ -40,15 +40,15 @@ namespace UnityEngine.UI
 
         protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
 
-        bool m_Interactable = true;
+        [SerializeField] bool m_Interactable = true;
         bool pointerDown;
         bool pointerInside;
 
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        [field: SerializeField] public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
 
-        public Transition transition { get; set; } = Transition.ColorTint;
+        [field: SerializeField] public Transition transition { get; set; } = Transition.ColorTint;
 
-        public Graphic targetGraphic { get; set; }
+        [field: SerializeField] public Graphic targetGraphic { get; set; }
 
         public bool interactable
         {
@@ -101,7 +101,7 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler
     {
-        bool m_IsOn;
+        [SerializeField] bool m_IsOn;
 
         public UnityEvent<bool> onValueChanged { get; set; } = new UnityEvent<bool>();
 
@@ -124,9 +124,9 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        float m_MinValue;
-        float m_MaxValue = 1f;
-        float m_Value;
+        [SerializeField] float m_MinValue;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] float m_Value;
 
         public UnityEvent<float> onValueChanged { get; set; } = new UnityEvent<float>();
 
@@ -134,7 +134,7 @@ namespace UnityEngine.UI
 
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
 
-        public bool wholeNumbers { get; set; }
+        [field: SerializeField] public bool wholeNumbers { get; set; }
 
         public float value
         {
@@ -162,17 +162,17 @@ namespace UnityEngine.UI
         bool dragging;
         Vector2 lastPosition;
 
-        public RectTransform content { get; set; }
+        [field: SerializeField] public RectTransform content { get; set; }
 
-        public RectTransform viewport { get; set; }
+        [field: SerializeField] public RectTransform viewport { get; set; }
 
-        public bool horizontal { get; set; } = true;
+        [field: SerializeField] public bool horizontal { get; set; } = true;
 
-        public bool vertical { get; set; } = true;
+        [field: SerializeField] public bool vertical { get; set; } = true;
 
-        public bool inertia { get; set; } = true;
+        [field: SerializeField] public bool inertia { get; set; } = true;
 
-        public float decelerationRate { get; set; } = 0.135f;
+        [field: SerializeField] public float decelerationRate { get; set; } = 0.135f;
 
         public Vector2 velocity { get; set; }
 
@@ -190,6 +190,40 @@ namespace UnityEngine.UI
         public virtual void OnEndDrag(PointerEventData eventData) { dragging = false; }
 
         public virtual void StopMovement() { velocity = Vector2.zero; }
+
+        // As in Unity: 0 when the content's low edge meets the view's, 1 when its high edge does.
+        public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(0, value); } }
+
+        public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(1, value); } }
+
+        RectTransform View { get { return viewport != null ? viewport : (RectTransform)transform; } }
+
+        // The content's low corner in the view's space, and how much of the content lies outside the view.
+        float ContentMin(int axis, out float hidden)
+        {
+            var view = View;
+            var min = view.InverseTransformPoint(content.TransformPoint(new Vector3(content.rect.xMin, content.rect.yMin, 0f)));
+            var max = view.InverseTransformPoint(content.TransformPoint(new Vector3(content.rect.xMax, content.rect.yMax, 0f)));
+            hidden = (max[axis] - min[axis]) - view.rect.size[axis];
+            return min[axis];
+        }
+
+        float ViewMin(int axis) { return axis == 0 ? View.rect.xMin : View.rect.yMin; }
+
+        float GetNormalized(int axis)
+        {
+            float contentMin = ContentMin(axis, out float hidden);
+            if (hidden <= 0f) return ViewMin(axis) > contentMin ? 1f : 0f;
+            return (ViewMin(axis) - contentMin) / hidden;
+        }
+
+        void SetNormalized(int axis, float value)
+        {
+            float contentMin = ContentMin(axis, out float hidden);
+            var shift = Vector2.zero;
+            shift[axis] = ViewMin(axis) - value * hidden - contentMin;
+            content.anchoredPosition += shift;
+        }
 
         protected virtual void LateUpdate()
         {
@@ -211,14 +245,14 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : UIBehaviour
     {
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+        [field: SerializeField] public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
 
-        public Vector2 spacing { get; set; }
+        [field: SerializeField] public Vector2 spacing { get; set; }
     }
 
     public class CanvasScaler : UIBehaviour
     {
-        public float matchWidthOrHeight { get; set; }
+        [field: SerializeField] public float matchWidthOrHeight { get; set; }
     }
 
     public class GraphicRaycaster : UIBehaviour
