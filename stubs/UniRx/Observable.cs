@@ -51,6 +51,8 @@ namespace UniRx
 
         public static IObservable<T> StartWith<T>(this IObservable<T> source, params T[] values) => Rx.StartWith(source, values);
 
+        public static IObservable<T> StartWith<T>(this IObservable<T> source, IEnumerable<T> values) => Rx.StartWith(source, values);
+
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) => Rx.Take(source, count);
 
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.TakeWhile(source, predicate);

@@ -2,6 +2,7 @@
 // interfaces, so ExecuteEvents reaches them as it reaches any handler, and their xxxAsObservable()
 // methods.
 using System;
+using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -62,14 +63,21 @@ namespace UniRx.Triggers
 
         public IObservable<PointerEventData> OnEndDragAsObservable() => Stream();
     }
+}
 
+namespace UniRx
+{
     public static partial class ObservableTriggerExtensions
     {
         public static IObservable<PointerEventData> OnPointerClickAsObservable(this Component component) => Trigger(component, (ObservablePointerClickTrigger t) => t.OnPointerClickAsObservable());
 
         public static IObservable<PointerEventData> OnPointerDownAsObservable(this Component component) => Trigger(component, (ObservablePointerDownTrigger t) => t.OnPointerDownAsObservable());
 
+        public static IObservable<PointerEventData> OnPointerDownAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservablePointerDownTrigger t) => t.OnPointerDownAsObservable());
+
         public static IObservable<PointerEventData> OnPointerUpAsObservable(this Component component) => Trigger(component, (ObservablePointerUpTrigger t) => t.OnPointerUpAsObservable());
+
+        public static IObservable<PointerEventData> OnPointerUpAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservablePointerUpTrigger t) => t.OnPointerUpAsObservable());
 
         public static IObservable<PointerEventData> OnPointerEnterAsObservable(this Component component) => Trigger(component, (ObservablePointerEnterTrigger t) => t.OnPointerEnterAsObservable());
 
@@ -78,6 +86,8 @@ namespace UniRx.Triggers
         public static IObservable<PointerEventData> OnBeginDragAsObservable(this Component component) => Trigger(component, (ObservableBeginDragTrigger t) => t.OnBeginDragAsObservable());
 
         public static IObservable<PointerEventData> OnDragAsObservable(this Component component) => Trigger(component, (ObservableDragTrigger t) => t.OnDragAsObservable());
+
+        public static IObservable<PointerEventData> OnDragAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservableDragTrigger t) => t.OnDragAsObservable());
 
         public static IObservable<PointerEventData> OnEndDragAsObservable(this Component component) => Trigger(component, (ObservableEndDragTrigger t) => t.OnEndDragAsObservable());
     }

@@ -1,6 +1,7 @@
 // Stand-in for UniRx's triggers of the engine's own messages (OnDestroy, OnEnable, OnDisable,
 // OnBecameVisible, OnBecameInvisible, OnParticleCollision) and their xxxAsObservable() methods.
 using System;
+using UniRx.Triggers;
 using UnityEngine;
 
 namespace UniRx.Triggers
@@ -50,7 +51,10 @@ namespace UniRx.Triggers
 
         public IObservable<GameObject> OnParticleCollisionAsObservable() => Stream();
     }
+}
 
+namespace UniRx
+{
     public static partial class ObservableTriggerExtensions
     {
         public static IObservable<Unit> OnDestroyAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservableDestroyTrigger t) => t.OnDestroyAsObservable());

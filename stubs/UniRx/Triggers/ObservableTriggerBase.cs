@@ -1,8 +1,10 @@
 // Stand-in for UniRx's trigger components (UniRx.Triggers): a trigger is a component the
-// xxxAsObservable() methods add to the GameObject; it turns the engine message it receives into a
-// stream, and its streams complete when it is destroyed.
+// xxxAsObservable() methods (in namespace UniRx, where the game's files reach them) add to the
+// GameObject; it turns the engine message it receives into a stream, which completes when the
+// trigger is destroyed.
 using System;
 using System.Reactive.Subjects;
+using UniRx.Triggers;
 using UnityEngine;
 using Rx = System.Reactive.Linq.Observable;
 
@@ -26,7 +28,10 @@ namespace UniRx.Triggers
 
         protected override void RaiseOnCompletedOnDestroy() => subject?.OnCompleted();
     }
+}
 
+namespace UniRx
+{
     public static partial class ObservableTriggerExtensions
     {
         static IObservable<T> Trigger<TTrigger, T>(Component component, Func<TTrigger, IObservable<T>> stream) where TTrigger : Component

@@ -1,6 +1,7 @@
 // Stand-in for UniRx's physics triggers: components receiving the engine's OnTriggerEnter/Exit/Stay
 // and OnCollisionEnter messages, and their xxxAsObservable() methods.
 using System;
+using UniRx.Triggers;
 using UnityEngine;
 
 namespace UniRx.Triggers
@@ -32,7 +33,10 @@ namespace UniRx.Triggers
 
         public IObservable<Collision> OnCollisionEnterAsObservable() => Stream();
     }
+}
 
+namespace UniRx
+{
     public static partial class ObservableTriggerExtensions
     {
         public static IObservable<Collider> OnTriggerEnterAsObservable(this Component component) => Trigger(component, (ObservableTriggerEnterTrigger t) => t.OnTriggerEnterAsObservable());
