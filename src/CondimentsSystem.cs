@@ -24,7 +24,7 @@ public class CondimentsSystem : SystemBehaviour
 
         // Subscribes to the toggle named CondimentsBox, which may arrive later through the
         // observable.
-        IObservable<StageToggle> stageToggleAsync = StageToggleEntities.GetStageToggleAsync(CondimentsBox, true);
+        System.IObservable<StageToggle> stageToggleAsync = StageToggleEntities.GetStageToggleAsync(CondimentsBox, true);
 
         stageToggleAsync.Subscribe(toggle =>
         {

@@ -392,8 +392,8 @@ public class DragFridgeSystem : SystemBehaviour
                 // Inventory slots track which dragged fridge item is hovering over them.
                 var dragComponent = entity.GetComponent<DragComponent>();
 
-                IObservable<PointerEventData> onPointerEnterObservable = null;
-                IObservable<PointerEventData> onPointerExitObservable = null;
+                System.IObservable<PointerEventData> onPointerEnterObservable = null;
+                System.IObservable<PointerEventData> onPointerExitObservable = null;
 
                 if (entity.HasComponent<InteractableComponent>())
                 {

@@ -64,7 +64,7 @@ public class FoodSelectionReactionSystem : SystemBehaviour
                                 }
                             }
 
-                            IObservable<GameObject> selectedFood =
+                            System.IObservable<GameObject> selectedFood =
                             this.fridgeInventoryEntities
                                 .OnAdd()
                                 .SelectMany(e =>

@@ -100,7 +100,7 @@ public class OpenKitchenSystem : SystemBehaviour
         // Skip(1) drops the initial false of the reactive property, so only real heating changes
         // count. Every other source maps to true, so only a heating stop or an empty oven result
         // can arrive as false.
-        IObservable<bool> onIngredientChanged =
+        System.IObservable<bool> onIngredientChanged =
             onIngredientHeated
                 .Skip(1)
                 .Select(b => b).Merge(

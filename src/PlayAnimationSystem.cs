@@ -34,7 +34,7 @@ public class PlayAnimationSystem : SystemBehaviour
                 var animatorToggleComponent = entity.GetComponent<AnimatorToggleComponent>();
                 // Stays null if every option toggle is null, and the Merge below assumes at least
                 // one toggle exists.
-                IObservable<bool> onAnyOn = null;
+                System.IObservable<bool> onAnyOn = null;
                 foreach (var option in animatorToggleComponent.Options)
                 {
                     if (option.Toggle == null) continue;
