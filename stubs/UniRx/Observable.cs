@@ -22,6 +22,8 @@ namespace UniRx
 
         public static IObservable<TResult> SelectMany<T, TResult>(this IObservable<T> source, Func<T, IObservable<TResult>> selector) => Rx.SelectMany(source, selector);
 
+        public static IObservable<TOther> SelectMany<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => Rx.SelectMany(source, other);
+
         public static IObservable<TResult> SelectMany<T, TCollection, TResult>(this IObservable<T> source, Func<T, IObservable<TCollection>> collectionSelector, Func<T, TCollection, TResult> resultSelector)
         {
             return Rx.SelectMany(source, collectionSelector, resultSelector);

@@ -10,12 +10,10 @@ namespace UniRx
 
         public ReactiveProperty<bool> CanExecute { get; } = new ReactiveProperty<bool>(true);
 
-        public bool Execute()
+        public void Execute()
         {
-            if (!CanExecute.Value)
-                return false;
-            executed.OnNext(default);
-            return true;
+            if (CanExecute.Value)
+                executed.OnNext(default);
         }
 
         public IDisposable Subscribe(IObserver<Unit> observer) => executed.Subscribe(observer);
