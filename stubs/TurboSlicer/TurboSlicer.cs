@@ -1,12 +1,24 @@
-// Stand-in for the TurboSlicer library (namespaces NobleMuffins.TurboSlicer and .Guts): a slice the caller starts
-// yields two GameObjects, copies of the subject in its place (meshes are not cut), and raises the subject's Sliced
-// event with them, at once; the subject is destroyed if asked.
+// Stand-in for the TurboSlicer library (Sliceable, namespaces NobleMuffins.TurboSlicer and .Guts): a slice the caller
+// starts yields two GameObjects, copies of the subject in its place (meshes are not cut), and raises the subject's
+// Sliced event with them, at once; the subject is destroyed if asked.
 using System;
 using UnityEngine;
-using NobleMuffins.TurboSlicer.Guts;
+using NobleMuffins.TurboSlicer;
+
+public class Sliceable : MonoBehaviour
+{
+    public event EventHandler<SliceEventArgs> Sliced;
+
+    internal void Raise(GameObject[] parts) => Sliced?.Invoke(this, new SliceEventArgs { Parts = parts });
+}
 
 namespace NobleMuffins.TurboSlicer
 {
+    public class SliceEventArgs : EventArgs
+    {
+        public GameObject[] Parts;
+    }
+
     public class TurboSlicerSingleton
     {
         public static TurboSlicerSingleton Instance { get; } = new TurboSlicerSingleton();
@@ -28,17 +40,7 @@ namespace NobleMuffins.TurboSlicer
 
 namespace NobleMuffins.TurboSlicer.Guts
 {
-    public class Sliceable : MonoBehaviour
-    {
-        public event EventHandler<SliceEventArgs> Sliced;
-
-        internal void Raise(GameObject[] parts) => Sliced?.Invoke(this, new SliceEventArgs { Parts = parts });
-    }
-
-    public class SliceEventArgs : EventArgs
-    {
-        public GameObject[] Parts;
-    }
+    public class ForwardPassAgent : MonoBehaviour { }
 
     public static class Helpers
     {
