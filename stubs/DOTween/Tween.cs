@@ -125,7 +125,7 @@ namespace DG.Tweening
         internal override void Apply(float elapsed)
         {
             var d = Duration;
-            var s = d > 0f ? d * EaseManager.Evaluate(ease, elapsed / d) : 0f;
+            var s = ease == Ease.Linear ? elapsed : d > 0f ? d * EaseManager.Evaluate(ease, elapsed / d) : 0f;
             foreach (var item in items.OrderBy(i => i.at).ToList())
             {
                 if (killed) return;
