@@ -11,15 +11,15 @@ using UnityEngine;
 namespace DRATEREX.Base
 {
     /// <summary>
-    /// Core of the SDK, one object kept across scenes. The first launch loads and initializes the
-    /// modules; every launch tells its listeners a frame later, so a listener added right after the
-    /// call still hears it. It also fetches the modules' data from the backend and runs the tasks
-    /// of the SDK.
+    /// Core of the SDK, one object kept across scenes: it launches the modules, fetches their data
+    /// from the backend and runs the SDK's tasks.
     /// </summary>
     public class DPBase : MonoBehaviour
     {
         private static DPBase instance;
         private readonly List<IDPBaseModuleProxy> modules = new List<IDPBaseModuleProxy>();
+        private readonly HashSet<IDPBaseModuleProxy> initializedModules = new HashSet<IDPBaseModuleProxy>();
+        private int pendingLaunches;
 
         public static DPBase Instance
         {
@@ -48,6 +48,10 @@ namespace DRATEREX.Base
 
         public DPBaseRuntimeCoreData RuntimeCoreData { get; } = new DPBaseRuntimeCoreData();
 
+        /// <summary>
+        /// The first call loads and initializes the modules. OnUtilitiesAndModulesLaunched follows
+        /// a frame after every module has told it is initialized, once for each call.
+        /// </summary>
         public void LaunchUtilitiesAndModules()
         {
             if (modules.Count == 0)
@@ -60,7 +64,28 @@ namespace DRATEREX.Base
                 }
             }
 
-            StartCoroutine(RaiseLaunchedNextFrame());
+            pendingLaunches++;
+            RaiseLaunchedWhenReady();
+        }
+
+        /// <summary>
+        /// What a module calls once it is initialized.
+        /// </summary>
+        public void SetModuleInitialized(IDPBaseModuleProxy module)
+        {
+            initializedModules.Add(module);
+            RaiseLaunchedWhenReady();
+        }
+
+        private void RaiseLaunchedWhenReady()
+        {
+            if (initializedModules.Count == modules.Count)
+            {
+                for (; pendingLaunches > 0; pendingLaunches--)
+                {
+                    StartCoroutine(RaiseLaunchedNextFrame());
+                }
+            }
         }
 
         private IEnumerator RaiseLaunchedNextFrame()

@@ -29,7 +29,7 @@ namespace DRATEREX.IAP
 
         public void DoModuleInitialized()
         {
-            DPLogger.Log("DPIAP: module initialized");
+            DPBase.Instance.SetModuleInitialized(this);
         }
 
         public void SetBackendVersionRequested()

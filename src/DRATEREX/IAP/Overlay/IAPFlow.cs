@@ -5,7 +5,7 @@ namespace DRATEREX.IAP.Overlay
     /// <summary>
     /// Starts the overlay in order: its views, then its data (from the backend, else from the
     /// cache), then the store, telling the client at each stage. The module counts as
-    /// initialized once the data stage is over, with or without data.
+    /// initialized once the store has been asked to set up, or once no data could be had.
     /// </summary>
     public class IAPFlow
     {
@@ -74,10 +74,10 @@ namespace DRATEREX.IAP.Overlay
 
         private void SetupStore(IAPBackendData data)
         {
-            _client.DoModuleInitialized(data.abTesting);
             _connector.Setup(data).Then(
                 items => _client.DoIAPBaseSetupSucceeded(data),
                 error => _client.DoIAPBaseSetupFailed(((IAPBaseConnector.SetupException)error).Error));
+            _client.DoModuleInitialized(data.abTesting);
         }
     }
 }

@@ -41,6 +41,9 @@ namespace DRATEREX.IAP.Overlay
             _storeUI = views.StoreUI;
             _starterUI.Initialize();
             _storeUI.Initialize();
+            _starterUI.ShopButton.Initialize();
+            _storeUI.CloseButton.Initialize();
+            _storeUI.RestoreButton.Initialize();
             _starterUI.ShopButton.Click = () => ShowStoreUI(StarterAccessID);
             _storeUI.CloseButton.Click = HideStoreUI;
             _storeUI.RestoreButton.Click = _connector.Restore;

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace DRATEREX.IAP.Overlay.Unity
 {
     /// <summary>
-    /// Shows the overlay's messages in the log, as the player has no dialog box.
+    /// Shows the overlay's message with its button as a line of the log, which is the only screen
+    /// the player has.
     /// </summary>
     public class PopupDisplayer : IPopupDisplayer
     {

@@ -12,15 +12,16 @@ namespace DRATEREX.IAP.Overlay.Unity
         private ScrollRect _scrollRect;
 
         /// <summary>
-        /// A reset goes back to the start of the list: its left end, or its top in portrait.
+        /// A reset stops the list and puts it back at its start: its left end, or its top in
+        /// portrait.
         /// </summary>
         public void Initialize(bool resetPosition)
         {
             _scrollRect.enabled = true;
             if (resetPosition)
             {
-                _scrollRect.horizontalNormalizedPosition = 0f;
-                _scrollRect.verticalNormalizedPosition = 1f;
+                _scrollRect.velocity = Vector2.zero;
+                _scrollRect.content.anchoredPosition = Vector2.zero;
             }
         }
 

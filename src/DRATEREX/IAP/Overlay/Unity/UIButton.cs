@@ -45,7 +45,7 @@ namespace DRATEREX.IAP.Overlay.Unity
             set { _button.interactable = value; }
         }
 
-        private void Awake()
+        public override void Initialize()
         {
             _button.onClick.AddListener(() => Click?.Invoke());
         }

@@ -4,12 +4,12 @@ using UnityEngine;
 namespace DRATEREX.IAP.Overlay.Unity
 {
     /// <summary>
-    /// A part of the overlay shown by activating its object. The parts set themselves up in Awake,
-    /// so Initialize has nothing left to do.
+    /// A part of the overlay shown by activating its object. Initialize runs once, before the
+    /// part is used.
     /// </summary>
     public class UIElement : MonoBehaviour, IUIElement
     {
-        public void Initialize()
+        public virtual void Initialize()
         {
         }
 

@@ -62,6 +62,12 @@ namespace DRATEREX.IAP.Overlay.Unity
             }
         }
 
+        public override void Initialize()
+        {
+            _buyButton.Initialize();
+            _videoButton.Initialize();
+        }
+
         public void Recycle()
         {
             Hide();
