@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using AlphaECS.Unity;
 using DG.Tweening;
 using UniRx;
@@ -87,6 +88,6 @@ public class SceneLoadingSystem : SystemBehaviour
     /// </summary>
     static bool IsLoaded(string sceneName)
     {
-        return SceneManager.GetSceneByPath(sceneName).isLoaded || SceneManager.GetSceneByName(sceneName).isLoaded;
+        return Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt).Any(scene => scene.isLoaded && (scene.path == sceneName || scene.name == sceneName));
     }
 }
