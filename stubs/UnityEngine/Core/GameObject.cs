@@ -63,7 +63,8 @@ namespace UnityEngine
         {
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.gameObject = this;
-            components.Add(c);
+            if (c is Transform t) t.Replace(transform);   // a RectTransform takes the place of the Transform
+            else components.Add(c);
             InitSerialized(c);
             if (c is MonoBehaviour m) EngineHost.behaviours.Add(m);
             return c;
@@ -135,7 +136,15 @@ namespace UnityEngine
             foreach (var g in Ancestors(false).ToList()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
         }
 
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
+        // The mesh, renderer and collider parts are the engine-rest stand-ins, found by name.
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            string collider = type == PrimitiveType.Cube ? "BoxCollider" : type == PrimitiveType.Sphere ? "SphereCollider" : type <= PrimitiveType.Cylinder ? "CapsuleCollider" : "MeshCollider";
+            foreach (var n in new[] { "MeshFilter", "MeshRenderer", collider })
+                if (typeof(GameObject).Assembly.GetType("UnityEngine." + n) is Type t) go.AddComponent(t);
+            return go;
+        }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

@@ -50,7 +50,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) =>
             EngineHost.AllGameObjects().Where(g => g.activeInHierarchy)
-                .SelectMany(g => type == typeof(GameObject) ? new Object[] { g } : (IEnumerable<Object>) g.components.Where(c => type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)))
+                .SelectMany(g => type == typeof(GameObject) ? new Object[] { g } : (IEnumerable<Object>) g.components.Where(type.IsInstanceOfType))
                 .ToArray();
 
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null);
@@ -69,7 +69,8 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             if (src == null)
             {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                var copy = original is ScriptableObject ? (Object)Activator.CreateInstance(original.GetType(), true) : (Object)original.MemberwiseClone();
+                copy.id = ++nextId;
                 map[original] = copy;
                 CopyFields(original, copy, map);
                 copy.objectName = original.name + "(Clone)";
@@ -81,7 +82,7 @@ namespace UnityEngine
             {
                 root = CopyTree(src, parent, map);
                 foreach (var pair in map.ToList())
-                    if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map);
+                    if (pair.Key is Component c && c.GetType() != typeof(Transform)) CopyFields(c, pair.Value, map);
             }
             finally { EngineHost.loading--; }
             root.objectName = src.objectName + "(Clone)";
@@ -95,7 +96,7 @@ namespace UnityEngine
         static GameObject CopyTree(GameObject src, Transform parent, Dictionary<Object, Object> map)
         {
             var go = new GameObject(src.objectName, parent) { activeSelf = src.activeSelf, layer = src.layer, tag = src.tag };
-            Transform t = go.transform, s = src.transform;
+            Transform s = src.transform, t = s.GetType() == typeof(Transform) ? go.transform : (Transform)go.AddComponentRaw(s.GetType());
             map[src] = go;
             map[s] = t;
             t.localPosition = s.localPosition;
@@ -106,7 +107,7 @@ namespace UnityEngine
             return go;
         }
 
-        static readonly Type[] EngineBases = { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
+        internal static readonly Type[] EngineBases = { typeof(Object), typeof(Component), typeof(Transform), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
 
         // The fields Unity's serializer keeps: public or [SerializeField], of a serializable type. Stand-ins of engine
         // types (declared in this assembly, not MonoBehaviours) keep their state in private fields: those are kept too.
