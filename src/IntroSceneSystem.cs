@@ -1,6 +1,5 @@
 using AlphaECS;
 using AlphaECS.Unity;
-using DataKeys;
 using DG.Tweening;
 using DRATEREX.Base;
 using DRATEREX.Base.Language;
