@@ -44,10 +44,6 @@ namespace UnityEngine
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-
         public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
 
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
@@ -55,13 +51,7 @@ namespace UnityEngine
 
     public sealed class AnimationEvent
     {
-        public string functionName { get; set; } = "";
-
         public string stringParameter { get; set; } = "";
-
-        public float floatParameter { get; set; }
-
-        public int intParameter { get; set; }
 
         public Object objectReferenceParameter { get; set; }
     }

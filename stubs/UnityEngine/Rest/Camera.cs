@@ -30,7 +30,7 @@ namespace UnityEngine
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         // The enabled cameras of active objects.
-        public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
+        internal static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
 
         // The first enabled camera tagged "MainCamera".
         public static Camera main
@@ -104,16 +104,6 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
 
         readonly List<Vector3> positions = new List<Vector3> { Vector3.zero, Vector3.zero };
-
-        public int positionCount
-        {
-            get { return positions.Count; }
-            set
-            {
-                while (positions.Count > value) positions.RemoveAt(positions.Count - 1);
-                while (positions.Count < value) positions.Add(Vector3.zero);
-            }
-        }
 
         public Vector3 GetPosition(int index) { return positions[index]; }
 

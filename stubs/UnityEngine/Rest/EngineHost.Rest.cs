@@ -57,10 +57,10 @@ namespace UnityEngine
         }
 
         // Sends OnCollisionEnter/OnCollisionStay/OnCollisionExit to both sides, each told of the other and one contact.
-        public static void SendCollision(string message, Collider a, Collider b, Vector3 point, Vector3 normal, Vector3 relativeVelocity)
+        public static void SendCollision(string message, Collider a, Collider b, Vector3 point, Vector3 normal)
         {
-            SendPhysics(a, message, new Collision(b, new[] { new ContactPoint { point = point, normal = normal, thisCollider = a, otherCollider = b } }, relativeVelocity));
-            SendPhysics(b, message, new Collision(a, new[] { new ContactPoint { point = point, normal = -normal, thisCollider = b, otherCollider = a } }, -relativeVelocity));
+            SendPhysics(a, message, new Collision(b, new[] { new ContactPoint { point = point, normal = normal } }));
+            SendPhysics(b, message, new Collision(a, new[] { new ContactPoint { point = point, normal = -normal } }));
         }
 
         // Keeps the events for system.GetCollisionEvents(other) and sends OnParticleCollision to the system's object

@@ -34,34 +34,18 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
         public Vector3 worldPosition;
-        public Vector3 worldNormal;
-        public Vector2 screenPosition;
-
-        public bool isValid { get { return gameObject != null; } }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
         public bool dragging { get; set; }
-        public bool eligibleForClick { get; set; }
-        public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -102,7 +86,7 @@ namespace UnityEngine.EventSystems
             {
                 foreach (var component in target.GetComponents<Component>())
                 {
-                    if (Handles<T>(component)) handlers.Add((T)(object)component);
+                    if (component is T handler && (!(component is Behaviour behaviour) || behaviour.isActiveAndEnabled)) handlers.Add(handler);
                 }
             }
             foreach (var handler in handlers)
@@ -113,30 +97,12 @@ namespace UnityEngine.EventSystems
             return handlers.Count > 0;
         }
 
-        // Sends to the first object from root up its parents that has a handler for T; returns that object.
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            var target = GetEventHandler<T>(root);
-            Execute(target, eventData, callbackFunction);
-            return target;
-        }
+    }
 
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            for (var t = root == null ? null : root.transform; t != null; t = t.parent)
-            {
-                foreach (var component in t.GetComponents<Component>())
-                {
-                    if (Handles<T>(component)) return t.gameObject;
-                }
-            }
-            return null;
-        }
-
-        static bool Handles<T>(Component component)
-        {
-            return component is T && (!(component is Behaviour behaviour) || behaviour.isActiveAndEnabled);
-        }
+    // No raycast is made: the host decides what a pointer is over. The mask is kept.
+    public class PhysicsRaycaster : UIBehaviour
+    {
+        [field: SerializeField] public LayerMask eventMask { get; set; } = -1;
     }
 
     // Stand-in for Unity's EventTrigger: a component the game observes through UniRx's pointer triggers.

@@ -12,9 +12,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -35,23 +32,15 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; internal set; }
 
-        public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
-
         public static int touchCount { get { return touchList.Length; } }
 
         public static Touch GetTouch(int index) { return touchList[index]; }
-
-        public static bool GetMouseButton(int button) { return pressed.ContainsKey(button); }
 
         public static bool GetMouseButtonDown(int button) { return pressed.TryGetValue(button, out int f) && f == Time.frameCount; }
 
         public static bool GetMouseButtonUp(int button) { return released.TryGetValue(button, out int f) && f == Time.frameCount; }
 
-        public static bool GetKey(KeyCode key) { return pressed.ContainsKey(key); }
-
         public static bool GetKeyDown(KeyCode key) { return pressed.TryGetValue(key, out int f) && f == Time.frameCount; }
-
-        public static bool GetKeyUp(KeyCode key) { return released.TryGetValue(key, out int f) && f == Time.frameCount; }
 
         // A change set between frames belongs to the next frame.
         internal static void Set(object control, bool down)

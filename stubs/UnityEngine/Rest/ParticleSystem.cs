@@ -11,8 +11,6 @@ namespace UnityEngine
 
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
 
-    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
-
     public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, MeshRenderer = 13, SkinnedMeshRenderer = 14 }
 
     public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
@@ -24,10 +22,6 @@ namespace UnityEngine
         public Vector3 intersection { get; set; }
 
         public Vector3 normal { get; set; }
-
-        public Vector3 velocity { get; set; }
-
-        public Component colliderComponent { get; set; }
     }
 
     public sealed class ParticleSystemRenderer : Renderer
@@ -42,16 +36,13 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxCurve
         {
-            public MinMaxCurve(float constant) : this(constant, constant) { mode = ParticleSystemCurveMode.Constant; }
+            public MinMaxCurve(float constant) : this(constant, constant) { }
 
             public MinMaxCurve(float min, float max)
             {
-                mode = ParticleSystemCurveMode.TwoConstants;
                 constantMin = min;
                 constantMax = max;
             }
-
-            public ParticleSystemCurveMode mode { get; set; }
 
             public float constantMin { get; set; }
 
@@ -65,22 +56,9 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxGradient
         {
-            public MinMaxGradient(Color color) : this(color, color) { mode = ParticleSystemGradientMode.Color; }
+            public MinMaxGradient(Color color) { this.color = color; }
 
-            public MinMaxGradient(Color min, Color max)
-            {
-                mode = ParticleSystemGradientMode.TwoColors;
-                colorMin = min;
-                colorMax = max;
-            }
-
-            public ParticleSystemGradientMode mode { get; set; }
-
-            public Color colorMin { get; set; }
-
-            public Color colorMax { get; set; }
-
-            public Color color { get { return colorMax; } set { colorMin = colorMax = value; } }
+            public Color color { get; set; }
 
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's physics (Collider and its kinds, Rigidbody, Physics, RaycastHit, Collision, LayerMask,
 // PhysicMaterial): nothing is simulated. Colliders have world bounds from their transform (the box around the shape),
-// and the queries test rays and swept boxes against those bounds, honouring layer masks, triggers and
-// enabled/active. Rigidbodies keep their values; forces change the velocity they report and move nothing.
+// and the queries test rays and swept boxes against those bounds (triggers included, as by Unity's default),
+// honouring layer masks and enabled/active. Rigidbodies keep their values; forces change the velocity they report and move nothing.
 // Trigger and collision messages are sent by the host (EngineHost.SendTrigger/SendCollision).
 using System;
 using System.Collections.Generic;
@@ -10,8 +10,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     [Flags]
     public enum RigidbodyConstraints
@@ -102,8 +100,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
 
-        public bool convex { get; set; }
-
         protected override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(); } }
     }
 
@@ -173,27 +169,20 @@ namespace UnityEngine
         public Vector3 point { get; set; }
 
         public Vector3 normal { get; set; }
-
-        public Collider thisCollider { get; set; }
-
-        public Collider otherCollider { get; set; }
     }
 
     // What a collision message tells about the other side; built by EngineHost.SendCollision.
     public class Collision
     {
-        public Collision(Collider collider, ContactPoint[] contacts, Vector3 relativeVelocity)
+        public Collision(Collider collider, ContactPoint[] contacts)
         {
             this.collider = collider;
             this.contacts = contacts;
-            this.relativeVelocity = relativeVelocity;
         }
 
         public Collider collider { get; }
 
         public ContactPoint[] contacts { get; }
-
-        public Vector3 relativeVelocity { get; }
 
         public GameObject gameObject { get { return collider.gameObject; } }
 
@@ -228,8 +217,6 @@ namespace UnityEngine
 
         public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
 
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? names[layer] ?? "" : ""; }
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -245,19 +232,15 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
 
         static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
         static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        public static bool queriesHitTriggers { get; set; } = true;
-
         internal static void Reset()
         {
             gravity = new Vector3(0f, -9.81f, 0f);
-            queriesHitTriggers = true;
             ignoredPairs.Clear();
             ignoredLayers.Clear();
         }
@@ -285,14 +268,13 @@ namespace UnityEngine
         }
 
         // Every hit of a box of halfExtents (zero for a ray) swept from origin along direction, nearest first.
-        static List<RaycastHit> Sweep(Vector3 origin, Vector3 halfExtents, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction query)
+        static List<RaycastHit> Sweep(Vector3 origin, Vector3 halfExtents, Vector3 direction, float maxDistance, int layerMask)
         {
             var ray = new Ray(origin, direction);
-            bool triggers = query == QueryTriggerInteraction.Collide || (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
             var hits = new List<RaycastHit>();
             foreach (var c in Object.FindObjectsOfType<Collider>())
             {
-                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && !triggers)) continue;
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 var b = c.bounds;
                 b.extents += halfExtents;
                 if (!b.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
@@ -332,34 +314,24 @@ namespace UnityEngine
             return n;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return First(Sweep(origin, Vector3.zero, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+            return First(Sweep(origin, Vector3.zero, direction, maxDistance, layerMask), out hitInfo);
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
+            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+            return Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask);
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Sweep(ray.origin, Vector3.zero, ray.direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Fill(Sweep(ray.origin, Vector3.zero, ray.direction, maxDistance, layerMask, queryTriggerInteraction), results);
+            return Fill(Sweep(ray.origin, Vector3.zero, ray.direction, maxDistance, layerMask), results);
         }
 
         // The box is swept as the axis-aligned box around it turned by orientation.
@@ -376,19 +348,19 @@ namespace UnityEngine
             return e;
         }
 
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return First(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+            return First(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask), out hitInfo);
         }
 
-        public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+            return Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask).ToArray();
         }
 
-        public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Fill(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, queryTriggerInteraction), results);
+            return Fill(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask), results);
         }
     }
 }

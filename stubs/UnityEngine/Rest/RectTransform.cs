@@ -127,8 +127,6 @@ namespace UnityEngine
 
         public void SetColor(Color color) { this.color = color; }
 
-        public float GetAlpha() { return color.a; }
-
         public void SetAlpha(float alpha) { color.a = alpha; }
     }
 }

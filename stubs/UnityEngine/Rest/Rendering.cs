@@ -174,8 +174,6 @@ namespace UnityEngine
             }
         }
 
-        public int[] GetTriangles(int submesh) { return (int[])subMeshes[submesh].Clone(); }
-
         public void SetColors(List<Color> inColors) { colorsField = inColors.ToArray(); }
 
         public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)

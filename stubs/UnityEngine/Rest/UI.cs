@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI graphics: Graphic, Image and Text keep colour, sprite, fill and text;
+// Stand-in for Unity's UnityEngine.UI graphics: Graphic, Image and Text keep colour, sprite, type and text;
 // colour fades run over frames on the CanvasRenderer colour. Nothing is drawn.
 using System.Collections;
 using UnityEngine.EventSystems;
@@ -64,17 +64,9 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
 
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
-        [SerializeField] float m_FillAmount = 1f;
-
         [field: SerializeField] public Sprite sprite { get; set; }
 
         [field: SerializeField] public Type type { get; set; }
-
-        [field: SerializeField] public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class Text : MaskableGraphic
@@ -82,7 +74,5 @@ namespace UnityEngine.UI
         [SerializeField] string m_Text = "";
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-
-        [field: SerializeField] public int fontSize { get; set; } = 14;
     }
 }

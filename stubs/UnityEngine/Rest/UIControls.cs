@@ -134,25 +134,16 @@ namespace UnityEngine.UI
 
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
 
-        [field: SerializeField] public bool wholeNumbers { get; set; }
-
         public float value
         {
             get { return m_Value; }
             set
             {
                 var v = Mathf.Clamp(value, m_MinValue, m_MaxValue);
-                if (wholeNumbers) v = Mathf.Round(v);
                 if (m_Value == v) return;
                 m_Value = v;
                 onValueChanged.Invoke(v);
             }
-        }
-
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
         }
     }
 
@@ -170,10 +161,6 @@ namespace UnityEngine.UI
 
         [field: SerializeField] public bool vertical { get; set; } = true;
 
-        [field: SerializeField] public bool inertia { get; set; } = true;
-
-        [field: SerializeField] public float decelerationRate { get; set; } = 0.135f;
-
         public Vector2 velocity { get; set; }
 
         public virtual void OnBeginDrag(PointerEventData eventData) { dragging = true; }
@@ -188,8 +175,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnEndDrag(PointerEventData eventData) { dragging = false; }
-
-        public virtual void StopMovement() { velocity = Vector2.zero; }
 
         // As in Unity: 0 when the content's low edge meets the view's, 1 when its high edge does.
         public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(0, value); } }
@@ -233,9 +218,9 @@ namespace UnityEngine.UI
             {
                 if (dt > 0f) velocity = Vector2.Lerp(velocity, (content.anchoredPosition - lastPosition) / dt, dt * 10f);
             }
-            else if (inertia && velocity != Vector2.zero)
+            else if (velocity != Vector2.zero)
             {
-                velocity *= Mathf.Pow(decelerationRate, dt);
+                velocity *= Mathf.Pow(0.135f, dt);
                 if (velocity.magnitude < 1f) velocity = Vector2.zero;
                 content.anchoredPosition += velocity * dt;
             }
