@@ -45,6 +45,7 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
         public bool dragging { get; set; }
         public GameObject pointerPress { get; set; }
+        public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
     }
 

@@ -56,9 +56,22 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxGradient
         {
-            public MinMaxGradient(Color color) { this.color = color; }
+            public MinMaxGradient(Color color) : this() { this.color = color; }
+
+            public MinMaxGradient(Color min, Color max) : this()
+            {
+                mode = ParticleSystemGradientMode.TwoColors;
+                colorMin = min;
+                colorMax = max;
+            }
+
+            public ParticleSystemGradientMode mode { get; set; }
 
             public Color color { get; set; }
+
+            public Color colorMin { get; set; }
+
+            public Color colorMax { get; set; }
 
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }
@@ -72,6 +85,8 @@ namespace UnityEngine
             public bool loop { get; set; } = true;
 
             public bool playOnAwake { get; set; } = true;
+
+            public int maxParticles { get; set; } = 1000;
 
             public MinMaxCurve startLifetime { get; set; } = 5f;
 
@@ -112,6 +127,8 @@ namespace UnityEngine
             public bool enabled { get; set; }
 
             public bool sendCollisionMessages { get; set; }
+
+            public LayerMask collidesWith { get; set; } = -1;
         }
 
         [Serializable]
@@ -210,12 +227,14 @@ namespace UnityEngine
             foreach (var ps in Systems(withChildren)) ps.particles.Clear();
         }
 
-        // New particles start at the system's place with the main module's start values (the larger of two constants).
+        // New particles, up to maxParticles, start at the system's place with the main module's start values (the
+        // larger of two constants, a colour at random between two colours).
         public void Emit(EmitParams emitParams, int count)
         {
             var m = main;
             var size = emitParams.hasSize ? emitParams.startSize : m.startSize.constant;
-            for (int i = 0; i < count; i++)
+            var c = m.startColor;
+            for (int i = 0; i < count && particles.Count < m.maxParticles; i++)
             {
                 particles.Add(new Particle
                 {
@@ -224,7 +243,8 @@ namespace UnityEngine
                     remainingLifetime = m.startLifetime.constant,
                     startSize = size,
                     startSize3D = emitParams.hasSize3D ? emitParams.startSize3D : new Vector3(size, size, size),
-                    startColor = emitParams.hasColor ? emitParams.startColor : (Color32)m.startColor.color
+                    startColor = emitParams.hasColor ? emitParams.startColor
+                        : (Color32)(c.mode == ParticleSystemGradientMode.TwoColors ? Color.Lerp(c.colorMin, c.colorMax, Random.value) : c.color)
                 });
             }
         }

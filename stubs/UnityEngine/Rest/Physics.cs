@@ -39,6 +39,8 @@ namespace UnityEngine
 
         // The world box around the shape's box as the transform places it.
         public Bounds bounds { get { return transform.ToWorld(LocalBounds); } }
+
+        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
     }
 
     static class BoundsExtensions
@@ -118,6 +120,12 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
 
         public RigidbodyConstraints constraints { get; set; }
+
+        public bool freezeRotation
+        {
+            get { return (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; }
+            set { constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation; }
+        }
 
         public Vector3 centerOfMass { get; set; }
 

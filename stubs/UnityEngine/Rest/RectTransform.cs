@@ -38,6 +38,12 @@ namespace UnityEngine
             set { var r = AnchorReference; localPosition = new Vector3(r.x + value.x, r.y + value.y, localPosition.z); }
         }
 
+        public Vector3 anchoredPosition3D
+        {
+            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
+            set { anchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
+        }
+
         public Rect rect
         {
             get

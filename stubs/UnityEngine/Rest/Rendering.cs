@@ -156,11 +156,7 @@ namespace UnityEngine
         public int subMeshCount
         {
             get { return subMeshes.Count; }
-            set
-            {
-                while (subMeshes.Count > value) subMeshes.RemoveAt(subMeshes.Count - 1);
-                while (subMeshes.Count < value) subMeshes.Add(new int[0]);
-            }
+            set { subMeshes = Enumerable.Range(0, value).Select(i => i < subMeshes.Count ? subMeshes[i] : new int[0]).ToList(); }
         }
 
         // All submeshes' triangles in order; setting them makes one submesh and recalculates the bounds, as in Unity.
@@ -321,6 +317,8 @@ namespace UnityEngine
         readonly Dictionary<int, float> weights = new Dictionary<int, float>();
 
         public Mesh sharedMesh { get; set; }
+
+        public Transform rootBone { get; set; }
 
         protected override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(); } }
 
