@@ -3,7 +3,6 @@ using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
 using UnityEngine;
-using UnityEngine.Animations;
 using Zenject;
 
 public class CleaningSystem : SystemBehaviour

@@ -4,7 +4,6 @@ using DRATEREX.Base;
 using DRATEREX.Base.Language;
 using DRATEREX.Base.Language.Services;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 
 namespace DRATEREX.Interstitial {
