@@ -275,26 +275,34 @@ namespace UnityEngine
             return ignoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
         }
 
-        // Every hit of a box of halfExtents (zero for a ray) swept from origin along direction, nearest first.
-        static List<RaycastHit> Sweep(Vector3 origin, Vector3 halfExtents, Vector3 direction, float maxDistance, int layerMask)
+        // Every hit of a box of halfExtents (zero for a ray) swept from origin along direction, nearest first. A collider
+        // the sweep starts in is left out, or with keepOverlaps (as by Unity's box casts that return all hits) hit at
+        // distance 0 with the point zero and the normal against the sweep.
+        static List<RaycastHit> Sweep(Vector3 origin, Vector3 halfExtents, Vector3 direction, float maxDistance, int layerMask, bool keepOverlaps = false)
         {
             var ray = new Ray(origin, direction);
             var hits = new List<RaycastHit>();
             foreach (var c in Object.FindObjectsOfType<Collider>())
             {
                 if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                var b = c.bounds;
-                b.extents += halfExtents;
-                if (!b.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
-                var point = ray.GetPoint(distance);
-                hits.Add(new RaycastHit { collider = c, distance = distance, point = point, normal = FaceNormal(b, point, direction) });
+                var bounds = c.bounds;
+                var swept = bounds;
+                swept.extents += halfExtents;
+                if (swept.Contains(origin))
+                {
+                    if (keepOverlaps) hits.Add(new RaycastHit { collider = c, normal = -ray.direction });
+                    continue;
+                }
+                if (!swept.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
+                var center = ray.GetPoint(distance);
+                hits.Add(new RaycastHit { collider = c, distance = distance, point = bounds.ClosestPoint(center), normal = FaceNormal(swept, center) });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits;
         }
 
-        // The outward normal of the box face nearest to a point on it (against the ray when it starts inside).
-        static Vector3 FaceNormal(Bounds b, Vector3 point, Vector3 direction)
+        // The outward normal of the box face that a point on the box lies on.
+        static Vector3 FaceNormal(Bounds b, Vector3 point)
         {
             var local = point - b.center;
             int axis = 0;
@@ -305,7 +313,7 @@ namespace UnityEngine
                 if (gap < best) { best = gap; axis = i; }
             }
             var n = Vector3.zero;
-            n[axis] = local[axis] != 0f ? Mathf.Sign(local[axis]) : -Mathf.Sign(direction[axis]);
+            n[axis] = Mathf.Sign(local[axis]);
             return n;
         }
 
@@ -363,12 +371,12 @@ namespace UnityEngine
 
         public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask).ToArray();
+            return Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, true).ToArray();
         }
 
         public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Fill(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask), results);
+            return Fill(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, true), results);
         }
     }
 }
