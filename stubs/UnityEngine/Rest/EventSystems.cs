@@ -25,10 +25,6 @@ namespace UnityEngine.EventSystems
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
-
-        public bool used { get; private set; }
-
-        public void Use() { used = true; }
     }
 
     public struct RaycastResult
@@ -58,9 +54,6 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
-    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
 
     public static class ExecuteEvents
     {
@@ -74,9 +67,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag((PointerEventData)d);
         public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag((PointerEventData)d);
         public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag((PointerEventData)d);
-        public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop((PointerEventData)d);
-        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll((PointerEventData)d);
-        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
 
         // Calls the handler on each component of target that implements T (a Behaviour only while active and
         // enabled); true if any did. An exception in a handler is logged and the others still run.
@@ -97,7 +87,6 @@ namespace UnityEngine.EventSystems
             }
             return handlers.Count > 0;
         }
-
     }
 
     // No raycast is made: the host decides what a pointer is over. The mask is kept.
