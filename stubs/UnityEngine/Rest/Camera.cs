@@ -1,5 +1,6 @@
 // Stand-in for Unity's Camera (a simple perspective or orthographic projection over the host's screen size), Light,
-// LineRenderer and TrailRenderer: settings kept, nothing drawn.
+// LineRenderer and TrailRenderer: settings kept, nothing drawn. While a camera is on, renderers that come into or go
+// out of the cameras' views get OnBecameVisible and OnBecameInvisible after LateUpdate, as Unity's rendering sends.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +27,8 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
 
         public DepthTextureMode depthTextureMode { get; set; }
+
+        void OnEnable() { VisibilityWatcher.Ensure(); }
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
@@ -87,6 +90,30 @@ namespace UnityEngine
                 if (v.z >= nearClipPlane && v.z <= farClipPlane && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f) return true;
             }
             return false;
+        }
+    }
+
+    // The hidden object that finds out, each frame, which renderers the cameras see.
+    sealed class VisibilityWatcher : MonoBehaviour
+    {
+        static VisibilityWatcher instance;
+        readonly HashSet<Renderer> seen = new HashSet<Renderer>();
+
+        internal static void Ensure()
+        {
+            if (instance != null) return;
+            var go = new GameObject("VisibilityWatcher") { hideFlags = HideFlags.HideAndDontSave };
+            DontDestroyOnLoad(go);
+            instance = go.AddComponent<VisibilityWatcher>();
+        }
+
+        void LateUpdate()
+        {
+            var now = new HashSet<Renderer>(FindObjectsOfType<Renderer>().Where(r => r.isVisible));
+            foreach (var r in seen.Where(r => r != null && !now.Contains(r)).ToList()) r.gameObject.SendMessage("OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+            foreach (var r in now.Where(r => !seen.Contains(r)).ToList()) r.gameObject.SendMessage("OnBecameVisible", SendMessageOptions.DontRequireReceiver);
+            seen.Clear();
+            seen.UnionWith(now);
         }
     }
 
