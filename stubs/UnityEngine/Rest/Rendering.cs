@@ -20,9 +20,9 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
+        public int width { get; set; }
 
-        public virtual int height { get; set; }
+        public int height { get; set; }
     }
 
     public class Texture2D : Texture
@@ -96,8 +96,6 @@ namespace UnityEngine
         // A property never set reads as the zero value: the shader's own defaults are not known here.
         public float GetFloat(int nameID) { return properties.TryGetValue(nameID, out var v) ? (float)v : 0f; }
 
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-
         public void SetFloat(int nameID, float value) { properties[nameID] = value; }
 
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
@@ -105,11 +103,7 @@ namespace UnityEngine
         // Whether the property was given a value: the shader's own property list is not known here.
         public bool HasProperty(int nameID) { return properties.ContainsKey(nameID); }
 
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
-
-        public void SetVector(int nameID, Vector4 value) { properties[nameID] = value; }
-
-        public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
+        public void SetVector(string name, Vector4 value) { properties[Shader.PropertyToID(name)] = value; }
 
         public Color GetColor(int nameID) { return properties.TryGetValue(nameID, out var v) ? (Color)v : new Color(0f, 0f, 0f, 0f); }
 
