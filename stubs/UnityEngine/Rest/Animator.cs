@@ -133,6 +133,9 @@ namespace UnityEngine
 
         public void SetTrigger(string name) { values[StringToHash(name)] = 1f; }
 
+        // The layer's index in the controller; -1 when it has none of that name.
+        public int GetLayerIndex(string layerName) { return controller == null ? -1 : controller.layers.IndexOf(layerName); }
+
         // The base layer weighs 1 and the others 0 until set, as a new layer in Unity.
         public float GetLayerWeight(int layerIndex) { return layerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f; }
 
