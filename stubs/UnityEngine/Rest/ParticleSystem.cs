@@ -11,8 +11,6 @@ namespace UnityEngine
 
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
 
-    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
-
     public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, MeshRenderer = 13, SkinnedMeshRenderer = 14 }
 
     public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
@@ -24,10 +22,6 @@ namespace UnityEngine
         public Vector3 intersection { get; set; }
 
         public Vector3 normal { get; set; }
-
-        public Vector3 velocity { get; set; }
-
-        public Component colliderComponent { get; set; }
     }
 
     public sealed class ParticleSystemRenderer : Renderer
@@ -42,16 +36,13 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxCurve
         {
-            public MinMaxCurve(float constant) : this(constant, constant) { mode = ParticleSystemCurveMode.Constant; }
+            public MinMaxCurve(float constant) : this(constant, constant) { }
 
             public MinMaxCurve(float min, float max)
             {
-                mode = ParticleSystemCurveMode.TwoConstants;
                 constantMin = min;
                 constantMax = max;
             }
-
-            public ParticleSystemCurveMode mode { get; set; }
 
             public float constantMin { get; set; }
 
@@ -65,9 +56,9 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxGradient
         {
-            public MinMaxGradient(Color color) : this(color, color) { mode = ParticleSystemGradientMode.Color; }
+            public MinMaxGradient(Color color) : this() { this.color = color; }
 
-            public MinMaxGradient(Color min, Color max)
+            public MinMaxGradient(Color min, Color max) : this()
             {
                 mode = ParticleSystemGradientMode.TwoColors;
                 colorMin = min;
@@ -76,11 +67,11 @@ namespace UnityEngine
 
             public ParticleSystemGradientMode mode { get; set; }
 
+            public Color color { get; set; }
+
             public Color colorMin { get; set; }
 
             public Color colorMax { get; set; }
-
-            public Color color { get { return colorMax; } set { colorMin = colorMax = value; } }
 
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }
@@ -94,6 +85,8 @@ namespace UnityEngine
             public bool loop { get; set; } = true;
 
             public bool playOnAwake { get; set; } = true;
+
+            public int maxParticles { get; set; } = 1000;
 
             public MinMaxCurve startLifetime { get; set; } = 5f;
 
@@ -134,6 +127,8 @@ namespace UnityEngine
             public bool enabled { get; set; }
 
             public bool sendCollisionMessages { get; set; }
+
+            public LayerMask collidesWith { get; set; } = -1;
         }
 
         [Serializable]
@@ -232,12 +227,14 @@ namespace UnityEngine
             foreach (var ps in Systems(withChildren)) ps.particles.Clear();
         }
 
-        // New particles start at the system's place with the main module's start values (the larger of two constants).
+        // New particles, up to maxParticles, start at the system's place with the main module's start values (the
+        // larger of two constants, a colour at random between two colours).
         public void Emit(EmitParams emitParams, int count)
         {
             var m = main;
             var size = emitParams.hasSize ? emitParams.startSize : m.startSize.constant;
-            for (int i = 0; i < count; i++)
+            var c = m.startColor;
+            for (int i = 0; i < count && particles.Count < m.maxParticles; i++)
             {
                 particles.Add(new Particle
                 {
@@ -246,7 +243,8 @@ namespace UnityEngine
                     remainingLifetime = m.startLifetime.constant,
                     startSize = size,
                     startSize3D = emitParams.hasSize3D ? emitParams.startSize3D : new Vector3(size, size, size),
-                    startColor = emitParams.hasColor ? emitParams.startColor : (Color32)m.startColor.color
+                    startColor = emitParams.hasColor ? emitParams.startColor
+                        : (Color32)(c.mode == ParticleSystemGradientMode.TwoColors ? Color.Lerp(c.colorMin, c.colorMax, Random.value) : c.color)
                 });
             }
         }
