@@ -44,10 +44,6 @@ namespace UnityEngine
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-
         public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
 
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
@@ -55,13 +51,7 @@ namespace UnityEngine
 
     public sealed class AnimationEvent
     {
-        public string functionName { get; set; } = "";
-
         public string stringParameter { get; set; } = "";
-
-        public float floatParameter { get; set; }
-
-        public int intParameter { get; set; }
 
         public Object objectReferenceParameter { get; set; }
     }
@@ -142,6 +132,9 @@ namespace UnityEngine
         public void SetTrigger(int id) { values[id] = 1f; }
 
         public void SetTrigger(string name) { values[StringToHash(name)] = 1f; }
+
+        // The layer's index in the controller; -1 when it has none of that name.
+        public int GetLayerIndex(string layerName) { return controller == null ? -1 : controller.layers.IndexOf(layerName); }
 
         // The base layer weighs 1 and the others 0 until set, as a new layer in Unity.
         public float GetLayerWeight(int layerIndex) { return layerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f; }

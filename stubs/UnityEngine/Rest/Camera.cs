@@ -1,5 +1,6 @@
 // Stand-in for Unity's Camera (a simple perspective or orthographic projection over the host's screen size), Light,
-// LineRenderer and TrailRenderer: settings kept, nothing drawn.
+// LineRenderer and TrailRenderer: settings kept, nothing drawn. While a camera is on, renderers that come into or go
+// out of the cameras' views get OnBecameVisible and OnBecameInvisible after LateUpdate, as Unity's rendering sends.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,10 +28,12 @@ namespace UnityEngine
 
         public DepthTextureMode depthTextureMode { get; set; }
 
+        void OnEnable() { VisibilityWatcher.Ensure(); }
+
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         // The enabled cameras of active objects.
-        public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
+        internal static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
 
         // The first enabled camera tagged "MainCamera".
         public static Camera main
@@ -90,6 +93,30 @@ namespace UnityEngine
         }
     }
 
+    // The hidden object that finds out, each frame, which renderers the cameras see.
+    sealed class VisibilityWatcher : MonoBehaviour
+    {
+        static VisibilityWatcher instance;
+        readonly HashSet<Renderer> seen = new HashSet<Renderer>();
+
+        internal static void Ensure()
+        {
+            if (instance != null) return;
+            var go = new GameObject("VisibilityWatcher") { hideFlags = HideFlags.HideAndDontSave };
+            DontDestroyOnLoad(go);
+            instance = go.AddComponent<VisibilityWatcher>();
+        }
+
+        void LateUpdate()
+        {
+            var now = new HashSet<Renderer>(FindObjectsOfType<Renderer>().Where(r => r.isVisible));
+            foreach (var r in seen.Where(r => r != null && !now.Contains(r)).ToList()) r.gameObject.SendMessage("OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+            foreach (var r in now.Where(r => !seen.Contains(r)).ToList()) r.gameObject.SendMessage("OnBecameVisible", SendMessageOptions.DontRequireReceiver);
+            seen.Clear();
+            seen.UnionWith(now);
+        }
+    }
+
     public sealed class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
@@ -104,16 +131,6 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
 
         readonly List<Vector3> positions = new List<Vector3> { Vector3.zero, Vector3.zero };
-
-        public int positionCount
-        {
-            get { return positions.Count; }
-            set
-            {
-                while (positions.Count > value) positions.RemoveAt(positions.Count - 1);
-                while (positions.Count < value) positions.Add(Vector3.zero);
-            }
-        }
 
         public Vector3 GetPosition(int index) { return positions[index]; }
 
