@@ -8,11 +8,9 @@ using UnityEngine;
 /// </summary>
 public static class DPLogger
 {
-    private static readonly bool testMode = IsTestModeOn();
-
     public static void Log(string message)
     {
-        if (testMode)
+        if (IsTestModeOn())
         {
             Debug.Log(message);
         }
