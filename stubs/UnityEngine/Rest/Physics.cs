@@ -1,7 +1,7 @@
 // Stand-in for Unity's physics (Collider and its kinds, Rigidbody, Physics, RaycastHit, Collision, LayerMask,
 // PhysicMaterial): nothing is simulated. Colliders have world bounds from their transform (the box around the shape),
-// and the queries test rays and swept boxes against those bounds, honouring layer masks, triggers and
-// enabled/active. Rigidbodies keep their values; forces change the velocity they report and move nothing.
+// and the queries test rays and swept boxes against those bounds (triggers included, as by Unity's default),
+// honouring layer masks and enabled/active. Rigidbodies keep their values; forces change the velocity they report and move nothing.
 // Trigger and collision messages are sent by the host (EngineHost.SendTrigger/SendCollision).
 using System;
 using System.Collections.Generic;
@@ -10,8 +10,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     [Flags]
     public enum RigidbodyConstraints
@@ -41,6 +39,8 @@ namespace UnityEngine
 
         // The world box around the shape's box as the transform places it.
         public Bounds bounds { get { return transform.ToWorld(LocalBounds); } }
+
+        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
     }
 
     static class BoundsExtensions
@@ -102,8 +102,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
 
-        public bool convex { get; set; }
-
         protected override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(); } }
     }
 
@@ -122,6 +120,12 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
 
         public RigidbodyConstraints constraints { get; set; }
+
+        public bool freezeRotation
+        {
+            get { return (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; }
+            set { constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation; }
+        }
 
         public Vector3 centerOfMass { get; set; }
 
@@ -173,27 +177,20 @@ namespace UnityEngine
         public Vector3 point { get; set; }
 
         public Vector3 normal { get; set; }
-
-        public Collider thisCollider { get; set; }
-
-        public Collider otherCollider { get; set; }
     }
 
     // What a collision message tells about the other side; built by EngineHost.SendCollision.
     public class Collision
     {
-        public Collision(Collider collider, ContactPoint[] contacts, Vector3 relativeVelocity)
+        public Collision(Collider collider, ContactPoint[] contacts)
         {
             this.collider = collider;
             this.contacts = contacts;
-            this.relativeVelocity = relativeVelocity;
         }
 
         public Collider collider { get; }
 
         public ContactPoint[] contacts { get; }
-
-        public Vector3 relativeVelocity { get; }
 
         public GameObject gameObject { get { return collider.gameObject; } }
 
@@ -228,8 +225,6 @@ namespace UnityEngine
 
         public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
 
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? names[layer] ?? "" : ""; }
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -245,19 +240,15 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
 
         static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
         static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        public static bool queriesHitTriggers { get; set; } = true;
-
         internal static void Reset()
         {
             gravity = new Vector3(0f, -9.81f, 0f);
-            queriesHitTriggers = true;
             ignoredPairs.Clear();
             ignoredLayers.Clear();
         }
@@ -284,27 +275,34 @@ namespace UnityEngine
             return ignoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
         }
 
-        // Every hit of a box of halfExtents (zero for a ray) swept from origin along direction, nearest first.
-        static List<RaycastHit> Sweep(Vector3 origin, Vector3 halfExtents, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction query)
+        // Every hit of a box of halfExtents (zero for a ray) swept from origin along direction, nearest first. A collider
+        // the sweep starts in is left out, or with keepOverlaps (as by Unity's box casts that return all hits) hit at
+        // distance 0 with the point zero and the normal against the sweep.
+        static List<RaycastHit> Sweep(Vector3 origin, Vector3 halfExtents, Vector3 direction, float maxDistance, int layerMask, bool keepOverlaps = false)
         {
             var ray = new Ray(origin, direction);
-            bool triggers = query == QueryTriggerInteraction.Collide || (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
             var hits = new List<RaycastHit>();
             foreach (var c in Object.FindObjectsOfType<Collider>())
             {
-                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && !triggers)) continue;
-                var b = c.bounds;
-                b.extents += halfExtents;
-                if (!b.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
-                var point = ray.GetPoint(distance);
-                hits.Add(new RaycastHit { collider = c, distance = distance, point = point, normal = FaceNormal(b, point, direction) });
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                var bounds = c.bounds;
+                var swept = bounds;
+                swept.extents += halfExtents;
+                if (swept.Contains(origin))
+                {
+                    if (keepOverlaps) hits.Add(new RaycastHit { collider = c, normal = -ray.direction });
+                    continue;
+                }
+                if (!swept.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
+                var center = ray.GetPoint(distance);
+                hits.Add(new RaycastHit { collider = c, distance = distance, point = bounds.ClosestPoint(center), normal = FaceNormal(swept, center) });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits;
         }
 
-        // The outward normal of the box face nearest to a point on it (against the ray when it starts inside).
-        static Vector3 FaceNormal(Bounds b, Vector3 point, Vector3 direction)
+        // The outward normal of the box face that a point on the box lies on.
+        static Vector3 FaceNormal(Bounds b, Vector3 point)
         {
             var local = point - b.center;
             int axis = 0;
@@ -315,7 +313,7 @@ namespace UnityEngine
                 if (gap < best) { best = gap; axis = i; }
             }
             var n = Vector3.zero;
-            n[axis] = local[axis] != 0f ? Mathf.Sign(local[axis]) : -Mathf.Sign(direction[axis]);
+            n[axis] = Mathf.Sign(local[axis]);
             return n;
         }
 
@@ -332,34 +330,24 @@ namespace UnityEngine
             return n;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return First(Sweep(origin, Vector3.zero, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+            return First(Sweep(origin, Vector3.zero, direction, maxDistance, layerMask), out hitInfo);
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
+            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+            return Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask);
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Sweep(ray.origin, Vector3.zero, ray.direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Fill(Sweep(ray.origin, Vector3.zero, ray.direction, maxDistance, layerMask, queryTriggerInteraction), results);
+            return Fill(Sweep(ray.origin, Vector3.zero, ray.direction, maxDistance, layerMask), results);
         }
 
         // The box is swept as the axis-aligned box around it turned by orientation.
@@ -376,19 +364,19 @@ namespace UnityEngine
             return e;
         }
 
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return First(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+            return First(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask), out hitInfo);
         }
 
-        public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+            return Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, true).ToArray();
         }
 
-        public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return Fill(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, queryTriggerInteraction), results);
+            return Fill(Sweep(center, Around(halfExtents, orientation), direction, maxDistance, layerMask, true), results);
         }
     }
 }
