@@ -1,10 +1,14 @@
 // Stand-in for Unity's Camera (a simple perspective or orthographic projection over the host's screen size), Light,
 // LineRenderer and TrailRenderer: settings kept, nothing drawn.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
+    [Flags]
+    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+
     public sealed class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
@@ -21,10 +25,12 @@ namespace UnityEngine
 
         public int cullingMask { get; set; } = -1;
 
+        public DepthTextureMode depthTextureMode { get; set; }
+
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         // The enabled cameras of active objects.
-        public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
+        internal static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
 
         // The first enabled camera tagged "MainCamera".
         public static Camera main
@@ -93,17 +99,11 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
-        readonly List<Vector3> positions = new List<Vector3> { Vector3.zero, Vector3.zero };
+        public Color startColor { get; set; } = Color.white;
 
-        public int positionCount
-        {
-            get { return positions.Count; }
-            set
-            {
-                while (positions.Count > value) positions.RemoveAt(positions.Count - 1);
-                while (positions.Count < value) positions.Add(Vector3.zero);
-            }
-        }
+        public Color endColor { get; set; } = Color.white;
+
+        readonly List<Vector3> positions = new List<Vector3> { Vector3.zero, Vector3.zero };
 
         public Vector3 GetPosition(int index) { return positions[index]; }
 

@@ -40,15 +40,15 @@ namespace UnityEngine.UI
 
         protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
 
-        bool m_Interactable = true;
+        [SerializeField] bool m_Interactable = true;
         bool pointerDown;
         bool pointerInside;
 
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        [field: SerializeField] public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
 
-        public Transition transition { get; set; } = Transition.ColorTint;
+        [field: SerializeField] public Transition transition { get; set; } = Transition.ColorTint;
 
-        public Graphic targetGraphic { get; set; }
+        [field: SerializeField] public Graphic targetGraphic { get; set; }
 
         public bool interactable
         {
@@ -101,7 +101,7 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler
     {
-        bool m_IsOn;
+        [SerializeField] bool m_IsOn;
 
         public UnityEvent<bool> onValueChanged { get; set; } = new UnityEvent<bool>();
 
@@ -124,9 +124,9 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        float m_MinValue;
-        float m_MaxValue = 1f;
-        float m_Value;
+        [SerializeField] float m_MinValue;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] float m_Value;
 
         public UnityEvent<float> onValueChanged { get; set; } = new UnityEvent<float>();
 
@@ -134,25 +134,16 @@ namespace UnityEngine.UI
 
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
 
-        public bool wholeNumbers { get; set; }
-
         public float value
         {
             get { return m_Value; }
             set
             {
                 var v = Mathf.Clamp(value, m_MinValue, m_MaxValue);
-                if (wholeNumbers) v = Mathf.Round(v);
                 if (m_Value == v) return;
                 m_Value = v;
                 onValueChanged.Invoke(v);
             }
-        }
-
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
         }
     }
 
@@ -162,17 +153,13 @@ namespace UnityEngine.UI
         bool dragging;
         Vector2 lastPosition;
 
-        public RectTransform content { get; set; }
+        [field: SerializeField] public RectTransform content { get; set; }
 
-        public RectTransform viewport { get; set; }
+        [field: SerializeField] public RectTransform viewport { get; set; }
 
-        public bool horizontal { get; set; } = true;
+        [field: SerializeField] public bool horizontal { get; set; } = true;
 
-        public bool vertical { get; set; } = true;
-
-        public bool inertia { get; set; } = true;
-
-        public float decelerationRate { get; set; } = 0.135f;
+        [field: SerializeField] public bool vertical { get; set; } = true;
 
         public Vector2 velocity { get; set; }
 
@@ -189,7 +176,39 @@ namespace UnityEngine.UI
 
         public virtual void OnEndDrag(PointerEventData eventData) { dragging = false; }
 
-        public virtual void StopMovement() { velocity = Vector2.zero; }
+        // As in Unity: 0 when the content's low edge meets the view's, 1 when its high edge does.
+        public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(0, value); } }
+
+        public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(1, value); } }
+
+        RectTransform View { get { return viewport != null ? viewport : (RectTransform)transform; } }
+
+        // The content's low corner in the view's space, and how much of the content lies outside the view.
+        float ContentMin(int axis, out float hidden)
+        {
+            var view = View;
+            var min = view.InverseTransformPoint(content.TransformPoint(new Vector3(content.rect.xMin, content.rect.yMin, 0f)));
+            var max = view.InverseTransformPoint(content.TransformPoint(new Vector3(content.rect.xMax, content.rect.yMax, 0f)));
+            hidden = (max[axis] - min[axis]) - view.rect.size[axis];
+            return min[axis];
+        }
+
+        float ViewMin(int axis) { return axis == 0 ? View.rect.xMin : View.rect.yMin; }
+
+        float GetNormalized(int axis)
+        {
+            float contentMin = ContentMin(axis, out float hidden);
+            if (hidden <= 0f) return ViewMin(axis) > contentMin ? 1f : 0f;
+            return (ViewMin(axis) - contentMin) / hidden;
+        }
+
+        void SetNormalized(int axis, float value)
+        {
+            float contentMin = ContentMin(axis, out float hidden);
+            var shift = Vector2.zero;
+            shift[axis] = ViewMin(axis) - value * hidden - contentMin;
+            content.anchoredPosition += shift;
+        }
 
         protected virtual void LateUpdate()
         {
@@ -199,9 +218,9 @@ namespace UnityEngine.UI
             {
                 if (dt > 0f) velocity = Vector2.Lerp(velocity, (content.anchoredPosition - lastPosition) / dt, dt * 10f);
             }
-            else if (inertia && velocity != Vector2.zero)
+            else if (velocity != Vector2.zero)
             {
-                velocity *= Mathf.Pow(decelerationRate, dt);
+                velocity *= Mathf.Pow(0.135f, dt);
                 if (velocity.magnitude < 1f) velocity = Vector2.zero;
                 content.anchoredPosition += velocity * dt;
             }
@@ -211,14 +230,14 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : UIBehaviour
     {
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+        [field: SerializeField] public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
 
-        public Vector2 spacing { get; set; }
+        [field: SerializeField] public Vector2 spacing { get; set; }
     }
 
     public class CanvasScaler : UIBehaviour
     {
-        public float matchWidthOrHeight { get; set; }
+        [field: SerializeField] public float matchWidthOrHeight { get; set; }
     }
 
     public class GraphicRaycaster : UIBehaviour
