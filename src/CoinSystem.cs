@@ -197,7 +197,7 @@ public class CoinSystem : SystemBehaviour
         }
 
         // Flies in group order, not height order, one every TweenInterval seconds.
-        collectableCoins.Entities.ToArray().DOMove(TweenTarget.transform, TweenDuration, TweenInterval, disposer: Disposer);
+        collectableCoins.Entities.ToArray().DOMove(TweenTarget.transform, TweenDuration, TweenInterval, null, disposer: Disposer);
 
         for (var coin = 0; coin < collectableCoins.Entities.Count(); coin++)
         {

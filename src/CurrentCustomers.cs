@@ -17,8 +17,8 @@ public class CurrentCustomers : Group
         Func<IEntity, ReactiveProperty<bool>> predicateFunction = e => {
             var characterComponent = e.GetComponent<CharacterComponent>();
             // Membership follows the character state live; it covers every state from
-            // Recipe_Selected through Ready, so reordering CharacterState changes who counts.
-            return characterComponent.State.DistinctUntilChanged().Select(state => state >= CharacterState.Recipe_Selected && state <= CharacterState.Ready).ToReactiveProperty();
+            // Waiting through Feeding, so reordering CharacterState changes who counts.
+            return characterComponent.State.DistinctUntilChanged().Select(state => state >= CharacterState.Waiting && state <= CharacterState.Feeding).ToReactiveProperty();
         };
         Predicates.Add(predicateFunction);
 

@@ -243,9 +243,9 @@ public class CustomerSystem : SystemBehaviour
             customer.transform.OnPointerClickAsObservable()
                 .Subscribe(delegate (PointerEventData info)
                 {
-                    // Taps react only in the states from Sitting through Eating, which depends on
+                    // Taps react only in the states from Sitting through Feeding, which depends on
                     // the enum's declared order.
-                    if (character.State.Value >= CharacterState.Sitting && character.State.Value <= CharacterState.Eating)
+                    if (character.State.Value >= CharacterState.Sitting && character.State.Value <= CharacterState.Feeding)
                     {
                         animator.SetInteger(AnimatorParameters.RandomReaction, 0);
                     }

@@ -9,7 +9,7 @@ public static class DestroyUtilities
     /// Destroys the objects one a frame, or one every interval seconds, so a large pool does not
     /// stall a single frame. Run it as a coroutine; objects already destroyed are skipped.
     /// </summary>
-    public static IEnumerator Destroy(List<GameObject> gameObjects, float interval = 0f)
+    public static IEnumerator Destroy(this List<GameObject> gameObjects, float interval = 0f)
     {
         foreach (var gameObject in gameObjects)
         {
@@ -21,7 +21,7 @@ public static class DestroyUtilities
         }
     }
 
-    public static IEnumerator Destroy(List<List<GameObject>> pools, float interval = 0f)
+    public static IEnumerator Destroy(this List<List<GameObject>> pools, float interval = 0f)
     {
         return Destroy(pools.SelectMany(pool => pool).ToList(), interval);
     }

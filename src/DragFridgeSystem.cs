@@ -372,7 +372,7 @@ public class DragFridgeSystem : SystemBehaviour
                         EventSystem
                             .Publish(new AddIngredientFromFridgeToInventory(inventoryEntity
                                 , fridgeInventory.Ingredient
-                                , ingredient));
+                                , new[] { ingredient }));
 
                         // The slot entry is cleared so the next drag or tap must choose a slot
                         // again.

@@ -120,14 +120,14 @@ public class DrainerSystem : SystemBehaviour
 				var nestedCamera = nestedCameraEntity.GetComponent<CameraComponent>();
 
 				drainer.OnPointerDownAsObservable()
-					.Where(_ => drainer.Type == DrainerTag.Chamber && nestedCamera.CameraTarget.Value.Type == CameraTargetTag.Sink)
+					.Where(_ => drainer.Type == DrainerType.From && nestedCamera.CameraTarget.Value.Type == CameraTargetTag.Sink)
 					.Subscribe(e =>
 					{
 						drainer.IsDraining.Value = true;
 					}).AddTo(Disposer).AddTo(drainer.Disposer).AddTo(nestedCamera.Disposer);
 
 				drainer.OnPointerUpAsObservable()
-					.Where(_ => drainer.Type == DrainerTag.Chamber && nestedCamera.CameraTarget.Value.Type == CameraTargetTag.Sink)
+					.Where(_ => drainer.Type == DrainerType.From && nestedCamera.CameraTarget.Value.Type == CameraTargetTag.Sink)
 					.Subscribe(e =>
 					{
 						drainer.IsDraining.Value = false;

@@ -281,7 +281,7 @@ public class EatingSystem: SystemBehaviour
         for (int i = 0; i < eaters.Entities.Count; i++)
         {
            
-            var state = animators[i].GetCurrentAnimatorStateInfo(CharacterLayers.BaseLayer);
+            var state = animators[i].GetCurrentAnimatorStateInfo(animators[i].GetLayerIndex(CharacterLayers.BaseLayer));
 
             // Only the Follow and SitIdle states move the neck and mouth; other states leave the
             // animator's values untouched.
@@ -295,7 +295,7 @@ public class EatingSystem: SystemBehaviour
             var isInFoodRangeX = false;
             var isInFoodRangeY = false;
 
-            var partState = animators[i].GetCurrentAnimatorStateInfo(CharacterLayers.Body);
+            var partState = animators[i].GetCurrentAnimatorStateInfo(animators[i].GetLayerIndex(CharacterLayers.Body));
 
             if (eaterComponents[i].SelectedFood.Value != null)
             {

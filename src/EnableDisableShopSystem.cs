@@ -48,7 +48,7 @@ public class EnableDisableShopSystem : AlphaECS.Unity.SystemBehaviour
 			IAP.ShowStoreUI("Start");
 		}).AddTo(base.Disposer);
 		(from changedPreference in base.EventSystem.OnEvent<EnablerPreferenceChangedEvent>()
-		where changedPreference.Preference.Value != null && changedPreference.Preference.Value.Enablables.Any((EnablableCommand e) => e.Type >= EnablableType.ShopPanel_Special_01 && e.Type <= EnablableType.ShopPanel_Special_05 && e.Command == AnimatorCommands.Enabling)
+		where changedPreference.Preference.Value != null && changedPreference.Preference.Value.Enablables.Any((EnablableCommand e) => e.Type >= EnablableType.DefaultShop && e.Type <= EnablableType.BBQShop && e.Command == AnimatorCommands.Enabling)
 		select changedPreference).Subscribe(delegate(EnablerPreferenceChangedEvent evt)
 		{
 			// Only the first command's type is named, even if the matching special panel is a

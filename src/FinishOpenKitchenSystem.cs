@@ -46,7 +46,7 @@ public class FinishOpenKitchenSystem : SystemBehaviour
                     // panel.
                     if (evt.State.Step == Step.Step2 &&
                         evt.CameraState == CameraState.Idle &&
-                        evt.CameraTargetTag == Tag.IngredientHoldingPanel)
+                        evt.CameraTargetTag == CameraTargetTag.Fridge)
                     {
                         interactable.IsInteractable.Value = true;
                         // Every matching progression event adds new click subscriptions, so one

@@ -15,4 +15,16 @@ public static class GameObjectExtensions
             }
         }
     }
+
+    /// <summary>
+    /// Adds a box around the mesh bounds, its height scaled by heightFactor and its width and depth
+    /// by widthFactor, so the touch area sits low and inside the outline.
+    /// </summary>
+    public static BoxCollider CreateBoxCollider(this GameObject gameObject, Mesh mesh, float heightFactor, float widthFactor)
+    {
+        var box = gameObject.AddComponent<BoxCollider>();
+        box.center = mesh.bounds.center;
+        box.size = Vector3.Scale(mesh.bounds.size, new Vector3(widthFactor, heightFactor, widthFactor));
+        return box;
+    }
 }

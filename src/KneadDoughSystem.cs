@@ -65,10 +65,10 @@ public class KneadDoughSystem : SystemBehaviour
 						// dead object.
 						pizzaComponent.State.DistinctUntilChanged().TakeWhile(a => skinnedMeshRenderer != null).Subscribe(state =>
 						{
-							// In New, every bone is at the origin and every weight is zero. The
+							// In Raw, every bone is at the origin and every weight is zero. The
 							// dragger is shown and the collider is off, so only the dragger
 							// receives input.
-							if (state == PizzaState.New)
+							if (state == PizzaState.Raw)
 							{
 								doughComponent.UpBoneWeight.Value = 0;
 								doughComponent.DownBoneWeight.Value = 0;
@@ -163,7 +163,7 @@ public class KneadDoughSystem : SystemBehaviour
 								              skinnedMeshRenderer.SetBlendShapeWeight(0, doughComponent.LeftBoneWeight.Value);
 								              skinnedMeshRenderer.SetBlendShapeWeight(2, doughComponent.RightBoneWeight.Value);
 
-								              if (pizzaComponent.State.Value == PizzaState.New)
+								              if (pizzaComponent.State.Value == PizzaState.Raw)
 								              {
 									              Transform dragger = doughComponent.Dragger;
 									              // The dragger grows with how far opposite bones are

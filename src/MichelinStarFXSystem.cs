@@ -82,9 +82,9 @@ public class MichelinStarFXSystem : SystemBehaviour
 
         animator.SetInteger(AnimatorParameters.Stars, starAmount);
 
-        // Nothing means the display follows its parent animator: it updates after BackToTable,
+        // None means the display follows its parent animator: it updates after BackToTable,
         // once the parent reaches the interactable base state.
-        if (michelinStar.FXTrigger == AwardProgress.Nothing)
+        if (michelinStar.FXTrigger == AwardProgress.None)
         {
             // get animator above
             Animator parentAnimator = michelinStar.transform.parent.GetComponent<Animator>();

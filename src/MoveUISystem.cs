@@ -78,7 +78,7 @@ public class MoveUISystem : SystemBehaviour {
 				if(b) {
 					// Opening always moves to the corner opposite the start along the start axis;
 					// closing returns to the starting corner.
-					if(uiMoveComponent.StartAxis == Axis.Horizontal) {
+					if(uiMoveComponent.StartAxis == UIMoveAxis.Horizontal) {
 						if(startCorner == UIMoveCorner.LowerLeft || startCorner == UIMoveCorner.UpperLeft) {
 							uiMoveComponent.Corner.Value = UIMoveCorner.LowerRight;
 						} else {
@@ -100,7 +100,7 @@ public class MoveUISystem : SystemBehaviour {
 			uiMoveComponent.Corner.DistinctUntilChanged().Subscribe(c => {
 
 				Vector2 endValue = Vector2.zero;
-				if(uiMoveComponent.StartAxis == Axis.Horizontal) {
+				if(uiMoveComponent.StartAxis == UIMoveAxis.Horizontal) {
 					if(c == UIMoveCorner.LowerLeft || c == UIMoveCorner.UpperLeft) {
 						endValue = new Vector2(uiMoveComponent.Range.MinValue, 0);
 					} else {

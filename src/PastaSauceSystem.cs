@@ -128,7 +128,7 @@ public class PastaSauceSystem : SystemBehaviour
 
                                                  this.SauceDisposer.Clear();
 
-                                                 if (this.SaucePrefab != null && recipeTagComponent.RecipeName == RecipeName.C11)
+                                                 if (this.SaucePrefab != null && recipeTagComponent.RecipeName == RecipeType.Pasta)
                                                  {
                                                      // The first C11 run builds MaxCount inactive
                                                      // portions. Later C11 runs reuse the pool and only
@@ -161,7 +161,7 @@ public class PastaSauceSystem : SystemBehaviour
                                                  // Checked separately from the C11 branch, so a
                                                  // missing SaucePrefab on C11 keeps the old pool
                                                  // untouched instead of destroying it.
-                                                 if (recipeTagComponent.RecipeName != RecipeName.C11)
+                                                 if (recipeTagComponent.RecipeName != RecipeType.Pasta)
                                                  {
                                                      this.StartCoroutine(Pool.Values.ToList().Destroy());
                                                      Pool.Clear();
@@ -391,7 +391,7 @@ public class PastaSauceSystem : SystemBehaviour
                                                                                       // ignore-physics layer and the sauce object stays
                                                                                       // hidden. Later states show it and use the sauce
                                                                                       // layer.
-                                                                                      if (state == PastaState.Origin || state == PastaState.MoveToPlate)
+                                                                                      if (state == PastaState.Raw || state == PastaState.MoveToPlate)
                                                                                       {
                                                                                           pastaComponent.gameObject.layer = LayerUtilities.IgnorePhysicsLayer;
                                                                                           deformableSauce.State.Value = SauceState.Origin;

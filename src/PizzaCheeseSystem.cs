@@ -122,7 +122,7 @@ public class PizzaCheeseSystem : SystemBehaviour
                                 if (cheeseComponent.gameObject.activeInHierarchy)
                                 {
                                     animator.enabled = true;
-                                    if (state < PizzaState.MeltingCheese)
+                                    if (state < PizzaState.Baked)
                                     {
                                         animator.SetBool("Melt", false);
                                     }

@@ -6,7 +6,6 @@ using Zenject;
 using System;
 using System.Collections.Generic;
 using NobleMuffins.TurboSlicer.Guts;
-using LevelPropModels;
 using UnityEngine;
 using System.Linq;
 
@@ -79,7 +78,7 @@ public class PizzaIngredientSystem : SystemBehaviour
                 // pizza is inactive when a disable fires.
                 transform.OnDisableAsObservable()
                     .TakeWhile(_ => pizzaComponent.gameObject.activeInHierarchy)
-                    .Where(_ => (int)pizzaComponent.State.Value > (int)PizzaState.GoIntoOven && (int)StageNavigationEntities.CurrentStepStage.Value.Step > (int)Steps.Make)
+                    .Where(_ => (int)pizzaComponent.State.Value > (int)PizzaState.GoIntoOven && (int)StageNavigationEntities.CurrentStepStage.Value.Step > (int)Step.Step1)
                     .Subscribe(_ =>
                     {
                         transform.SetParent(pizzaComponent.transform);

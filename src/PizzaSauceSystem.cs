@@ -78,7 +78,7 @@ public class PizzaSauceSystem : SystemBehaviour {
                     {
                         switch (state)
                         {
-                            case PizzaState.Collected:
+                            case PizzaState.Raw:
                                 {
                                     pizzaSauce.gameObject.SetActive(false);
                                 }
@@ -133,10 +133,10 @@ public class PizzaSauceSystem : SystemBehaviour {
                                     deformableSauce.Interactive = true;
                                     deformableSauce.State.SetValueAndForceNotify(SauceState.Previous);
 
-                                    // Relies on enum order: every state from Washed onward is
+                                    // Relies on enum order: every state from Baked onward is
                                     // multiplied again by BakedColorChangeValue each time such a
                                     // state arrives.
-                                    if (state >= PizzaState.Washed)
+                                    if (state >= PizzaState.Baked)
                                     {
                                         Color[] cls = new Color[meshFilter.mesh.colors.Length];
 

@@ -126,7 +126,7 @@ public class PizzaStageSystem : SystemBehaviour
                 }
                 if (e.State.Step == Step.Step1 && e.State.Stage == Stage.Stage1)
                 {
-                    // Pairwise needs two distinct states, so only a real change from NA to
+                    // Pairwise needs two distinct states, so only a real change from Raw to
                     // KneadDough counts. A state that is already KneadDough on arrival does not
                     // count. TakeWhile is checked only when a state arrives, so a stale watcher
                     // ends on its next emission after the panel turns on or the stage changes.
@@ -134,7 +134,7 @@ public class PizzaStageSystem : SystemBehaviour
                         .DistinctUntilChanged()
                         .Pairwise()
                         .TakeWhile(_ => !stagePanel.IsOn && StageNavigationEntities.CurrentStepStage.Value.Step == Step.Step1 && StageNavigationEntities.CurrentStepStage.Value.Stage == Stage.Stage1)
-                        .Where(s => s.Previous == PizzaState.NA && s.Current == PizzaState.KneadDough)
+                        .Where(s => s.Previous == PizzaState.Raw && s.Current == PizzaState.KneadDough)
                         .Subscribe(_ =>
                         {
                             EventSystem.Publish(new FinishedKneadingDoughEvent());

@@ -140,7 +140,7 @@ public class PizzaSystem : SystemBehaviour
                     pizza.PizzaDough = PrefabFactory.Instantiate(PizzaDoughPrefab, pizza.transform).GetComponent<DoughComponent>();
                 }
             }
-            else if (pizza == null && stepStage.Step != Step.Step0 && stepStage.Step != Step.Step4)
+            else if (pizza == null && stepStage.Step != Step.None && stepStage.Step != Step.Step4)
             {
                 pizza = PrefabFactory.Instantiate(PizzaPrefab, transform).GetComponent<PizzaComponent>();
                 pizza.PizzaDough = PrefabFactory.Instantiate(PizzaDoughPrefab, pizza.transform).GetComponent<DoughComponent>();
@@ -150,7 +150,7 @@ public class PizzaSystem : SystemBehaviour
 
             // Step0 destroys every pizza, not just the one found above, then stops so no state is
             // set on a destroyed object.
-            if (stepStage.Step == Step.Step0 && pizza != null)
+            if (stepStage.Step == Step.None && pizza != null)
             {
                 PizzaEntities.Entities.Select(p => p.GetComponent<PizzaComponent>())
                     .ForEachRun(p => Object.Destroy(p.gameObject));

@@ -50,7 +50,7 @@ public class PlaceDecorationSystem : SystemBehaviour
 			if (cc.CameraTarget.Value.Type != CameraTargetTag.Cleaning || cc.State.Value != CameraState.Idle) return;
 			foreach (var d in DecorationObjectEntities.Entities.Select(e => e.GetComponent<DecorationObjectComponent>()))
 			{
-				if (d.State.Value != DecorationState.Idle && d.State.Value != DecorationState.NormalHint)
+				if (d.State.Value != DecorationState.Default && d.State.Value != DecorationState.NormalHint)
 				{
 					EventSystem.Publish(new DismissDecorationEvent(d));
 					d.State.Value = DecorationState.NormalHint;

@@ -69,7 +69,7 @@ public class PopupUISystem : SystemBehaviour
                     .Skip(1)
                     .Subscribe(b =>
                     {
-                        if (inventoryTween.type == UITweenType.Rotate)
+                        if (inventoryTween.type == UITween.InventoryTweenType.Rotate)
                         {
                             // Kill(true) completes the running rotation first, so each toggle
                             // always adds a full 180 degrees from a settled angle.

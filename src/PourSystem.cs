@@ -544,7 +544,7 @@ public class PourSystem: SystemBehaviour
                         return true;
                     }
                 )
-                .AddTo(this.Disposer);
+                .Subscribe().AddTo(this.Disposer);
                         
         }
 }

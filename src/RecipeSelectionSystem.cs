@@ -78,7 +78,7 @@ public class RecipeSelectionSystem : SystemBehaviour {
 						// Switching is blocked once the current recipe has left the None/None
 						// stage, so a recipe being customised keeps its selection.
 						if (!(currentStepStage.Step == Step.None
-							&& preference.CurrentStage.Value.Stage == Stage.None)) {
+							&& preference.CurrentStage.Value.Stage == Stage.Stage1)) {
 							return;
 						}
 					} else if (selectedRecipe == entity) {

@@ -59,7 +59,7 @@ public class ResetRecipeSystem : SystemBehaviour {
 				.Where(snc => {
 					// These two step/stage pairs are the states in which a recipe counts as in
 					// customisation.
-					return snc.CurrentStage.Value.Step == Step.Step2 && snc.CurrentStage.Value.Stage == Stage.None
+					return snc.CurrentStage.Value.Step == Step.Step2 && snc.CurrentStage.Value.Stage == Stage.Stage1
 					|| snc.CurrentStage.Value.Step == Step.Step3 && snc.CurrentStage.Value.Stage == Stage.Stage1;
 				})
 				.FirstOrDefault();

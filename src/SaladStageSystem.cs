@@ -116,7 +116,7 @@ public class SaladStageSystem : SystemBehaviour
                                 var randomao = new Vector3(Random.Range(inputAnchor.SpreadX.MinValue, inputAnchor.SpreadX.MaxValue),
                                                            Random.Range(inputAnchor.SpreadY.MinValue, inputAnchor.SpreadY.MaxValue),
                                                            Random.Range(inputAnchor.SpreadZ.MinValue, inputAnchor.SpreadZ.MaxValue));
-                                viewComponent.Transforms[0].SetParent(bowlAbsorb.Container.Value, false);
+                                viewComponent.Transforms[0].SetParent(this.bowlAbsorb.Container.Value, false);
                                 viewComponent.Transforms[0].position = inputAnchor.InputAnchor.position - 0.15f * Vector3.up + randomao;
                                 // Turning physics on after placement lets the pieces fall and
                                 // settle in the bowl.

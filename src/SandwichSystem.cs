@@ -83,7 +83,7 @@ public class SandwichSystem : SystemBehaviour
         // is) before being handled, so handlers can dereference the cached components.
         StreamSystem.ProgressionStream.Where(x => x.RecipeName == RecipeType.Sandwich).SelectMany(e => DependenciesLoaded.DistinctUntilChanged().StartWith(DependenciesLoaded.Value).Where(value => value).FirstOrDefault().Select(_ => e)).Subscribe(evt => 
         {
-            if (evt.State.Step == Step.Step0)
+            if (evt.State.Step == Step.None)
             {
                 foreach (var entity in BreadEntities.Entities.Where(e => e.HasComponent<BreadComponent>()).Select(e => e.GetComponent<BreadComponent>()))
                 {
@@ -96,7 +96,7 @@ public class SandwichSystem : SystemBehaviour
                 InstantiatedBread.ForEachRun(go => Destroy(go));
                 InstantiatedBread.Clear();
             }
-            else if (evt.State.Step == Step.Step1 && evt.State.Stage == Stage.Stage0)
+            else if (evt.State.Step == Step.Step1 && evt.State.Stage == Stage.Stage1)
             {
                 InstantiatedBread.ForEachRun(go => Destroy(go));
                 InstantiatedBread.Clear();
@@ -172,7 +172,7 @@ public class SandwichSystem : SystemBehaviour
             {
                 knifeComponent.Type.Value = KnifeType.None;
             }
-            else if (evt.State.Step == Step.Step3 && evt.State.Stage == Stage.Stage0)
+            else if (evt.State.Step == Step.Step3 && evt.State.Stage == Stage.Stage1)
             {
                 // Assumes Stage2 spawned exactly one loaf; an empty list leaves bc null and the
                 // next line throws.
@@ -280,7 +280,7 @@ public class SandwichSystem : SystemBehaviour
                 .AddTo(Disposer)
                 .AddTo(sandwichPlate.Disposer);
             }
-            else if (evt.State.Step == Step.Step4 && evt.State.Stage == Stage.Stage0)
+            else if (evt.State.Step == Step.Step4 && evt.State.Stage == Stage.Stage1)
             {
                 var dc = InstantiatedBread.Select(go => go.GetComponent<BreadComponent>()).FirstOrDefault();
 

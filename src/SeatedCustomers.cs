@@ -19,13 +19,13 @@ public class SeatedCustomers : Group
             typeof(Animator)
         };
 
-        // Relies on CharacterState declaration order: every state from Seated through Leaving,
+        // Relies on CharacterState declaration order: every state from Sitting through Leaving,
         // inclusive, counts as seated. Reordering the enum changes who is in this group.
         Predicates.Add(e => {
             var characterComponent = e.GetComponent<CharacterComponent>();
             var seated = characterComponent.State
                 .DistinctUntilChanged()
-                .Select(state => state >= CharacterState.Seated && state <= CharacterState.Leaving)
+                .Select(state => state >= CharacterState.Sitting && state <= CharacterState.Leaving)
                 .ToReactiveProperty();
             return seated;
         });

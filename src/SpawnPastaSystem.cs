@@ -166,7 +166,7 @@ public class SpawnPastaSystem : SystemBehaviour
 
             // With RecipeName.None the pools are kept; any other recipe destroys every pool so the
             // next selection rebuilds it at the current tier.
-            if (recipeTag.RecipeName == RecipeName.None)
+            if (recipeTag.RecipeName == RecipeType.None)
             {
                 return;
             }

@@ -36,7 +36,7 @@ public class StageNavigationSystem : SystemBehaviour
 
         // Nothing starts until both the "StagePanel" toggle exists and a navigation entity is
         // added. After that, each added navigation entity sets up its own camera subscriptions.
-        this.StageToggleEntities.GetStageToggleAsync("StagePanel", ignoreGroup: true)
+        this.StageToggleEntities.GetStageToggleAsync("StagePanel", firstOrDefault: true)
                                 .CombineLatest(StageNavigationEntities.OnAdd(), (stagePanel, entity) =>
                                 {
                                     var stageNavigation = entity.GetComponent<StageNavigationComponent>();
@@ -75,7 +75,7 @@ public class StageNavigationSystem : SystemBehaviour
                                             // Leaving Step3 at its default stage for an earlier
                                             // step goes to the overview target instead of the one
                                             // set for the step.
-                                            if(previousStepStage.Step == Step.Step3 && previousStepStage.Stage == default(StageStage) && stepStage.Step < previousStepStage.Step)
+                                            if(previousStepStage.Step == Step.Step3 && previousStepStage.Stage == default(Stage) && stepStage.Step < previousStepStage.Step)
                                             {
                                                 entities =        from e in CameraTargets.Entities
                                                                   where e.GetComponent<CameraTarget>().Type == CameraTargetTag.Overview
@@ -180,16 +180,16 @@ public class StageNavigationSystem : SystemBehaviour
                                                                 // reads this operation.
                                                                 var index = j;
                                                                 IObservable <StageToggle> toggleState = null;
-                                                                if (list.Operations[index].Name == PanelTag.Custom)
+                                                                if (list.Operations[index].Name == PanelTags.Custom)
                                                                 {
                                                                     // Custom operations look up their toggle by the
                                                                     // free-text name. All others use the tag's string
                                                                     // form.
-                                                                    toggleState = StageToggleEntities.GetStageToggleAsync(list.Operations[index].customName, ignoreGroup: true);
+                                                                    toggleState = StageToggleEntities.GetStageToggleAsync(list.Operations[index].customName, firstOrDefault: true);
                                                                 }
                                                                 else
                                                                 {
-                                                                    toggleState = StageToggleEntities.GetStageToggleAsync(list.Operations[index].Name.AsString(), ignoreGroup: true);
+                                                                    toggleState = StageToggleEntities.GetStageToggleAsync(list.Operations[index].Name.AsString(), firstOrDefault: true);
                                                                 }
                                                                 toggleState.Subscribe(t=>
                                                                 {

@@ -318,7 +318,7 @@ public class StoveAudioSystem : SystemBehaviour
                 .Subscribe(_ =>
                 {
                     // In the first step of this recipe the drop is not between food, so use the pasta drop audio name.
-                    if (currentRecipe == RecipeType.Recipe3 && currentStepStage.Step == Step.Step1 && currentStepStage.Stage == Stage.Stage0)
+                    if (currentRecipe == RecipeType.Sandwich && currentStepStage.Step == Step.Step1 && currentStepStage.Stage == Stage.Stage1)
                     {
                         EventSystem.Publish(new AudioEvent
                         {

@@ -232,7 +232,7 @@ public class SwipeInventorySystem : SystemBehaviour
     {
         var position = Vector3.zero;
 
-        if (inventoriesContainer.PointerType == PointerType.World)
+        if (inventoriesContainer.PointerType == PointerType.worldPosition)
         {
             position = e.pointerCurrentRaycast.worldPosition;
         }

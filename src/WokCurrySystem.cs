@@ -462,7 +462,7 @@ public class WokCurrySystem : SystemBehaviour
                                     mat.SetFloat(StaticVariables.BubbleSpeed, 0.0f);
                                 }
 
-                                if (state == WokState.Origin)
+                                if (state == WokState.Raw)
                                 {
                                     // In the Origin state the mouth goes on the ignore-physics
                                     // layer and the curry is hidden. Every other state makes the

@@ -82,7 +82,7 @@ public class ZenleTixSystem : SystemBehaviour
                 .Pairwise()
                 .Subscribe(pair =>
                 {
-                    if (camera.State.Value == CameraState.Transitioning && camera.CameraTarget.Value.Type == CameraTargetTag.MichelinChef)
+                    if (camera.State.Value == CameraState.Transitioning && camera.CameraTarget.Value.Type == CameraTargetTag.MichelinAward)
                     {
                         var animationAnchors = ZenleTix.AnimationAnchors;
                         if (pair.Previous != null)
