@@ -43,9 +43,10 @@ namespace UniRx
 
     public static class DisposableExtensions
     {
-        public static T AddTo<T>(this T disposable, CompositeDisposable container) where T : IDisposable
+        public static T AddTo<T>(this T disposable, params CompositeDisposable[] containers) where T : IDisposable
         {
-            container.Add(disposable);
+            foreach (var container in containers)
+                container.Add(disposable);
             return disposable;
         }
 

@@ -51,6 +51,26 @@ namespace UniRx
             return Rx.CombineLatest(first, second, third, selector);
         }
 
+        public static IObservable<TResult> CombineLatest<T1, T2, T3, T4, TResult>(this IObservable<T1> s1, IObservable<T2> s2, IObservable<T3> s3, IObservable<T4> s4, Func<T1, T2, T3, T4, TResult> selector)
+        {
+            return Rx.CombineLatest(s1, s2, s3, s4, selector);
+        }
+
+        public static IObservable<TResult> CombineLatest<T1, T2, T3, T4, T5, TResult>(this IObservable<T1> s1, IObservable<T2> s2, IObservable<T3> s3, IObservable<T4> s4, IObservable<T5> s5, Func<T1, T2, T3, T4, T5, TResult> selector)
+        {
+            return Rx.CombineLatest(s1, s2, s3, s4, s5, selector);
+        }
+
+        public static IObservable<TResult> CombineLatest<T1, T2, T3, T4, T5, T6, TResult>(this IObservable<T1> s1, IObservable<T2> s2, IObservable<T3> s3, IObservable<T4> s4, IObservable<T5> s5, IObservable<T6> s6, Func<T1, T2, T3, T4, T5, T6, TResult> selector)
+        {
+            return Rx.CombineLatest(s1, s2, s3, s4, s5, s6, selector);
+        }
+
+        public static IObservable<TResult> CombineLatest<T1, T2, T3, T4, T5, T6, T7, TResult>(this IObservable<T1> s1, IObservable<T2> s2, IObservable<T3> s3, IObservable<T4> s4, IObservable<T5> s5, IObservable<T6> s6, IObservable<T7> s7, Func<T1, T2, T3, T4, T5, T6, T7, TResult> selector)
+        {
+            return Rx.CombineLatest(s1, s2, s3, s4, s5, s6, s7, selector);
+        }
+
         public static IObservable<T> StartWith<T>(this IObservable<T> source, params T[] values) => Rx.StartWith(source, values);
 
         public static IObservable<T> StartWith<T>(this IObservable<T> source, IEnumerable<T> values) => Rx.StartWith(source, values);

@@ -71,6 +71,8 @@ namespace UniRx
     {
         public static IObservable<PointerEventData> OnPointerClickAsObservable(this Component component) => Trigger(component, (ObservablePointerClickTrigger t) => t.OnPointerClickAsObservable());
 
+        public static IObservable<PointerEventData> OnPointerClickAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservablePointerClickTrigger t) => t.OnPointerClickAsObservable());
+
         public static IObservable<PointerEventData> OnPointerDownAsObservable(this Component component) => Trigger(component, (ObservablePointerDownTrigger t) => t.OnPointerDownAsObservable());
 
         public static IObservable<PointerEventData> OnPointerDownAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservablePointerDownTrigger t) => t.OnPointerDownAsObservable());

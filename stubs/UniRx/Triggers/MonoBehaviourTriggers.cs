@@ -63,7 +63,11 @@ namespace UniRx
 
         public static IObservable<Unit> OnEnableAsObservable(this Component component) => Trigger(component, (ObservableEnableTrigger t) => t.OnEnableAsObservable());
 
+        public static IObservable<Unit> OnEnableAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservableEnableTrigger t) => t.OnEnableAsObservable());
+
         public static IObservable<Unit> OnDisableAsObservable(this Component component) => Trigger(component, (ObservableDisableTrigger t) => t.OnDisableAsObservable());
+
+        public static IObservable<Unit> OnDisableAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservableDisableTrigger t) => t.OnDisableAsObservable());
 
         public static IObservable<Unit> OnBecameVisibleAsObservable(this Component component) => Trigger(component, (ObservableVisibleTrigger t) => t.OnBecameVisibleAsObservable());
 

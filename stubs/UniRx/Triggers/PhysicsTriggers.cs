@@ -46,5 +46,7 @@ namespace UniRx
         public static IObservable<Collider> OnTriggerStayAsObservable(this Component component) => Trigger(component, (ObservableTriggerStayTrigger t) => t.OnTriggerStayAsObservable());
 
         public static IObservable<Collision> OnCollisionEnterAsObservable(this Component component) => Trigger(component, (ObservableCollisionEnterTrigger t) => t.OnCollisionEnterAsObservable());
+
+        public static IObservable<Collision> OnCollisionEnterAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservableCollisionEnterTrigger t) => t.OnCollisionEnterAsObservable());
     }
 }
