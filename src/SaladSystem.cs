@@ -67,7 +67,7 @@ public class SaladSystem : SystemBehaviour
             StreamSystem.ProgressionStream.Where(e => e.RecipeName == RecipeType.Salad)
                 .Subscribe(x =>
                 {
-                    if (x.State.Step == Step.Step0)
+                    if (x.State.Step == Step.None)
                     {
                         InstantiatedLettuce.ForEachRun(go => Destroy(go));
                         InstantiatedLettuce.Clear();
