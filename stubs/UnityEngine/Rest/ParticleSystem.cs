@@ -129,6 +129,9 @@ namespace UnityEngine
             public bool sendCollisionMessages { get; set; }
 
             public LayerMask collidesWith { get; set; } = -1;
+
+            // Nothing is simulated, so a collision plane takes no part: the host sends particle collisions.
+            public void SetPlane(int index, Transform transform) { }
         }
 
         [Serializable]
