@@ -13,11 +13,6 @@ namespace UniRx
         readonly List<IDisposable> disposables = new List<IDisposable>();
         bool isDisposed;
 
-        public CompositeDisposable(params IDisposable[] disposables)
-        {
-            this.disposables.AddRange(disposables);
-        }
-
         public void Add(IDisposable item)
         {
             if (isDisposed)
