@@ -48,8 +48,13 @@ public static class GameStart
             Container.Bind(type).FromInstance(system);
             Systems[type] = system;
         }
+        // With no scene content, a system that reads an unset inspector field throws here; that is
+        // logged, as the engine logs a failing message, and the start goes on.
         foreach (var system in Systems.Values)
-            Container.InjectGameObject(system.gameObject);
+        {
+            try { Container.InjectGameObject(system.gameObject); }
+            catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
+        }
         scene?.Invoke(Container);
         foreach (var system in Systems.Values)
             system.gameObject.SetActive(true);

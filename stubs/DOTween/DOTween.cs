@@ -55,14 +55,15 @@ namespace DG.Tweening
             return t;
         }
 
-        // One frame of every playing tween that is not in a sequence and was not made this frame.
+        // One frame of every playing tween that is not in a sequence and was not made this frame; a
+        // tween that throws (its target is missing) is logged and killed, as DOTween's safe mode does.
         internal static void Step(float deltaTime)
         {
             foreach (var t in active.ToArray())
             {
                 if (t.killed || !t.playing || t.frame == Time.frameCount) continue;
                 try { t.Goto(t.position + deltaTime); }
-                catch (Exception e) { Debug.LogException(e); }
+                catch (Exception e) { Debug.LogException(e); t.Kill(false); }
             }
             active.RemoveAll(t => t.killed || t.parent != null);
         }
