@@ -1,0 +1,92 @@
+using System;
+using AlphaECS;
+using AlphaECS.Unity;
+using UniRx;
+using UnityEngine;
+using Xunit;
+
+// The cooking jobs of the kitchen, each run through the start with the entities a kitchen scene holds.
+public class KitchenTests
+{
+    // An entity as a scene holds it: a GameObject with its parts and an EntityBehaviour, injected, then
+    // woken by Wake (or by the start when made inactive under a parent that wakes later).
+    static GameObject Entity(string name, Transform parent, params Type[] parts)
+    {
+        var gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        gameObject.transform.SetParent(parent, false);
+        foreach (var part in parts) gameObject.AddComponent(part);
+        gameObject.AddComponent<EntityBehaviour>();
+        return gameObject;
+    }
+
+    static T Wake<T>(GameObject entity) where T : Component
+    {
+        GameStart.Container.InjectGameObject(entity);
+        entity.SetActive(true);
+        return entity.GetComponent<T>();
+    }
+
+    static void Publish<T>(T e) => GameStart.Container.Resolve<IEventSystem>().Publish(e);
+
+    // A pot of the given heat type standing on a stove at the given heat, its absorb area holding one heatable.
+    static (StoveComponent stove, HeaterComponent heater, HeatableComponent food) PotOnStove(HeatType type, float stoveHeat, params Type[] potParts)
+    {
+        var stove = new GameObject("Stove").AddComponent<StoveComponent>();
+        stove.stoveHeat.Value = stoveHeat;
+        var pot = Entity("Pot", null, typeof(HeaterComponent), typeof(ViewComponent));
+        foreach (var part in potParts) pot.AddComponent(part);
+        var heater = pot.GetComponent<HeaterComponent>();
+        heater.HeatType.Value = type;
+        heater.HeatInterval = 0.5f;
+        heater.HeatConductivity = 1;
+        heater.HeatOrigin = pot.transform;
+        heater.HeatSource.Value = stove.transform;
+        pot.GetComponent<ViewComponent>().Transforms.Add(pot.transform);
+        var absorb = new GameObject("Absorb").AddComponent<AbsorbComponent>();
+        absorb.transform.SetParent(pot.transform);
+        var food = Entity("Dumpling", null, typeof(HeatableComponent), typeof(MeshFilter), typeof(MeshRenderer));
+        food.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+        absorb.Items.Add(food);
+        return (stove, Wake<HeaterComponent>(pot), Wake<HeatableComponent>(food));
+    }
+
+    [Fact]
+    public void AHeatableSteamsOnAHeaterAtEachPulse()
+    {
+        HeatableComponent food = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => food = PotOnStove(HeatType.Steam, 2).food);
+        // Intensity 2 steams 2 * 0.1 * 0.5 = 0.1 at each pulse of 0.5 s: ten pulses make it well cooked.
+        EngineHost.Run(19, 0.25f);
+        Assert.Equal(0.9f, food.SteamedPercent.Value, 3);
+        Assert.Equal(0.45f, food.CookedPercent.Value, 3);
+        EngineHost.Step(0.25f);
+        Assert.Equal(0.5f, food.CookedPercent.Value, 3);
+    }
+
+    [Fact]
+    public void BoilingWaitsForThePotWaterToPassTheThreshold()
+    {
+        (StoveComponent stove, HeaterComponent heater, HeatableComponent food) pot = default;
+        WaterComponent water = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            pot = PotOnStove(HeatType.Boil, 2, typeof(TemperatureComponent));
+            var temperature = pot.heater.GetComponent<TemperatureComponent>();
+            temperature.HeatingSpeed = 0.1f;
+            var potWater = Entity("Water", pot.heater.transform, typeof(PotWaterComponent), typeof(WaterComponent));
+            potWater.GetComponent<PotWaterComponent>().Temperature = temperature;
+            water = potWater.GetComponent<PotWaterComponent>().Water = potWater.GetComponent<WaterComponent>();
+            Wake<PotWaterComponent>(potWater);
+        });
+        // Intensity 2 warms the water to 1 - (3 - 2) * 0.15 = 0.85 over (1 - 0) / (2 * 0.1) = 5 s; the first
+        // pulse, at 0.5 s, finds it not yet past 0.3 and boils nothing.
+        EngineHost.Run(2, 0.25f);
+        Assert.InRange(pot.heater.GetComponent<TemperatureComponent>().Temperature.Value, 0.01f, 0.3f);
+        Assert.Equal(0f, pot.food.BoiledPercent.Value);
+        EngineHost.Run(18, 0.25f);
+        Assert.Equal(0.85f, pot.heater.GetComponent<TemperatureComponent>().Temperature.Value, 4);
+        Assert.Equal(0.85f * water.MaxWaveHeight, water.WaveHeight.Value, 4);
+        Assert.InRange(pot.food.BoiledPercent.Value, 0.1f, 0.9f);
+    }
+}
