@@ -34,16 +34,16 @@ public class ContainerSystem : SystemBehaviour
 			RaycastHit hit;
 
 			// Position and rotation are watched separately, and either change rebuilds the plane
-			// through Origin facing its forward axis. Changes while the toggle is off are skipped,
+			// through Origin facing its up axis. Changes while the toggle is off are skipped,
 			// so the plane can stay stale until the next change with the toggle on.
 			containerComponent.Origin.ObserveEveryValueChanged(x => x.position).Where(_ => toggle.IsOn).Subscribe(x =>
 			{
-				containerComponent.Plane = new Plane(containerComponent.Origin.forward, containerComponent.Origin.position);
+				containerComponent.Plane = new Plane(containerComponent.Origin.up, containerComponent.Origin.position);
 			}).AddTo(Disposer).AddTo(containerComponent.Disposer);
 
 			containerComponent.Origin.ObserveEveryValueChanged(x => x.rotation).Where(_ => toggle.IsOn).Subscribe(x =>
 			{
-				containerComponent.Plane = new Plane(containerComponent.Origin.forward, containerComponent.Origin.position);
+				containerComponent.Plane = new Plane(containerComponent.Origin.up, containerComponent.Origin.position);
 			}).AddTo(Disposer).AddTo(containerComponent.Disposer);
 		}).AddTo(Disposer);
 	}
