@@ -89,4 +89,61 @@ public class KitchenTests
         Assert.Equal(0.85f * water.MaxWaveHeight, water.WaveHeight.Value, 4);
         Assert.InRange(pot.food.BoiledPercent.Value, 0.1f, 0.9f);
     }
+
+    // A bowl as the kitchen holds it, switched on: its absorb area is its own trigger and holds what enters
+    // under itself; its shape takes food up to 0.1 from its middle, from its rim down to 0.1 above it.
+    static AbsorbComponent Bowl(string name, Transform parent)
+    {
+        var bowl = Entity(name, parent, typeof(AbsorbComponent), typeof(ContainerComponent), typeof(StageToggle), typeof(ViewComponent), typeof(BoxCollider));
+        var absorb = bowl.GetComponent<AbsorbComponent>();
+        absorb.InteractionArea.Value = absorb.Container.Value = bowl.transform;
+        var container = bowl.GetComponent<ContainerComponent>();
+        container.Origin = bowl.transform;
+        container.Shape = new AnimationCurve(new Keyframe(0, 0.1f), new Keyframe(0.1f, 0.1f));
+        bowl.GetComponent<StageToggle>().IsOn = true;
+        return absorb;
+    }
+
+    static Collider Food(string name, Vector3 position)
+    {
+        var food = new GameObject(name);
+        food.transform.position = position;
+        food.AddComponent<Rigidbody>();
+        var collider = food.AddComponent<BoxCollider>();
+        collider.size = Vector3.one * 0.02f;
+        return collider;
+    }
+
+    [Fact]
+    public void FoodEnteringABowlsTriggerJoinsTheBowlAndLeavesItOnExit()
+    {
+        AbsorbComponent bowl = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => bowl = Wake<AbsorbComponent>(Bowl("Bowl", null).gameObject));
+        var tomato = Food("Tomato", new Vector3(0, 0.05f, 0));
+        EngineHost.Step();
+        EngineHost.SendTrigger("OnTriggerEnter", bowl.GetComponent<Collider>(), tomato);
+        Assert.Equal(new[] { tomato.gameObject }, bowl.Items);
+        Assert.Same(bowl.transform, tomato.transform.parent);
+
+        EngineHost.SendTrigger("OnTriggerExit", bowl.GetComponent<Collider>(), tomato);
+        Assert.Empty(bowl.Items);
+        Assert.Same(GameStart.SystemOf<AbsorbSystem>().transform, tomato.transform.parent);
+    }
+
+    [Fact]
+    public void TheContainerCheckSortsOutTheFoodOutsideTheBowlsShape()
+    {
+        AbsorbComponent bowl = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => bowl = Wake<AbsorbComponent>(Bowl("Bowl", null).gameObject));
+        var inside = Food("Tomato", new Vector3(0.05f, 0.05f, 0));
+        var beside = Food("Olive", new Vector3(0.3f, 0.05f, 0));
+        var under = Food("Egg", new Vector3(0, -0.5f, 0));
+        EngineHost.Step();
+        foreach (var food in new[] { inside, beside, under })
+            EngineHost.SendTrigger("OnTriggerEnter", bowl.GetComponent<Collider>(), food);
+
+        Publish(new CheckInContainerEvent());
+        Assert.Equal(new[] { inside.gameObject }, bowl.Items);
+        Assert.Equal(new[] { beside.gameObject, under.gameObject }, bowl.OutsideItems);
+    }
 }
