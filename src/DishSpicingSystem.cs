@@ -38,9 +38,8 @@ public class DishSpicingSystem : SystemBehaviour
         var sourLevel = condiment.GetComponent<SourComponent>() != null ? condiment.GetComponent<SourComponent>().Level : 0;
         var saltyLevel = condiment.GetComponent<SaltyComponent>() != null ? condiment.GetComponent<SaltyComponent>().Level : 0;
 
-        // The query is lazy, so removal runs over the dishes that exist then, not the ones that
-        // got the seasoning. A dish created in between loses seasoning it never got.
-        var dishComponents = Dishes.Entities.Select(e2 => e2.GetComponent<DishComponent>());
+        // The dishes are listed now, so removal runs over the ones that got the seasoning.
+        var dishComponents = Dishes.Entities.Select(e2 => e2.GetComponent<DishComponent>()).ToList();
         dishComponents.ForEachRun(dc => 
         {
             AddSpices(dc, spicyLevel, pepperLevel, sourLevel, saltyLevel);    
