@@ -146,4 +146,23 @@ public class KitchenTests
         Assert.Equal(new[] { inside.gameObject }, bowl.Items);
         Assert.Equal(new[] { beside.gameObject, under.gameObject }, bowl.OutsideItems);
     }
+
+    [Fact]
+    public void ACondimentSeasonsTheDishesUntilFiveFramesAfterItIsGone()
+    {
+        DishComponent soup = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => soup = Wake<DishComponent>(Entity("Soup", null, typeof(DishComponent))));
+        var chili = new GameObject("Chili");
+        chili.AddComponent<SpicyComponent>().Level = 3;
+        Publish(new CondimentAddedRecord(chili));
+        Assert.Equal(3, soup.SpicyLevel.Value);
+
+        var salad = Wake<DishComponent>(Entity("Salad", null, typeof(DishComponent)));
+        UnityEngine.Object.Destroy(chili);
+        EngineHost.Run(5);
+        Assert.Equal(3, soup.SpicyLevel.Value);
+        EngineHost.Step();
+        Assert.Equal(0, soup.SpicyLevel.Value);
+        Assert.Equal(0, salad.SpicyLevel.Value);
+    }
 }
