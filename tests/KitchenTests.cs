@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 // The cooking jobs of the kitchen, each run through the start with the entities a kitchen scene holds.
@@ -164,5 +166,62 @@ public class KitchenTests
         EngineHost.Step();
         Assert.Equal(0, soup.SpicyLevel.Value);
         Assert.Equal(0, salad.SpicyLevel.Value);
+    }
+
+    // The kitchen's camera and a view of the given kind at (1, 2, 3), which the camera reaches in one second.
+    static (CameraComponent camera, CameraTarget view) CameraAndView(CameraTargetTag kind)
+    {
+        var camera = Entity("Camera", null, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera));
+        var nested = camera.GetComponent<NestedCamera>();
+        nested.TranslationTransform = camera.transform;
+        nested.RotationTransform = new GameObject("Rotation").transform;
+        nested.ZoomTransform = new GameObject("Zoom").transform;
+        var view = Entity(kind + "View", null, typeof(CameraTarget)).GetComponent<CameraTarget>();
+        view.Type = kind;
+        view.TargetTransform = new GameObject("Spot").transform;
+        view.TargetTransform.position = new Vector3(1, 2, 3);
+        view.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
+        view.SequenceOptions.Duration = 1;
+        return (Wake<CameraComponent>(camera), Wake<CameraTarget>(view.gameObject));
+    }
+
+    static StageToggle Toggle(string name, Transform parent = null) => Wake<StageToggle>(Entity(name, parent, typeof(StageToggle)));
+
+    [Fact]
+    public void AStageMovesTheCameraToItsViewAndSwitchesItsPanelsOnceThere()
+    {
+        StageNavigationComponent navigation = null;
+        (CameraComponent camera, CameraTarget view) kitchen = default;
+        StageToggle stovePanel = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            Toggle("StagePanel");
+            stovePanel = Toggle("StovePanel");
+            kitchen = CameraAndView(CameraTargetTag.Stove);
+            var stove = new StagePreference.StageCamera { Name = CameraTargetTag.Stove };
+            var target = new StagePreference.StageTarget(stove);
+            target.Behaviours[1].Operations.Add(new StagePreference.StageElement { isOn = true, customName = "StovePanel" });
+            var preference = ScriptableObject.CreateInstance<StagePreference>();
+            preference.Stages.Add(new StagePreference.StageStep { Step = Step.Step1, Stage = Stage.Stage1, Camera = stove, Targets = new List<StagePreference.StageTarget> { target } });
+            var recipe = Entity("Recipe", null, typeof(StageNavigationComponent), typeof(RecipeTagComponent));
+            recipe.GetComponent<RecipeTagComponent>().RecipeName = RecipeType.None;
+            recipe.GetComponent<StageNavigationComponent>().Preference = preference;
+            navigation = Wake<StageNavigationComponent>(recipe);
+        });
+        var idle = 0;
+        GameStart.Container.Resolve<IEventSystem>().OnEvent<StageNavigationEvent>().Where(e => e.CameraState == CameraState.Idle).Subscribe(_ => idle++);
+        EngineHost.Step();
+
+        navigation.CurrentStage.Value = new StepStage(Step.Step1, Stage.Stage1);
+        Assert.Same(kitchen.view, kitchen.camera.CameraTarget.Value);
+        Assert.Equal(CameraState.Transitioning, kitchen.camera.State.Value);
+        EngineHost.Run(59);
+        Assert.False(stovePanel.IsOn);
+        EngineHost.Run(5);
+        Assert.Equal(new Vector3(1, 2, 3), kitchen.camera.transform.position);
+        Assert.Equal(CameraState.Idle, kitchen.camera.State.Value);
+        Assert.True(stovePanel.IsOn);
+        EngineHost.Run(60);
+        Assert.Equal(1, idle);
     }
 }
