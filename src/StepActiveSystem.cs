@@ -33,9 +33,9 @@ public class StepActiveSystem : SystemBehaviour
 
             var stageNavigation = this.StageNavigationEntities.CurrentStageNavigationComponent;
 
-            // If no navigation exists yet, or the current step is one of the object's active
+            // If no navigation exists yet, or the current step is not one of the object's active
             // steps, the object is hidden on the next frame.
-            if (stageNavigation == null || stepActivatable.ActiveSteps.Contains(stageNavigation.CurrentStage.Value.Step))
+            if (stageNavigation == null || !stepActivatable.ActiveSteps.Contains(stageNavigation.CurrentStage.Value.Step))
             {
                 // Delaying by a frame lets the object finish its own setup before it is
                 // deactivated.
