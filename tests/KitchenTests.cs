@@ -185,6 +185,19 @@ public class KitchenTests
         return (Wake<CameraComponent>(camera), Wake<CameraTarget>(view.gameObject));
     }
 
+    // A recipe's stage navigation through the given stages.
+    static StageNavigationComponent Recipe(params StagePreference.StageStep[] stages)
+    {
+        var preference = ScriptableObject.CreateInstance<StagePreference>();
+        preference.Stages.AddRange(stages);
+        var recipe = Entity("Recipe", null, typeof(StageNavigationComponent), typeof(RecipeTagComponent));
+        recipe.GetComponent<RecipeTagComponent>().RecipeName = RecipeType.None;
+        recipe.GetComponent<StageNavigationComponent>().Preference = preference;
+        return Wake<StageNavigationComponent>(recipe);
+    }
+
+    static void Click(Component target) => ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+
     static StageToggle Toggle(string name, Transform parent = null) => Wake<StageToggle>(Entity(name, parent, typeof(StageToggle)));
 
     [Fact]
@@ -201,12 +214,7 @@ public class KitchenTests
             var stove = new StagePreference.StageCamera { Name = CameraTargetTag.Stove };
             var target = new StagePreference.StageTarget(stove);
             target.Behaviours[1].Operations.Add(new StagePreference.StageElement { isOn = true, customName = "StovePanel" });
-            var preference = ScriptableObject.CreateInstance<StagePreference>();
-            preference.Stages.Add(new StagePreference.StageStep { Step = Step.Step1, Stage = Stage.Stage1, Camera = stove, Targets = new List<StagePreference.StageTarget> { target } });
-            var recipe = Entity("Recipe", null, typeof(StageNavigationComponent), typeof(RecipeTagComponent));
-            recipe.GetComponent<RecipeTagComponent>().RecipeName = RecipeType.None;
-            recipe.GetComponent<StageNavigationComponent>().Preference = preference;
-            navigation = Wake<StageNavigationComponent>(recipe);
+            navigation = Recipe(new StagePreference.StageStep { Step = Step.Step1, Stage = Stage.Stage1, Camera = stove, Targets = new List<StagePreference.StageTarget> { target } });
         });
         var idle = 0;
         GameStart.Container.Resolve<IEventSystem>().OnEvent<StageNavigationEvent>().Where(e => e.CameraState == CameraState.Idle).Subscribe(_ => idle++);
@@ -223,5 +231,55 @@ public class KitchenTests
         Assert.True(stovePanel.IsOn);
         EngineHost.Run(60);
         Assert.Equal(1, idle);
+    }
+
+    [Fact]
+    public void NextAdvancesTheStageAndWrapsToNoneAfterTheLast()
+    {
+        StageNavigationComponent navigation = null;
+        StagePanelComponent panel = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            navigation = Recipe(new StagePreference.StageStep(Step.Step1, Stage.Stage1), new StagePreference.StageStep(Step.Step2, Stage.Stage1));
+            var stagePanel = Entity("StagePanel", null, typeof(StagePanelComponent), typeof(CanvasGroup), typeof(StageToggle), typeof(UnityEngine.UI.Image));
+            panel = stagePanel.GetComponent<StagePanelComponent>();
+            panel.InputBlocker = stagePanel.GetComponent<UnityEngine.UI.Image>();
+            panel.Next = Toggle("Next", stagePanel.transform);
+            panel.Serving = Toggle("Serving", stagePanel.transform);
+            Wake<StagePanelComponent>(stagePanel);
+        });
+        navigation.CurrentStage.Value = new StepStage(Step.Step1, Stage.Stage1);
+        EngineHost.Step();
+
+        Click(panel.Next);
+        Assert.Equal(Step.Step2, navigation.CurrentStage.Value.Step);
+        Assert.True(panel.InputBlocker.enabled);
+        EngineHost.Step();
+        Assert.False(panel.Next.IsOn);
+        Assert.False(panel.InputBlocker.enabled);
+        Click(panel.Next);
+        Assert.Equal(new StepStage(Step.None, Stage.Stage1), navigation.CurrentStage.Value);
+    }
+
+    [Fact]
+    public void AStepActivableShowsOnlyDuringItsSteps()
+    {
+        StageNavigationComponent navigation = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => navigation = Recipe(new StagePreference.StageStep(Step.Step1, Stage.Stage1)));
+        navigation.CurrentStage.Value = new StepStage(Step.Step1, Stage.Stage1);
+        var knife = Entity("Knife", null, typeof(StepActivableComponent));
+        knife.GetComponent<StepActivableComponent>().ActiveSteps = new[] { Step.Step1 };
+        var board = Entity("Board", null, typeof(StepActivableComponent));
+        board.GetComponent<StepActivableComponent>().ActiveSteps = new[] { Step.Step2 };
+        Wake<StepActivableComponent>(knife);
+        Wake<StepActivableComponent>(board);
+        EngineHost.Step();
+        EngineHost.Step();
+        Assert.True(knife.activeSelf);
+        Assert.False(board.activeSelf);
+
+        navigation.CurrentStage.Value = new StepStage(Step.Step2, Stage.Stage1);
+        Assert.False(knife.activeSelf);
+        Assert.True(board.activeSelf);
     }
 }
