@@ -140,11 +140,13 @@ public class PizzaBakingSystem : SystemBehaviour
                                             },
                                             pizzaComponent.PizzaSauce.BakedColorChangeValue, 9.5f);
 
-                                        // Any state change to a value below Done ends this bake:
-                                        // pending melts are dropped, cheese is un-melted and the
-                                        // tweens are stopped where they are.
+                                        // Any state change to a value below Done ends this bake
+                                        // (the current state, GoIntoOven, is skipped): pending
+                                        // melts are dropped, cheese is un-melted and the tweens
+                                        // are stopped where they are.
                                         pizzaComponent.State
                                             .DistinctUntilChanged()
+                                            .Skip(1)
                                             .TakeWhile(a => colorTweener != null && modelTweener != null)
                                             .Where(state => state < PizzaState.Done)
                                             .Subscribe(a =>
