@@ -282,4 +282,69 @@ public class KitchenTests
         Assert.False(knife.activeSelf);
         Assert.True(board.activeSelf);
     }
+
+    // An oven as the kitchen holds it, with its panel, its tray, the absorb area it cooks in and the camera
+    // looking at it.
+    static OvenComponent Oven()
+    {
+        Toggle("OvenPanel");
+        var kitchen = CameraAndView(CameraTargetTag.Oven);
+        kitchen.camera.CameraTarget.Value = kitchen.view;
+        var oven = Entity("Oven", null, typeof(HeaterComponent), typeof(OvenComponent), typeof(StageToggle), typeof(Animator));
+        var ovenComponent = oven.GetComponent<OvenComponent>();
+        ovenComponent.OvenDoor = new GameObject("Door");
+        ovenComponent.OvenButton = new GameObject("Button");
+        ovenComponent.Light = new OvenLight { Light = new GameObject("Light").AddComponent<MeshRenderer>(), CookingOn = new Material((Shader)null), FinshOn = new Material((Shader)null) };
+        new GameObject("Tray").AddComponent<DragTapComponent>().transform.SetParent(oven.transform);
+        Wake<AbsorbComponent>(Bowl("Absorb", oven.transform).gameObject);
+        return Wake<OvenComponent>(oven);
+    }
+
+    [Fact]
+    public void AnOvenSwitchedOnCooksForTenSecondsThenStops()
+    {
+        OvenComponent oven = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => oven = Oven());
+        OvenHeatingCompleted completed = null;
+        GameStart.Container.Resolve<IEventSystem>().OnEvent<OvenHeatingCompleted>().Subscribe(e => completed = e);
+        var toggle = oven.GetComponent<StageToggle>();
+        toggle.IsOn = true;
+        Assert.Same(oven.Light.CookingOn, oven.Light.Light.material);
+        EngineHost.Run(39, 0.25f);
+        Assert.True(toggle.IsOn);
+        EngineHost.Step(0.25f);
+        Assert.False(toggle.IsOn);
+        Assert.Equal(1f, completed.Precent);
+        Assert.Same(oven.Light.FinshOn, oven.Light.Light.material);
+    }
+
+    [Fact]
+    public void APizzaBakesInAnOvenSwitchedOn()
+    {
+        OvenComponent oven = null;
+        PizzaComponent pizza = null;
+        Animator cheese = null;
+        var sauceMesh = new Mesh { vertices = new Vector3[1], colors = new[] { new Color(1, 0.8f, 0.6f, 1) } };
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            oven = Oven();
+            var margherita = Entity("Margherita", null, typeof(PizzaComponent));
+            pizza = margherita.GetComponent<PizzaComponent>();
+            pizza.State.Value = PizzaState.GoIntoOven;
+            pizza.PizzaDough = new GameObject("Dough").AddComponent<DoughComponent>();
+            pizza.PizzaSauce = new GameObject("Sauce").AddComponent<PizzaSauceComponent>();
+            pizza.PizzaSauce.gameObject.AddComponent<MeshFilter>().sharedMesh = sauceMesh;
+            cheese = new GameObject("Mozzarella").AddComponent<Animator>();
+            cheese.transform.SetParent(pizza.PizzaSauce.transform);
+            Wake<PizzaComponent>(margherita);
+        });
+        EngineHost.Step();
+        oven.GetComponent<StageToggle>().IsOn = true;
+        EngineHost.Run(120);
+        Assert.False(cheese.GetBool(AnimatorParameters.Melt));
+        EngineHost.Run(450);
+        Assert.True(cheese.GetBool(AnimatorParameters.Melt));
+        Assert.Equal(0f, pizza.PizzaDough.UpBoneWeight.Value);
+        Assert.Equal(0.45f, pizza.PizzaSauce.GetComponent<MeshFilter>().mesh.colors[0].b, 4);
+    }
 }
