@@ -347,4 +347,40 @@ public class KitchenTests
         Assert.Equal(0f, pizza.PizzaDough.UpBoneWeight.Value);
         Assert.Equal(0.45f, pizza.PizzaSauce.GetComponent<MeshFilter>().mesh.colors[0].b, 4);
     }
+
+    [Fact]
+    public void TappingTheStoveKnobStepsTheHeatInThirdsAndWrapsToOff()
+    {
+        StoveComponent stove = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            var kitchen = CameraAndView(CameraTargetTag.Stove);
+            kitchen.camera.CameraTarget.Value = kitchen.view;
+            var entity = Entity("Stove", null, typeof(InteractableComponent), typeof(StoveComponent), typeof(ViewComponent), typeof(Animator));
+            stove = entity.GetComponent<StoveComponent>();
+            stove.Button = new GameObject("Knob").transform;
+            stove.Light = new GameObject("Light").AddComponent<MeshRenderer>().transform;
+            stove.LightMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
+            stove.maxHeat = 3;
+            stove.TuningAngle = 90;
+            entity.GetComponent<InteractableComponent>().TouchAreas = new[] { stove.Button };
+            entity.GetComponent<ViewComponent>().Transforms.Add(entity.transform);
+            Wake<StoveComponent>(entity);
+        });
+        EngineHost.Run(61);
+
+        Click(stove.Button);
+        EngineHost.Run(5);
+        Assert.Equal(0f, stove.stoveHeat.Value);
+        EngineHost.Step();
+        Assert.Equal(1f, stove.stoveHeat.Value);
+        Assert.Equal(90f, stove.Button.localEulerAngles.y, 3);
+        Assert.Same(stove.LightMaterials[0], stove.Light.GetComponent<MeshRenderer>().sharedMaterial);
+
+        stove.stoveHeat.Value = 3;
+        Click(stove.Button);
+        EngineHost.Run(6);
+        Assert.Equal(0f, stove.stoveHeat.Value);
+        Assert.Same(stove.LightMaterials[1], stove.Light.GetComponent<MeshRenderer>().sharedMaterial);
+    }
 }
