@@ -383,4 +383,48 @@ public class KitchenTests
         Assert.Equal(0f, stove.stoveHeat.Value);
         Assert.Same(stove.LightMaterials[1], stove.Light.GetComponent<MeshRenderer>().sharedMaterial);
     }
+
+    // A blender as the kitchen holds it, with its speed-2 button and the camera looking at it.
+    static (BlenderComponent blender, StageToggle button) Blender()
+    {
+        var kitchen = CameraAndView(CameraTargetTag.Blender);
+        kitchen.camera.CameraTarget.Value = kitchen.view;
+        var entity = Entity("Blender", null, typeof(BlenderComponent), typeof(StageToggle), typeof(Animator));
+        var blender = entity.GetComponent<BlenderComponent>();
+        blender.liquidRenderer = new GameObject("Liquid").AddComponent<SkinnedMeshRenderer>();
+        blender.liquidRenderer.sharedMaterial = new Material((Shader)null);
+        blender.OnLight = new Material((Shader)null);
+        Wake<AbsorbComponent>(Bowl("Absorb", entity.transform).gameObject);
+        var button = Entity("Button", null, typeof(BlenderButtonComponent), typeof(StageToggle));
+        button.GetComponent<BlenderButtonComponent>().Speed = 2;
+        return (Wake<BlenderComponent>(entity), Wake<StageToggle>(button));
+    }
+
+    [Fact]
+    public void ABlenderAtPowerFillsToItsTargetThenSlowsDownAndCompletes()
+    {
+        (BlenderComponent blender, StageToggle button) kitchen = default;
+        GameStart.Compose(StartTests.DataFolder(), _ => kitchen = Blender());
+        var completed = new List<float>();
+        GameStart.Container.Resolve<IEventSystem>().OnEvent<BlendCompleted>().Subscribe(e => completed.Add(e.Capacity));
+        // Apple pieces dropped in from outside: 800 to blend.
+        var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
+        apple.Prefab = new GameObject("ApplePrefab");
+        apple.Prefab.AddComponent<FoodTypeComponent>().Type = FoodType.Apple;
+        Publish(new OutsideFoodComponentAdd(apple));
+        Assert.True(kitchen.blender.IsOpen.Value);
+
+        // A press starts it only with something absorbed; the stage's switch starts it at the button's speed.
+        ExecuteEvents.Execute(kitchen.button.gameObject, new PointerEventData(null), ExecuteEvents.pointerDownHandler);
+        Assert.False(kitchen.button.IsOn);
+        kitchen.button.IsOn = true;
+        Assert.Equal(2f, kitchen.blender.Power.Value);
+        EngineHost.Run(48);
+        Assert.Equal(800f, kitchen.blender.CurrentCapacity.Value);
+        Assert.Equal(1f, kitchen.blender.Percent.Value);
+        Assert.Empty(completed);
+        EngineHost.Run(61);
+        Assert.Equal(new[] { 800f }, completed);
+        Assert.False(kitchen.button.IsOn);
+    }
 }
