@@ -427,4 +427,35 @@ public class KitchenTests
         Assert.Equal(new[] { 800f }, completed);
         Assert.False(kitchen.button.IsOn);
     }
+
+    [Fact]
+    public void ABlenderOverflowsPastItsSpeedsThresholdAndSpraysForTwoSeconds()
+    {
+        (BlenderComponent blender, StageToggle button) kitchen = default;
+        var sprays = new GameObject[4];
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            kitchen = Blender();
+            kitchen.blender.maxCapacity = 1000;
+            var vfx = Entity("BlenderVFX", null, typeof(BlenderVFXComponent));
+            for (var i = 0; i < sprays.Length; i++) sprays[i] = new GameObject("Spray" + i, typeof(ParticleColorComponent));
+            vfx.GetComponent<BlenderVFXComponent>().overflowParticles = sprays;
+            Wake<BlenderVFXComponent>(vfx);
+        });
+        EngineHost.Step();
+        Assert.DoesNotContain(sprays, spray => spray.activeSelf);
+
+        // At speed 2 the threshold is 1000 - 200 * 2 = 600: 700 spills 100 through the second spray.
+        kitchen.blender.TargetCapacity = 800;
+        kitchen.blender.Speed.Value = 2;
+        kitchen.blender.CurrentCapacity.Value = 700;
+        Assert.Equal(600f, kitchen.blender.CurrentCapacity.Value);
+        Assert.Equal(700f, kitchen.blender.TargetCapacity);
+        Assert.True(sprays[1].activeSelf);
+        kitchen.blender.Speed.Value = 0;
+        EngineHost.Run(119);
+        Assert.True(sprays[1].activeSelf);
+        EngineHost.Step();
+        Assert.False(sprays[1].activeSelf);
+    }
 }
