@@ -198,6 +198,12 @@ public class KitchenTests
 
     static void Click(Component target) => ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
 
+    static void Tap(Component target)
+    {
+        ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerUpHandler);
+    }
+
     static StageToggle Toggle(string name, Transform parent = null) => Wake<StageToggle>(Entity(name, parent, typeof(StageToggle)));
 
     [Fact]
@@ -415,7 +421,7 @@ public class KitchenTests
         Assert.True(kitchen.blender.IsOpen.Value);
 
         // A press starts it only with something absorbed; the stage's switch starts it at the button's speed.
-        ExecuteEvents.Execute(kitchen.button.gameObject, new PointerEventData(null), ExecuteEvents.pointerDownHandler);
+        Tap(kitchen.button);
         Assert.False(kitchen.button.IsOn);
         kitchen.button.IsOn = true;
         Assert.Equal(2f, kitchen.blender.Power.Value);
@@ -457,5 +463,31 @@ public class KitchenTests
         Assert.True(sprays[1].activeSelf);
         EngineHost.Step();
         Assert.False(sprays[1].activeSelf);
+    }
+
+    [Fact]
+    public void TappingTheDeepFryersGripLowersTheBasketIntoTheOilInHalfASecond()
+    {
+        DeepFryerComponent fryer = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            var entity = Entity("DeepFryer", null, typeof(HeaterComponent), typeof(DeepFryerComponent));
+            fryer = entity.GetComponent<DeepFryerComponent>();
+            fryer.Pot = new GameObject("Pot").transform;
+            fryer.Basket = new GameObject("Basket").transform;
+            fryer.Grip = new GameObject("Grip").transform;
+            fryer.BasketBottom = fryer.Basket.gameObject.AddComponent<BoxCollider>();
+            fryer.Pot.SetParent(entity.transform);
+            fryer.Basket.SetParent(entity.transform);
+            fryer.Pot.localPosition = new Vector3(0, -0.2f, 0);
+            GameStart.SystemOf<DeepFryerSystem>().LowFrictionMaterial = new PhysicMaterial();
+            Wake<DeepFryerComponent>(entity);
+        });
+        Tap(fryer.Grip);
+        EngineHost.Run(15);
+        Assert.InRange(fryer.Basket.localPosition.y, -0.19f, -0.01f);
+        EngineHost.Run(15);
+        Assert.Equal(-0.2f, fryer.Basket.localPosition.y, 5);
+        Assert.Same(GameStart.SystemOf<DeepFryerSystem>().LowFrictionMaterial, fryer.BasketBottom.material);
     }
 }
