@@ -490,4 +490,52 @@ public class KitchenTests
         Assert.Equal(-0.2f, fryer.Basket.localPosition.y, 5);
         Assert.Same(GameStart.SystemOf<DeepFryerSystem>().LowFrictionMaterial, fryer.BasketBottom.material);
     }
+
+    // A sandwich plate as the kitchen holds it: the plate, its container's absorb area and add-dish spot.
+    static (AbsorbComponent absorb, AddDishComponent addDish) Plate(string name)
+    {
+        var plate = Toggle(name).transform;
+        var container = new GameObject("Container").transform;
+        container.SetParent(plate);
+        var absorb = Wake<AbsorbComponent>(Bowl("Absorb", container).gameObject);
+        var addDish = Wake<AddDishComponent>(Entity("AddDish", container, typeof(AddDishComponent), typeof(StageToggle)));
+        addDish.Container.Value = absorb.transform;
+        return (absorb, addDish);
+    }
+
+    static GameObject Bread(string name, bool woken)
+    {
+        var bread = Entity(name, null, typeof(BreadComponent));
+        bread.GetComponent<BreadComponent>().FullBread = new GameObject("Full");
+        return woken ? Wake<BreadComponent>(bread).gameObject : bread;
+    }
+
+    [Fact]
+    public void TheChosenBreadMovesToTheCuttingSpotAndOnlyThenArmsTheBreadKnife()
+    {
+        KnifeComponent knife = null;
+        (CameraComponent camera, CameraTarget view) kitchen = default;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            kitchen = CameraAndView(CameraTargetTag.Slice);
+            kitchen.camera.CameraTarget.Value = kitchen.view;
+            Plate("SandwichPlate");
+            knife = Wake<KnifeComponent>(Entity("Knife", null, typeof(KnifeComponent)));
+            Bread("Baguette", true).GetComponent<BreadComponent>().IsSelected.Value = true;
+            var sandwiches = GameStart.SystemOf<SandwichSystem>();
+            sandwiches.BreadPrefabs = new[] { Bread("Baguette", false) };
+            sandwiches.CuttingTarget = new GameObject("CuttingSpot").transform;
+            sandwiches.CuttingTarget.position = new Vector3(0.5f, 1, 0);
+        });
+        var armed = 0;
+        knife.Type.Where(type => type == KnifeType.BreadKnife).Subscribe(_ => armed++);
+        EngineHost.Step();
+        Publish(new StageNavigationEvent(new StepStage(Step.Step1, Stage.Stage2), RecipeType.Sandwich, CameraState.Idle, kitchen.view, CameraTargetTag.Slice));
+        var copy = GameStart.SystemOf<SandwichSystem>().transform.GetChild(0);
+        EngineHost.Run(59);
+        Assert.Equal(0, armed);
+        EngineHost.Run(61);
+        Assert.Equal(new Vector3(0.5f, 1, 0), copy.position);
+        Assert.Equal(1, armed);
+    }
 }
