@@ -538,4 +538,36 @@ public class KitchenTests
         Assert.Equal(new Vector3(0.5f, 1, 0), copy.position);
         Assert.Equal(1, armed);
     }
+
+    [Fact]
+    public void AddingToTheDishTakesInWhatThePlateHoldsAndDropsTheRestAtItsAnchor()
+    {
+        (AbsorbComponent absorb, AddDishComponent addDish) plate = default;
+        DishComponent dish = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            plate = Plate("Plate");
+            plate.addDish.Target.Value = new GameObject("Tray").transform;
+            plate.addDish.InputAnchor = new GameObject("Anchor").AddComponent<InputAnchorComponent>();
+            plate.addDish.InputAnchor.InputAnchor = plate.addDish.InputAnchor.transform;
+            plate.addDish.InputAnchor.transform.position = new Vector3(0, 1, 0);
+            dish = Wake<DishComponent>(Entity("Dish", null, typeof(DishComponent)));
+        });
+        var tomato = Food("Tomato", new Vector3(0, 0.05f, 0));
+        var meatballs = new GameObject("Meatballs").transform;
+        dish.Ingredients.Add(meatballs);
+        EngineHost.Step();
+        EngineHost.SendTrigger("OnTriggerEnter", plate.absorb.GetComponent<Collider>(), tomato);
+        Transform[] added = null;
+        GameStart.Container.Resolve<IEventSystem>().OnEvent<AddToDishEvent>().Subscribe(e => added = e.Ingredients);
+
+        var toggle = plate.addDish.GetComponent<StageToggle>();
+        toggle.IsOn = true;
+        Assert.Same(plate.addDish.Target.Value, dish.transform.parent);
+        Assert.Same(plate.absorb.transform, meatballs.parent);
+        Assert.Equal(new Vector3(0, 1, 0), meatballs.position);
+        Assert.Equal(new[] { meatballs, tomato.transform }, added);
+        EngineHost.Step();
+        Assert.False(toggle.IsOn);
+    }
 }
