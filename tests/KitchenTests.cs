@@ -22,6 +22,16 @@ public class KitchenTests
         return gameObject;
     }
 
+    // A prefab: an entity kept under an inactive holder, so that it sleeps while its copies wake.
+    static GameObject Prefab(string name, params Type[] parts)
+    {
+        var holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        var prefab = Entity(name, holder.transform, parts);
+        prefab.SetActive(true);
+        return prefab;
+    }
+
     static T Wake<T>(GameObject entity) where T : Component
     {
         GameStart.Container.InjectGameObject(entity);
@@ -569,5 +579,39 @@ public class KitchenTests
         Assert.Equal(new[] { meatballs, tomato.transform }, added);
         EngineHost.Step();
         Assert.False(toggle.IsOn);
+    }
+
+    static void Progress(RecipeType recipe, Step step, Stage stage, CameraTarget view) =>
+        Publish(new StageNavigationEvent(new StepStage(step, stage), recipe, CameraState.Idle, view, view.Type));
+
+    [Fact]
+    public void PastaIsMadeAtTheStartOfTheRecipeAndMadeAnewAfterTheLastWasServedAndGone()
+    {
+        CameraTarget view = null;
+        StoveUserComponent stoveUser = null;
+        HeaterComponent pot = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            view = CameraAndView(CameraTargetTag.Stove).view;
+            stoveUser = Wake<StoveUserComponent>(Entity("StoveUser", null, typeof(StoveUserComponent)));
+            pot = Entity("Pot", null, typeof(HeaterComponent)).GetComponent<HeaterComponent>();
+            pot.HeatType.Value = HeatType.Boil;
+            Wake<HeaterComponent>(pot.gameObject);
+            GameStart.SystemOf<PastaSystem>().PastaPrefab = Prefab("Spaghetti", typeof(PastaComponent));
+            GameStart.SystemOf<PastaSystem>().PastaSaucePrefab = Prefab("Sauce", typeof(PastaSauceComponent));
+        });
+        var pastas = GameStart.SystemOf<PastaSystem>().transform;
+        Progress(RecipeType.Pasta, Step.Step1, Stage.Stage1, view);
+        var spaghetti = pastas.GetComponentInChildren<PastaComponent>();
+        Assert.Equal(PastaState.Raw, spaghetti.State.Value);
+        Assert.Same(pot, stoveUser.CurrentHeater.Value);
+
+        Progress(RecipeType.Pasta, Step.Step4, Stage.Stage1, view);
+        spaghetti.gameObject.SetActive(false);
+        EngineHost.Step();
+        EngineHost.Step();
+        Assert.True(spaghetti == null);
+        Progress(RecipeType.Pasta, Step.Step1, Stage.Stage1, view);
+        Assert.Equal(PastaState.Raw, pastas.GetComponentInChildren<PastaComponent>().State.Value);
     }
 }
