@@ -614,4 +614,25 @@ public class KitchenTests
         Progress(RecipeType.Pasta, Step.Step1, Stage.Stage1, view);
         Assert.Equal(PastaState.Raw, pastas.GetComponentInChildren<PastaComponent>().State.Value);
     }
+
+    [Fact]
+    public void TheWokIsMadeOnceTheRecipeLeavesItsFirstStepAndFollowsItsStages()
+    {
+        CameraTarget view = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            view = CameraAndView(CameraTargetTag.Stove).view;
+            GameStart.SystemOf<WokSystem>().WokPrefab = Prefab("Wok", typeof(WokComponent));
+            GameStart.SystemOf<WokSystem>().WokCurryPrefab = Prefab("Curry", typeof(CurryComponent));
+        });
+        var woks = GameStart.SystemOf<WokSystem>().transform;
+        Progress(RecipeType.Wok, Step.Step1, Stage.Stage1, view);
+        Assert.Equal(0, woks.childCount);
+        Progress(RecipeType.Wok, Step.Step2, Stage.Stage1, view);
+        var wok = woks.GetComponentInChildren<WokComponent>();
+        Assert.Equal(WokState.Raw, wok.State.Value);
+        Assert.Same(wok.transform, wok.Curry.transform.parent);
+        Progress(RecipeType.Wok, Step.Step3, Stage.Stage2, view);
+        Assert.Equal(WokState.AddedIngredients, wok.State.Value);
+    }
 }
