@@ -635,4 +635,21 @@ public class KitchenTests
         Progress(RecipeType.Wok, Step.Step3, Stage.Stage2, view);
         Assert.Equal(WokState.AddedIngredients, wok.State.Value);
     }
+
+    [Fact]
+    public void TheCondimentsBoxOpensWithItsToggleAndClosesWhenTheCameraSettles()
+    {
+        StageToggle box = null;
+        CameraTarget view = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            view = CameraAndView(CameraTargetTag.Stove).view;
+            box = Wake<StageToggle>(Entity("CondimentsBox", null, typeof(StageToggle), typeof(Animator)));
+        });
+        box.IsOn = true;
+        Assert.True(box.GetComponent<Animator>().GetBool(AnimatorParameters.IsOpen));
+        Progress(RecipeType.None, Step.Step4, Stage.Stage1, view);
+        Assert.False(box.IsOn);
+        Assert.False(box.GetComponent<Animator>().GetBool(AnimatorParameters.IsOpen));
+    }
 }
