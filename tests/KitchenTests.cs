@@ -652,4 +652,32 @@ public class KitchenTests
         Assert.False(box.IsOn);
         Assert.False(box.GetComponent<Animator>().GetBool(AnimatorParameters.IsOpen));
     }
+
+    [Fact]
+    public void TheChosenLettuceIsSwappedForAFreshHeadAndTheBowlTakesLeavesOneAndAHalfSecondsLater()
+    {
+        CameraTarget view = null;
+        GameObject romaine = null;
+        StageToggle absorb = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            view = CameraAndView(CameraTargetTag.Slice).view;
+            absorb = Plate("Bowl").absorb.GetComponent<StageToggle>();
+            var parts = new[] { typeof(LettuceComponent), typeof(ViewComponent), typeof(InteractableComponent) };
+            romaine = Entity("Romaine", null, parts);
+            romaine.GetComponent<LettuceComponent>().IsSelected.Value = true;
+            Wake<LettuceComponent>(romaine);
+            GameStart.SystemOf<SaladSystem>().LettucePrefabs = new[] { Prefab("Romaine", parts) };
+            GameStart.SystemOf<SaladSystem>().LettuceParent = new GameObject("Board").transform;
+        });
+        Progress(RecipeType.Salad, Step.Step1, Stage.Stage2, view);
+        var fresh = GameStart.SystemOf<SaladSystem>().LettuceParent.GetComponentInChildren<LettuceComponent>();
+        Assert.True(fresh.IsSelected.Value);
+        Assert.False(romaine.activeSelf);
+        Assert.False(absorb.IsOn);
+        EngineHost.Run(89);
+        Assert.False(absorb.IsOn);
+        EngineHost.Step();
+        Assert.True(absorb.IsOn);
+    }
 }
