@@ -680,4 +680,44 @@ public class KitchenTests
         EngineHost.Step();
         Assert.True(absorb.IsOn);
     }
+
+    // The ingredient held on the cutting board: the inventory slot it came from holds it as cut pieces.
+    static (InventoryComponent slot, OutsideFoodComponent food) Ingredient(params float[] pieceVolumes)
+    {
+        var slot = Wake<InventoryComponent>(Entity("Slot", null, typeof(DragComponent), typeof(InventoryComponent), typeof(DragOutsideComponent), typeof(Animator), typeof(AnimationEvents)));
+        var food = new GameObject("Carrot").AddComponent<OutsideFoodComponent>();
+        foreach (var volume in pieceVolumes)
+        {
+            var piece = Entity("Piece", null, typeof(SliceComponent));
+            piece.GetComponent<SliceComponent>().Volume.Value = volume;
+            food.Pieces.Add(Wake<EntityBehaviour>(piece).Entity);
+        }
+        return (slot, food);
+    }
+
+    [Fact]
+    public void CuttingIsDoneTheFrameAfterEveryPieceIsBelowTheSmallestSize()
+    {
+        (InventoryComponent slot, OutsideFoodComponent food) carrot = default;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            var kitchen = CameraAndView(CameraTargetTag.Slice);
+            kitchen.camera.CameraTarget.Value = kitchen.view;
+            Wake<KnifeComponent>(Entity("Knife", null, typeof(KnifeComponent)));
+            carrot = Ingredient(100, 500);
+        });
+        var done = 0;
+        GameStart.Container.Resolve<IEventSystem>().OnEvent<CutToTheLimit>().Where(e => e.OutsideFoodComponent == carrot.food).Subscribe(_ => done++);
+        carrot.slot.ItemContainer.Value = carrot.food;
+        var big = carrot.food.Pieces[1];
+        Publish(new IngredientVolumeChanged(big));
+        EngineHost.Run(2);
+        Assert.Equal(0, done);
+
+        big.GetComponent<SliceComponent>().Volume.Value = 120;
+        Publish(new IngredientVolumeChanged(big));
+        Assert.Equal(0, done);
+        EngineHost.Step();
+        Assert.Equal(1, done);
+    }
 }
