@@ -720,4 +720,39 @@ public class KitchenTests
         EngineHost.Step();
         Assert.Equal(1, done);
     }
+
+    [Fact]
+    public void AKnifeStrokeReleasedAcrossAPieceCutsItInTwoInItsIngredient()
+    {
+        Camera camera = null;
+        GameObject carrot = null;
+        OutsideFoodComponent ingredient = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            var kitchen = CameraAndView(CameraTargetTag.Slice);
+            kitchen.camera.CameraTarget.Value = kitchen.view;
+            camera = kitchen.camera.GetComponent<Camera>();
+            GameStart.SystemOf<UndoSystem>().UndoPanelToggle = Toggle("UndoPanel");
+            carrot = Entity("Carrot", null, typeof(SliceComponent), typeof(ViewComponent), typeof(Sliceable), typeof(MeshFilter), typeof(MeshRenderer));
+            carrot.GetComponent<SliceComponent>().Volume.Value = 1000;
+            carrot.GetComponent<ViewComponent>().Transforms.Add(carrot.transform);
+            var corners = new List<Vector3>();
+            foreach (var x in new[] { -0.05f, 0.05f }) foreach (var y in new[] { -0.05f, 0.05f }) foreach (var z in new[] { -0.05f, 0.05f }) corners.Add(new Vector3(x, y, z));
+            carrot.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = corners.ToArray() };
+            var held = Entity("Ingredient", null, typeof(OutsideFoodComponent), typeof(ViewComponent));
+            held.GetComponent<ViewComponent>().Transforms.Add(held.transform);
+            ingredient = Wake<OutsideFoodComponent>(held);
+            ingredient.Pieces.Add(Wake<EntityBehaviour>(carrot).Entity);
+        });
+        // A stroke down the middle of the carrot, in the plane x = 0.
+        Publish(new SliceData
+        {
+            Vertices = new[] { new Vector3(0, 1, -1), new Vector3(0, -1, -1), new Vector3(0, 0, 1) },
+            Start = new Vector3(0, 0, -1), End = new Vector3(0, 0, 1), Release = true, Camera = camera,
+            Plane = new Plane(Vector3.right, Vector3.zero), KnifeType = KnifeType.ChefsKnife
+        });
+        EngineHost.Run(5);
+        Assert.Equal(2, ingredient.Pieces.Count);
+        Assert.DoesNotContain(carrot.GetComponent<EntityBehaviour>().Entity, ingredient.Pieces);
+    }
 }
