@@ -755,4 +755,35 @@ public class KitchenTests
         Assert.Equal(2, ingredient.Pieces.Count);
         Assert.DoesNotContain(carrot.GetComponent<EntityBehaviour>().Entity, ingredient.Pieces);
     }
+
+    static SliceData Stroke(KnifeType knife, Plane plane) => new SliceData { KnifeType = knife, Plane = plane, Release = true };
+
+    [Fact]
+    public void ABreadKnifeStrokeThroughTheLoafsMiddleSplitsItAndOneNearItsTopDoesNot()
+    {
+        BreadComponent bread = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            CameraAndView(CameraTargetTag.Slice).camera.transform.position = new Vector3(0, 0, -5);
+            var loaf = Bread("Loaf", false);
+            loaf.AddComponent<ViewComponent>();
+            bread = loaf.GetComponent<BreadComponent>();
+            bread.FullBread.transform.SetParent(loaf.transform);
+            bread.FullBread.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one * 0.2f) };
+            bread.UpperHalfBread = new GameObject("Upper");
+            bread.LowerHalfBread = new GameObject("Lower");
+            bread.UpperHalfBread.SetActive(false);
+            bread.LowerHalfBread.SetActive(false);
+            Wake<BreadComponent>(loaf);
+        });
+        var refused = 0;
+        GameStart.Container.Resolve<IEventSystem>().OnEvent<LineEnterEvent>().Where(e => !e.CanSlice).Subscribe(_ => refused++);
+        Publish(Stroke(KnifeType.BreadKnife, new Plane(Vector3.up, new Vector3(0, 0.09f, 0))));
+        Assert.Equal(1, refused);
+        Assert.True(bread.FullBread.activeSelf);
+
+        Publish(Stroke(KnifeType.BreadKnife, new Plane(Vector3.up, Vector3.zero)));
+        Assert.False(bread.FullBread.activeSelf);
+        Assert.True(bread.UpperHalfBread.activeSelf && bread.LowerHalfBread.activeSelf);
+    }
 }
