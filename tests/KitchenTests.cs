@@ -786,4 +786,30 @@ public class KitchenTests
         Assert.False(bread.FullBread.activeSelf);
         Assert.True(bread.UpperHalfBread.activeSelf && bread.LowerHalfBread.activeSelf);
     }
+
+    [Fact]
+    public void APieceDraggedOntoTheSkewerIsThreadedOnItsAxisAtMostTwoTenthsFromItsMiddle()
+    {
+        Collider tip = null;
+        DragComponent drag = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            CameraAndView(CameraTargetTag.Barbecue);
+            var skewer = Entity("Skewer", null, typeof(SkewerComponent));
+            tip = new GameObject("Tip").AddComponent<BoxCollider>();
+            tip.transform.SetParent(skewer.transform);
+            Wake<SkewerComponent>(skewer);
+            drag = Ingredient().slot.GetComponent<DragComponent>();
+        });
+        var kebab = new GameObject("Kebab");
+        var pepper = Food("Pepper", new Vector3(0.5f, 0.3f, 0));
+        pepper.transform.SetParent(kebab.transform);
+        EngineHost.Run(2);
+        drag.Dragging.Value = true;
+        drag.Target.Value = kebab;
+        drag.HitObject.Value = tip.gameObject;
+        EngineHost.Run(3);
+        Assert.Equal(new[] { pepper.GetComponent<Rigidbody>() }, GameStart.SystemOf<SkewerSystem>().Items);
+        Assert.Equal(new Vector3(0.2f, 0, 0), pepper.transform.position);
+    }
 }
