@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
@@ -811,5 +812,47 @@ public class KitchenTests
         EngineHost.Run(3);
         Assert.Equal(new[] { pepper.GetComponent<Rigidbody>() }, GameStart.SystemOf<SkewerSystem>().Items);
         Assert.Equal(new Vector3(0.2f, 0, 0), pepper.transform.position);
+    }
+
+    static BarbecueToolComponent BarbecueTool(BarbecueToolType type)
+    {
+        var tool = Entity(type + "Tool", null, typeof(BarbecueToolComponent), typeof(StageToggle));
+        tool.GetComponent<BarbecueToolComponent>().ToolType = type;
+        tool.GetComponent<BarbecueToolComponent>().ToolPrefab = Prefab(type.ToString());
+        return Wake<BarbecueToolComponent>(tool);
+    }
+
+    [Fact]
+    public void ChoosingABarbecueToolMountsItsCopyAndSetsHowTheBarbecueHeats()
+    {
+        (BarbecueComponent barbecue, BarbecueToolComponent grill, BarbecueToolComponent skewer) bbq = default;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            var kitchen = CameraAndView(CameraTargetTag.Barbecue);
+            kitchen.camera.CameraTarget.Value = kitchen.view;
+            Toggle("Container", new GameObject("BarbecuePanel").transform);
+            var barbecue = Entity("Barbecue", null, typeof(BarbecueComponent), typeof(HeaterComponent), typeof(StageToggle));
+            barbecue.GetComponent<HeaterComponent>().SupportedHeatTypes = new HeatType[1];
+            bbq = (Wake<BarbecueComponent>(barbecue), BarbecueTool(BarbecueToolType.Grill), BarbecueTool(BarbecueToolType.Skewer));
+            // The recipe's station scenes and the outside ingredient holder, which its start needs.
+            var scenes = GameStart.SystemOf<RecipeSceneDependencyLoadingSystem>();
+            scenes.RecipeCoreSetup = scenes.FridgeSetup = scenes.StoveSetup = scenes.OvenSetup = scenes.BBQSetup = scenes.CuttingBoardSetup = ScriptableObject.CreateInstance<MultiSceneSetup>();
+            scenes.RecipeCoreSetup.Setups = new Utilities.SceneSetup[0];
+            typeof(DragOutsideSystem).GetField("ingredientPrefab", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GameStart.SystemOf<DragOutsideSystem>(), new GameObject("Ingredient"));
+        });
+        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Entity("Recipe", null, typeof(RecipeTagComponent))).Entity;
+        var heater = bbq.barbecue.GetComponent<HeaterComponent>();
+
+        Tap(bbq.grill);
+        var grill = bbq.barbecue.CurrentTool.Value;
+        Assert.Equal("Grill(Clone)", grill.name);
+        Assert.True(grill.activeSelf);
+        Assert.Equal(HeatType.Grill, heater.HeatType.Value);
+
+        Tap(bbq.skewer);
+        Assert.False(grill.activeSelf);
+        Assert.Equal("Skewer(Clone)", bbq.barbecue.CurrentTool.Value.name);
+        Assert.Equal(HeatType.Fry, heater.HeatType.Value);
+        Assert.Equal(0.03f, heater.HeatDepth, 5);
     }
 }
