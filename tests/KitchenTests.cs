@@ -103,6 +103,24 @@ public class KitchenTests
         Assert.InRange(pot.food.BoiledPercent.Value, 0.1f, 0.9f);
     }
 
+    [Fact]
+    public void AGrillBrownsOnlyWhatLiesWithinItsHeatDepthAndBurnsWhatIsBrowned()
+    {
+        HeatableComponent steak = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            steak = PotOnStove(HeatType.Grill, 2).food;
+            steak.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, new Vector3(0, 0.02f, 0) }, colors = new Color[2] };
+        });
+        // One pulse at intensity 2 browns the vertex on the grill by 2 * 1 * 0.5 and burns it by 2 * 0.5 * 0.5;
+        // the one 0.02 above, past the depth of 0.01, gets nothing.
+        EngineHost.Run(2, 0.25f);
+        Assert.Equal(new[] { new Color(1, 0, 0.5f, 0), new Color(0, 0, 0, 0) }, steak.GetComponent<MeshFilter>().mesh.colors);
+        Assert.Equal(0.5f, steak.GrilledPercent.Value);
+        Assert.Equal(0.25f, steak.BurntPercent.Value);
+        Assert.Equal(0.375f, steak.CookedPercent.Value);
+    }
+
     // A bowl as the kitchen holds it, switched on: its absorb area is its own trigger and holds what enters
     // under itself; its shape takes food up to 0.1 from its middle, from its rim down to 0.1 above it.
     static AbsorbComponent Bowl(string name, Transform parent)
