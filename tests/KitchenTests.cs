@@ -11,8 +11,7 @@ using Xunit;
 // The cooking jobs of the kitchen, each run through the start with the entities a kitchen scene holds.
 public class KitchenTests
 {
-    // An entity as a scene holds it: a GameObject with its parts and an EntityBehaviour, injected, then
-    // woken by Wake (or by the start when made inactive under a parent that wakes later).
+    // An entity as a scene holds it: a GameObject with its parts and an EntityBehaviour, asleep until Wake.
     static GameObject Entity(string name, Transform parent, params Type[] parts)
     {
         var gameObject = new GameObject(name);
@@ -43,7 +42,7 @@ public class KitchenTests
     static void Publish<T>(T e) => GameStart.Container.Resolve<IEventSystem>().Publish(e);
 
     // A pot of the given heat type standing on a stove at the given heat, its absorb area holding one heatable.
-    static (StoveComponent stove, HeaterComponent heater, HeatableComponent food) PotOnStove(HeatType type, float stoveHeat, params Type[] potParts)
+    static (HeaterComponent heater, HeatableComponent food) PotOnStove(HeatType type, float stoveHeat, params Type[] potParts)
     {
         var stove = new GameObject("Stove").AddComponent<StoveComponent>();
         stove.stoveHeat.Value = stoveHeat;
@@ -61,7 +60,7 @@ public class KitchenTests
         var food = Entity("Dumpling", null, typeof(HeatableComponent), typeof(MeshFilter), typeof(MeshRenderer));
         food.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
         absorb.Items.Add(food);
-        return (stove, Wake<HeaterComponent>(pot), Wake<HeatableComponent>(food));
+        return (Wake<HeaterComponent>(pot), Wake<HeatableComponent>(food));
     }
 
     [Fact]
@@ -80,7 +79,7 @@ public class KitchenTests
     [Fact]
     public void BoilingWaitsForThePotWaterToPassTheThreshold()
     {
-        (StoveComponent stove, HeaterComponent heater, HeatableComponent food) pot = default;
+        (HeaterComponent heater, HeatableComponent food) pot = default;
         WaterComponent water = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
@@ -122,7 +121,7 @@ public class KitchenTests
     }
 
     // A bowl as the kitchen holds it, switched on: its absorb area is its own trigger and holds what enters
-    // under itself; its shape takes food up to 0.1 from its middle, from its rim down to 0.1 above it.
+    // under itself; its shape takes food from its origin up to 0.1 above it, within 0.1 of its middle.
     static AbsorbComponent Bowl(string name, Transform parent)
     {
         var bowl = Entity(name, parent, typeof(AbsorbComponent), typeof(ContainerComponent), typeof(StageToggle), typeof(ViewComponent), typeof(BoxCollider));
@@ -132,7 +131,7 @@ public class KitchenTests
         container.Origin = bowl.transform;
         container.Shape = new AnimationCurve(new Keyframe(0, 0.1f), new Keyframe(0.1f, 0.1f));
         bowl.GetComponent<StageToggle>().IsOn = true;
-        return absorb;
+        return Wake<AbsorbComponent>(bowl);
     }
 
     static Collider Food(string name, Vector3 position)
@@ -149,7 +148,7 @@ public class KitchenTests
     public void FoodEnteringABowlsTriggerJoinsTheBowlAndLeavesItOnExit()
     {
         AbsorbComponent bowl = null;
-        GameStart.Compose(StartTests.DataFolder(), _ => bowl = Wake<AbsorbComponent>(Bowl("Bowl", null).gameObject));
+        GameStart.Compose(StartTests.DataFolder(), _ => bowl = Bowl("Bowl", null));
         var tomato = Food("Tomato", new Vector3(0, 0.05f, 0));
         EngineHost.Step();
         EngineHost.SendTrigger("OnTriggerEnter", bowl.GetComponent<Collider>(), tomato);
@@ -165,7 +164,7 @@ public class KitchenTests
     public void TheContainerCheckSortsOutTheFoodOutsideTheBowlsShape()
     {
         AbsorbComponent bowl = null;
-        GameStart.Compose(StartTests.DataFolder(), _ => bowl = Wake<AbsorbComponent>(Bowl("Bowl", null).gameObject));
+        GameStart.Compose(StartTests.DataFolder(), _ => bowl = Bowl("Bowl", null));
         var inside = Food("Tomato", new Vector3(0.05f, 0.05f, 0));
         var beside = Food("Olive", new Vector3(0.3f, 0.05f, 0));
         var under = Food("Egg", new Vector3(0, -0.5f, 0));
@@ -197,8 +196,9 @@ public class KitchenTests
         Assert.Equal(0, salad.SpicyLevel.Value);
     }
 
-    // The kitchen's camera and a view of the given kind at (1, 2, 3), which the camera reaches in one second.
-    static (CameraComponent camera, CameraTarget view) CameraAndView(CameraTargetTag kind)
+    // The kitchen's camera and a view of the given kind at (1, 2, 3), which the camera reaches in one second
+    // once it looks at it.
+    static (CameraComponent camera, CameraTarget view) CameraAndView(CameraTargetTag kind, bool looking = true)
     {
         var camera = Entity("Camera", null, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera));
         var nested = camera.GetComponent<NestedCamera>();
@@ -211,6 +211,7 @@ public class KitchenTests
         view.TargetTransform.position = new Vector3(1, 2, 3);
         view.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
         view.SequenceOptions.Duration = 1;
+        if (looking) camera.GetComponent<CameraComponent>().CameraTarget.Value = view;
         return (Wake<CameraComponent>(camera), Wake<CameraTarget>(view.gameObject));
     }
 
@@ -245,7 +246,7 @@ public class KitchenTests
         {
             Toggle("StagePanel");
             stovePanel = Toggle("StovePanel");
-            kitchen = CameraAndView(CameraTargetTag.Stove);
+            kitchen = CameraAndView(CameraTargetTag.Stove, false);
             var stove = new StagePreference.StageCamera { Name = CameraTargetTag.Stove };
             var target = new StagePreference.StageTarget(stove);
             target.Behaviours[1].Operations.Add(new StagePreference.StageElement { isOn = true, customName = "StovePanel" });
@@ -323,15 +324,14 @@ public class KitchenTests
     static OvenComponent Oven()
     {
         Toggle("OvenPanel");
-        var kitchen = CameraAndView(CameraTargetTag.Oven);
-        kitchen.camera.CameraTarget.Value = kitchen.view;
+        CameraAndView(CameraTargetTag.Oven);
         var oven = Entity("Oven", null, typeof(HeaterComponent), typeof(OvenComponent), typeof(StageToggle), typeof(Animator));
         var ovenComponent = oven.GetComponent<OvenComponent>();
         ovenComponent.OvenDoor = new GameObject("Door");
         ovenComponent.OvenButton = new GameObject("Button");
         ovenComponent.Light = new OvenLight { Light = new GameObject("Light").AddComponent<MeshRenderer>(), CookingOn = new Material((Shader)null), FinshOn = new Material((Shader)null) };
         new GameObject("Tray").AddComponent<DragTapComponent>().transform.SetParent(oven.transform);
-        Wake<AbsorbComponent>(Bowl("Absorb", oven.transform).gameObject);
+        Bowl("Absorb", oven.transform);
         return Wake<OvenComponent>(oven);
     }
 
@@ -389,8 +389,7 @@ public class KitchenTests
         StoveComponent stove = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            var kitchen = CameraAndView(CameraTargetTag.Stove);
-            kitchen.camera.CameraTarget.Value = kitchen.view;
+            CameraAndView(CameraTargetTag.Stove);
             var entity = Entity("Stove", null, typeof(InteractableComponent), typeof(StoveComponent), typeof(ViewComponent), typeof(Animator));
             stove = entity.GetComponent<StoveComponent>();
             stove.Button = new GameObject("Knob").transform;
@@ -422,14 +421,13 @@ public class KitchenTests
     // A blender as the kitchen holds it, with its speed-2 button and the camera looking at it.
     static (BlenderComponent blender, StageToggle button) Blender()
     {
-        var kitchen = CameraAndView(CameraTargetTag.Blender);
-        kitchen.camera.CameraTarget.Value = kitchen.view;
+        CameraAndView(CameraTargetTag.Blender);
         var entity = Entity("Blender", null, typeof(BlenderComponent), typeof(StageToggle), typeof(Animator));
         var blender = entity.GetComponent<BlenderComponent>();
         blender.liquidRenderer = new GameObject("Liquid").AddComponent<SkinnedMeshRenderer>();
         blender.liquidRenderer.sharedMaterial = new Material((Shader)null);
         blender.OnLight = new Material((Shader)null);
-        Wake<AbsorbComponent>(Bowl("Absorb", entity.transform).gameObject);
+        Bowl("Absorb", entity.transform);
         var button = Entity("Button", null, typeof(BlenderButtonComponent), typeof(StageToggle));
         button.GetComponent<BlenderButtonComponent>().Speed = 2;
         return (Wake<BlenderComponent>(entity), Wake<StageToggle>(button));
@@ -526,7 +524,7 @@ public class KitchenTests
         var plate = Toggle(name).transform;
         var container = new GameObject("Container").transform;
         container.SetParent(plate);
-        var absorb = Wake<AbsorbComponent>(Bowl("Absorb", container).gameObject);
+        var absorb = Bowl("Absorb", container);
         var addDish = Wake<AddDishComponent>(Entity("AddDish", container, typeof(AddDishComponent), typeof(StageToggle)));
         addDish.Container.Value = absorb.transform;
         return (absorb, addDish);
@@ -547,7 +545,6 @@ public class KitchenTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             kitchen = CameraAndView(CameraTargetTag.Slice);
-            kitchen.camera.CameraTarget.Value = kitchen.view;
             Plate("SandwichPlate");
             knife = Wake<KnifeComponent>(Entity("Knife", null, typeof(KnifeComponent)));
             Bread("Baguette", true).GetComponent<BreadComponent>().IsSelected.Value = true;
@@ -720,8 +717,7 @@ public class KitchenTests
         (InventoryComponent slot, OutsideFoodComponent food) carrot = default;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            var kitchen = CameraAndView(CameraTargetTag.Slice);
-            kitchen.camera.CameraTarget.Value = kitchen.view;
+            CameraAndView(CameraTargetTag.Slice);
             Wake<KnifeComponent>(Entity("Knife", null, typeof(KnifeComponent)));
             carrot = Ingredient(100, 500);
         });
@@ -748,9 +744,7 @@ public class KitchenTests
         OutsideFoodComponent ingredient = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            var kitchen = CameraAndView(CameraTargetTag.Slice);
-            kitchen.camera.CameraTarget.Value = kitchen.view;
-            camera = kitchen.camera.GetComponent<Camera>();
+            camera = CameraAndView(CameraTargetTag.Slice).camera.GetComponent<Camera>();
             GameStart.SystemOf<UndoSystem>().UndoPanelToggle = Toggle("UndoPanel");
             carrot = Entity("Carrot", null, typeof(SliceComponent), typeof(ViewComponent), typeof(Sliceable), typeof(MeshFilter), typeof(MeshRenderer));
             carrot.GetComponent<SliceComponent>().Volume.Value = 1000;
@@ -846,8 +840,7 @@ public class KitchenTests
         (BarbecueComponent barbecue, BarbecueToolComponent grill, BarbecueToolComponent skewer) bbq = default;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            var kitchen = CameraAndView(CameraTargetTag.Barbecue);
-            kitchen.camera.CameraTarget.Value = kitchen.view;
+            CameraAndView(CameraTargetTag.Barbecue);
             Toggle("Container", new GameObject("BarbecuePanel").transform);
             var barbecue = Entity("Barbecue", null, typeof(BarbecueComponent), typeof(HeaterComponent), typeof(StageToggle));
             barbecue.GetComponent<HeaterComponent>().SupportedHeatTypes = new HeatType[1];
