@@ -518,7 +518,7 @@ public class KitchenTests
         Assert.Same(GameStart.SystemOf<DeepFryerSystem>().LowFrictionMaterial, fryer.BasketBottom.material);
     }
 
-    // A sandwich plate as the kitchen holds it: the plate, its container's absorb area and add-dish spot.
+    // A plate as the kitchen holds it: the plate, its container's absorb area and its add-dish spot.
     static (AbsorbComponent absorb, AddDishComponent addDish) Plate(string name)
     {
         var plate = Toggle(name).transform;
@@ -541,10 +541,10 @@ public class KitchenTests
     public void TheChosenBreadMovesToTheCuttingSpotAndOnlyThenArmsTheBreadKnife()
     {
         KnifeComponent knife = null;
-        (CameraComponent camera, CameraTarget view) kitchen = default;
+        CameraTarget view = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            kitchen = CameraAndView(CameraTargetTag.Slice);
+            view = CameraAndView(CameraTargetTag.Slice).view;
             Plate("SandwichPlate");
             knife = Wake<KnifeComponent>(Entity("Knife", null, typeof(KnifeComponent)));
             Bread("Baguette", true).GetComponent<BreadComponent>().IsSelected.Value = true;
@@ -556,7 +556,7 @@ public class KitchenTests
         var armed = 0;
         knife.Type.Where(type => type == KnifeType.BreadKnife).Subscribe(_ => armed++);
         EngineHost.Step();
-        Publish(new StageNavigationEvent(new StepStage(Step.Step1, Stage.Stage2), RecipeType.Sandwich, CameraState.Idle, kitchen.view, CameraTargetTag.Slice));
+        Progress(RecipeType.Sandwich, Step.Step1, Stage.Stage2, view);
         var copy = GameStart.SystemOf<SandwichSystem>().transform.GetChild(0);
         EngineHost.Run(59);
         Assert.Equal(0, armed);
@@ -597,6 +597,7 @@ public class KitchenTests
         Assert.False(toggle.IsOn);
     }
 
+    // The recipe's progress as the stage navigation publishes it, the camera settled on the view.
     static void Progress(RecipeType recipe, Step step, Stage stage, CameraTarget view) =>
         Publish(new StageNavigationEvent(new StepStage(step, stage), recipe, CameraState.Idle, view, view.Type));
 
