@@ -1,10 +1,15 @@
 // Stand-in for Unity's Camera (a simple perspective or orthographic projection over the host's screen size), Light,
-// LineRenderer and TrailRenderer: settings kept, nothing drawn.
+// LineRenderer and TrailRenderer: settings kept, nothing drawn. While a camera is on, renderers that come into or go
+// out of the cameras' views get OnBecameVisible and OnBecameInvisible after LateUpdate, as Unity's rendering sends.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
+    [Flags]
+    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+
     public sealed class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
@@ -21,10 +26,14 @@ namespace UnityEngine
 
         public int cullingMask { get; set; } = -1;
 
+        public DepthTextureMode depthTextureMode { get; set; }
+
+        void OnEnable() { VisibilityWatcher.Ensure(); }
+
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         // The enabled cameras of active objects.
-        public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
+        internal static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
 
         // The first enabled camera tagged "MainCamera".
         public static Camera main
@@ -84,6 +93,30 @@ namespace UnityEngine
         }
     }
 
+    // The hidden object that finds out, each frame, which renderers the cameras see.
+    sealed class VisibilityWatcher : MonoBehaviour
+    {
+        static VisibilityWatcher instance;
+        readonly HashSet<Renderer> seen = new HashSet<Renderer>();
+
+        internal static void Ensure()
+        {
+            if (instance != null) return;
+            var go = new GameObject("VisibilityWatcher") { hideFlags = HideFlags.HideAndDontSave };
+            DontDestroyOnLoad(go);
+            instance = go.AddComponent<VisibilityWatcher>();
+        }
+
+        void LateUpdate()
+        {
+            var now = new HashSet<Renderer>(FindObjectsOfType<Renderer>().Where(r => r.isVisible));
+            foreach (var r in seen.Where(r => r != null && !now.Contains(r)).ToList()) r.gameObject.SendMessage("OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+            foreach (var r in now.Where(r => !seen.Contains(r)).ToList()) r.gameObject.SendMessage("OnBecameVisible", SendMessageOptions.DontRequireReceiver);
+            seen.Clear();
+            seen.UnionWith(now);
+        }
+    }
+
     public sealed class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
@@ -93,17 +126,11 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
-        readonly List<Vector3> positions = new List<Vector3> { Vector3.zero, Vector3.zero };
+        public Color startColor { get; set; } = Color.white;
 
-        public int positionCount
-        {
-            get { return positions.Count; }
-            set
-            {
-                while (positions.Count > value) positions.RemoveAt(positions.Count - 1);
-                while (positions.Count < value) positions.Add(Vector3.zero);
-            }
-        }
+        public Color endColor { get; set; } = Color.white;
+
+        readonly List<Vector3> positions = new List<Vector3> { Vector3.zero, Vector3.zero };
 
         public Vector3 GetPosition(int index) { return positions[index]; }
 

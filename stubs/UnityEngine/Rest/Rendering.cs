@@ -20,9 +20,9 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
+        public int width { get; set; }
 
-        public virtual int height { get; set; }
+        public int height { get; set; }
     }
 
     public class Texture2D : Texture
@@ -32,10 +32,41 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
+
+        // Takes the size from a PNG or JPEG header; false for other data. The pixels are not decoded: nothing is drawn.
+        public bool LoadImage(byte[] data)
+        {
+            if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
+            {
+                width = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
+                height = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
+                return true;
+            }
+            if (data.Length < 4 || data[0] != 0xFF || data[1] != 0xD8) return false;
+            // JPEG: walk the segments to the frame header (SOF0 to SOF15 but DHT, JPG and DAC).
+            for (int i = 2; i + 8 < data.Length && data[i] == 0xFF; i += 2 + (data[i + 2] << 8 | data[i + 3]))
+            {
+                int marker = data[i + 1];
+                if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                {
+                    height = data[i + 5] << 8 | data[i + 6];
+                    width = data[i + 7] << 8 | data[i + 8];
+                    return true;
+                }
+            }
+            return false;
+        }
     }
 
     public class Sprite : Object
     {
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+        }
+
+        public Vector2 pivot { get; set; }
+
         public Texture2D texture { get; set; }
 
         public Rect rect { get; set; }
@@ -65,11 +96,14 @@ namespace UnityEngine
         // A property never set reads as the zero value: the shader's own defaults are not known here.
         public float GetFloat(int nameID) { return properties.TryGetValue(nameID, out var v) ? (float)v : 0f; }
 
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-
         public void SetFloat(int nameID, float value) { properties[nameID] = value; }
 
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
+
+        // Whether the property was given a value: the shader's own property list is not known here.
+        public bool HasProperty(int nameID) { return properties.ContainsKey(nameID); }
+
+        public void SetVector(string name, Vector4 value) { properties[Shader.PropertyToID(name)] = value; }
 
         public Color GetColor(int nameID) { return properties.TryGetValue(nameID, out var v) ? (Color)v : new Color(0f, 0f, 0f, 0f); }
 
@@ -116,11 +150,7 @@ namespace UnityEngine
         public int subMeshCount
         {
             get { return subMeshes.Count; }
-            set
-            {
-                while (subMeshes.Count > value) subMeshes.RemoveAt(subMeshes.Count - 1);
-                while (subMeshes.Count < value) subMeshes.Add(new int[0]);
-            }
+            set { subMeshes = Enumerable.Range(0, value).Select(i => i < subMeshes.Count ? subMeshes[i] : new int[0]).ToList(); }
         }
 
         // All submeshes' triangles in order; setting them makes one submesh and recalculates the bounds, as in Unity.
@@ -133,8 +163,6 @@ namespace UnityEngine
                 RecalculateBounds();
             }
         }
-
-        public int[] GetTriangles(int submesh) { return (int[])subMeshes[submesh].Clone(); }
 
         public void SetColors(List<Color> inColors) { colorsField = inColors.ToArray(); }
 
@@ -283,6 +311,8 @@ namespace UnityEngine
         readonly Dictionary<int, float> weights = new Dictionary<int, float>();
 
         public Mesh sharedMesh { get; set; }
+
+        public Transform rootBone { get; set; }
 
         protected override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(); } }
 
