@@ -13,11 +13,6 @@ namespace UniRx
         readonly List<IDisposable> disposables = new List<IDisposable>();
         bool isDisposed;
 
-        public CompositeDisposable(params IDisposable[] disposables)
-        {
-            this.disposables.AddRange(disposables);
-        }
-
         public void Add(IDisposable item)
         {
             if (isDisposed)
@@ -43,9 +38,10 @@ namespace UniRx
 
     public static class DisposableExtensions
     {
-        public static T AddTo<T>(this T disposable, CompositeDisposable container) where T : IDisposable
+        public static T AddTo<T>(this T disposable, params CompositeDisposable[] containers) where T : IDisposable
         {
-            container.Add(disposable);
+            foreach (var container in containers)
+                container.Add(disposable);
             return disposable;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for UniRx's triggers of the engine's own messages (OnDestroy, OnEnable, OnDisable,
 // OnBecameVisible, OnBecameInvisible, OnParticleCollision) and their xxxAsObservable() methods.
 using System;
+using UniRx.Triggers;
 using UnityEngine;
 
 namespace UniRx.Triggers
@@ -50,7 +51,10 @@ namespace UniRx.Triggers
 
         public IObservable<GameObject> OnParticleCollisionAsObservable() => Stream();
     }
+}
 
+namespace UniRx
+{
     public static partial class ObservableTriggerExtensions
     {
         public static IObservable<Unit> OnDestroyAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservableDestroyTrigger t) => t.OnDestroyAsObservable());
@@ -59,7 +63,11 @@ namespace UniRx.Triggers
 
         public static IObservable<Unit> OnEnableAsObservable(this Component component) => Trigger(component, (ObservableEnableTrigger t) => t.OnEnableAsObservable());
 
+        public static IObservable<Unit> OnEnableAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservableEnableTrigger t) => t.OnEnableAsObservable());
+
         public static IObservable<Unit> OnDisableAsObservable(this Component component) => Trigger(component, (ObservableDisableTrigger t) => t.OnDisableAsObservable());
+
+        public static IObservable<Unit> OnDisableAsObservable(this GameObject gameObject) => Trigger(gameObject, (ObservableDisableTrigger t) => t.OnDisableAsObservable());
 
         public static IObservable<Unit> OnBecameVisibleAsObservable(this Component component) => Trigger(component, (ObservableVisibleTrigger t) => t.OnBecameVisibleAsObservable());
 
