@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using AlphaECS;
-using DRATEREX.Base;
 using DRATEREX.Base.GameSettings;
 using DRATEREX.IAP;
 using UniRx;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class SdkTests
@@ -21,5 +23,73 @@ public class SdkTests
         Assert.Single(launched);
         Assert.IsType<IAPListener>(IAP.Listener);
         Assert.Equal("Vegetarian", DPGameSettingsController.CustomToggleText);
+    }
+
+    // The intro as the build holds it: its UI prefab (one a language) with the start button, the
+    // skip button, the intro's scene and the kitchen's, which the intro's end loads. Then the intro plays.
+    static void ComposeIntro(string dataFolder)
+    {
+        GameStart.Compose(dataFolder, container =>
+        {
+            ShopTests.Wire(GameStart.SystemOf<GameDataSystem>(), ("inventoryPath", "Inventory"));
+            GameStart.SystemOf<SceneLoadingSystem>().FadeMask = new GameObject("Fade").AddComponent<Image>();
+            EngineHost.RegisterScene("Intro", () => new GameObject("Logo"));
+            EngineHost.RegisterScene("Kitchen", () => new GameObject("Stove"));
+            SceneManager.LoadScene("Intro", LoadSceneMode.Additive);
+
+            var ui = new GameObject("IntroUI");
+            ui.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                layers = { "Base Layer" },
+                states = { "Base Layer.Entry", "Base Layer.Idle" }
+            };
+            new GameObject("Start", typeof(Image), typeof(Button)).transform.SetParent(ui.transform);
+            var skip = new GameObject("Skip", typeof(Image), typeof(Button)).GetComponent<Button>();
+            skip.targetGraphic = skip.GetComponent<Image>();
+            var intro = GameStart.SystemOf<IntroSceneSystem>();
+            ShopTests.Wire(intro, ("IntroUIPrefabs", Enumerable.Repeat(ui, 19).ToList()), ("SkipIntroButton", skip));
+            intro.IntroSetup = GameStart.SystemOf<InterstitialSystem>().IntroSetup = Setup("Intro");
+            intro.OpenKitchenSetup = GameStart.SystemOf<InterstitialSystem>().KitchenCoreSetup = Setup("Kitchen");
+            // A scene's fields are set before Zenject injects; the start has injected already.
+            container.Inject(intro);
+        });
+        EngineHost.Run(60);
+    }
+
+    static MultiSceneSetup Setup(params string[] paths)
+    {
+        var setup = ScriptableObject.CreateInstance<MultiSceneSetup>();
+        setup.Setups = paths.Select(path => new Utilities.SceneSetup { path = path, isLoaded = true }).ToArray();
+        return setup;
+    }
+
+    static Animator IntroUI => GameStart.SystemOf<IntroSceneSystem>().GetComponentInChildren<Animator>();
+
+    [Fact]
+    public void TheStartButtonLeavesTheIntroForTheKitchen()
+    {
+        ComposeIntro(StartTests.DataFolder());
+        Assert.Equal(IntroStates.Entry, IntroUI.State(0));
+
+        ShopTests.Click(IntroUI.GetComponentInChildren<Button>().gameObject);
+        EngineHost.Run(120);
+        Assert.False(SceneManager.GetSceneByName("Intro").isLoaded);
+        Assert.True(SceneManager.GetSceneByName("Kitchen").isLoaded);
+        Assert.NotNull(GameObject.Find("Stove"));
+    }
+
+    [Fact]
+    public void AnIntroPlayedToItsEndCanBeSkippedInTheNextSession()
+    {
+        var dataFolder = StartTests.DataFolder();
+        ComposeIntro(dataFolder);
+        Assert.False(GameObject.Find("Skip").GetComponent<Image>().raycastTarget);
+        // The intro's animation reaches Idle, as the engine's state machine tells it.
+        IntroUI.Play(IntroStates.Idle, 0);
+        GameStart.Container.Resolve<IEventSystem>().Publish(new AnimatorStateEvent(IntroUI, IntroStates.Idle, default, 0, AnimatorState.Enter));
+        EngineHost.Run(5);
+
+        ComposeIntro(dataFolder);
+        Assert.True(GameObject.Find("Skip").GetComponent<Image>().raycastTarget);
     }
 }

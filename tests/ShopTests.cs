@@ -132,7 +132,7 @@ public class ShopTests : IDisposable
         return Wire(label, ("_text", label.gameObject.AddComponent<Text>()));
     }
 
-    static void Click(GameObject target)
+    internal static void Click(GameObject target)
     {
         ExecuteEvents.Execute(target, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
         EngineHost.Run(5);
