@@ -81,6 +81,8 @@ namespace DRATEREX.IAP.Base
         {
             if (CanRestore)
             {
+                // A restored product comes back as a purchase, as the store answers a restore.
+                GetBoughtProducts().ForEach(product => OnPurchasingSucceeded?.Invoke(product));
                 OnRestoringSucceeded?.Invoke(GetBoughtProducts());
             }
             else
