@@ -5,6 +5,7 @@ using DRATEREX.Base.GameSettings;
 using DRATEREX.IAP;
 using UniRx;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -91,5 +92,23 @@ public class SdkTests
 
         ComposeIntro(dataFolder);
         Assert.True(GameObject.Find("Skip").GetComponent<Image>().raycastTarget);
+    }
+
+    [Fact]
+    public void MusicSwitchedBackOnInTheSettingsRestartsTheIdleMusic()
+    {
+        var sounds = new List<string>();
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            ShopTests.Wire(GameStart.SystemOf<VolumeAudioSystem>(), ("SoundsOn", new AudioMixerSnapshot()),
+                ("SoundsOff", new AudioMixerSnapshot()), ("MuteMX", new AudioMixerSnapshot()), ("MuteSFX", new AudioMixerSnapshot()));
+            container.Resolve<IEventSystem>().OnEvent<AudioEvent>().Subscribe(e => sounds.Add(e.EventName));
+        });
+        EngineHost.Run(5);
+
+        DPGameSettingsController.SetModuleStatus(DPGameSettingsModuleType.MUSIC, false);
+        Assert.DoesNotContain("music/idle", sounds);
+        DPGameSettingsController.SetModuleStatus(DPGameSettingsModuleType.MUSIC, true);
+        Assert.Contains("music/idle", sounds);
     }
 }

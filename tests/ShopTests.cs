@@ -20,6 +20,7 @@ public class ShopTests : IDisposable
     readonly List<string> log = new List<string>();
     DataProxy bundle;
     UIItem item;
+    GameObject restoreButton;
     GameObject shopSign;
 
     public ShopTests()
@@ -88,7 +89,7 @@ public class ShopTests : IDisposable
             ("_image", Wire(image, ("_image", image.gameObject.AddComponent<Image>()), ("_loadingIndicator", new GameObject()))),
             ("_sticker", Wire(sticker, ("_text", sticker.gameObject.AddComponent<Text>()), ("_background", sticker.gameObject.AddComponent<Image>()))));
         Button<CloseButton>(store);
-        Button<RestoreButton>(store);
+        restoreButton = Button<RestoreButton>(store).gameObject;
         Part<NoInternetIndicator>(store);
         var scrollView = Part<ScrollView>(store);
         var scrollRect = scrollView.gameObject.AddComponent<ScrollRect>();
@@ -165,7 +166,40 @@ public class ShopTests : IDisposable
     public void AProductTheStoreHoldsAsOwnedIsShownBoughtAndUnlocks()
     {
         Compose("google", BundleID);
+        Assert.True(item.GreyedOut);
+        Assert.True(bundle.HasUnlocked.Value);
 
+        // Bought elsewhere while the game runs: the store answers the purchase as a duplicate.
+        Compose("google");
+        StoreService.SetOwned(BundleID);
+        Click(shopSign);
+        Click(BuyButton);
+        DPParentsLockManager.Answer(true);
+        Assert.True(item.GreyedOut);
+        Assert.True(bundle.HasUnlocked.Value);
+    }
+
+    [Fact]
+    public void WithNoPlatformSettingBuyingAnswersThatTheStoreIsNotSetUp()
+    {
+        Compose(null);
+        Click(shopSign);
+        Click(BuyButton);
+        DPParentsLockManager.Answer(true);
+        Assert.Contains("[IAP] Purchases are not available right now. Please try again later. [OK]", log);
+        Assert.False(bundle.HasUnlocked.Value);
+    }
+
+    [Fact]
+    public void PurchasesAreRestoredOnlyWhereThePlatformAllows()
+    {
+        Compose("google");
+        Assert.False(restoreButton.activeSelf);
+
+        Compose("ios");
+        StoreService.SetOwned(BundleID);
+        Click(shopSign);
+        Click(restoreButton);
         Assert.True(item.GreyedOut);
         Assert.True(bundle.HasUnlocked.Value);
     }
