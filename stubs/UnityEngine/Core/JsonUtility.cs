@@ -20,6 +20,13 @@ namespace UnityEngine
                 p.Readable = p.Writable = true;
                 return p;
             }
+            // As Unity's serializer, an object with no parameterless constructor is made without calling one.
+            protected override JsonObjectContract CreateObjectContract(Type type)
+            {
+                var c = base.CreateObjectContract(type);
+                if (c.DefaultCreator == null && !type.IsAbstract) c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                return c;
+            }
         }
 
         static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
