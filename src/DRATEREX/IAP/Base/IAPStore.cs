@@ -6,8 +6,8 @@ namespace DRATEREX.IAP.Base
 {
     /// <summary>
     /// A platform's store, reached through Unity IAP. Setup takes the items sold as the store's
-    /// products, each marked bought when the store holds it as owned; purchases and restores are
-    /// the store's answers.
+    /// products; the products the store holds as owned come back as purchases, once set up or on a
+    /// restore; purchases and restores are the store's answers.
     /// </summary>
     public abstract class IAPStore : IStore
     {
@@ -37,12 +37,12 @@ namespace DRATEREX.IAP.Base
             }
 
             _products = itemsSold;
-            foreach (IAPVendorData product in _products)
-            {
-                product.SetItemBought(StoreService.IsOwned(product.ID));
-            }
-
             OnSetupSucceeded?.Invoke();
+            if (!CanRestore)
+            {
+                // A store that restores by itself hands each owned product back as a purchase.
+                GetBoughtProducts().ForEach(product => OnPurchasingSucceeded?.Invoke(product));
+            }
         }
 
         public List<IAPVendorData> GetProducts()
