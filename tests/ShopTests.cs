@@ -38,9 +38,11 @@ public class ShopTests : IDisposable
     // What a new user's game holds for the shop: the store's items on the maker's backend, the
     // build's platform setting, a locked bundle among the game's data, the IAP overlay scene and a
     // shop sign that opens the store. owned: what the store holds as owned before the game starts.
-    void Compose(string platform, params string[] owned)
+    void Compose(string platform, params string[] owned) => ComposeIn(StartTests.DataFolder(), platform, owned);
+
+    void ComposeIn(string dataFolder, string platform, params string[] owned)
     {
-        GameStart.Compose(StartTests.DataFolder(), container =>
+        GameStart.Compose(dataFolder, container =>
         {
             var data = new IAPBackendData { version = IAPBackendData.CurrentVersion };
             data.items.Add(new IAPBackendItemData { id = BundleID, type = ItemType.NonConsumable, title = { text = "Recipes" } });
@@ -175,6 +177,16 @@ public class ShopTests : IDisposable
         Click(shopSign);
         Click(BuyButton);
         DPParentsLockManager.Answer(true);
+        Assert.True(item.GreyedOut);
+        Assert.True(bundle.HasUnlocked.Value);
+    }
+
+    [Fact]
+    public void AProductOwnedSinceTheLastSessionShowsBought()
+    {
+        var dataFolder = StartTests.DataFolder();
+        ComposeIn(dataFolder, "google");
+        ComposeIn(dataFolder, "google", BundleID);
         Assert.True(item.GreyedOut);
         Assert.True(bundle.HasUnlocked.Value);
     }
