@@ -192,6 +192,27 @@ public class ShopTests : IDisposable
     }
 
     [Fact]
+    public void TheBackKeyClosesTheStoreBeforeItQuitsTheGame()
+    {
+        void PressBack()
+        {
+            EngineHost.SetKey(KeyCode.Escape, true);
+            EngineHost.Step();
+            EngineHost.SetKey(KeyCode.Escape, false);
+            EngineHost.Step();
+        }
+        Compose("google");
+        Click(shopSign);
+        Assert.True(item.isActiveAndEnabled);
+
+        PressBack();
+        Assert.False(item.isActiveAndEnabled);
+        Assert.False(EngineHost.QuitRequested);
+        PressBack();
+        Assert.True(EngineHost.QuitRequested);
+    }
+
+    [Fact]
     public void WithNoPlatformSettingBuyingAnswersThatTheStoreIsNotSetUp()
     {
         Compose(null);
