@@ -18,7 +18,7 @@ public static class GameStart
     public static DiContainer Container { get; private set; }
     public static Dictionary<Type, SystemBehaviour> Systems { get; } = new Dictionary<Type, SystemBehaviour>();
 
-    /// <param name="scene">Run before the systems wake, to build what a scene would hold (entities and inspector fields).</param>
+    /// <param name="scene">Run before the systems are injected and woken, to build what a scene would hold (entities and inspector fields).</param>
     public static void Compose(string persistentDataPath, Action<DiContainer> scene = null)
     {
         EngineHost.Reset();
@@ -48,6 +48,8 @@ public static class GameStart
             Container.Bind(type).FromInstance(system);
             Systems[type] = system;
         }
+        // A scene's inspector fields are set before its context injects it.
+        scene?.Invoke(Container);
         // With no scene content, a system that reads an unset inspector field throws here; that is
         // logged, as the engine logs a failing message, and the start goes on.
         foreach (var system in Systems.Values)
@@ -55,7 +57,6 @@ public static class GameStart
             try { Container.InjectGameObject(system.gameObject); }
             catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
         }
-        scene?.Invoke(Container);
         foreach (var system in Systems.Values)
             system.gameObject.SetActive(true);
     }

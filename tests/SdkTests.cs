@@ -16,8 +16,8 @@ public class SdkTests
     public void TheStartLaunchesTheSdkAndTheGameHearsIt()
     {
         var launched = new List<int>();
-        GameStart.Compose(StartTests.DataFolder(), container =>
-            GameStart.SystemOf<StreamSystem>().UtilitiesAndModulesStream.Subscribe(_ => launched.Add(Time.frameCount)));
+        GameStart.Compose(StartTests.DataFolder());
+        GameStart.SystemOf<StreamSystem>().UtilitiesAndModulesStream.Subscribe(_ => launched.Add(Time.frameCount));
         EngineHost.Run(10);
 
         Assert.NotNull(GameObject.Find("DPBase"));
@@ -51,8 +51,6 @@ public class SdkTests
             ShopTests.Wire(intro, ("IntroUIPrefabs", Enumerable.Repeat(ui, 19).ToList()), ("SkipIntroButton", skip));
             intro.IntroSetup = GameStart.SystemOf<InterstitialSystem>().IntroSetup = Setup("Intro");
             intro.OpenKitchenSetup = GameStart.SystemOf<InterstitialSystem>().KitchenCoreSetup = Setup("Kitchen");
-            // A scene's fields are set before Zenject injects; the start has injected already.
-            container.Inject(intro);
         });
         EngineHost.Run(60);
     }
