@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Linq;
+using AlphaECS;
+using DRATEREX.Base.GameSettings;
+using DRATEREX.IAP;
+using UniRx;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class SdkTests
+{
+    [Fact]
+    public void TheStartLaunchesTheSdkAndTheGameHearsIt()
+    {
+        var launched = new List<int>();
+        GameStart.Compose(StartTests.DataFolder());
+        GameStart.SystemOf<StreamSystem>().UtilitiesAndModulesStream.Subscribe(_ => launched.Add(Time.frameCount));
+        EngineHost.Run(10);
+
+        Assert.NotNull(GameObject.Find("DPBase"));
+        Assert.Single(launched);
+        Assert.IsType<IAPListener>(IAP.Listener);
+        Assert.Equal("Vegetarian", DPGameSettingsController.CustomToggleText);
+    }
+
+    // The intro as the build holds it: its UI prefab (one a language) with the start button, the
+    // skip button, the intro's scene and the kitchen's, which the intro's end loads. Then the intro plays.
+    static void ComposeIntro(string dataFolder)
+    {
+        GameStart.Compose(dataFolder, container =>
+        {
+            ShopTests.Wire(GameStart.SystemOf<GameDataSystem>(), ("inventoryPath", "Inventory"));
+            GameStart.SystemOf<SceneLoadingSystem>().FadeMask = new GameObject("Fade").AddComponent<Image>();
+            EngineHost.RegisterScene("Intro", () => new GameObject("Logo"));
+            EngineHost.RegisterScene("Kitchen", () => new GameObject("Stove"));
+            SceneManager.LoadScene("Intro", LoadSceneMode.Additive);
+
+            var ui = new GameObject("IntroUI");
+            ui.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                layers = { "Base Layer" },
+                states = { "Base Layer.Entry", "Base Layer.Idle" }
+            };
+            new GameObject("Start", typeof(Image), typeof(Button)).transform.SetParent(ui.transform);
+            var skip = new GameObject("Skip", typeof(Image), typeof(Button)).GetComponent<Button>();
+            skip.targetGraphic = skip.GetComponent<Image>();
+            var intro = GameStart.SystemOf<IntroSceneSystem>();
+            ShopTests.Wire(intro, ("IntroUIPrefabs", Enumerable.Repeat(ui, 19).ToList()), ("SkipIntroButton", skip));
+            intro.IntroSetup = GameStart.SystemOf<InterstitialSystem>().IntroSetup = Setup("Intro");
+            intro.OpenKitchenSetup = GameStart.SystemOf<InterstitialSystem>().KitchenCoreSetup = Setup("Kitchen");
+        });
+        EngineHost.Run(60);
+    }
+
+    static MultiSceneSetup Setup(params string[] paths)
+    {
+        var setup = ScriptableObject.CreateInstance<MultiSceneSetup>();
+        setup.Setups = paths.Select(path => new Utilities.SceneSetup { path = path, isLoaded = true }).ToArray();
+        return setup;
+    }
+
+    static Animator IntroUI => GameStart.SystemOf<IntroSceneSystem>().GetComponentInChildren<Animator>();
+
+    [Fact]
+    public void TheStartButtonLeavesTheIntroForTheKitchen()
+    {
+        ComposeIntro(StartTests.DataFolder());
+        Assert.Equal(IntroStates.Entry, IntroUI.State(0));
+
+        ShopTests.Click(IntroUI.GetComponentInChildren<Button>().gameObject);
+        EngineHost.Run(120);
+        Assert.False(SceneManager.GetSceneByName("Intro").isLoaded);
+        Assert.True(SceneManager.GetSceneByName("Kitchen").isLoaded);
+        Assert.NotNull(GameObject.Find("Stove"));
+    }
+
+    [Fact]
+    public void AnIntroPlayedToItsEndCanBeSkippedInTheNextSession()
+    {
+        var dataFolder = StartTests.DataFolder();
+        ComposeIntro(dataFolder);
+        Assert.False(GameObject.Find("Skip").GetComponent<Image>().raycastTarget);
+        // The intro's animation reaches Idle, as the engine's state machine tells it.
+        IntroUI.Play(IntroStates.Idle, 0);
+        GameStart.Container.Resolve<IEventSystem>().Publish(new AnimatorStateEvent(IntroUI, IntroStates.Idle, default, 0, AnimatorState.Enter));
+        EngineHost.Run(5);
+
+        ComposeIntro(dataFolder);
+        Assert.True(GameObject.Find("Skip").GetComponent<Image>().raycastTarget);
+    }
+
+    [Fact]
+    public void MusicSwitchedBackOnInTheSettingsRestartsTheIdleMusic()
+    {
+        var sounds = new List<string>();
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            ShopTests.Wire(GameStart.SystemOf<VolumeAudioSystem>(), ("SoundsOn", new AudioMixerSnapshot()),
+                ("SoundsOff", new AudioMixerSnapshot()), ("MuteMX", new AudioMixerSnapshot()), ("MuteSFX", new AudioMixerSnapshot()));
+            container.Resolve<IEventSystem>().OnEvent<AudioEvent>().Subscribe(e => sounds.Add(e.EventName));
+        });
+        EngineHost.Run(5);
+
+        DPGameSettingsController.SetModuleStatus(DPGameSettingsModuleType.MUSIC, false);
+        Assert.DoesNotContain("music/idle", sounds);
+        DPGameSettingsController.SetModuleStatus(DPGameSettingsModuleType.MUSIC, true);
+        Assert.Contains("music/idle", sounds);
+    }
+}
