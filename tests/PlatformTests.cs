@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AlphaECS;
 using AlphaECS.Unity;
+using DPParentsLock;
 using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -29,6 +31,26 @@ public class PlatformTests : IDisposable
         GameStart.Container.InjectGameObject(gameObject);
         gameObject.SetActive(true);
         return gameObject;
+    }
+
+    // The main camera, which the camera transition system moves to a target in half a second.
+    static CameraComponent MainCamera()
+    {
+        var camera = Entity("Main Camera", typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera));
+        var rig = camera.GetComponent<NestedCamera>();
+        rig.TranslationTransform = camera.transform;
+        rig.RotationTransform = rig.ZoomTransform = new GameObject("Rig").transform;
+        return camera.GetComponent<CameraComponent>();
+    }
+
+    static CameraTarget Target(CameraTargetTag tag)
+    {
+        var target = Entity(tag + "View", typeof(CameraTarget)).GetComponent<CameraTarget>();
+        target.Type = tag;
+        target.TargetTransform = target.transform;
+        target.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
+        target.SequenceOptions.Duration = 0.5f;
+        return target;
     }
 
     static void Publish<T>(T e) => GameStart.Container.Resolve<IEventSystem>().Publish(e);
@@ -98,7 +120,7 @@ public class PlatformTests : IDisposable
             world = Entity("Labels", typeof(Canvas));
             world.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
             screen = Entity("Hud", typeof(Canvas));
-            mainCamera = Entity("Main Camera", typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent));
+            mainCamera = MainCamera().gameObject;
             new GameObject("UI Camera", typeof(Camera)).transform.SetParent(mainCamera.transform);
         });
         EngineHost.Step();
@@ -133,5 +155,178 @@ public class PlatformTests : IDisposable
         });
         EngineHost.Run(10);
         Assert.Equal("Kitchen", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void AClockShowsTheDevicesTime()
+    {
+        ClockComponent clock = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            clock = Entity("Clock", typeof(ViewComponent), typeof(ClockComponent)).GetComponent<ClockComponent>();
+            clock.HourHand = new GameObject("Hour").transform;
+            clock.MinuteHand = new GameObject("Minute").transform;
+            clock.MinuteOffset = 90;
+        });
+        EngineHost.Step();
+        clock.Hour.Value = 3;
+        clock.Minute.Value = 30;
+        // At 3:30 the hour hand is at 3 * 30 + 30 / 60 * 30 degrees; the minute hand at 180, less its art's 90.
+        Assert.Equal(105f, clock.HourHand.localEulerAngles.z, 3);
+        Assert.Equal(90f, clock.MinuteHand.localEulerAngles.z, 3);
+        EngineHost.Run(61);
+        Assert.Equal(DateTime.Now.Hour % 12, clock.Hour.Value);
+        Assert.Equal(DateTime.Now.Minute, clock.Minute.Value);
+    }
+
+    [Fact]
+    public void FoodHeldByTheTongsGrillsSlowerUntilLetGo()
+    {
+        DragTapComponent tongs = null;
+        HeatableComponent sausage = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            tongs = Entity("Tongs", typeof(BarbecueTapComponent), typeof(DragTapComponent)).GetComponent<DragTapComponent>();
+            sausage = new GameObject("Sausage").AddComponent<HeatableComponent>();
+        });
+        EngineHost.Step();
+        tongs.Target.Value = sausage.transform;
+        EngineHost.Run(60);
+        Assert.Equal(0.8f, sausage.GrillSpeed, 2);
+        tongs.Target.Value = null;
+        EngineHost.Step();
+        Assert.Equal(1f, sausage.GrillSpeed);
+    }
+
+    [Fact]
+    public void AStageToggleIsOnOnlyWhileTheCameraRestsOnItsTag()
+    {
+        CameraComponent camera = null;
+        CameraTarget blender = null, table = null;
+        StageToggle jars = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            camera = MainCamera();
+            (blender, table) = (Target(CameraTargetTag.Blender), Target(CameraTargetTag.Table));
+            var tagged = Entity("Jars", typeof(CameraTagComponent), typeof(StageToggle), typeof(ViewComponent));
+            tagged.GetComponent<CameraTagComponent>().Tag = CameraTargetTag.Blender;
+            jars = tagged.GetComponent<StageToggle>();
+        });
+        EngineHost.Step();
+        camera.CameraTarget.Value = blender;
+        Assert.Equal(CameraState.Transitioning, camera.State.Value);
+        Assert.False(jars.IsOn);
+        EngineHost.Run(31);
+        Assert.True(jars.IsOn);
+
+        camera.CameraTarget.Value = table;
+        Assert.False(jars.IsOn);
+    }
+
+    [Fact]
+    public void ACameraFadeEventFadesTheMaskIn()
+    {
+        CameraVFXComponent vfx = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            vfx = Entity("Main Camera", typeof(ViewComponent), typeof(Camera), typeof(CameraVFXComponent)).GetComponent<CameraVFXComponent>();
+            vfx.CameraMask = new GameObject("Mask").AddComponent<Image>();
+            vfx.CameraMask.color = Color.clear;
+        });
+        EngineHost.Step();
+        Publish(new CameraVFXEvent { VFX = CameraVFX.FadeIn });
+        EngineHost.Run(31);
+        Assert.Equal(1f, vfx.CameraMask.color.a);
+        Assert.Equal(CameraVFX.None, vfx.VFX.Value);
+    }
+
+    [Fact]
+    public void TheSunMovesToTheLightTargetOfTheCamerasNewTarget()
+    {
+        CameraComponent camera = null;
+        CameraTarget blender = null;
+        GameObject sun = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            sun = Entity("Sun", typeof(Light));
+            GameStart.SystemOf<LightTransitionSystem>().DirectionalLight = sun.GetComponent<EntityBehaviour>();
+            var blenderLight = Entity("BlenderLight", typeof(LightTarget)).GetComponent<LightTarget>();
+            blenderLight.transform.position = new Vector3(1, 2, 3);
+            blenderLight.CameraTargetTag = (CameraTargetTag)(1 << (int)CameraTargetTag.Blender);
+            blenderLight.SequenceDelegate = ScriptableObject.CreateInstance<LightTweenSequence>();
+            camera = MainCamera();
+            blender = Target(CameraTargetTag.Blender);
+        });
+        EngineHost.Step();
+        camera.CameraTarget.Value = blender;
+        EngineHost.Run(31);
+        Assert.Equal(new Vector3(1, 2, 3), sun.transform.position);
+    }
+
+    [Fact]
+    public void CharactersTakeTheirFridgeControllerForARecipeAndComeBackWithTheirParameters()
+    {
+        var main = new RuntimeAnimatorController { parameters = { new AnimatorControllerParameter { name = "Mood", type = AnimatorControllerParameterType.Int } },
+            layers = { "Base Layer" }, states = { "Base Layer.Walk", "Base Layer.SitIdle" } };
+        var fridge = new RuntimeAnimatorController();
+        Animator chef = null;
+        IEntity recipe = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            recipe = Entity("Recipe", typeof(RecipeTagComponent)).GetComponent<EntityBehaviour>().Entity;
+            var scenes = GameStart.SystemOf<RecipeSceneDependencyLoadingSystem>();
+            foreach (var field in scenes.GetType().GetFields().Where(f => f.FieldType == typeof(MultiSceneSetup)))
+                field.SetValue(scenes, ScriptableObject.CreateInstance<MultiSceneSetup>());
+            EngineHost.RegisterResource("RuntimeControllers/ChefMainAnimator", main);
+            EngineHost.RegisterResource("RuntimeControllers/ChefFridgeAnimator", fridge);
+            chef = Entity("Chef(Clone)", typeof(ViewComponent), typeof(CharacterComponent), typeof(Animator)).GetComponent<Animator>();
+            chef.runtimeAnimatorController = main;
+        });
+        EngineHost.Step();
+        chef.SetInteger("Mood", 2);
+        var streams = GameStart.SystemOf<StreamSystem>();
+        streams.RecipeStartedAndFaded.Value = recipe;
+        EngineHost.Run(2);
+        Assert.Same(fridge, chef.runtimeAnimatorController);
+
+        streams.RecipeCompletedAndFaded.Value = recipe;
+        EngineHost.Run(2);
+        Assert.Same(main, chef.runtimeAnimatorController);
+        Assert.Equal(2, chef.GetInteger("Mood"));
+        Assert.Equal(CharacterStates.SitIdle, chef.State(0));
+    }
+
+    [Fact]
+    public void TheParentsLockCameraRunsOnlyWhileTheGateShows()
+    {
+        GameObject lockCamera = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            lockCamera = new GameObject("LockCamera", typeof(Camera));
+            lockCamera.transform.SetParent(new GameObject("ParentsLock", typeof(DPParentsLockManager)).transform);
+        });
+        EngineHost.Run(2);
+        Assert.False(lockCamera.activeSelf);
+        DPParentsLockManager.Show(_ => { }, false, true);
+        EngineHost.Step();
+        Assert.True(lockCamera.activeSelf);
+        DPParentsLockManager.Close();
+        EngineHost.Step();
+        Assert.False(lockCamera.activeSelf);
+    }
+
+    [Fact]
+    public void TheLevelAndTheAwardsSeenAreThereInTheNextSession()
+    {
+        var folder = StartTests.DataFolder();
+        GameStart.Compose(folder);
+        EngineHost.Step();
+        GameStart.SystemOf<GameDataSystem>().PlayerLevel.Value = 3;
+        GameStart.SystemOf<GameDataSystem>().AwardsSeen.Add(2);
+
+        GameStart.Compose(folder);
+        EngineHost.Step();
+        Assert.Equal(3, GameStart.SystemOf<GameDataSystem>().PlayerLevel.Value);
+        Assert.Equal(new[] { 2 }, GameStart.SystemOf<GameDataSystem>().AwardsSeen);
     }
 }
