@@ -19,7 +19,7 @@ public class PlatformTests : IDisposable
 
     public void Dispose() => (EngineHost.ScreenWidth, EngineHost.ScreenHeight, EngineHost.SystemMemorySize) = device;
 
-    // An entity as a scene holds it, awake: made inside the scene callback, before the systems wake.
+    // An entity as a scene holds it, awake (its view is its own transform): made in the scene callback.
     static GameObject Entity(string name, params Type[] parts)
     {
         var gameObject = new GameObject(name);
@@ -59,6 +59,7 @@ public class PlatformTests : IDisposable
     public void ALowMemoryDeviceGetsTheLowTierAndLosesTheViewsThatNeedMore()
     {
         EngineHost.SystemMemorySize = 2048;
+        Application.targetFrameRate = -1;
         GameObject medium = null, low = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
@@ -71,6 +72,7 @@ public class PlatformTests : IDisposable
         });
         EngineHost.Step();
         Assert.Equal((1, 1), (QualitySettings.GetQualityLevel(), QualitySettings.masterTextureLimit));
+        Assert.Equal(30, Application.targetFrameRate); // The start's frame cap, which spares the device too.
         Assert.True(medium == null);
         Assert.False(low == null);
 
@@ -93,22 +95,26 @@ public class PlatformTests : IDisposable
         Assert.Equal(new[] { "uiClick" }, sounds);
     }
 
-    [Fact]
-    public void ALongPhoneScreenInsetsThePanelsAndScalesCanvasesByHeight()
+    [Theory]
+    [InlineData(2436, 1125, 156, true, 1)] // A long phone: panels inset and animated, canvases matched by height.
+    [InlineData(1920, 1200, 0, false, 0)] // 16:10: panels full width and still, canvases matched by width.
+    public void PanelsAndCanvasesFitTheScreensShape(int width, int height, float inset, bool animated, float match)
     {
-        (EngineHost.ScreenWidth, EngineHost.ScreenHeight) = (2436, 1125);
+        (EngineHost.ScreenWidth, EngineHost.ScreenHeight) = (width, height);
         GameObject panel = null, canvas = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             panel = Entity("Menu", typeof(RectTransform), typeof(PanelAdaptionComponent), typeof(ViewComponent), typeof(Animator));
-            panel.GetComponent<Animator>().enabled = false;
+            panel.GetComponent<Animator>().enabled = !animated;
+            ((RectTransform)panel.transform).offsetMin = new Vector2(10, 0);
             canvas = Entity("Canvas", typeof(Canvas), typeof(CanvasScaler));
+            canvas.GetComponent<CanvasScaler>().matchWidthOrHeight = 0.5f;
         });
         EngineHost.Run(2);
         var rect = (RectTransform)panel.transform;
-        Assert.Equal((new Vector2(156, 0), new Vector2(-156, 0)), (rect.offsetMin, rect.offsetMax));
-        Assert.True(panel.GetComponent<Animator>().enabled);
-        Assert.Equal(1, canvas.GetComponent<CanvasScaler>().matchWidthOrHeight);
+        Assert.Equal((new Vector2(inset, 0), new Vector2(-inset, 0)), (rect.offsetMin, rect.offsetMax));
+        Assert.Equal(animated, panel.GetComponent<Animator>().enabled);
+        Assert.Equal(match, canvas.GetComponent<CanvasScaler>().matchWidthOrHeight);
     }
 
     [Fact]
@@ -274,6 +280,7 @@ public class PlatformTests : IDisposable
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             recipe = Entity("Recipe", typeof(RecipeTagComponent)).GetComponent<EntityBehaviour>().Entity;
+            // The recipe's scenes, which a recipe start loads: none here.
             var scenes = GameStart.SystemOf<RecipeSceneDependencyLoadingSystem>();
             foreach (var field in scenes.GetType().GetFields().Where(f => f.FieldType == typeof(MultiSceneSetup)))
                 field.SetValue(scenes, ScriptableObject.CreateInstance<MultiSceneSetup>());
@@ -319,12 +326,13 @@ public class PlatformTests : IDisposable
     public void TheLevelAndTheAwardsSeenAreThereInTheNextSession()
     {
         var folder = StartTests.DataFolder();
-        GameStart.Compose(folder);
+        Action<Zenject.DiContainer> scene = _ => ShopTests.Wire(GameStart.SystemOf<GameDataSystem>(), ("inventoryPath", "Inventory"));
+        GameStart.Compose(folder, scene);
         EngineHost.Step();
         GameStart.SystemOf<GameDataSystem>().PlayerLevel.Value = 3;
         GameStart.SystemOf<GameDataSystem>().AwardsSeen.Add(2);
 
-        GameStart.Compose(folder);
+        GameStart.Compose(folder, scene);
         EngineHost.Step();
         Assert.Equal(3, GameStart.SystemOf<GameDataSystem>().PlayerLevel.Value);
         Assert.Equal(new[] { 2 }, GameStart.SystemOf<GameDataSystem>().AwardsSeen);
