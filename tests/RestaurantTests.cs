@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using AlphaECS;
+using AlphaECS.Unity;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class RestaurantTests
+{
+    // What a scene holds: an inactive GameObject with its parts (a view shows the object itself),
+    // set up, injected as the scene context injects, then woken into an entity.
+    static GameObject Entity(string name, Action<GameObject> setUp, params Type[] parts)
+    {
+        var go = Thing(name, parts);
+        setUp?.Invoke(go);
+        go.AddComponent<EntityBehaviour>();
+        GameStart.Container.InjectGameObject(go);
+        go.SetActive(true);
+        return go;
+    }
+
+    static GameObject Thing(string name, params Type[] parts)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        foreach (var part in parts) go.AddComponent(part);
+        go.GetComponent<ViewComponent>()?.Transforms.Add(go.transform);
+        return go;
+    }
+
+    // A prefab: an entity kept under an inactive root, so it wakes only as a copy, as an asset does.
+    static GameObject Prefab(string name, params Type[] parts)
+    {
+        var go = Thing(name, parts);
+        go.AddComponent<EntityBehaviour>();
+        go.transform.SetParent(new GameObject("Prefabs").transform);
+        go.transform.parent.gameObject.SetActive(false);
+        go.SetActive(true);
+        return go;
+    }
+
+    static T Part<T>(GameObject go) => go.GetComponent<T>();
+
+    static IEventSystem Events => GameStart.Container.Resolve<IEventSystem>();
+
+    // The main camera, its nested transforms for the tweens, idle.
+    static CameraComponent Camera() => Part<CameraComponent>(Entity("Camera", go =>
+    {
+        var nested = Part<NestedCamera>(go);
+        nested.TranslationTransform = nested.RotationTransform = nested.ZoomTransform = go.transform;
+        Part<CameraComponent>(go).State.Value = CameraState.Idle;
+    }, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera)));
+
+    static void Click(Component target) =>
+        ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+
+    [Fact]
+    public void APayingCustomerLeavesCoinsThatTheTapPutsIntoThePlayersTotal()
+    {
+        CustomerComponent customer = null;
+        CoinComponent player = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            var coins = GameStart.SystemOf<CoinSystem>();
+            coins.CoinText = new GameObject("Coins").AddComponent<Text>();
+            coins.TweenTarget = new GameObject("Counter").AddComponent<RectTransform>();
+            Camera();
+            player = Part<CoinComponent>(Entity("Player", go => Part<PlayerDataComponent>(go).PlayerID = "P1",
+                typeof(ViewComponent), typeof(CoinComponent), typeof(PlayerDataComponent)));
+            var coin = Prefab("Coin", typeof(ViewComponent), typeof(CoinComponent), typeof(CollectableItemComponent), typeof(Rigidbody));
+            Part<CoinComponent>(coin).Amount.Value = 1;
+            customer = Part<CustomerComponent>(Entity("Customer", go =>
+            {
+                Part<CustomerComponent>(go).CoinPrefab = coin;
+                Part<CustomerComponent>(go).CoinAnchor = go.transform;
+            }, typeof(ViewComponent), typeof(CustomerComponent), typeof(Animator), typeof(AnimationEvents)));
+            Entity("Seat", go =>
+            {
+                Part<SeatComponent>(go).CustomerTransform = customer.transform;
+                Part<SeatComponent>(go).CoinAnchor = go.transform;
+            }, typeof(SeatComponent));
+        });
+        EngineHost.Step();
+
+        customer.SendMessage("PublishEvent", new AnimationEvent { stringParameter = "Pay" });
+        EngineHost.Run(30);
+        var dropped = UnityEngine.Object.FindObjectsOfType<CollectableItemComponent>().Where(c => c.gameObject.activeInHierarchy).ToList();
+        Assert.True(customer.HasPaid);
+        Assert.InRange(dropped.Count, 2, 9);
+
+        Click(dropped[0]);
+        EngineHost.Run(120);
+        Assert.Equal(dropped.Count, player.Amount.Value);
+        Assert.Equal(dropped.Count, PlayerPrefs.GetInt("P1" + PlayerKeys.Coins));
+        Assert.Equal(dropped.Count.ToString(), GameStart.SystemOf<CoinSystem>().CoinText.text);
+    }
+}
