@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AlphaECS;
 using AlphaECS.Unity;
 using UnityEngine;
@@ -53,6 +55,10 @@ public class RestaurantTests
         Part<CameraComponent>(go).State.Value = CameraState.Idle;
     }, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera)));
 
+    // An inspector field the scene would set, private ones too.
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
     static void Click(Component target) =>
         ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
 
@@ -95,5 +101,80 @@ public class RestaurantTests
         Assert.Equal(dropped.Count, player.Amount.Value);
         Assert.Equal(dropped.Count, PlayerPrefs.GetInt("P1" + PlayerKeys.Coins));
         Assert.Equal(dropped.Count.ToString(), GameStart.SystemOf<CoinSystem>().CoinText.text);
+    }
+
+    static PathComponent Path(params Vector3[] points)
+    {
+        var path = new GameObject("Path").AddComponent<PathComponent>();
+        foreach (var point in points)
+        {
+            var waypoint = new GameObject("Waypoint").AddComponent<WaypointComponent>();
+            waypoint.transform.position = point;
+            path.Waypoints.Add(waypoint);
+        }
+        return path;
+    }
+
+    [Fact]
+    public void APatrollingCustomerIsSentInAlongTheEntryPathAndWalksOutAlongTheExitPath()
+    {
+        GameObject customer = null;
+        PathComponent entry = null, exit = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            var queueing = GameStart.SystemOf<QueueingSystem>();
+            queueing.EntryPaths = new() { (entry = Path(new Vector3(0, 0, 5), new Vector3(0, 0, 10))) };
+            queueing.ExitPaths = new() { (exit = Path(new Vector3(10, 0, 10))) };
+            customer = Entity("Customer", go =>
+            {
+                Part<CharacterComponent>(go).State.Value = CharacterState.Patrolling;
+                Part<WalkerComponent>(go).MovementSpeed = 10;
+            }, typeof(ViewComponent), typeof(WalkerComponent), typeof(Animator), typeof(CharacterComponent));
+        });
+
+        EngineHost.Run(70);
+        Assert.Equal(CharacterState.Entering, Part<CharacterComponent>(customer).State.Value);
+        Assert.Equal(entry, Part<WalkerComponent>(customer).Path.Value);
+        Assert.Equal(customer.transform, entry.CurrentOccupant.Value);
+
+        EngineHost.Run(200);
+        Assert.Equal(new Vector3(10, 0, 10), customer.transform.position);
+        Assert.Null(Part<WalkerComponent>(customer).Path.Value);
+        Assert.Null(entry.CurrentOccupant.Value);
+        Assert.Null(exit.CurrentOccupant.Value);
+    }
+
+    [Fact]
+    public void CharactersSpawnUpToTheDevicesCapAndOneThatHasLeftIsReplacedByAnother()
+    {
+        CharacterSpawningSystem spawner = null;
+        var memory = EngineHost.SystemMemorySize;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            EngineHost.SystemMemorySize = 1000;
+            spawner = GameStart.SystemOf<CharacterSpawningSystem>();
+            foreach (var name in new[] { "A", "B", "C" })
+                EngineHost.RegisterResource("Characters/" + name, Prefab(name, typeof(ViewComponent), typeof(CharacterComponent), typeof(WalkerComponent)));
+            Set(spawner, "CharacterPrefabPaths", new List<string> { "A", "B", "C" });
+            var points = new List<Transform> { Thing("Spawn0").transform, Thing("Spawn1").transform };
+            points[1].position = Vector3.right;
+            Set(spawner, "SpawnPositions", points);
+        });
+        EngineHost.SystemMemorySize = memory; // the device's tier is read as the systems wake
+        EngineHost.Step();
+        Assert.Equal(2, spawner.transform.childCount);
+        var first = spawner.transform.GetChild(0);
+        var second = spawner.transform.GetChild(1);
+        Assert.NotEqual(first.name, second.name);
+        Assert.Equal(Vector3.right, second.position);
+
+        var state = Part<CharacterComponent>(first.gameObject).State;
+        state.Value = CharacterState.Leaving;
+        state.Value = CharacterState.Patrolling;
+        EngineHost.Step();
+        Assert.True(first == null);
+        Assert.Equal(2, spawner.transform.childCount);
+        Assert.NotEqual(second.name, spawner.transform.GetChild(1).name);
+        Assert.Equal(Vector3.zero, spawner.transform.GetChild(1).position);
     }
 }
