@@ -177,4 +177,55 @@ public class RestaurantTests
         Assert.NotEqual(second.name, spawner.transform.GetChild(1).name);
         Assert.Equal(Vector3.zero, spawner.transform.GetChild(1).position);
     }
+
+    static readonly Type[] CustomerParts = { typeof(ViewComponent), typeof(CharacterComponent), typeof(EaterComponent), typeof(WalkerComponent),
+        typeof(CustomerComponent), typeof(Animator), typeof(CapsuleCollider), typeof(StageToggle) };
+
+    static GameObject Customer(CharacterState state, Vector3 position) => Entity("Customer", go =>
+    {
+        go.transform.position = position;
+        Part<CharacterComponent>(go).State.Value = state;
+    }, CustomerParts);
+
+    static GameObject Recipe(RecipeType name) => Entity(name.ToString(), go =>
+    {
+        Part<RecipeTagComponent>(go).RecipeName = name;
+        var preference = ScriptableObject.CreateInstance<StagePreference>();
+        preference.Stages.Add(new StagePreference.StageStep(Step.None, Stage.Stage1));
+        preference.Stages.Add(new StagePreference.StageStep(Step.Step1, Stage.Stage1));
+        Part<StageNavigationComponent>(go).Preference = preference;
+    }, typeof(RecipeTagComponent), typeof(StageNavigationComponent));
+
+    [Fact]
+    public void ASeatedCustomerWaitsOnTheRecipeTappedTwiceAndSitsAgainWhenTheDishIsTakenAway()
+    {
+        GameObject customer = null, recipe = null;
+        SeatComponent near = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            var order = Entity("Order", go => Part<FoodOrderComponent>(go).DishPrefab = Prefab("Dish", typeof(ViewComponent), typeof(DishComponent)),
+                typeof(FoodOrderComponent));
+            Set(GameStart.SystemOf<RecipeSelectionSystem>(), "FoodOrderComponent", Part<FoodOrderComponent>(order));
+            recipe = Recipe(RecipeType.Pizza);
+            Entity("FarSeat", go => go.transform.position = new Vector3(5, 0, 0), typeof(SeatComponent));
+            near = Part<SeatComponent>(Entity("NearSeat", go => go.transform.position = new Vector3(1, 0, 0), typeof(SeatComponent)));
+            customer = Customer(CharacterState.Sitting, Vector3.zero);
+        });
+        EngineHost.Step();
+        Assert.Equal(customer.transform, near.CustomerTransform);
+
+        Click(Part<RecipeTagComponent>(recipe));
+        EngineHost.Run(5);
+        Click(Part<RecipeTagComponent>(recipe));
+        EngineHost.Run(5);
+        var dish = Part<EaterComponent>(customer).CurrentDish;
+        Assert.Equal(RecipeType.Pizza, Part<DishComponent>(dish.gameObject).Recipe);
+        Assert.Equal(Step.Step1, Part<StageNavigationComponent>(recipe).CurrentStage.Value.Step);
+        Assert.Equal(CharacterState.Waiting, Part<CharacterComponent>(customer).State.Value);
+        Assert.True(Part<Animator>(customer).GetBool(AnimatorParameters.Ordered));
+
+        UnityEngine.Object.Destroy(dish.gameObject);
+        EngineHost.Step();
+        Assert.Equal(CharacterState.Sitting, Part<CharacterComponent>(customer).State.Value);
+    }
 }
