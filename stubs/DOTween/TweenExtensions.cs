@@ -9,7 +9,7 @@ namespace DG.Tweening
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
+        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onKill = action; return t; } // null: no tween yet
         public static T OnWaypointChange<T>(this T t, TweenCallback<int> action) where T : Tween { t.onWaypointChange = action; return t; }
     }
 
