@@ -51,13 +51,25 @@ public class RestaurantTests
     static CameraComponent Camera() => Part<CameraComponent>(Entity("Camera", go =>
     {
         var nested = Part<NestedCamera>(go);
-        nested.TranslationTransform = nested.RotationTransform = nested.ZoomTransform = go.transform;
+        nested.TranslationTransform = go.transform;
+        nested.RotationTransform = nested.ZoomTransform = new GameObject("Lens").transform;
         Part<CameraComponent>(go).State.Value = CameraState.Idle;
     }, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera)));
 
     // An inspector field the scene would set, private ones too.
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+    // A camera target the camera tweens to in half a second.
+    static CameraTarget Target(CameraTargetTag type, Vector3 position) => Part<CameraTarget>(Entity(type + "Target", go =>
+    {
+        go.transform.position = position;
+        var target = Part<CameraTarget>(go);
+        target.Type = type;
+        target.TargetTransform = go.transform;
+        target.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
+        target.SequenceOptions.Duration = 0.5f;
+    }, typeof(CameraTarget), typeof(InteractableComponent)));
 
     static void Click(Component target) =>
         ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
@@ -227,5 +239,43 @@ public class RestaurantTests
         UnityEngine.Object.Destroy(dish.gameObject);
         EngineHost.Step();
         Assert.Equal(CharacterState.Sitting, Part<CharacterComponent>(customer).State.Value);
+    }
+
+    [Fact]
+    public void AnOrderingCustomerBringsTheMenuBeforeTheCameraAndWaitingPutsItBack()
+    {
+        CameraComponent camera = null;
+        CameraTarget menuTarget = null;
+        FoodMenuComponent menu = null;
+        GameObject customer = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            camera = Camera();
+            camera.CameraTarget.Value = Target(CameraTargetTag.Table, Vector3.zero);
+            menuTarget = Target(CameraTargetTag.Recipe, new Vector3(0, 0, 10));
+            menu = Part<FoodMenuComponent>(Entity("Menu", go =>
+            {
+                Part<FoodMenuComponent>(go).Root = go.transform;
+                Part<FoodMenuComponent>(go).Offset = Vector3.forward;
+                Part<FoodMenuComponent>(go).CameraTargets = new[] { menuTarget };
+            }, typeof(FoodMenuComponent)));
+            customer = Customer(CharacterState.Sitting, Vector3.zero);
+        });
+        EngineHost.Run(60);
+
+        Part<CharacterComponent>(customer).State.Value = CharacterState.Ordering;
+        Assert.Equal(menuTarget, camera.CameraTarget.Value);
+        Assert.True(menu.IsOrdering.Value);
+        Assert.False(menu.IsClosed.Value);
+        EngineHost.Run(90);
+        Assert.Equal(new Vector3(0, 0, 11), menu.Root.position);
+        Assert.Equal(CameraState.Idle, camera.State.Value);
+        Assert.Equal(menuTarget.transform.position, camera.transform.position);
+
+        Part<CharacterComponent>(customer).State.Value = CharacterState.Waiting;
+        Assert.False(menu.IsOrdering.Value);
+        EngineHost.Run(70);
+        Assert.Equal(Vector3.zero, menu.Root.position);
+        Assert.True(menu.IsClosed.Value);
     }
 }
