@@ -65,9 +65,7 @@ public class GameDataSystem : SystemBehaviour
         // An absent key reads as 0.
         PlayerLevel.Value = PlayerPrefs.GetInt(PlayerKeys.Level);
 
-        // Score is set to a fixed value on every start and does not read the stored one. The
-        // subscription in OnEnable then writes that value back.
-        Score.Value = 88888888;
+        Score.Value = PlayerPrefs.GetInt(PlayerKeys.Score);
 
         var awards = PlayerPrefs.GetString(PlayerKeys.Awards);
 
