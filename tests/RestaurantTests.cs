@@ -193,10 +193,11 @@ public class RestaurantTests
     static readonly Type[] CustomerParts = { typeof(ViewComponent), typeof(CharacterComponent), typeof(EaterComponent), typeof(WalkerComponent),
         typeof(CustomerComponent), typeof(Animator), typeof(CapsuleCollider), typeof(StageToggle) };
 
-    static GameObject Customer(CharacterState state, Vector3 position) => Entity("Customer", go =>
+    static GameObject Customer(CharacterState state, Vector3 position, Action<GameObject> setUp = null) => Entity("Customer", go =>
     {
         go.transform.position = position;
         Part<CharacterComponent>(go).State.Value = state;
+        setUp?.Invoke(go);
     }, CustomerParts);
 
     static GameObject Recipe(RecipeType name) => Entity(name.ToString(), go =>
@@ -277,5 +278,55 @@ public class RestaurantTests
         EngineHost.Run(70);
         Assert.Equal(Vector3.zero, menu.Root.position);
         Assert.True(menu.IsClosed.Value);
+    }
+
+    [Fact]
+    public void ASeatedCustomerCatchesTheSelectedPartEatsItAndTheFinishedDishEarnsANewPlayerAStar()
+    {
+        GameObject customer = null;
+        DishPartComponent part = null;
+        MichelinStarComponent stars = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            var affection = GameStart.SystemOf<AffectionSystem>();
+            affection.AffectionSlider = new GameObject("Bar").AddComponent<Slider>();
+            affection.AffectionBarTransform = affection.AffectionSlider.gameObject.AddComponent<RectTransform>();
+            stars = Part<MichelinStarComponent>(Entity("Stars", null, typeof(MichelinStarComponent)));
+            var dish = Part<DishComponent>(Entity("Dish", null, typeof(DishComponent)));
+            part = Part<DishPartComponent>(Entity("Part", go => Part<DishPartComponent>(go).ParentDish = dish,
+                typeof(DishPartComponent), typeof(BoxCollider)));
+            dish.DishParts.Add(part);
+            customer = Customer(CharacterState.Sitting, Vector3.zero, go =>
+            {
+                var eater = Part<EaterComponent>(go);
+                eater.MouthPoint = go.transform;
+                eater.XEatRange = eater.YEatRange = new RangedFloat(0.1f, 0.5f);
+                eater.BiteParticle = Prefab("Bite", typeof(ParticleColorComponent));
+                var controller = new RuntimeAnimatorController();
+                controller.layers.Add(CharacterLayers.BaseLayer);
+                controller.states.Add(CharacterLayers.BaseLayer + ".Follow");
+                Part<Animator>(go).runtimeAnimatorController = controller;
+            });
+        });
+        Assert.Equal(0, stars.Amount.Value);
+        Events.Publish(new StageNavigationEvent(default, default, CameraState.Idle, Target(CameraTargetTag.Feeding, Vector3.zero), CameraTargetTag.Feeding));
+
+        part.IsSelected.Value = true;
+        EngineHost.Step();
+        var eater = Part<EaterComponent>(customer);
+        Assert.Equal(part, eater.SelectedFood.Value);
+        Assert.Equal(part.transform, eater.CaughtFood);
+        Assert.True(Part<Animator>(customer).GetBool(AnimatorParameters.CatchFood));
+
+        // The animator's catch state runs its action.
+        ScriptableObject.CreateInstance<TryCatchFood>().Execute(new StateMachineActionObject { Animator = Part<Animator>(customer) });
+        Assert.False(part.gameObject.activeSelf);
+        Assert.Equal(6, eater.CurrentAffectionLevel.Value);
+        EngineHost.Step();
+        var data = GameStart.SystemOf<GameDataSystem>();
+        Assert.Equal(6, eater.TotalAffectionLevel.Value);
+        Assert.Equal(6, data.Score.Value);
+        Assert.Equal(1, data.PlayerLevel.Value);
+        Assert.Equal(1, stars.Amount.Value);
     }
 }
