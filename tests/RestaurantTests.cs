@@ -329,4 +329,44 @@ public class RestaurantTests
         Assert.Equal(1, data.PlayerLevel.Value);
         Assert.Equal(1, stars.Amount.Value);
     }
+
+    [Fact]
+    public void ANewStarIsAwardedAtThePodiumWhenTheMealEndsAndTheChefReturnsToTheTable()
+    {
+        CameraComponent camera = null;
+        GameObject chef = null;
+        MichelinStarAwardSystem award = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            award = GameStart.SystemOf<MichelinStarAwardSystem>();
+            award.MainCamera = camera = Camera();
+            camera.CameraTarget.Value = award.TableTarget = Target(CameraTargetTag.Table, Vector3.zero);
+            award.MichelinStarAwardTarget = Target(CameraTargetTag.MichelinAward, new Vector3(0, 0, 10));
+            award.ZenleTixMichelinStarAwardTransform = Thing("Podium").transform;
+            award.ZenleTixMichelinStarAwardTransform.position = new Vector3(0, 0, 12);
+            chef = Entity("Chef", go => go.transform.position = Vector3.right, typeof(ViewComponent), typeof(MichelinStarComponent),
+                typeof(UniformComponent), typeof(Animator), typeof(AnimationEvents));
+        });
+        EngineHost.Run(90);
+        Assert.Equal(Vector3.right, chef.transform.position);
+
+        var data = GameStart.SystemOf<GameDataSystem>();
+        data.PlayerLevel.Value = 1;
+        var meal = new FinishedEatingMealEvent();
+        Events.Publish(meal);
+        Assert.True(meal.IsBlocked.Value);
+        EngineHost.Run(60);
+        Assert.Equal(award.MichelinStarAwardTarget, camera.CameraTarget.Value);
+        Assert.Equal(new Vector3(0, 0, 12), chef.transform.position);
+        Assert.Contains(1, data.AwardsSeen);
+
+        chef.SendMessage("PublishEvent", new AnimationEvent { stringParameter = "FinishedUpgrade" });
+        EngineHost.Run(30);
+        Assert.Equal(award.TableTarget, camera.CameraTarget.Value);
+        Assert.Equal(Vector3.right, chef.transform.position);
+        Assert.False(meal.IsBlocked.Value);
+
+        Events.Publish(meal = new FinishedEatingMealEvent());
+        Assert.False(meal.IsBlocked.Value);
+    }
 }
