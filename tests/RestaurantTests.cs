@@ -369,4 +369,93 @@ public class RestaurantTests
         Events.Publish(meal = new FinishedEatingMealEvent());
         Assert.False(meal.IsBlocked.Value);
     }
+
+    // A restaurant where the player has fed once, so decorations are on sale: the coins, the
+    // decoration panel, a seat on the left taken, and one group holding the given decorations.
+    static (CoinComponent, DecorationGroupComponent) DecoratedRestaurant(int coins, params GameObject[] decorations)
+    {
+        PlayerPrefs.SetInt(DecorationParameters.IsFirstEatingMeal, 1);
+        Entity("DecorationPanel", null, typeof(StageToggle));
+        Entity("Seat", go => Part<SeatComponent>(go).CustomerTransform = go.transform, typeof(SeatComponent));
+        return (Part<CoinComponent>(Entity("Player", go => Part<CoinComponent>(go).Amount.Value = coins, typeof(CoinComponent), typeof(PlayerDataComponent))),
+            Part<DecorationGroupComponent>(Entity("Group", go => Part<DecorationGroupComponent>(go).ItemPrefabs = decorations, typeof(DecorationGroupComponent))));
+    }
+
+    // The shop's entry for a decoration.
+    static DragComponent Entry(GameObject decoration, int price) => Part<DragComponent>(Entity(decoration.name + "Entry", go =>
+    {
+        Part<DecorationItemComponent>(go).ItemPrefab = decoration;
+        Part<DecorationItemComponent>(go).Price = price;
+        Part<DragComponent>(go).TouchObject = go;
+    }, typeof(DecorationItemComponent), typeof(DragComponent), typeof(Animator), typeof(DesaturatedShaderComponent)));
+
+    // What the drag system does as the player drags an entry and lets it go at a screen point.
+    static GameObject DragAndDrop(DragComponent drag, Vector2 point)
+    {
+        drag.Dragging.Value = true;
+        var held = drag.Target.Value;
+        ExecuteEvents.Execute(drag.gameObject, new PointerEventData(null) { position = point }, ExecuteEvents.endDragHandler);
+        drag.Target.Value = null;
+        drag.Dragging.Value = false;
+        return held;
+    }
+
+    [Fact]
+    public void ADecorationDroppedBesideASeatedCustomerIsShownAndPaidAndOneReplacingItRefundsIt()
+    {
+        CoinComponent coins = null;
+        DecorationGroupComponent group = null;
+        DragComponent vase = null, lamp = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            var decorations = new[] { Prefab("Vase", typeof(DecorationObjectComponent)), Prefab("Lamp", typeof(DecorationObjectComponent)) };
+            (coins, group) = DecoratedRestaurant(100, decorations);
+            vase = Entry(decorations[0], 30);
+            lamp = Entry(decorations[1], 60);
+        });
+        EngineHost.Step();
+
+        var held = DragAndDrop(vase, new Vector2(100, 500));
+        Assert.NotNull(held);
+        Assert.False(held.activeSelf);
+        var placed = group.ReleasedObject.Value;
+        Assert.Equal("Vase", placed.name);
+        Assert.True(placed.gameObject.activeSelf);
+        Assert.Equal(DecorationState.Released, placed.State.Value);
+        Assert.Equal(70, coins.Amount.Value);
+
+        DragAndDrop(lamp, new Vector2(100, 500));
+        Assert.Equal("Lamp", group.ReleasedObject.Value.name);
+        Assert.False(placed.gameObject.activeSelf);
+        Assert.Equal(DecorationState.NormalHint, placed.State.Value);
+        Assert.Equal(40, coins.Amount.Value);
+    }
+
+    [Fact]
+    public void ADecorationIsPlacedOnlyWhenAffordableAndDroppedAboveThePanelBesideATakenSeat()
+    {
+        CoinComponent coins = null;
+        DecorationGroupComponent group = null;
+        DragComponent vase = null, lamp = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            var decorations = new[] { Prefab("Vase", typeof(DecorationObjectComponent)), Prefab("Lamp", typeof(DecorationObjectComponent)) };
+            (coins, group) = DecoratedRestaurant(50, decorations);
+            vase = Entry(decorations[0], 20);
+            lamp = Entry(decorations[1], 60);
+        });
+        EngineHost.Step();
+
+        Assert.Null(DragAndDrop(lamp, new Vector2(100, 500)));
+        Assert.NotNull(DragAndDrop(vase, new Vector2(100, 100)));
+        Assert.NotNull(DragAndDrop(vase, new Vector2(1500, 500)));
+        Assert.Null(group.ReleasedObject.Value);
+        Assert.Equal(50, coins.Amount.Value);
+
+        DragAndDrop(vase, new Vector2(100, 500));
+        Assert.Equal("Vase", group.ReleasedObject.Value.name);
+        Assert.Equal(30, coins.Amount.Value);
+        Assert.Equal(0, Part<DesaturatedShaderComponent>(vase.gameObject).DesaturationLevel.Value);
+        Assert.Equal(1, Part<DesaturatedShaderComponent>(lamp.gameObject).DesaturationLevel.Value);
+    }
 }
