@@ -458,4 +458,39 @@ public class RestaurantTests
         Assert.Equal(0, Part<DesaturatedShaderComponent>(vase.gameObject).DesaturationLevel.Value);
         Assert.Equal(1, Part<DesaturatedShaderComponent>(lamp.gameObject).DesaturationLevel.Value);
     }
+
+    [Fact]
+    public void AnInstalledShopEntryShowsItsPriceAndTheStarsOfItsLevelUntilThePlayerReachesIt()
+    {
+        GameObject installer = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            Entity("Player", null, typeof(CoinComponent), typeof(PlayerDataComponent));
+            var entry = Prefab("Entry", typeof(DecorationItemComponent));
+            var item = Part<DecorationItemComponent>(entry);
+            item.ItemIcon = entry.AddComponent<Image>();
+            item.CoinPrice = entry.AddComponent<Text>();
+            item.Stars = Enumerable.Range(0, 3).Select(i => new GameObject("Star")).ToArray();
+            for (int i = 0; i < 3; i++)
+            {
+                item.Stars[i].transform.SetParent(entry.transform);
+                item.Stars[i].transform.localPosition = new Vector3(i, 0, 0);
+            }
+            installer = Entity("Installer", go =>
+            {
+                Part<InstallDecorationItemComponent>(go).InstallPrefab = entry;
+                Part<InstallDecorationItemComponent>(go).ItemLevel = 2;
+                Part<InstallDecorationItemComponent>(go).Price = 40;
+            }, typeof(InstallDecorationItemComponent));
+        });
+
+        var installed = installer.transform.GetChild(0).GetComponent<DecorationItemComponent>();
+        Assert.Equal(2, installed.ItemLevel);
+        Assert.Equal("40", installed.CoinPrice.text);
+        Assert.Equal(new[] { true, true, false }, installed.Stars.Select(star => star.activeSelf));
+        Assert.Equal(new[] { 0.5f, 1.5f, 2f }, installed.Stars.Select(star => star.transform.localPosition.x));
+
+        GameStart.SystemOf<GameDataSystem>().PlayerLevel.Value = 2;
+        Assert.All(installed.Stars, star => Assert.False(star.activeSelf));
+    }
 }
