@@ -493,4 +493,40 @@ public class RestaurantTests
         GameStart.SystemOf<GameDataSystem>().PlayerLevel.Value = 2;
         Assert.All(installed.Stars, star => Assert.False(star.activeSelf));
     }
+
+    [Fact]
+    public void AStickDecorationLetGoSticksWhereItLandsAndGoingBackAStageTakesItAway()
+    {
+        DragComponent handle = null;
+        GameObject recipe = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            GameStart.SystemOf<StickDecorationSystem>().BreadCollisonParticlePrefab = Prefab("Crumbs", typeof(ParticleSystem));
+            recipe = Recipe(RecipeType.Pizza);
+            handle = Part<DragComponent>(Entity("Bread", go =>
+            {
+                Part<StickDecorationComponent>(go).StickPrefab = Prefab("Slice", typeof(Rigidbody), typeof(BoxCollider));
+                Part<DragComponent>(go).TouchObject = go;
+            }, typeof(StickDecorationComponent), typeof(DragComponent)));
+        });
+        Part<StageNavigationComponent>(recipe).CurrentStage.Value = new StepStage(Step.Step2, Stage.Stage1);
+
+        handle.Dragging.Value = true;
+        var slice = handle.Target.Value;
+        Assert.True(slice.activeSelf);
+        handle.Release = true;
+        handle.Dragging.Value = false;
+        Assert.False(handle.gameObject.activeSelf);
+        Assert.False(Part<Rigidbody>(slice).isKinematic);
+
+        var table = Thing("Table", typeof(BoxCollider));
+        table.SetActive(true);
+        EngineHost.SendCollision("OnCollisionEnter", Part<BoxCollider>(slice), Part<BoxCollider>(table), Vector3.zero, Vector3.up);
+        Assert.Equal(table.transform, slice.transform.parent);
+
+        Part<StageNavigationComponent>(recipe).CurrentStage.Value = new StepStage(Step.Step1, Stage.Stage1);
+        EngineHost.Step();
+        Assert.True(slice == null);
+        Assert.True(handle.gameObject.activeSelf);
+    }
 }
