@@ -529,4 +529,62 @@ public class RestaurantTests
         Assert.True(slice == null);
         Assert.True(handle.gameObject.activeSelf);
     }
+
+    static MovableTargetComponent Anchor(Vector3 position) => Part<MovableTargetComponent>(Entity("Anchor", go =>
+    {
+        go.transform.position = position;
+        Part<MovableTargetComponent>(go).TargetTransform = go.transform;
+        Part<MovableTargetComponent>(go).SequenceDelegate = ScriptableObject.CreateInstance<MovableTweenSequence>();
+        Part<MovableTargetComponent>(go).SequenceOptions.Duration = 0.2f;
+    }, typeof(MovableTargetComponent)));
+
+    [Fact]
+    public void AfterTheLastCustomerPaysTheDirtyPlatePutInTheBucketIsCleanedAndTheCameraReturnsToTheTable()
+    {
+        CameraComponent camera = null;
+        CameraTarget table = null, cleaning = null;
+        BucketComponent bucket = null;
+        GameObject plate = null, customer = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            camera = Camera();
+            camera.CameraTarget.Value = table = Target(CameraTargetTag.Table, Vector3.zero);
+            cleaning = Target(CameraTargetTag.Cleaning, new Vector3(0, 5, 0));
+            bucket = Part<BucketComponent>(Entity("Bucket", go =>
+            {
+                var parts = Part<BucketComponent>(go);
+                parts.PlateContainers = new[] { new GameObject("Container").transform };
+                parts.Sponge = new GameObject("Sponge").AddComponent<SpongeComponent>();
+                parts.OriginAnchor = Anchor(Vector3.zero);
+                parts.ActiveAnchor = Anchor(new Vector3(0, 0, 3));
+            }, typeof(BucketComponent), typeof(MovableComponent), typeof(ViewComponent)));
+            plate = Entity("Plate", go => Part<DirtComponent>(go).IsDirty.Value = true,
+                typeof(DirtComponent), typeof(SimplePlateComponent), typeof(ViewComponent), typeof(BoxCollider));
+            customer = Entity("Customer", null, typeof(CharacterComponent), typeof(CustomerComponent), typeof(ViewComponent), typeof(Animator));
+        });
+        var plates = GameStart.Container.Resolve<DirtyPlates>();
+        Assert.Single(plates.Entities);
+        CleaningEvent cleaned = null;
+        UniRx.Observable.Subscribe(Events.OnEvent<CleaningEvent>(), e => cleaned = e);
+        EngineHost.Run(60);
+
+        // The customer's animator leaves its Pay state.
+        ScriptableObject.CreateInstance<PublishState>().Execute(new StateMachineActionObject
+            { Animator = Part<Animator>(customer), PathHash = CharacterStates.Pay, State = AnimatorState.Exit });
+        Assert.Equal(cleaning, camera.CameraTarget.Value);
+        Assert.True(bucket.IsActive.Value);
+        Assert.False(cleaned.IsFinished);
+        EngineHost.Run(30);
+        Assert.Equal(new Vector3(0, 0, 3), bucket.transform.position);
+
+        bucket.Plates.Add(plate.transform);
+        Assert.Empty(plates.Entities);
+        Assert.Equal(bucket.PlateContainers[0], plate.transform.parent);
+        EngineHost.Run(90);
+        Assert.False(bucket.IsActive.Value);
+        Assert.Equal(Vector3.zero, bucket.transform.position);
+        Assert.Equal(table, camera.CameraTarget.Value);
+        Assert.True(cleaned.IsFinished);
+        Assert.False(plate.activeSelf);
+    }
 }
