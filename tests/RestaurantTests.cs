@@ -587,4 +587,42 @@ public class RestaurantTests
         Assert.True(cleaned.IsFinished);
         Assert.False(plate.activeSelf);
     }
+
+    [Fact]
+    public void FoodEatenStainsTheTableclothFromItsSpotsAndTheClothOnceCleanLosesThem()
+    {
+        TableclothComponent cloth = null;
+        GameObject customer = null;
+        DishPartComponent part = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            cloth = Part<TableclothComponent>(Entity("Tablecloth", go =>
+            {
+                var parts = Part<TableclothComponent>(go);
+                parts.ConstrainArea = go.AddComponent<BoxCollider>();
+                parts.CleanUpParticle = go.AddComponent<ParticleSystem>();
+                parts.DirtySpotPrefabs = new[] { Prefab("Spot", typeof(SpriteRenderer)) };
+                parts.RaycastNum = 4;
+                parts.RangeMax = 0.2f;
+            }, typeof(TableclothComponent), typeof(DirtComponent), typeof(ViewComponent)));
+            customer = Customer(CharacterState.Sitting, new Vector3(0, 0, -2));
+            part = Part<DishPartComponent>(Entity("Part", go => Part<DishPartComponent>(go).Color = Color.red, typeof(DishPartComponent)));
+        });
+        var dirty = GameStart.Container.Resolve<DirtyTablecloths>();
+        var feeding = new GameObject("Feeding").AddComponent<CameraTarget>();
+        Events.Publish(new StageNavigationEvent(new StepStage(Step.Step4, Stage.Stage1), RecipeType.Salad, CameraState.Idle, feeding, CameraTargetTag.Overview));
+        Assert.Equal(4, cloth.DirtySpotsPool.Count(spot => !spot.activeSelf));
+
+        Events.Publish(new FoodEatenEvent(Part<EntityBehaviour>(customer).Entity, part));
+        var stains = cloth.DirtySpotsPool.Where(spot => spot.activeSelf).ToList();
+        Assert.Equal(2, stains.Count);
+        Assert.All(stains, spot => Assert.Equal(Color.red, Part<SpriteRenderer>(spot).color));
+        Assert.Single(dirty.Entities);
+
+        Part<DirtComponent>(cloth.gameObject).IsDirty.Value = false;
+        EngineHost.Step();
+        Assert.Empty(dirty.Entities);
+        Assert.True(cloth.CleanUpParticle.isPlaying);
+        Assert.All(stains, spot => Assert.True(spot == null));
+    }
 }
