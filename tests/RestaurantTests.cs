@@ -625,4 +625,29 @@ public class RestaurantTests
         Assert.True(cloth.CleanUpParticle.isPlaying);
         Assert.All(stains, spot => Assert.True(spot == null));
     }
+
+    [Fact]
+    public void GoingBackToTheFirstStageClearsTheDishesFromTheTable()
+    {
+        GameObject recipe = null;
+        StageToggle clear = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            recipe = Recipe(RecipeType.Salad);
+            clear = Part<StageToggle>(Entity("Clear", null, typeof(ClearDishComponent), typeof(StageToggle)));
+        });
+        EngineHost.Run(5);
+        var stage = Part<StageNavigationComponent>(recipe).CurrentStage;
+        stage.Value = new StepStage(Step.Step1, Stage.Stage1);
+        var dish = Entity("Dish", null, typeof(ViewComponent), typeof(DishComponent));
+        EngineHost.Run(5);
+        Assert.NotNull(dish);
+        Assert.False(clear.IsOn);
+
+        stage.Value = new StepStage(Step.None, Stage.Stage1);
+        Assert.True(clear.IsOn);
+        EngineHost.Run(3);
+        Assert.True(dish == null);
+        Assert.False(clear.IsOn);
+    }
 }
