@@ -6,6 +6,7 @@ using AlphaECS;
 using AlphaECS.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -649,5 +650,50 @@ public class RestaurantTests
         EngineHost.Run(3);
         Assert.True(dish == null);
         Assert.False(clear.IsOn);
+    }
+
+    static MultiSceneSetup Setup(params string[] scenes)
+    {
+        var setup = ScriptableObject.CreateInstance<MultiSceneSetup>();
+        setup.Setups = scenes.Select(scene => new Utilities.SceneSetup { path = scene }).ToArray();
+        return setup;
+    }
+
+    [Fact]
+    public void TheExitShowsAtTheTableAndASecondTapLeavesTheKitchenAndRecipeScenesForTheIntro()
+    {
+        ExitRestaurantSystem exit = null;
+        CameraComponent camera = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            EngineHost.RegisterScene("Intro", () => new GameObject("Door"));
+            GameStart.SystemOf<SceneLoadingSystem>().FadeMask = new GameObject("Fade").AddComponent<Image>();
+            exit = GameStart.SystemOf<ExitRestaurantSystem>();
+            exit.ExitButtonPanelToggle = Thing("ExitPanel", typeof(StageToggle)).GetComponent<StageToggle>();
+            exit.ExitButton = Thing("Exit", typeof(ConfirmableButtonComponent)).GetComponent<ConfirmableButtonComponent>();
+            exit.ExitButton.ConfirmableToggle = exit.ExitButton.gameObject.AddComponent<StageToggle>();
+            exit.ExitButton.gameObject.SetActive(true);
+            exit.IntroSetup = GameStart.SystemOf<InterstitialSystem>().IntroSetup = Setup("Intro", "Shared");
+            exit.OpenKitchenSetup = Setup("Kitchen", "Shared");
+            exit.RecipeSetup = Setup("Recipe", "Shared");
+            camera = Camera();
+            camera.CameraTarget.Value = Target(CameraTargetTag.Recipe, Vector3.zero);
+        });
+        var unloaded = new List<string>();
+        UniRx.Observable.Subscribe(Events.OnEvent<UnloadSceneEvent>(), e => unloaded.Add(e.SceneName));
+        EngineHost.Run(60);
+        Assert.False(exit.ExitButtonPanelToggle.IsOn);
+        camera.CameraTarget.Value = Target(CameraTargetTag.Table, Vector3.zero);
+        EngineHost.Run(2);
+        Assert.True(exit.ExitButtonPanelToggle.IsOn);
+
+        Click(exit.ExitButton);
+        Assert.True(exit.ExitButton.IsConfirming.Value);
+        Assert.Empty(unloaded);
+        Click(exit.ExitButton);
+        Assert.False(exit.ExitButton.IsConfirming.Value);
+        Assert.Equal(new[] { "Kitchen", "Recipe" }, unloaded);
+        EngineHost.Run(120);
+        Assert.True(SceneManager.GetSceneByName("Intro").isLoaded);
     }
 }
