@@ -696,4 +696,32 @@ public class RestaurantTests
         EngineHost.Run(120);
         Assert.True(SceneManager.GetSceneByName("Intro").isLoaded);
     }
+
+    [Fact]
+    public void ARecipeOnTheMenuUnlocksAndBecomesTappableWhenThePlayerReachesItsLevel()
+    {
+        LevelUpComponent recipe = null;
+        GameObject item = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            recipe = Part<LevelUpComponent>(Entity("Wok", go => Part<RecipeTagComponent>(go).RecipeName = RecipeType.Wok,
+                typeof(LevelUpComponent), typeof(RecipeTagComponent), typeof(PlayerDataComponent)));
+            item = Entity("WokItem", go =>
+            {
+                Part<RecipeTagComponent>(go).RecipeName = RecipeType.Wok;
+                Part<LevelRequirementComponent>(go).RequiredLevel = 2;
+            }, typeof(ViewComponent), typeof(RecipeTagComponent), typeof(LevelRequirementComponent), typeof(UnlockableComponent), typeof(InteractableComponent));
+        });
+        EngineHost.Step();
+        var level = GameStart.SystemOf<GameDataSystem>().PlayerLevel;
+        level.Value = 1;
+        Assert.Equal(1, recipe.Level.Value);
+        Assert.False(Part<UnlockableComponent>(item).IsUnlocked.Value);
+        Assert.False(Part<InteractableComponent>(item).IsInteractable.Value);
+
+        level.Value = 2;
+        Assert.Equal(2, recipe.Level.Value);
+        Assert.True(Part<UnlockableComponent>(item).IsUnlocked.Value);
+        Assert.True(Part<InteractableComponent>(item).IsInteractable.Value);
+    }
 }
