@@ -670,9 +670,7 @@ public class RestaurantTests
             GameStart.SystemOf<SceneLoadingSystem>().FadeMask = new GameObject("Fade").AddComponent<Image>();
             exit = GameStart.SystemOf<ExitRestaurantSystem>();
             exit.ExitButtonPanelToggle = Thing("ExitPanel", typeof(StageToggle)).GetComponent<StageToggle>();
-            exit.ExitButton = Thing("Exit", typeof(ConfirmableButtonComponent)).GetComponent<ConfirmableButtonComponent>();
-            exit.ExitButton.ConfirmableToggle = exit.ExitButton.gameObject.AddComponent<StageToggle>();
-            exit.ExitButton.gameObject.SetActive(true);
+            exit.ExitButton = ConfirmableButton("Exit");
             exit.IntroSetup = GameStart.SystemOf<InterstitialSystem>().IntroSetup = Setup("Intro", "Shared");
             exit.OpenKitchenSetup = Setup("Kitchen", "Shared");
             exit.RecipeSetup = Setup("Recipe", "Shared");
@@ -723,5 +721,53 @@ public class RestaurantTests
         Assert.Equal(2, recipe.Level.Value);
         Assert.True(Part<UnlockableComponent>(item).IsUnlocked.Value);
         Assert.True(Part<InteractableComponent>(item).IsInteractable.Value);
+    }
+
+    // A confirmable button, as the exit and reset buttons are: the button and its toggle.
+    static ConfirmableButtonComponent ConfirmableButton(string name)
+    {
+        var button = Thing(name, typeof(ConfirmableButtonComponent), typeof(StageToggle)).GetComponent<ConfirmableButtonComponent>();
+        button.ConfirmableToggle = Part<StageToggle>(button.gameObject);
+        button.gameObject.SetActive(true);
+        return button;
+    }
+
+    [Fact]
+    public void TheResetShowsAtTheOverviewWhileARecipeIsCustomisedAndAConfirmedTapOrTheMenuOpeningRestartsEveryRecipe()
+    {
+        ResetRecipeSystem reset = null;
+        CameraComponent camera = null;
+        GameObject pizza = null, salad = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            reset = GameStart.SystemOf<ResetRecipeSystem>();
+            reset.ResetRecipeButtonPanelToggle = Thing("ResetPanel", typeof(StageToggle)).GetComponent<StageToggle>();
+            reset.ResetRecipeButton = ConfirmableButton("Reset");
+            container.InjectGameObject(reset.gameObject); // the scene sets the fields before injection
+            GameStart.SystemOf<StoveUserSystem>().StoveUser = new GameObject("Cook").AddComponent<StoveUserComponent>();
+            pizza = Recipe(RecipeType.Pizza);
+            salad = Recipe(RecipeType.Salad);
+            camera = Camera();
+            camera.CameraTarget.Value = Target(CameraTargetTag.Table, Vector3.zero);
+        });
+        var customised = new StepStage(Step.Step2, Stage.Stage1);
+        Part<StageNavigationComponent>(pizza).CurrentStage.Value = customised;
+        Part<StageNavigationComponent>(salad).CurrentStage.Value = new StepStage(Step.Step1, Stage.Stage1);
+        camera.CameraTarget.Value = Target(CameraTargetTag.Overview, Vector3.zero);
+        EngineHost.Run(2);
+        Assert.True(reset.ResetRecipeButtonPanelToggle.IsOn);
+
+        Click(reset.ResetRecipeButton);
+        Assert.Equal(customised, Part<StageNavigationComponent>(pizza).CurrentStage.Value);
+        Click(reset.ResetRecipeButton);
+        Assert.False(reset.ResetRecipeButtonPanelToggle.IsOn);
+        Assert.Equal(Step.None, Part<StageNavigationComponent>(pizza).CurrentStage.Value.Step);
+        Assert.Equal(Step.None, Part<StageNavigationComponent>(salad).CurrentStage.Value.Step);
+
+        Part<StageNavigationComponent>(pizza).CurrentStage.Value = customised;
+        var menuOpens = ScriptableObject.CreateInstance<EnablerPreference>();
+        menuOpens.Enablables = new() { new EnablableCommand(EnablableType.FoodMenu, AnimatorCommands.Maximizing, Vector2.zero) };
+        Events.Publish(new EnablerPreferenceChangedEvent(new UniRx.EnablerPreferenceReactiveProperty(menuOpens)));
+        Assert.Equal(Step.None, Part<StageNavigationComponent>(pizza).CurrentStage.Value.Step);
     }
 }
