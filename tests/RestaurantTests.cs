@@ -62,7 +62,7 @@ public class RestaurantTests
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
     // A camera target the camera tweens to in half a second.
-    static CameraTarget Target(CameraTargetTag type, Vector3 position) => Part<CameraTarget>(Entity(type + "Target", go =>
+    static CameraTarget Target(CameraTargetTag type, Vector3 position, params Type[] more) => Part<CameraTarget>(Entity(type + "Target", go =>
     {
         go.transform.position = position;
         var target = Part<CameraTarget>(go);
@@ -70,7 +70,7 @@ public class RestaurantTests
         target.TargetTransform = go.transform;
         target.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
         target.SequenceOptions.Duration = 0.5f;
-    }, typeof(CameraTarget), typeof(InteractableComponent)));
+    }, more.Append(typeof(CameraTarget)).Append(typeof(InteractableComponent)).ToArray()));
 
     static void Click(Component target) =>
         ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
@@ -769,5 +769,42 @@ public class RestaurantTests
         menuOpens.Enablables = new() { new EnablableCommand(EnablableType.FoodMenu, AnimatorCommands.Maximizing, Vector2.zero) };
         Events.Publish(new EnablerPreferenceChangedEvent(new UniRx.EnablerPreferenceReactiveProperty(menuOpens)));
         Assert.Equal(Step.None, Part<StageNavigationComponent>(pizza).CurrentStage.Value.Step);
+    }
+
+    [Fact]
+    public void TheCameraRestingOnALockedStationPreviewsItAndItsUnlockingMovesTheCameraToTheStation()
+    {
+        var wok = ScriptableObject.CreateInstance<DataProxy>();
+        wok.HasUnlocked = new UniRx.BoolReactiveProperty();
+        GameObject canvas = null, station = null;
+        CameraComponent camera = null;
+        CameraTarget locked = null, unlocked = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            EngineHost.RegisterResource("DataProxies/Wok", wok);
+            container.InjectGameObject(GameStart.SystemOf<StreamSystem>().gameObject); // the scene's resources are there before injection
+            Set(GameStart.SystemOf<UnlockableTargetSystem>(), "UnlockableTargetCanvas", canvas = new GameObject("Preview"));
+            canvas.SetActive(false);
+            camera = Camera();
+            camera.CameraTarget.Value = Target(CameraTargetTag.Table, Vector3.zero);
+            locked = Target(CameraTargetTag.None, new Vector3(0, 0, 5), typeof(DataProxyComponent), typeof(Animator));
+            unlocked = Target(CameraTargetTag.Table, new Vector3(0, 0, 5), typeof(DataProxyComponent));
+            station = Entity("Wok", null, typeof(UnlockableComponent), typeof(DataProxyComponent), typeof(Animator));
+            foreach (var proxy in new[] { locked.gameObject, unlocked.gameObject, station })
+                Part<DataProxyComponent>(proxy).Preference = wok;
+        });
+        EngineHost.Run(60);
+        Assert.False(canvas.activeSelf);
+
+        camera.CameraTarget.Value = locked;
+        EngineHost.Run(60);
+        Assert.True(canvas.activeSelf);
+        Assert.True(Part<Animator>(station).GetBool(UnlockableTargetParameters.IsPreviewing));
+
+        wok.HasUnlocked.Value = true;
+        Assert.Equal(unlocked, camera.CameraTarget.Value);
+        EngineHost.Run(60);
+        Assert.False(canvas.activeSelf);
+        Assert.False(Part<Animator>(station).GetBool(UnlockableTargetParameters.IsPreviewing));
     }
 }
