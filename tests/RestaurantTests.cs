@@ -281,6 +281,14 @@ public class RestaurantTests
         Assert.True(menu.IsClosed.Value);
     }
 
+    // The affection bar the scene shows.
+    static void AffectionBar()
+    {
+        var affection = GameStart.SystemOf<AffectionSystem>();
+        affection.AffectionSlider = new GameObject("Bar").AddComponent<Slider>();
+        affection.AffectionBarTransform = affection.AffectionSlider.gameObject.AddComponent<RectTransform>();
+    }
+
     [Fact]
     public void ASeatedCustomerCatchesTheSelectedPartEatsItAndTheFinishedDishEarnsANewPlayerAStar()
     {
@@ -289,9 +297,7 @@ public class RestaurantTests
         MichelinStarComponent stars = null;
         GameStart.Compose(StartTests.DataFolder(), container =>
         {
-            var affection = GameStart.SystemOf<AffectionSystem>();
-            affection.AffectionSlider = new GameObject("Bar").AddComponent<Slider>();
-            affection.AffectionBarTransform = affection.AffectionSlider.gameObject.AddComponent<RectTransform>();
+            AffectionBar();
             stars = Part<MichelinStarComponent>(Entity("Stars", null, typeof(MichelinStarComponent)));
             var dish = Part<DishComponent>(Entity("Dish", null, typeof(DishComponent)));
             part = Part<DishPartComponent>(Entity("Part", go => Part<DishPartComponent>(go).ParentDish = dish,
@@ -806,5 +812,35 @@ public class RestaurantTests
         EngineHost.Run(60);
         Assert.False(canvas.activeSelf);
         Assert.False(Part<Animator>(station).GetBool(UnlockableTargetParameters.IsPreviewing));
+    }
+
+    [Fact]
+    public void LikedFoodRatesEightAndDislikedFourAndTheRoundsTotalLiftsTheLevelAtFifty()
+    {
+        GameObject fan = null, critic = null;
+        DishPartComponent part = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            AffectionBar();
+            var apple = new GameObject("Apple").AddComponent<FoodTypeComponent>();
+            apple.Type = FoodType.Apple;
+            var dish = Part<DishComponent>(Entity("Dish", go => Part<DishComponent>(go).Ingredients.Add(apple.transform), typeof(DishComponent)));
+            part = Part<DishPartComponent>(Entity("Part", go => Part<DishPartComponent>(go).ParentDish = dish, typeof(DishPartComponent)));
+            fan = Customer(CharacterState.Sitting, Vector3.zero, go => Part<CharacterComponent>(go).FoodLikes.Add(FoodType.Apple));
+            critic = Customer(CharacterState.Sitting, Vector3.zero, go => Part<CharacterComponent>(go).FoodDislikes.Add(FoodType.Apple));
+        });
+        var data = GameStart.SystemOf<GameDataSystem>();
+        data.Score.Value = 40;
+        Assert.Equal(1, data.PlayerLevel.Value);
+
+        foreach (var guest in new[] { fan, critic })
+            Events.Publish(new FoodEatenEvent(Part<EntityBehaviour>(guest).Entity, part));
+        Assert.Equal(8, Part<EaterComponent>(fan).CurrentAffectionLevel.Value);
+        Assert.Equal(4, Part<EaterComponent>(critic).CurrentAffectionLevel.Value);
+
+        Events.Publish(new FinishedEatingDishEvent(part.ParentDish));
+        Assert.Equal(52, data.Score.Value);
+        Assert.Equal(2, data.PlayerLevel.Value);
+        Assert.Empty(Part<EaterComponent>(fan).FoodEaten);
     }
 }
