@@ -843,4 +843,31 @@ public class RestaurantTests
         Assert.Equal(2, data.PlayerLevel.Value);
         Assert.Empty(Part<EaterComponent>(fan).FoodEaten);
     }
+
+    [Fact]
+    public void ACameraMoveTakesTheOverrideForWhereItComesFromAndKeepsTheFartherFarPlaneUntilItSettles()
+    {
+        CameraComponent camera = null;
+        CameraTarget table = null, recipe = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            camera = Camera();
+            camera.CameraTarget.Value = table = Target(CameraTargetTag.Table, Vector3.zero);
+            table.FarClipPlane = 200;
+            recipe = Target(CameraTargetTag.Recipe, new Vector3(0, 0, 10));
+            recipe.FarClipPlane = 50;
+            recipe.Overrides.Add(new CameraTargetOverride { Target = table, Delegate = recipe.SequenceDelegate, Options = new SequenceOptions { Duration = 2 } });
+        });
+        EngineHost.Run(60);
+        Assert.Equal(200, Part<Camera>(camera.gameObject).farClipPlane);
+
+        camera.CameraTarget.Value = recipe;
+        EngineHost.Run(60);
+        Assert.Equal(CameraState.Transitioning, camera.State.Value);
+        Assert.Equal(200, Part<Camera>(camera.gameObject).farClipPlane);
+        EngineHost.Run(65);
+        Assert.Equal(CameraState.Idle, camera.State.Value);
+        Assert.Equal(new Vector3(0, 0, 10), camera.transform.position);
+        Assert.Equal(50, Part<Camera>(camera.gameObject).farClipPlane);
+    }
 }
