@@ -749,7 +749,6 @@ public class RestaurantTests
             reset = GameStart.SystemOf<ResetRecipeSystem>();
             reset.ResetRecipeButtonPanelToggle = Thing("ResetPanel", typeof(StageToggle)).GetComponent<StageToggle>();
             reset.ResetRecipeButton = ConfirmableButton("Reset");
-            container.InjectGameObject(reset.gameObject); // the scene sets the fields before injection
             GameStart.SystemOf<StoveUserSystem>().StoveUser = new GameObject("Cook").AddComponent<StoveUserComponent>();
             pizza = Recipe(RecipeType.Pizza);
             salad = Recipe(RecipeType.Salad);
@@ -788,7 +787,6 @@ public class RestaurantTests
         GameStart.Compose(StartTests.DataFolder(), container =>
         {
             EngineHost.RegisterResource("DataProxies/Wok", wok);
-            container.InjectGameObject(GameStart.SystemOf<StreamSystem>().gameObject); // the scene's resources are there before injection
             Set(GameStart.SystemOf<UnlockableTargetSystem>(), "UnlockableTargetCanvas", canvas = new GameObject("Preview"));
             canvas.SetActive(false);
             camera = Camera();
