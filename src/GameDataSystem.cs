@@ -65,9 +65,7 @@ public class GameDataSystem : SystemBehaviour
         // An absent key reads as 0.
         PlayerLevel.Value = PlayerPrefs.GetInt(PlayerKeys.Level);
 
-        // Score is set to a fixed value on every start and does not read the stored one. The
-        // subscription in OnEnable then writes that value back.
-        Score.Value = 88888888;
+        Score.Value = PlayerPrefs.GetInt(PlayerKeys.Score);
 
         var awards = PlayerPrefs.GetString(PlayerKeys.Awards);
 
@@ -131,10 +129,6 @@ public class GameDataSystem : SystemBehaviour
                 Directory.Delete(Application.persistentDataPath + "/" + inventoryPath, true);
             }
         }).AddTo(Disposer);
-
-        // Published on every enable, so the inventory folder is deleted each time this system
-        // starts.
-        EventSystem.Publish(new ResetDataEvent());
     }
 
     private void LoadData(
