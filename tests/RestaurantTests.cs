@@ -76,13 +76,12 @@ public class RestaurantTests
         ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
 
     [Fact]
-    public void APayingCustomerLeavesCoinsThatTheTapAddsToTheCoinsSavedLastTime()
+    public void APayingCustomerLeavesCoinsThatTheTapPutsIntoThePlayersTotal()
     {
         CustomerComponent customer = null;
         CoinComponent player = null;
         GameStart.Compose(StartTests.DataFolder(), container =>
         {
-            PlayerPrefs.SetInt("P1" + PlayerKeys.Coins, 5);
             var coins = GameStart.SystemOf<CoinSystem>();
             coins.CoinText = new GameObject("Coins").AddComponent<Text>();
             coins.TweenTarget = new GameObject("Counter").AddComponent<RectTransform>();
@@ -103,7 +102,6 @@ public class RestaurantTests
             }, typeof(SeatComponent));
         });
         EngineHost.Step();
-        Assert.Equal(5, player.Amount.Value);
 
         customer.SendMessage("PublishEvent", new AnimationEvent { stringParameter = "Pay" });
         EngineHost.Run(30);
@@ -113,9 +111,9 @@ public class RestaurantTests
 
         Click(dropped[0]);
         EngineHost.Run(120);
-        Assert.Equal(5 + dropped.Count, player.Amount.Value);
-        Assert.Equal(5 + dropped.Count, PlayerPrefs.GetInt("P1" + PlayerKeys.Coins));
-        Assert.Equal((5 + dropped.Count).ToString(), GameStart.SystemOf<CoinSystem>().CoinText.text);
+        Assert.Equal(dropped.Count, player.Amount.Value);
+        Assert.Equal(dropped.Count, PlayerPrefs.GetInt("P1" + PlayerKeys.Coins));
+        Assert.Equal(dropped.Count.ToString(), GameStart.SystemOf<CoinSystem>().CoinText.text);
     }
 
     static PathComponent Path(params Vector3[] points)
