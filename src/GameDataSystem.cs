@@ -129,6 +129,10 @@ public class GameDataSystem : SystemBehaviour
                 Directory.Delete(Application.persistentDataPath + "/" + inventoryPath, true);
             }
         }).AddTo(Disposer);
+
+        // Published on every enable, so the inventory folder is deleted each time this system
+        // starts.
+        EventSystem.Publish(new ResetDataEvent());
     }
 
     private void LoadData(
