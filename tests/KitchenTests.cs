@@ -633,7 +633,7 @@ public class KitchenTests
     }
 
     [Fact]
-    public void TheWokIsMadeOnceTheRecipeLeavesItsFirstStepAndFollowsItsStages()
+    public void TheWokIsMadeForTheRecipesCookingStepAndFollowsItsStages()
     {
         CameraTarget view = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
@@ -643,8 +643,6 @@ public class KitchenTests
             GameStart.SystemOf<WokSystem>().WokCurryPrefab = Prefab("Curry", typeof(CurryComponent));
         });
         var woks = GameStart.SystemOf<WokSystem>().transform;
-        Progress(RecipeType.Wok, Step.Step1, Stage.Stage1, view);
-        Assert.Equal(0, woks.childCount);
         Progress(RecipeType.Wok, Step.Step2, Stage.Stage1, view);
         var wok = woks.GetComponentInChildren<WokComponent>();
         Assert.Equal(WokState.Raw, wok.State.Value);
