@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
@@ -48,13 +50,63 @@ public class InventoryTests
         return target;
     }
 
-    // The main camera, looking at the given target in the given state.
+    // The main camera, looking at the given target in the given state, and the fridge's hum that the kitchen holds.
     static CameraComponent Camera(CameraTargetTag type, CameraState state = CameraState.Idle)
     {
+        Set(GameStart.SystemOf<FridgeAudioSystem>(), "FridgeAudioPrefab", Prefab("FridgeHum"));
         var camera = Entity("Main Camera", typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent)).GetComponent<CameraComponent>();
         camera.CameraTarget.Value = Target(type);
         camera.State.Value = state;
         return Wake<CameraComponent>(camera.gameObject);
+    }
+
+    // A prefab: an entity kept under an inactive root, so it wakes only as a copy, as an asset does.
+    static GameObject Prefab(string name, params Type[] parts)
+    {
+        var root = new GameObject("Prefabs");
+        root.SetActive(false);
+        var prefab = Entity(name, parts);
+        prefab.transform.SetParent(root.transform);
+        prefab.SetActive(true);
+        return prefab;
+    }
+
+    // An inventory slot of the tray, with its icon holder and its "Amount" label.
+    static InventoryComponent Slot(string name)
+    {
+        var slot = Entity(name, typeof(DragComponent), typeof(InventoryComponent), typeof(DragOutsideComponent), typeof(Animator), typeof(AnimationEvents));
+        var amount = new GameObject("Amount", typeof(RectTransform));
+        amount.transform.SetParent(slot.transform);
+        new GameObject("Number", typeof(RectTransform), typeof(Text)).transform.SetParent(amount.transform);
+        var icons = slot.GetComponent<DragOutsideComponent>().IconParent = new GameObject("Icons").transform;
+        icons.SetParent(slot.transform);
+        return Wake<InventoryComponent>(slot);
+    }
+
+    // A food of the fridge as the inventory takes it: whole, of the given volume, shown by its own transform.
+    static GameObject Food(GameObject food, FoodType type, float volume)
+    {
+        food.GetComponent<FoodTypeComponent>().Type = type;
+        food.GetComponent<SliceComponent>().Volume.Value = volume;
+        food.GetComponent<ViewComponent>().Transforms.Add(food.transform);
+        return food;
+    }
+
+    static readonly Type[] FoodParts = { typeof(FoodTypeComponent), typeof(SliceComponent), typeof(FixedSliceableComponent), typeof(ShapeComponent), typeof(MeshFilter), typeof(ViewComponent) };
+
+    // An inspector field that the class keeps private.
+    static void Set(object owner, string name, object value) =>
+        owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);
+
+    // The icons the inventory shows, one for each food type given.
+    static void Icons(params FoodType[] types)
+    {
+        Set(GameStart.SystemOf<InventoryUISystem>(), "UIPrefabs", types.Select(type =>
+        {
+            var icon = Prefab(type + "Icon", typeof(FoodTypeComponent));
+            icon.GetComponent<FoodTypeComponent>().Type = type;
+            return icon;
+        }).ToList());
     }
 
     [Fact]
@@ -186,5 +238,145 @@ public class InventoryTests
         Assert.False(panel.interactable);
         EngineHost.Run(2);
         Assert.False(panel.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheFridgeOpensWhileTheCameraIsOnItAndItsPadOnceTheCameraSettles()
+    {
+        InventoriesContainerComponent fridge = null;
+        Animator pad = null;
+        CameraComponent camera = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            fridge = Wake<InventoriesContainerComponent>(Entity("Fridge", typeof(InventoriesContainerComponent), typeof(Animator), typeof(InteractableComponent)));
+            pad = Wake<Animator>(Entity("Pad", typeof(PandaPadComponent), typeof(Animator)));
+            camera = Camera(CameraTargetTag.Table);
+        });
+        EngineHost.Step();
+        Assert.False(fridge.GetComponent<InteractableComponent>().IsInteractable.Value);
+        camera.State.Value = CameraState.Transitioning;
+        camera.CameraTarget.Value = Target(CameraTargetTag.Fridge);
+        Assert.True(fridge.IsOpen.Value);
+        Assert.True(fridge.GetComponent<Animator>().GetBool(AnimatorParameters.IsOn));
+        Assert.True(fridge.GetComponent<InteractableComponent>().IsInteractable.Value);
+        Assert.False(pad.GetBool(AnimatorParameters.IsOpen));
+        camera.State.Value = CameraState.Idle;
+        Assert.True(pad.GetBool(AnimatorParameters.IsOpen));
+
+        camera.CameraTarget.Value = Target(CameraTargetTag.Table);
+        Assert.False(fridge.IsOpen.Value);
+        Assert.False(pad.GetBool(AnimatorParameters.IsOpen));
+    }
+
+    static DataProxy Proxy(params DataProxy[] parts)
+    {
+        var proxy = ScriptableObject.CreateInstance<DataProxy>();
+        proxy.HasUnlocked = new BoolReactiveProperty();
+        proxy.DataProxies.AddRange(parts);
+        return proxy;
+    }
+
+    [Fact]
+    public void TheFridgeLayoutFollowsTheBundlesBoughtAndTheVegetarianSetting()
+    {
+        var layouts = new Dictionary<string, GlobalInventoryPreference>();
+        var parts = new[] { Proxy(), Proxy(), Proxy(), Proxy() };
+        var bundle = Proxy(parts);
+        FridgeInventorySystem fridge = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            fridge = GameStart.SystemOf<FridgeInventorySystem>();
+            foreach (var field in typeof(FridgeInventorySystem).GetFields().Where(f => f.FieldType == typeof(GlobalInventoryReactiveProperty)))
+                field.SetValue(fridge, new GlobalInventoryReactiveProperty(layouts[field.Name] = ScriptableObject.CreateInstance<GlobalInventoryPreference>()));
+            fridge.IAPBundleDataProxy = bundle;
+            fridge.VegetarianModeDataProxy = Proxy();
+            fridge.FridgeFood = new GameObject("Food").AddComponent<InventoryLayoutComponent>();
+            fridge.FridgeShelves = new GameObject("Shelves").AddComponent<InventoryLayoutComponent>();
+        });
+        EngineHost.Step();
+        Assert.Same(layouts["MeatLocked"], fridge.FridgeFood.Inventory.Value);
+        Assert.Same(layouts["ShelvesLocked"], fridge.FridgeShelves.Inventory.Value);
+
+        parts[2].HasUnlocked.Value = true;
+        Assert.Same(layouts["MeatIncompleteUnlocked"], fridge.FridgeFood.Inventory.Value);
+        Publish(new SettingsDataChangedEvent(DRATEREX.Base.GameSettings.DPGameSettingsModuleType.CUSTOM, true));
+        Assert.Same(layouts["VegetarianIncompleteUnlocked"], fridge.FridgeFood.Inventory.Value);
+        Assert.Same(layouts["ShelvesLocked"], fridge.FridgeShelves.Inventory.Value);
+
+        bundle.HasUnlocked.Value = true;
+        Assert.Same(layouts["VegetarianUnlocked"], fridge.FridgeFood.Inventory.Value);
+        Assert.Same(layouts["ShelvesUnlocked"], fridge.FridgeShelves.Inventory.Value);
+    }
+
+    [Fact]
+    public void TappingAFridgeFoodPutsItInTheFirstEmptySlotAndAFullTrayTakesNoMore()
+    {
+        var slots = new List<InventoryComponent>();
+        DragComponent tomato = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            Icons(FoodType.Tomato, FoodType.Apple);
+            Wake<InventoriesContainerComponent>(Entity("Fridge", typeof(InventoriesContainerComponent), typeof(Animator))).IsOpen.Value = true;
+            tomato = Entity("Tomato", typeof(InventoryItemComponent), typeof(DragComponent), typeof(Animator)).GetComponent<DragComponent>();
+            tomato.GetComponent<InventoryItemComponent>().Ingredient = Food(Prefab("TomatoFood", FoodParts), FoodType.Tomato, 10);
+            tomato.GetComponent<InventoryItemComponent>().Substitute = Prefab("TomatoModel");
+            Wake<DragComponent>(tomato.gameObject);
+            slots.Add(Slot("Slot1"));
+            slots.Add(Slot("Slot2"));
+        });
+        var added = Published<AddIngredientFromFridgeToInventory>();
+        EngineHost.Run(2);
+        slots[0].ItemPrefab.Value = Food(Prefab("AppleFood", FoodParts), FoodType.Apple, 10);
+        Send(tomato.gameObject, ExecuteEvents.pointerClickHandler);
+        EngineHost.Run(2);
+        Assert.Same(tomato.GetComponent<InventoryItemComponent>().Ingredient, slots[1].ItemPrefab.Value);
+        Assert.Single(slots[1].SerializedItems);
+        var icon = Assert.Single(slots[1].GetComponent<DragOutsideComponent>().IconParent.Cast<Transform>());
+        Assert.Equal(FoodType.Tomato, icon.GetComponent<FoodTypeComponent>().Type);
+
+        Send(tomato.gameObject, ExecuteEvents.pointerClickHandler);
+        Assert.Single(added);
+    }
+
+    [Fact]
+    public void AnInventorySortsItsWholePiecesBeforeItsSlicesAndShowsHowManyGroupsItHolds()
+    {
+        InventoryComponent slot = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => slot = Slot("Slot"));
+        EngineHost.Step();
+        var types = new[] { SerializedItemType.Slice, SerializedItemType.Piece, SerializedItemType.Grate, SerializedItemType.Piece, SerializedItemType.Slice, SerializedItemType.Piece };
+        slot.ItemTypes.AddRange(types);
+        slot.SerializedItems.AddRange(types.Select((type, i) => type + "" + i));
+        slot.GetComponent<DragOutsideComponent>().GroupThreshold = 2;
+        slot.Intact.Value = false;
+        Publish(new UndoInventoryEvent(slot));
+        Assert.Equal(new[] { "Piece1", "Piece3", "Piece5", "Slice0", "Slice4", "Grate2" }, slot.SerializedItems);
+        Assert.Equal(new[] { 1, 2, 1, 2 }, slot.GetComponent<DragOutsideComponent>().GroupsSize);
+        EngineHost.Run(2);
+        Assert.Equal("4", slot.GetComponentInChildren<Text>().text);
+        Assert.True(slot.transform.Find("Amount").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheInventoryOpensAtTheFridgeAndItsTrayFoldsOnceTheSlotsAreEmptied()
+    {
+        StageToggle panel = null, tray = null;
+        CameraComponent camera = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            panel = Wake<StageToggle>(Entity("InventoryPanel", typeof(StageToggle)));
+            tray = Entity("Container", typeof(StageToggle)).GetComponent<StageToggle>();
+            tray.transform.SetParent(panel.transform);
+            Wake<StageToggle>(tray.gameObject);
+            camera = Camera(CameraTargetTag.Fridge, CameraState.Transitioning);
+        });
+        EngineHost.Step();
+        Assert.False(panel.IsOn);
+        camera.State.Value = CameraState.Idle;
+        Assert.True(panel.IsOn);
+        Assert.True(tray.IsOn);
+
+        Publish(new DragOutsideEnd(null));
+        Assert.False(tray.IsOn);
     }
 }
