@@ -124,11 +124,10 @@ public class RemovedFromInventorySystem : SystemBehaviour
         {
             for (var i = Cache.Count - 1; i >= 0; i--)
             {
-                // A null entry ends the whole handler, which skips the remaining entries and the
-                // Clear below.
+                // An entry destroyed elsewhere is skipped; the Clear below drops it with the rest.
                 if (Cache[i] == null)
                 {
-                    return;
+                    continue;
                 }
                 Object.Destroy(Cache[i]);
             }
