@@ -379,4 +379,41 @@ public class InventoryTests
         Publish(new DragOutsideEnd(null));
         Assert.False(tray.IsOn);
     }
+
+    [Fact]
+    public void ASlotLetsGoOfTheFoodItGaveOutOnceAPieceOfItIsBinned()
+    {
+        InventoryComponent slot = null;
+        GameObject piece = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            slot = Slot("Slot");
+            piece = Wake<ViewComponent>(Food(Entity("Carrot", FoodParts), FoodType.Carrot, 10)).gameObject;
+        });
+        EngineHost.Step();
+        var food = new GameObject("SlotIngredient").AddComponent<OutsideFoodComponent>();
+        food.Pieces.Add(piece.GetComponent<EntityBehaviour>().Entity);
+        slot.ItemContainer.Value = food;
+        Publish(new AddToTrashBin(new GameObject("Other").transform));
+        Assert.Same(food, slot.ItemContainer.Value);
+        Publish(new AddToTrashBin(piece.transform));
+        Assert.Null(slot.ItemContainer.Value);
+        Assert.False(food.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void CachedLeftoversAreDestroyedOnRequestEvenWhenOneIsGoneAlreadyButNotThoseToldToStay()
+    {
+        GameStart.Compose(StartTests.DataFolder());
+        EngineHost.Step();
+        var leftovers = new[] { new GameObject("Crust"), new GameObject("Peel"), new GameObject("Stone"), new GameObject("Leaf") };
+        Publish(new WillRemoveEvent(leftovers, new GameObject[0]));
+        Publish(new WillRemoveEvent(new GameObject[0], new[] { leftovers[3] }));
+        UnityEngine.Object.Destroy(leftovers[1]);
+        EngineHost.Step();
+        Publish(new RemoveCacheEvent());
+        EngineHost.Step();
+        Assert.Equal(new[] { true, true, true, false }, leftovers.Select(l => l == null));
+        Assert.Empty(GameStart.SystemOf<RemovedFromInventorySystem>().Cache);
+    }
 }
