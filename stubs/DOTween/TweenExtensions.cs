@@ -15,7 +15,7 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        public static void Kill(this Tween t, bool complete = false) => t.Kill(complete);
+        public static void Kill(this Tween t, bool complete = false) => t?.Kill(complete);
         public static T Play<T>(this T t) where T : Tween { if (!t.killed && !t.completed) t.playing = true; return t; }
         public static T Pause<T>(this T t) where T : Tween { t.playing = false; return t; }
         public static bool IsPlaying(this Tween t) => t.playing && !t.killed;
