@@ -416,4 +416,65 @@ public class InventoryTests
         Assert.Equal(new[] { true, true, true, false }, leftovers.Select(l => l == null));
         Assert.Empty(GameStart.SystemOf<RemovedFromInventorySystem>().Cache);
     }
+
+    static PointerEventData At(Vector3 world) => new PointerEventData(null) { pointerCurrentRaycast = new RaycastResult { worldPosition = world } };
+
+    [Fact]
+    public void DraggingTheFridgeShelvesMovesThemTogetherAndStopsAtTheEdge()
+    {
+        InventoriesContainerComponent fridge = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            fridge = Entity("Fridge", typeof(InventoriesContainerComponent), typeof(DragComponent)).GetComponent<InventoriesContainerComponent>();
+            fridge.MovementType = MovementType.Clamped;
+            fridge.ViewBounds = new Bounds(Vector3.zero, new Vector3(0, 2, 0));
+            for (int i = 0; i < 2; i++)
+            {
+                var shelf = new GameObject("Shelf" + i).AddComponent<InventoryLayoutComponent>();
+                shelf.ContentBounds = new Bounds(Vector3.zero, new Vector3(0, 6, 0));
+                fridge.Inventories.Add(shelf);
+            }
+            Wake<InventoriesContainerComponent>(fridge.gameObject);
+        });
+        EngineHost.Step();
+        Send(fridge.gameObject, ExecuteEvents.pointerDownHandler, At(Vector3.zero));
+        Send(fridge.gameObject, ExecuteEvents.beginDragHandler, At(Vector3.zero));
+        Send(fridge.gameObject, ExecuteEvents.dragHandler, At(Vector3.down));
+        EngineHost.Step();
+        Assert.Equal(new[] { -1f, -1f }, fridge.Inventories.Select(s => s.transform.localPosition.y));
+        // The shelves' top edge (3 above them) stops at the view's (1 above the fridge).
+        Send(fridge.gameObject, ExecuteEvents.dragHandler, At(6 * Vector3.down));
+        EngineHost.Step();
+        Assert.Equal(new[] { -2f, -2f }, fridge.Inventories.Select(s => s.transform.localPosition.y));
+    }
+
+    [Fact]
+    public void AVerticalSwipeOnACellScrollsTheRingAndBringsTheLastCellRoundToTheTop()
+    {
+        ScrollRect scroll = null;
+        var cells = new List<RectTransform>();
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            scroll = Entity("Recipes", typeof(RectTransform), typeof(ScrollRect), typeof(ScrollViewComponent), typeof(GridLayoutGroup)).GetComponent<ScrollRect>();
+            scroll.horizontal = false;
+            scroll.GetComponent<ScrollViewComponent>().GridLayoutGroup = scroll.GetComponent<GridLayoutGroup>();
+            scroll.viewport = (RectTransform)new GameObject("Viewport", typeof(RectTransform)).transform;
+            scroll.viewport.SetParent(scroll.transform, false);
+            scroll.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+            scroll.content.SetParent(scroll.viewport, false);
+            for (int i = 0; i < 3; i++)
+            {
+                cells.Add((RectTransform)new GameObject("Cell" + i, typeof(RectTransform)).transform);
+                cells[i].SetParent(scroll.content, false);
+                cells[i].anchoredPosition = new Vector2(0, 50 - 100 * i);
+            }
+            Wake<ScrollRect>(scroll.gameObject);
+        });
+        EngineHost.Step();
+        Send(cells[0].gameObject, ExecuteEvents.beginDragHandler, new PointerEventData(null) { delta = Vector2.down });
+        Send(cells[0].gameObject, ExecuteEvents.dragHandler, new PointerEventData(null) { delta = new Vector2(0, -60) });
+        Assert.Equal(-60f, scroll.content.anchoredPosition.y);
+        Assert.Equal(150f, cells[2].anchoredPosition.y);
+        Assert.Equal(-50f, cells[1].anchoredPosition.y);
+    }
 }
