@@ -83,16 +83,17 @@ public class InventoryTests
         return Wake<InventoryComponent>(slot);
     }
 
-    // A food of the fridge as the inventory takes it: whole, of the given volume, shown by its own transform.
-    static GameObject Food(GameObject food, FoodType type, float volume)
+    // A food as the inventory takes it: whole, shown by its own transform, its mesh a corner cut off a cube of 0.05
+    // (a volume of 0.05³ / 6 * 10⁶ = 21, above the 5 that the inventory keeps).
+    static GameObject Food(GameObject food, FoodType type)
     {
         food.GetComponent<FoodTypeComponent>().Type = type;
-        food.GetComponent<SliceComponent>().Volume.Value = volume;
         food.GetComponent<ViewComponent>().Transforms.Add(food.transform);
+        food.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.right, Vector3.up, Vector3.forward }.Select(v => v * 0.05f).ToArray(), triangles = new[] { 0, 1, 2 } };
         return food;
     }
 
-    static readonly Type[] FoodParts = { typeof(FoodTypeComponent), typeof(SliceComponent), typeof(FixedSliceableComponent), typeof(ShapeComponent), typeof(MeshFilter), typeof(ViewComponent) };
+    static readonly Type[] FoodParts = { typeof(MeshFilter), typeof(MeshRenderer), typeof(FoodTypeComponent), typeof(SliceComponent), typeof(FixedSliceableComponent), typeof(ShapeComponent), typeof(ViewComponent) };
 
     // An inspector field that the class keeps private.
     static void Set(object owner, string name, object value) =>
@@ -318,7 +319,7 @@ public class InventoryTests
             Icons(FoodType.Tomato, FoodType.Apple);
             Wake<InventoriesContainerComponent>(Entity("Fridge", typeof(InventoriesContainerComponent), typeof(Animator))).IsOpen.Value = true;
             tomato = Entity("Tomato", typeof(InventoryItemComponent), typeof(DragComponent), typeof(Animator)).GetComponent<DragComponent>();
-            tomato.GetComponent<InventoryItemComponent>().Ingredient = Food(Prefab("TomatoFood", FoodParts), FoodType.Tomato, 10);
+            tomato.GetComponent<InventoryItemComponent>().Ingredient = Food(Prefab("TomatoFood", FoodParts), FoodType.Tomato);
             tomato.GetComponent<InventoryItemComponent>().Substitute = Prefab("TomatoModel");
             Wake<DragComponent>(tomato.gameObject);
             slots.Add(Slot("Slot1"));
@@ -326,7 +327,7 @@ public class InventoryTests
         });
         var added = Published<AddIngredientFromFridgeToInventory>();
         EngineHost.Run(2);
-        slots[0].ItemPrefab.Value = Food(Prefab("AppleFood", FoodParts), FoodType.Apple, 10);
+        slots[0].ItemPrefab.Value = Food(Prefab("AppleFood", FoodParts), FoodType.Apple);
         Send(tomato.gameObject, ExecuteEvents.pointerClickHandler);
         EngineHost.Run(2);
         Assert.Same(tomato.GetComponent<InventoryItemComponent>().Ingredient, slots[1].ItemPrefab.Value);
@@ -388,7 +389,7 @@ public class InventoryTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             slot = Slot("Slot");
-            piece = Wake<ViewComponent>(Food(Entity("Carrot", FoodParts), FoodType.Carrot, 10)).gameObject;
+            piece = Wake<ViewComponent>(Food(Entity("Carrot", FoodParts), FoodType.Carrot)).gameObject;
         });
         EngineHost.Step();
         var food = new GameObject("SlotIngredient").AddComponent<OutsideFoodComponent>();
@@ -476,5 +477,75 @@ public class InventoryTests
         Assert.Equal(-60f, scroll.content.anchoredPosition.y);
         Assert.Equal(150f, cells[2].anchoredPosition.y);
         Assert.Equal(-50f, cells[1].anchoredPosition.y);
+    }
+
+    // The kitchen for a drag out of the tray: the camera at the origin looking along z at a board (layer 5) two wide,
+    // 5 ahead, and a slot whose food can be dropped on the board.
+    static (InventoryComponent slot, GameObject carrot) DragScene()
+    {
+        InventoryComponent slot = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            Camera(CameraTargetTag.Table);
+            var board = new GameObject("Board").AddComponent<BoxCollider>();
+            board.size = new Vector3(2, 2, 0.1f);
+            board.transform.position = new Vector3(0, 0, 5);
+            board.gameObject.layer = 5;
+            Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", Prefab("Ingredient", typeof(OutsideFoodComponent), typeof(ViewComponent)));
+            Icons(FoodType.Carrot);
+            slot = Slot("Slot");
+            var drag = slot.GetComponent<DragComponent>();
+            drag.releaseMask = 1 << 5;
+            drag.BackToOriginAfterReleaseTrue = drag.DestroyTargetAfterReleaseFalse = false;
+        });
+        EngineHost.Run(2);
+        var carrot = Food(Prefab("Carrot", FoodParts), FoodType.Carrot);
+        slot.ItemPrefab.Value = carrot;
+        return (slot, carrot);
+    }
+
+    // Picks the slot's food up at the middle of the screen and drags it sideways to the given screen point.
+    static GameObject DragOut(InventoryComponent slot, Vector2 to)
+    {
+        var middle = new Vector2(960, 540);
+        Send(slot.gameObject, ExecuteEvents.pointerDownHandler, new PointerEventData(null) { position = middle });
+        Send(slot.gameObject, ExecuteEvents.beginDragHandler, new PointerEventData(null) { position = middle, delta = Vector2.right, pointerDrag = slot.gameObject });
+        Send(slot.gameObject, ExecuteEvents.dragHandler, new PointerEventData(null) { position = to });
+        var food = slot.GetComponent<DragComponent>().Target.Value;
+        Send(slot.gameObject, ExecuteEvents.endDragHandler, new PointerEventData(null) { position = to });
+        return food;
+    }
+
+    [Fact]
+    public void FoodDraggedOutOfASlotOntoTheBoardStaysWhereItIsDropped()
+    {
+        var (slot, carrot) = DragScene();
+        var added = Published<RecordIngredientAdd>();
+        var ended = Published<DragOutsideEnd>();
+        var food = DragOut(slot, new Vector2(1060, 540));
+        var piece = food.transform.GetChild(0);
+        var dropped = piece.position;
+        Assert.Equal("Carrot(Clone)", piece.name);
+        Assert.Null(slot.ItemPrefab.Value);
+        Assert.True(dropped.x > 0.1f);
+        EngineHost.Run(2);
+        Assert.Null(piece.parent);
+        Assert.Equal(dropped, piece.position);
+        Assert.Same(piece.gameObject, Assert.Single(added).Target);
+        Assert.Same(slot.GetComponent<EntityBehaviour>().Entity, Assert.Single(ended).Inventory);
+        Assert.True(food == null);
+    }
+
+    [Fact]
+    public void FoodDroppedOffTheBoardFliesBackIntoItsSlot()
+    {
+        var (slot, carrot) = DragScene();
+        var food = DragOut(slot, new Vector2(1900, 540));
+        var piece = food.transform.GetChild(0).gameObject;
+        EngineHost.Run(16);
+        Assert.Same(carrot, slot.ItemPrefab.Value);
+        Assert.Single(slot.SerializedItems);
+        Assert.Null(slot.ItemContainer.Value);
+        Assert.False(piece.activeSelf);
     }
 }
