@@ -548,4 +548,87 @@ public class InventoryTests
         Assert.Null(slot.ItemContainer.Value);
         Assert.False(piece.activeSelf);
     }
+
+    [Fact]
+    public void TheBinOpensOnceTheCameraIsOnItAndDestroysWhatIsDroppedIntoIt()
+    {
+        TrashCanComponent bin = null;
+        MoveToTrashCanComponent dropZone = null;
+        CameraComponent camera = null;
+        DragComponent slot = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            var trash = GameStart.SystemOf<MoveToTrashCanSystem>();
+            trash.SmokePrefab = Prefab("Smoke", typeof(ParticleSystem));
+            trash.InitTransform = trash.transform;
+            bin = Entity("TrashCan", typeof(TrashCanComponent), typeof(Animator)).GetComponent<TrashCanComponent>();
+            bin.Walls = new[] { new GameObject("Wall") };
+            new GameObject("Inside", typeof(AbsorbComponent)).transform.SetParent(bin.transform);
+            Wake<TrashCanComponent>(bin.gameObject);
+            dropZone = Entity("DropZone", typeof(MoveToTrashCanComponent)).GetComponent<MoveToTrashCanComponent>();
+            dropZone.InputAnchor = new GameObject("Mouth").transform;
+            dropZone.InputAnchor.position = new Vector3(0, 1, 0);
+            Wake<MoveToTrashCanComponent>(dropZone.gameObject);
+            slot = Slot("Slot").GetComponent<DragComponent>();
+            camera = Camera(CameraTargetTag.Table);
+        });
+        EngineHost.Step();
+        Assert.False(dropZone.gameObject.activeSelf);
+        camera.CameraTarget.Value = Target(CameraTargetTag.TrashBin);
+        camera.State.Value = CameraState.Transitioning;
+        Assert.True(dropZone.gameObject.activeSelf);
+        EngineHost.Run(20);
+        Assert.False(bin.IsOpen);
+        EngineHost.Run(10);
+        Assert.True(bin.IsOpen);
+        Assert.True(bin.GetComponent<Animator>().GetBool(AnimatorParameters.IsOpen));
+        Assert.True(bin.Walls[0].activeSelf);
+
+        // Food dragged out of the slot over the drop zone and let go flies into the bin's mouth.
+        var piece = new GameObject("Peel").transform;
+        piece.SetParent(new GameObject("Carrot").transform);
+        slot.Target.Value = piece.parent.gameObject;
+        slot.HitObject.Value = dropZone.gameObject;
+        slot.Target.Value = null;
+        EngineHost.Run(15);
+        Assert.Equal(dropZone.InputAnchor.position, piece.position);
+
+        var destroyed = Published<DestroyIngredientEvent>();
+        var binned = Published<AddToTrashBin>();
+        bin.GetComponentInChildren<AbsorbComponent>().Items.Add(piece.gameObject);
+        Assert.Same(piece.gameObject, Assert.Single(destroyed).Ingredient);
+        Assert.Equal(new[] { piece }, Assert.Single(binned).Ingredients);
+    }
+
+    [Fact]
+    public void FoodFallingIntoTheRetrieverOfTheStationInViewShrinksAndComesBackAtItsAnchor()
+    {
+        ObjectRetrieverComponent retriever = null;
+        Collider food = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            retriever = Entity("Retriever", typeof(ObjectRetrieverComponent), typeof(CameraTagComponent), typeof(ViewComponent)).GetComponent<ObjectRetrieverComponent>();
+            retriever.GetComponent<CameraTagComponent>().Tag = CameraTargetTag.Table;
+            retriever.GetComponent<ViewComponent>().Transforms.Add(retriever.transform);
+            retriever.TriggerArea = new GameObject("Floor").AddComponent<BoxCollider>();
+            var anchor = Entity("Anchor", typeof(InputAnchorComponent)).GetComponent<InputAnchorComponent>();
+            anchor.InputAnchor = anchor.transform;
+            anchor.transform.position = new Vector3(0, 2, 0);
+            retriever.InputAnchor = Wake<InputAnchorComponent>(anchor.gameObject);
+            Wake<ObjectRetrieverComponent>(retriever.gameObject);
+            food = Wake<BoxCollider>(Entity("Olive", typeof(FoodTypeComponent), typeof(Rigidbody), typeof(BoxCollider)));
+            Camera(CameraTargetTag.Table);
+        });
+        var completed = Published<ObjectRetrievalCompleted>();
+        EngineHost.Step();
+        EngineHost.SendTrigger("OnTriggerEnter", retriever.TriggerArea, food);
+        Assert.True(food.attachedRigidbody.isKinematic);
+        EngineHost.Run(6);
+        Assert.True(food.transform.localScale.x < 1);
+        EngineHost.Run(10);
+        Assert.Single(completed);
+        Assert.Equal(Vector3.one, food.transform.localScale);
+        Assert.Equal(new Vector3(0, 2, 0), food.transform.position);
+        Assert.False(food.attachedRigidbody.isKinematic);
+    }
 }
