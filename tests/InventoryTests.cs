@@ -55,6 +55,7 @@ public class InventoryTests
     {
         Set(GameStart.SystemOf<FridgeAudioSystem>(), "FridgeAudioPrefab", Prefab("FridgeHum"));
         var camera = Entity("Main Camera", typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent)).GetComponent<CameraComponent>();
+        camera.tag = "MainCamera";
         camera.CameraTarget.Value = Target(type);
         camera.State.Value = state;
         return Wake<CameraComponent>(camera.gameObject);
@@ -480,7 +481,7 @@ public class InventoryTests
     }
 
     // The kitchen for a drag out of the tray: the camera at the origin looking along z at a board (layer 5) two wide,
-    // 5 ahead, and a slot whose food can be dropped on the board.
+    // 5 ahead, the undo button, and a slot whose food can be dropped on the board.
     static (InventoryComponent slot, GameObject carrot) DragScene()
     {
         InventoryComponent slot = null;
@@ -491,8 +492,12 @@ public class InventoryTests
             board.size = new Vector3(2, 2, 0.1f);
             board.transform.position = new Vector3(0, 0, 5);
             board.gameObject.layer = 5;
-            Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", Prefab("Ingredient", typeof(OutsideFoodComponent), typeof(ViewComponent)));
+            Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", Prefab("Ingredient", typeof(ViewComponent), typeof(OutsideFoodComponent)));
             Icons(FoodType.Carrot);
+            var undo = GameStart.SystemOf<UndoSystem>();
+            undo.UndoToggle = new GameObject("Undo").AddComponent<StageToggle>();
+            undo.UndoPanelToggle = new GameObject("UndoPanel").AddComponent<StageToggle>();
+            undo.BackComponent = new GameObject("Back").AddComponent<BackComponent>();
             slot = Slot("Slot");
             var drag = slot.GetComponent<DragComponent>();
             drag.releaseMask = 1 << 5;
@@ -630,5 +635,74 @@ public class InventoryTests
         Assert.Equal(Vector3.one, food.transform.localScale);
         Assert.Equal(new Vector3(0, 2, 0), food.transform.position);
         Assert.False(food.attachedRigidbody.isKinematic);
+    }
+
+    [Fact]
+    public void UndoPutsTheLastPieceTakenOutBackIntoItsSlotAndWithNothingLeftDoesNothing()
+    {
+        var (slot, carrot) = DragScene();
+        var food = DragOut(slot, new Vector2(1060, 540));
+        var piece = food.transform.GetChild(0).gameObject;
+        EngineHost.Run(2);
+        var undone = Published<UndoIngredientEvent>();
+        var undo = GameStart.SystemOf<UndoSystem>().UndoToggle.gameObject;
+        Send(undo, ExecuteEvents.pointerClickHandler);
+        Assert.Same(piece.GetComponent<EntityBehaviour>().Entity, Assert.Single(undone).Entity);
+        EngineHost.Run(30);
+        Assert.Same(carrot, slot.ItemPrefab.Value);
+        Assert.Single(slot.SerializedItems);
+        Assert.False(piece.activeSelf);
+
+        Send(undo, ExecuteEvents.pointerClickHandler);
+        Assert.Single(undone);
+    }
+
+    static void Mouse(Vector3 at, bool down)
+    {
+        EngineHost.MousePosition = at;
+        EngineHost.SetMouseButton(0, down);
+        EngineHost.Step();
+    }
+
+    [Fact]
+    public void ADraggedFoodFollowsThePointerAcrossTheStationAndATappedOneFlips()
+    {
+        DragTapComponent station = null;
+        Rigidbody shrimp = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            Camera(CameraTargetTag.Table);
+            station = Entity("Wok", typeof(DragTapComponent), typeof(StageToggle), typeof(ViewComponent)).GetComponent<DragTapComponent>();
+            station.Drag = station.Tap = true;
+            station.DragPlane = DragPlane.Vertical;
+            station.GetComponent<StageToggle>().IsOn = true;
+            Wake<DragTapComponent>(station.gameObject);
+            shrimp = new GameObject("Shrimp", typeof(Rigidbody), typeof(BoxCollider), typeof(MeshRenderer), typeof(FoodTypeComponent), typeof(DraggableComponent)).GetComponent<Rigidbody>();
+            shrimp.transform.position = new Vector3(0, 0, 5);
+        });
+        EngineHost.Run(2);
+        var press = UnityEngine.Object.FindObjectOfType<Camera>().WorldToScreenPoint(shrimp.position);
+        Mouse(press, true);
+        Mouse(press + new Vector3(40, 0), true);
+        Mouse(press + new Vector3(80, 0), true);
+        Mouse(press + new Vector3(200, 0), true);
+        Assert.True(station.Dragging.Value);
+        Assert.Same(shrimp.transform, station.Target.Value);
+        Assert.True(shrimp.position.x > 0.2f);
+        Assert.Equal(new Vector2(0, 5), new Vector2(shrimp.position.y, shrimp.position.z));
+        Mouse(press + new Vector3(200, 0), false);
+        Assert.False(station.Dragging.Value);
+        Assert.Null(station.Target.Value);
+        Assert.False(shrimp.isKinematic);
+
+        press = UnityEngine.Object.FindObjectOfType<Camera>().WorldToScreenPoint(shrimp.position);
+        Mouse(press, true);
+        Mouse(press, false);
+        Assert.True(station.Tapping.Value);
+        EngineHost.Run(9);
+        Assert.True(shrimp.position.y > 0.5f);
+        EngineHost.Run(10);
+        Assert.False(station.Tapping.Value);
+        Assert.False(shrimp.isKinematic);
     }
 }
