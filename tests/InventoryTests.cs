@@ -480,6 +480,14 @@ public class InventoryTests
         Assert.Equal(-50f, cells[1].anchoredPosition.y);
     }
 
+    // What holds the food taken out of a slot.
+    static GameObject Holder()
+    {
+        var holder = Prefab("Ingredient", typeof(ViewComponent), typeof(OutsideFoodComponent));
+        holder.GetComponent<ViewComponent>().Transforms.Add(holder.transform);
+        return holder;
+    }
+
     // The kitchen for a drag out of the tray: the camera at the origin looking along z at a board (layer 5) two wide,
     // 5 ahead, the undo button, and a slot whose food can be dropped on the board.
     static (InventoryComponent slot, GameObject carrot) DragScene()
@@ -492,7 +500,7 @@ public class InventoryTests
             board.size = new Vector3(2, 2, 0.1f);
             board.transform.position = new Vector3(0, 0, 5);
             board.gameObject.layer = 5;
-            Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", Prefab("Ingredient", typeof(ViewComponent), typeof(OutsideFoodComponent)));
+            Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", Holder());
             Icons(FoodType.Carrot);
             var undo = GameStart.SystemOf<UndoSystem>();
             undo.UndoToggle = new GameObject("Undo").AddComponent<StageToggle>();
@@ -704,5 +712,157 @@ public class InventoryTests
         EngineHost.Run(10);
         Assert.False(station.Tapping.Value);
         Assert.False(shrimp.isKinematic);
+    }
+
+    [Fact]
+    public void TheFoodMenuIsLockedWhileItOpensAndOnceIdleServesASeatedCustomerWhileNoBucketIsAtWork()
+    {
+        Animator menu = null;
+        BucketComponent bucket = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            menu = Wake<Animator>(Entity("FoodMenu", typeof(FoodOrderComponent), typeof(InteractableComponent), typeof(StageToggle), typeof(Animator), typeof(ViewComponent)));
+            var customer = Entity("Moo", typeof(CharacterComponent), typeof(CustomerComponent), typeof(EaterComponent), typeof(Animator));
+            customer.GetComponent<CharacterComponent>().State.Value = CharacterState.Sitting;
+            Wake<CharacterComponent>(customer);
+            bucket = Wake<BucketComponent>(Entity("Bucket", typeof(BucketComponent)));
+        });
+        var interactable = menu.GetComponent<InteractableComponent>().IsInteractable;
+        EngineHost.Step();
+        Publish(new AnimatorStateEvent(menu, FoodMenuHashes.Opening, default, 0, AnimatorState.Update));
+        EngineHost.Step();
+        Assert.False(interactable.Value);
+        Publish(new AnimatorStateEvent(menu, FoodMenuHashes.IdleClosed, default, 0, AnimatorState.Update));
+        EngineHost.Step();
+        Assert.True(interactable.Value);
+        bucket.IsActive.Value = true;
+        Publish(new AnimatorStateEvent(menu, FoodMenuHashes.IdleClosed, default, 0, AnimatorState.Update));
+        EngineHost.Step();
+        Assert.False(interactable.Value);
+    }
+
+    static IEntity Recipe(RecipeType type)
+    {
+        var recipe = Entity(type + "Recipe", typeof(RecipeTagComponent));
+        recipe.GetComponent<RecipeTagComponent>().RecipeName = type;
+        return Wake<EntityBehaviour>(recipe).Entity;
+    }
+
+    static EnablerPreferenceReactiveProperty Preference(params EnablableCommand[] commands)
+    {
+        var preference = ScriptableObject.CreateInstance<EnablerPreference>();
+        preference.Enablables = new List<EnablableCommand>(commands);
+        return new EnablerPreferenceReactiveProperty(preference);
+    }
+
+    [Fact]
+    public void TheMenuOpensToACustomerReadyToOrderHintsWhenClosedAndLocksOnceTheyOrder()
+    {
+        FoodMenuEnablerSystem enabler = null;
+        FoodMenuComponent menu = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            enabler = GameStart.SystemOf<FoodMenuEnablerSystem>();
+            enabler.InteractablePreference = Preference();
+            enabler.NotInteractablePreference = Preference();
+            enabler.HintPreference = Preference();
+            enabler.Interactable = new GameObject("MenuButton").AddComponent<InteractableComponent>();
+            menu = Wake<FoodMenuComponent>(Entity("FoodMenu", typeof(FoodMenuComponent)));
+        });
+        var preferences = Published<EnablerPreferenceChangedEvent>();
+        EngineHost.Run(2);
+        Assert.Same(enabler.NotInteractablePreference, Assert.Single(preferences).Preference);
+        Assert.False(enabler.Interactable.IsInteractable.Value);
+
+        menu.IsClosed.Value = false;
+        Publish(new ReadyToOrderEvent());
+        Assert.False(enabler.Interactable.IsInteractable.Value);
+        menu.IsClosed.Value = true;
+        Publish(new ReadyToOrderEvent());
+        Assert.True(enabler.Interactable.IsInteractable.Value);
+        Assert.Same(enabler.InteractablePreference, preferences.Last().Preference);
+        menu.IsClosed.Value = false;
+        menu.IsClosed.Value = true;
+        Assert.Same(enabler.HintPreference, preferences.Last().Preference);
+
+        Publish(new RecipeOrderedEvent { Recipe = Recipe(RecipeType.Salad) });
+        Assert.False(enabler.Interactable.IsInteractable.Value);
+        Assert.Same(enabler.NotInteractablePreference, preferences.Last().Preference);
+    }
+
+    [Fact]
+    public void TheMenuShowsARecipeOnEachAnchorAndTurnsAWholePageAtOnce()
+    {
+        var recipes = new List<Transform>();
+        FoodMenuTurnPageButton next = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            Wake<FoodMenuComponent>(Entity("FoodMenu", typeof(FoodMenuComponent))).IsOrdering.Value = true;
+            for (int i = 0; i < 3; i++)
+            {
+                var anchor = Entity("Anchor" + i, typeof(RecipeAnchorComponent));
+                anchor.GetComponent<RecipeAnchorComponent>().Index = new IntReactiveProperty(2 - i);
+                anchor.transform.position = new Vector3(2 - i, 1, 0);
+                Wake<RecipeAnchorComponent>(anchor);
+            }
+            for (int i = 0; i < 5; i++)
+            {
+                var recipe = Entity("Recipe" + i, typeof(RecipeContainerComponent));
+                recipe.GetComponent<RecipeContainerComponent>().Index = i;
+                recipes.Add(Wake<Transform>(recipe));
+            }
+            next = Entity("Next", typeof(FoodMenuTurnPageButton), typeof(Animator)).GetComponent<FoodMenuTurnPageButton>();
+            next.PagesToTurn = 1;
+            Wake<FoodMenuTurnPageButton>(next.gameObject);
+        });
+        EngineHost.Step();
+        Publish(new EnablerPreferenceChangedEvent(Preference(new EnablableCommand(EnablableType.FoodMenu, AnimatorCommands.Maximizing, Vector2.zero))));
+        EngineHost.Run(100);
+        var offScreen = new Vector3(10, 0, 0);
+        Assert.Equal(new[] { new Vector3(0, 1, 0), new Vector3(1, 1, 0), new Vector3(2, 1, 0), offScreen, offScreen }, recipes.Select(r => r.position));
+
+        var turned = Published<FoodMenuPageTurnedEvent>();
+        Send(next.gameObject, ExecuteEvents.pointerClickHandler);
+        Assert.Single(turned);
+        Assert.Equal(new[] { offScreen, offScreen, offScreen, new Vector3(0, 1, 0), new Vector3(1, 1, 0) }, recipes.Select(r => r.position));
+    }
+
+    [Fact]
+    public void TheOrderedRecipesItemsAreMadeOnceWhenItStartsAndGoWhenItRestarts()
+    {
+        StageNavigationComponent pizza = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            var loading = GameStart.SystemOf<RecipeItemLoadingSystem>();
+            loading.PizzaItems.Add(Prefab("Dough"));
+            loading.PizzaItems.Add(Prefab("Tomatoes"));
+            loading.PastaItems.Add(Prefab("Noodles"));
+            var hints = GameStart.SystemOf<GenericStageHintSystem>();
+            hints.RequiredHintDisablerPreference = ScriptableObject.CreateInstance<HintPreference>();
+            hints.RequiredHintDisablerPreference.Hint = new Hint { EnablerPreference = Preference() };
+            hints.OptionalHintDisablerPreference = hints.RequiredHintDisablerPreference;
+            var scenes = GameStart.SystemOf<RecipeSceneDependencyLoadingSystem>();
+            scenes.RecipeCoreSetup = scenes.FridgeSetup = scenes.StoveSetup = scenes.OvenSetup = scenes.BBQSetup = scenes.CuttingBoardSetup = ScriptableObject.CreateInstance<MultiSceneSetup>();
+            scenes.RecipeCoreSetup.Setups = new Utilities.SceneSetup[0];
+            Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", Holder());
+            pizza = Entity("Pizza", typeof(StageNavigationComponent), typeof(RecipeTagComponent)).GetComponent<StageNavigationComponent>();
+            pizza.GetComponent<RecipeTagComponent>().RecipeName = RecipeType.Pizza;
+            Wake<StageNavigationComponent>(pizza.gameObject);
+            Camera(CameraTargetTag.Table);
+        });
+        var items = GameStart.SystemOf<RecipeItemLoadingSystem>().transform;
+        EngineHost.Step();
+        Publish(new RecipeOrderedEvent { Recipe = Recipe(RecipeType.Pizza) });
+        EngineHost.Run(2);
+        Assert.Equal(new[] { "Dough(Clone)", "Tomatoes(Clone)" }, items.Cast<Transform>().Select(t => t.name));
+        Publish(new RecipeOrderedEvent { Recipe = Recipe(RecipeType.Pizza) });
+        EngineHost.Run(2);
+        Assert.Equal(2, items.childCount);
+
+        pizza.CurrentStage.Value = new StepStage(Step.Step1, Stage.Stage1);
+        EngineHost.Run(2);
+        pizza.CurrentStage.Value = new StepStage(Step.None, Stage.Stage1);
+        EngineHost.Run(2);
+        Assert.Empty(items);
     }
 }
