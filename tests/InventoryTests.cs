@@ -323,8 +323,8 @@ public class InventoryTests
             tomato.GetComponent<InventoryItemComponent>().Ingredient = Food(Prefab("TomatoFood", FoodParts), FoodType.Tomato);
             tomato.GetComponent<InventoryItemComponent>().Substitute = Prefab("TomatoModel");
             Wake<DragComponent>(tomato.gameObject);
-            slots.Add(Slot("Slot1"));
-            slots.Add(Slot("Slot2"));
+            for (int i = 0; i < 3; i++)
+                slots.Add(Slot("Slot" + i));
         });
         var added = Published<AddIngredientFromFridgeToInventory>();
         EngineHost.Run(2);
@@ -337,7 +337,9 @@ public class InventoryTests
         Assert.Equal(FoodType.Tomato, icon.GetComponent<FoodTypeComponent>().Type);
 
         Send(tomato.gameObject, ExecuteEvents.pointerClickHandler);
-        Assert.Single(added);
+        Assert.Same(tomato.GetComponent<InventoryItemComponent>().Ingredient, slots[2].ItemPrefab.Value);
+        Send(tomato.gameObject, ExecuteEvents.pointerClickHandler);
+        Assert.Equal(2, added.Count);
     }
 
     [Fact]
