@@ -366,8 +366,11 @@ public class InventoryTests
     {
         StageToggle panel = null, tray = null;
         CameraComponent camera = null;
+        InventoryComponent slot = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
+            Icons(FoodType.Carrot);
+            slot = Slot("Slot");
             panel = Wake<StageToggle>(Entity("InventoryPanel", typeof(StageToggle)));
             tray = Entity("Container", typeof(StageToggle)).GetComponent<StageToggle>();
             tray.transform.SetParent(panel.transform);
@@ -380,7 +383,11 @@ public class InventoryTests
         Assert.True(panel.IsOn);
         Assert.True(tray.IsOn);
 
-        Publish(new DragOutsideEnd(null));
+        slot.ItemPrefab.Value = Food(Prefab("Carrot", FoodParts), FoodType.Carrot);
+        Publish(new DragOutsideEnd(slot.GetComponent<EntityBehaviour>().Entity));
+        Assert.True(tray.IsOn);
+        slot.ItemPrefab.Value = null;
+        Publish(new DragOutsideEnd(slot.GetComponent<EntityBehaviour>().Entity));
         Assert.False(tray.IsOn);
     }
 
