@@ -541,7 +541,7 @@ public class InventoryTests
     [Fact]
     public void FoodDraggedOutOfASlotOntoTheBoardStaysWhereItIsDropped()
     {
-        var (slot, carrot) = DragScene();
+        var (slot, _) = DragScene();
         var added = Published<RecordIngredientAdd>();
         var ended = Published<DragOutsideEnd>();
         var food = DragOut(slot, new Vector2(1060, 540));
@@ -606,7 +606,7 @@ public class InventoryTests
         Assert.True(bin.GetComponent<Animator>().GetBool(AnimatorParameters.IsOpen));
         Assert.True(bin.Walls[0].activeSelf);
 
-        // Food dragged out of the slot over the drop zone and let go flies into the bin's mouth.
+        // Food of a slot let go over the drop zone (the drag system's hit and release) flies into the bin's mouth.
         var piece = new GameObject("Peel").transform;
         piece.SetParent(new GameObject("Carrot").transform);
         slot.Target.Value = piece.parent.gameObject;
