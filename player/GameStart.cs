@@ -15,6 +15,10 @@ using Zenject;
 /// </summary>
 public static class GameStart
 {
+    // The project's own layers (Unity keeps them in its tag manager settings), after the built-in
+    // ones, as LayerUtilities names them.
+    static readonly string[] ProjectLayers = { "Sprite", "Decoration", "IgnorePhysics", "Sauce", "WorldUI", "Food", "Food00", "Food01", "FoodBase", "Kitchenware", "InputAnchor", "Static", "Character", "NavMesh" };
+
     public static DiContainer Container { get; private set; }
     public static Dictionary<Type, SystemBehaviour> Systems { get; } = new Dictionary<Type, SystemBehaviour>();
 
@@ -23,6 +27,8 @@ public static class GameStart
     {
         EngineHost.Reset();
         EngineHost.PersistentDataPath = persistentDataPath;
+        for (int i = 0; i < ProjectLayers.Length; i++)
+            EngineHost.SetLayerName(8 + i, ProjectLayers[i]);
         Systems.Clear();
 
         var context = ProjectContext.Instance;
