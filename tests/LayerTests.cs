@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using AlphaECS;
+using AlphaECS.Unity;
+using UniRx;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// The jobs that find things by the project's layers (Sprite, Food.., Kitchenware, Static, Character), each run
+// through the start with what a scene holds.
+public class LayerTests
+{
+    // An entity as a scene holds it (a view shows the object itself), set up, injected and woken.
+    static GameObject Entity(string name, Action<GameObject> setUp, params Type[] parts)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        foreach (var part in parts) go.AddComponent(part);
+        go.GetComponent<ViewComponent>()?.Transforms.Add(go.transform);
+        setUp?.Invoke(go);
+        go.AddComponent<EntityBehaviour>();
+        GameStart.Container.InjectGameObject(go);
+        go.SetActive(true);
+        return go;
+    }
+
+    // A box of the given size on a layer named as the project names it.
+    static GameObject Box(string name, string layer, Vector3 position, float size, params Type[] parts)
+    {
+        var go = new GameObject(name, parts);
+        go.layer = LayerMask.NameToLayer(layer);
+        go.transform.position = position;
+        go.AddComponent<BoxCollider>().size = Vector3.one * size;
+        return go;
+    }
+
+    // The main camera at the given place and turn.
+    static Camera Camera(Vector3 position, Quaternion rotation) => Entity("Camera", go =>
+    {
+        go.transform.position = position;
+        go.transform.rotation = rotation;
+    }, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent)).GetComponent<Camera>();
+
+    static List<T> Published<T>()
+    {
+        var list = new List<T>();
+        GameStart.Container.Resolve<IEventSystem>().OnEvent<T>().Subscribe(list.Add);
+        return list;
+    }
+
+    static void Send<T>(GameObject target, ExecuteEvents.EventFunction<T> handler, Vector2 position) where T : IEventSystemHandler
+        => ExecuteEvents.Execute(target, new PointerEventData(null) { position = position }, handler);
+
+    [Fact]
+    public void TheChefsKnifeSwipeSlicesOnlyWhereItPassesOverFood()
+    {
+        Camera camera = null;
+        GameObject area = null;
+        KnifeComponent knife = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            camera = Camera(Vector3.zero, Quaternion.identity);
+            area = new GameObject("TouchArea");
+            Entity("Line", go => go.GetComponent<InteractableComponent>().TouchAreas = new[] { area.transform }, typeof(InteractableComponent), typeof(LineComponent));
+            knife = Entity("Knife", null, typeof(KnifeComponent), typeof(StageToggle)).GetComponent<KnifeComponent>();
+        });
+        // The player picks the chef's knife (a tap on its cutting board sets it so).
+        knife.Type.Value = KnifeType.ChefsKnife;
+        var slices = Published<SliceData>();
+        // A carrot 2 ahead, on a food layer, and a board beside it, on no food layer.
+        Vector2 carrot = camera.WorldToScreenPoint(Box("Carrot", "Food00", new Vector3(0, 0, 2), 0.5f).transform.position);
+        Vector2 board = camera.WorldToScreenPoint(Box("Board", "Default", new Vector3(1, 0, 2), 0.5f).transform.position);
+        EngineHost.Step();
+
+        Send(area, ExecuteEvents.beginDragHandler, carrot + Vector2.left * 100);
+        Send(area, ExecuteEvents.dragHandler, carrot);
+        var slice = Assert.Single(slices);
+        Assert.Equal(KnifeType.ChefsKnife, slice.KnifeType);
+        Assert.Equal(carrot + Vector2.left * 100, (Vector2)slice.Start);
+        Assert.Equal(carrot, (Vector2)slice.End);
+
+        // Over the board nothing is cut, but the next stroke starts from there.
+        Send(area, ExecuteEvents.dragHandler, board);
+        Assert.Single(slices);
+        Send(area, ExecuteEvents.dragHandler, carrot);
+        Assert.Equal(board, (Vector2)slices[1].Start);
+    }
+
+    [Fact]
+    public void TheSpongeWipesTheSpotsItPassesOverAndTheClothIsCleanOnceAnEighthIsLeft()
+    {
+        Camera camera = null;
+        SpongeComponent sponge = null;
+        TableclothComponent cloth = null;
+        var spots = new List<GameObject>();
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            camera = Camera(new Vector3(0, 5, 0), Quaternion.Euler(90, 0, 0));
+            // A cloth of 2 x 2 on the Static layer, and eight spots in a row on it, on the Sprite layer.
+            cloth = Entity("Tablecloth", go =>
+            {
+                go.layer = LayerMask.NameToLayer("Static");
+                var parts = go.GetComponent<TableclothComponent>();
+                (parts.ConstrainArea = go.AddComponent<BoxCollider>()).size = new Vector3(2, 0.1f, 2);
+                parts.CleanUpParticle = go.AddComponent<ParticleSystem>();
+                go.GetComponent<DirtComponent>().IsDirty.Value = true;
+            }, typeof(TableclothComponent), typeof(DirtComponent), typeof(ViewComponent)).GetComponent<TableclothComponent>();
+            for (int i = 0; i < 8; i++)
+                spots.Add(Entity("Spot", go =>
+                {
+                    go.layer = LayerMask.NameToLayer("Sprite");
+                    go.transform.position = new Vector3(-0.7f + 0.2f * i, 0.015f, 0);
+                    go.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+                }, typeof(DirtSpotComponent), typeof(ViewComponent)));
+            // The sponge, out of the bucket and at work (as the bucket sets it).
+            sponge = Entity("Sponge", go =>
+            {
+                go.transform.position = new Vector3(0, 0.1f, -0.5f);
+                go.GetComponent<SpongeComponent>().IsActive = true;
+            }, typeof(SpongeComponent), typeof(ViewComponent)).GetComponent<SpongeComponent>();
+        });
+        EngineHost.Step();
+        Vector2 At(Vector3 world) => camera.WorldToScreenPoint(new Vector3(world.x, 0.1f, world.z));
+
+        Send(sponge.gameObject, ExecuteEvents.pointerDownHandler, At(sponge.transform.position));
+        for (int i = 0; i < 6; i++)
+            Send(sponge.gameObject, ExecuteEvents.dragHandler, At(spots[i].transform.position));
+        Assert.Equal(new[] { false, false, false, false, false, false, true, true }, spots.ConvertAll(spot => spot.activeSelf));
+        Assert.True(cloth.GetComponent<DirtComponent>().IsDirty.Value);
+        Assert.True(spots[5].transform.position == sponge.transform.position);
+
+        Send(sponge.gameObject, ExecuteEvents.dragHandler, At(spots[6].transform.position));
+        Assert.DoesNotContain(spots, spot => spot.activeSelf);
+        Assert.False(cloth.GetComponent<DirtComponent>().IsDirty.Value);
+
+        // Past the cloth's edge the sponge stays on the edge.
+        Send(sponge.gameObject, ExecuteEvents.dragHandler, At(new Vector3(3, 0, 0)));
+        Assert.Equal(1f, sponge.transform.position.x);
+    }
+
+    // A dirty plate at the middle of the table and the bucket 2 to its right, at work or away, seen from above.
+    static (Camera, GameObject plate, BucketComponent) PlateAndBucket(bool bucketAtWork)
+    {
+        Camera camera = null;
+        GameObject plate = null;
+        BucketComponent bucket = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            camera = Camera(new Vector3(0, 5, 0), Quaternion.Euler(90, 0, 0));
+            plate = Entity("Plate", go => go.GetComponent<DirtComponent>().IsDirty.Value = true,
+                typeof(SimplePlateComponent), typeof(DirtComponent), typeof(ViewComponent), typeof(BoxCollider));
+            bucket = Entity("Bucket", go =>
+            {
+                go.layer = LayerMask.NameToLayer("Kitchenware");
+                go.transform.position = new Vector3(2, 0, 0);
+                go.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+                var parts = go.GetComponent<BucketComponent>();
+                parts.IsActive.Value = bucketAtWork;
+                parts.InputAnchor = new GameObject("Input").transform;
+                parts.InputAnchor.position = new Vector3(2, 0.2f, 0);
+            }, typeof(BucketComponent)).GetComponent<BucketComponent>();
+        });
+        EngineHost.Step();
+        return (camera, plate, bucket);
+    }
+
+    [Fact]
+    public void APlateDroppedOverTheBucketGoesIntoIt()
+    {
+        var (camera, plate, bucket) = PlateAndBucket(true);
+        Send(plate, ExecuteEvents.pointerDownHandler, camera.WorldToScreenPoint(Vector3.zero));
+        Send(plate, ExecuteEvents.dragHandler, camera.WorldToScreenPoint(new Vector3(2, 0, 0)));
+        Assert.True(new Vector3(2, 0.3f, 0) == plate.transform.position);
+        Send(plate, ExecuteEvents.pointerUpHandler, Vector2.zero);
+        EngineHost.Run(5);
+        Assert.True(bucket.InputAnchor.position == plate.transform.position);
+        Assert.Equal(new[] { plate.transform }, bucket.Plates);
+    }
+
+    [Fact]
+    public void APlateDroppedBesideTheBucketGoesBackAndWithTheBucketAwayItStaysPut()
+    {
+        var (camera, plate, bucket) = PlateAndBucket(true);
+        Send(plate, ExecuteEvents.pointerDownHandler, camera.WorldToScreenPoint(Vector3.zero));
+        Send(plate, ExecuteEvents.dragHandler, camera.WorldToScreenPoint(new Vector3(-1, 0, 1)));
+        Send(plate, ExecuteEvents.pointerUpHandler, Vector2.zero);
+        EngineHost.Run(60);
+        Assert.True(Vector3.zero == plate.transform.position);
+        Assert.Empty(bucket.Plates);
+
+        bucket.IsActive.Value = false;
+        Send(plate, ExecuteEvents.pointerDownHandler, camera.WorldToScreenPoint(Vector3.zero));
+        Send(plate, ExecuteEvents.dragHandler, camera.WorldToScreenPoint(new Vector3(2, 0, 0)));
+        Assert.True(Vector3.zero == plate.transform.position);
+    }
+}
