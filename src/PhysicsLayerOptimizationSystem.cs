@@ -111,10 +111,8 @@ public class PhysicsLayerOptimizationSystem : SystemBehaviour
 
                         itemsInLayer++;
 
-                        // The counter is checked after the increment, so each layer takes
-                        // MaxItemsPerLayer + 1 items; with 5, items 1 to 6 go to the first layer
-                        // and item 7 to the next.
-                        if (itemsInLayer > MaxItemsPerLayer)
+                        // With 5, items 1 to 5 go to the first layer and item 6 to the next.
+                        if (itemsInLayer >= MaxItemsPerLayer)
                         {
                             itemsInLayer = 0;
 
