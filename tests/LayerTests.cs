@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
@@ -193,5 +194,56 @@ public class LayerTests
         Send(plate, ExecuteEvents.pointerDownHandler, camera.WorldToScreenPoint(Vector3.zero));
         Send(plate, ExecuteEvents.dragHandler, camera.WorldToScreenPoint(new Vector3(2, 0, 0)));
         Assert.True(Vector3.zero == plate.transform.position);
+    }
+
+    static int Layer(string name) => LayerMask.NameToLayer(name);
+
+    static GameObject FoodOn(string layer) => new GameObject("Pea", typeof(Rigidbody)) { layer = Layer(layer) };
+
+    [Fact]
+    public void FoodFallingIntoABowlIsSpreadOverTheSplitFoodLayersFiveToALayer()
+    {
+        AbsorbComponent bowl = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => bowl = Entity("Bowl",
+            go => go.GetComponent<PhysicsLayerEffectorComponent>().Layers = LayerMask.GetMask("Food01", "Food00"),
+            typeof(AbsorbComponent), typeof(PhysicsLayerEffectorComponent)).GetComponent<AbsorbComponent>());
+        // Eleven peas on the food layer, as the bowl takes them in, and a spoon on no food layer.
+        var peas = new List<GameObject>();
+        for (int i = 0; i < 11; i++)
+            peas.Add(FoodOn("Food"));
+        var spoon = FoodOn("Default");
+        foreach (var item in peas.Append(spoon))
+            bowl.Items.Add(item);
+
+        int a = Layer("Food00"), b = Layer("Food01");
+        Assert.Equal(new[] { a, a, a, a, a, b, b, b, b, b, a }, peas.ConvertAll(pea => pea.layer));
+        Assert.Equal(0, spoon.layer);
+    }
+
+    [Fact]
+    public void LettuceLeavesAlternateOverTheSplitLayersAndMasksThatTakeFoodTakeThemToo()
+    {
+        GameObject lettuce = null;
+        DragComponent tongs = null;
+        DragTapComponent tap = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            lettuce = Entity("Lettuce", go =>
+            {
+                foreach (var layer in new[] { "Food", "Food", "Default", "Food" })
+                    FoodOn(layer).transform.SetParent(go.transform);
+            }, typeof(LettuceComponent), typeof(ViewComponent));
+            tongs = Entity("Tongs", go =>
+            {
+                go.GetComponent<DragComponent>().draggerMask = LayerMask.GetMask("Food", "Default");
+                go.GetComponent<DragComponent>().releaseMask = LayerMask.GetMask("Kitchenware");
+            }, typeof(DragComponent)).GetComponent<DragComponent>();
+            tap = Entity("Tap", go => go.GetComponent<DragTapComponent>().LayerMask = LayerMask.GetMask("Food"), typeof(DragTapComponent)).GetComponent<DragTapComponent>();
+        });
+        Assert.Equal(new[] { Layer("Food00"), Layer("Food01"), 0, Layer("Food00") }, lettuce.GetComponentsInChildren<Rigidbody>().Select(leaf => leaf.gameObject.layer));
+        Assert.Equal(LayerMask.GetMask("Default", "Food", "Food00", "Food01", "FoodBase"), tongs.draggerMask.value);
+        Assert.Equal(LayerMask.GetMask("Kitchenware"), tongs.releaseMask.value);
+        // A tap reaches the split layers but not the base one.
+        Assert.Equal(LayerMask.GetMask("Food", "Food00", "Food01"), tap.LayerMask.value);
     }
 }
