@@ -5,6 +5,7 @@ using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using Xunit;
 
@@ -26,11 +27,15 @@ public class LayerTests
         return go;
     }
 
+    static int Layer(string name) => LayerMask.NameToLayer(name);
+
+    static GameObject FoodOn(string layer) => new GameObject("Pea", typeof(Rigidbody)) { layer = Layer(layer) };
+
     // A box of the given size on a layer named as the project names it.
     static GameObject Box(string name, string layer, Vector3 position, float size, params Type[] parts)
     {
         var go = new GameObject(name, parts);
-        go.layer = LayerMask.NameToLayer(layer);
+        go.layer = Layer(layer);
         go.transform.position = position;
         go.AddComponent<BoxCollider>().size = Vector3.one * size;
         return go;
@@ -101,7 +106,7 @@ public class LayerTests
             // A cloth of 2 x 2 on the Static layer, and eight spots in a row on it, on the Sprite layer.
             cloth = Entity("Tablecloth", go =>
             {
-                go.layer = LayerMask.NameToLayer("Static");
+                go.layer = Layer("Static");
                 var parts = go.GetComponent<TableclothComponent>();
                 (parts.ConstrainArea = go.AddComponent<BoxCollider>()).size = new Vector3(2, 0.1f, 2);
                 parts.CleanUpParticle = go.AddComponent<ParticleSystem>();
@@ -110,7 +115,7 @@ public class LayerTests
             for (int i = 0; i < 8; i++)
                 spots.Add(Entity("Spot", go =>
                 {
-                    go.layer = LayerMask.NameToLayer("Sprite");
+                    go.layer = Layer("Sprite");
                     go.transform.position = new Vector3(-0.7f + 0.2f * i, 0.015f, 0);
                     go.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
                 }, typeof(DirtSpotComponent), typeof(ViewComponent)));
@@ -140,8 +145,8 @@ public class LayerTests
         Assert.Equal(1f, sponge.transform.position.x);
     }
 
-    // A dirty plate at the middle of the table and the bucket 2 to its right, at work or away, seen from above.
-    static (Camera, GameObject plate, BucketComponent) PlateAndBucket(bool bucketAtWork)
+    // A dirty plate at the middle of the table and the bucket at work 2 to its right, seen from above.
+    static (Camera, GameObject plate, BucketComponent) PlateAndBucket()
     {
         Camera camera = null;
         GameObject plate = null;
@@ -150,14 +155,14 @@ public class LayerTests
         {
             camera = Camera(new Vector3(0, 5, 0), Quaternion.Euler(90, 0, 0));
             plate = Entity("Plate", go => go.GetComponent<DirtComponent>().IsDirty.Value = true,
-                typeof(SimplePlateComponent), typeof(DirtComponent), typeof(ViewComponent), typeof(BoxCollider));
+                typeof(SimplePlateComponent), typeof(DirtComponent), typeof(ViewComponent));
             bucket = Entity("Bucket", go =>
             {
-                go.layer = LayerMask.NameToLayer("Kitchenware");
+                go.layer = Layer("Kitchenware");
                 go.transform.position = new Vector3(2, 0, 0);
                 go.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
                 var parts = go.GetComponent<BucketComponent>();
-                parts.IsActive.Value = bucketAtWork;
+                parts.IsActive.Value = true;
                 parts.InputAnchor = new GameObject("Input").transform;
                 parts.InputAnchor.position = new Vector3(2, 0.2f, 0);
             }, typeof(BucketComponent)).GetComponent<BucketComponent>();
@@ -169,7 +174,7 @@ public class LayerTests
     [Fact]
     public void APlateDroppedOverTheBucketGoesIntoIt()
     {
-        var (camera, plate, bucket) = PlateAndBucket(true);
+        var (camera, plate, bucket) = PlateAndBucket();
         Send(plate, ExecuteEvents.pointerDownHandler, camera.WorldToScreenPoint(Vector3.zero));
         Send(plate, ExecuteEvents.dragHandler, camera.WorldToScreenPoint(new Vector3(2, 0, 0)));
         Assert.True(new Vector3(2, 0.3f, 0) == plate.transform.position);
@@ -182,7 +187,7 @@ public class LayerTests
     [Fact]
     public void APlateDroppedBesideTheBucketGoesBackAndWithTheBucketAwayItStaysPut()
     {
-        var (camera, plate, bucket) = PlateAndBucket(true);
+        var (camera, plate, bucket) = PlateAndBucket();
         Send(plate, ExecuteEvents.pointerDownHandler, camera.WorldToScreenPoint(Vector3.zero));
         Send(plate, ExecuteEvents.dragHandler, camera.WorldToScreenPoint(new Vector3(-1, 0, 1)));
         Send(plate, ExecuteEvents.pointerUpHandler, Vector2.zero);
@@ -195,10 +200,6 @@ public class LayerTests
         Send(plate, ExecuteEvents.dragHandler, camera.WorldToScreenPoint(new Vector3(2, 0, 0)));
         Assert.True(Vector3.zero == plate.transform.position);
     }
-
-    static int Layer(string name) => LayerMask.NameToLayer(name);
-
-    static GameObject FoodOn(string layer) => new GameObject("Pea", typeof(Rigidbody)) { layer = Layer(layer) };
 
     [Fact]
     public void FoodFallingIntoABowlIsSpreadOverTheSplitFoodLayersFiveToALayer()
@@ -245,5 +246,54 @@ public class LayerTests
         Assert.Equal(LayerMask.GetMask("Kitchenware"), tongs.releaseMask.value);
         // A tap reaches the split layers but not the base one.
         Assert.Equal(LayerMask.GetMask("Food", "Food00", "Food01"), tap.LayerMask.value);
+    }
+
+    // A walker at the origin heading for a target 5 ahead, and another agent 1 ahead of it, turned by the given angle.
+    static (NavMeshAgent walker, Transform target, GameObject other) Walkers(float otherTurn)
+    {
+        NavMeshAgent walker = null;
+        Transform target = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => walker = Entity("Customer", go =>
+        {
+            target = new GameObject("Target").transform;
+            target.position = new Vector3(0, 0, 5);
+            go.layer = Layer("Character");
+            go.AddComponent<BoxCollider>();
+            go.GetComponent<WalkerComponent>().Target.Value = target;
+        }, typeof(ViewComponent), typeof(WalkerComponent), typeof(WalkerAvoidanceComponent), typeof(NavMeshAgent)).GetComponent<NavMeshAgent>());
+        var other = Box("Waiter", "Character", new Vector3(0, 0, 1), 1, typeof(NavMeshAgent));
+        other.transform.rotation = Quaternion.Euler(0, otherTurn, 0);
+        return (walker, target, other);
+    }
+
+    [Fact]
+    public void AWalkerMeetingAnotherHeadOnStepsAsideUntilTheWayIsClear()
+    {
+        var (walker, target, other) = Walkers(180);
+        // Off the Character and NavMesh layers it is not seen.
+        other.layer = 0;
+        EngineHost.Step();
+        Assert.Equal(target.position, walker.destination);
+        other.layer = Layer("Character");
+        EngineHost.Step();
+        Assert.Equal(new Vector3(-1.5f, 0, 0), walker.destination);
+
+        other.transform.position = new Vector3(5, 0, 1);
+        EngineHost.Run(2);
+        Assert.Equal(target.position, walker.destination);
+    }
+
+    [Fact]
+    public void AWalkerBehindAnotherGoingItsWayWaitsThenStepsAsideAfterTheStoppingLimit()
+    {
+        var (walker, _, _) = Walkers(0);
+        EngineHost.Step();
+        Assert.True(walker.isStopped);
+        // The stopping limit is 2.5 s.
+        EngineHost.Run(145);
+        Assert.True(walker.isStopped);
+        EngineHost.Run(10);
+        Assert.False(walker.isStopped);
+        Assert.Equal(new Vector3(-1.5f, 0, 0), walker.destination);
     }
 }
