@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
@@ -9,40 +8,12 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // The fridge, the inventory, dragging, the food menu and the UI panels, each run through the start with
 // the entities a kitchen scene holds.
 public class InventoryTests
 {
-    // An entity as a scene holds it: an inactive GameObject with its parts and an EntityBehaviour, woken by Wake.
-    static GameObject Entity(string name, params Type[] parts)
-    {
-        var gameObject = new GameObject(name);
-        gameObject.SetActive(false);
-        foreach (var part in parts) gameObject.AddComponent(part);
-        gameObject.AddComponent<EntityBehaviour>();
-        return gameObject;
-    }
-
-    static T Wake<T>(GameObject entity) where T : Component
-    {
-        GameStart.Container.InjectGameObject(entity);
-        entity.SetActive(true);
-        return entity.GetComponent<T>();
-    }
-
-    static void Publish<T>(T e) => GameStart.Container.Resolve<IEventSystem>().Publish(e);
-
-    static List<T> Published<T>()
-    {
-        var list = new List<T>();
-        GameStart.Container.Resolve<IEventSystem>().OnEvent<T>().Subscribe(list.Add);
-        return list;
-    }
-
-    static void Send<T>(GameObject target, ExecuteEvents.EventFunction<T> handler, PointerEventData data = null) where T : IEventSystemHandler
-        => ExecuteEvents.Execute(target, data ?? new PointerEventData(null), handler);
-
     static CameraTarget Target(CameraTargetTag type)
     {
         var target = new GameObject(type.ToString()).AddComponent<CameraTarget>();
@@ -54,28 +25,17 @@ public class InventoryTests
     static CameraComponent Camera(CameraTargetTag type, CameraState state = CameraState.Idle)
     {
         Set(GameStart.SystemOf<FridgeAudioSystem>(), "FridgeAudioPrefab", Prefab("FridgeHum"));
-        var camera = Entity("Main Camera", typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent)).GetComponent<CameraComponent>();
+        var camera = Asleep("Main Camera", typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent)).GetComponent<CameraComponent>();
         camera.tag = "MainCamera";
         camera.CameraTarget.Value = Target(type);
         camera.State.Value = state;
         return Wake<CameraComponent>(camera.gameObject);
     }
 
-    // A prefab: an entity kept under an inactive root, so it wakes only as a copy, as an asset does.
-    static GameObject Prefab(string name, params Type[] parts)
-    {
-        var root = new GameObject("Prefabs");
-        root.SetActive(false);
-        var prefab = Entity(name, parts);
-        prefab.transform.SetParent(root.transform);
-        prefab.SetActive(true);
-        return prefab;
-    }
-
     // An inventory slot of the tray, with its icon holder and its "Amount" label.
     static InventoryComponent Slot(string name)
     {
-        var slot = Entity(name, typeof(DragComponent), typeof(InventoryComponent), typeof(DragOutsideComponent), typeof(Animator), typeof(AnimationEvents));
+        var slot = Asleep(name, typeof(DragComponent), typeof(InventoryComponent), typeof(DragOutsideComponent), typeof(Animator), typeof(AnimationEvents));
         var amount = new GameObject("Amount", typeof(RectTransform));
         amount.transform.SetParent(slot.transform);
         new GameObject("Number", typeof(RectTransform), typeof(Text)).transform.SetParent(amount.transform);
@@ -96,10 +56,6 @@ public class InventoryTests
 
     static readonly Type[] FoodParts = { typeof(MeshFilter), typeof(MeshRenderer), typeof(FoodTypeComponent), typeof(SliceComponent), typeof(FixedSliceableComponent), typeof(ShapeComponent), typeof(ViewComponent) };
 
-    // An inspector field that the class keeps private.
-    static void Set(object owner, string name, object value) =>
-        owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);
-
     // The icons the inventory shows, one for each food type given.
     static void Icons(params FoodType[] types)
     {
@@ -117,7 +73,7 @@ public class InventoryTests
         Button button = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            button = Entity("Accept", typeof(ButtonComponent), typeof(Button), typeof(ViewComponent)).GetComponent<Button>();
+            button = Asleep("Accept", typeof(ButtonComponent), typeof(Button), typeof(ViewComponent)).GetComponent<Button>();
             button.GetComponent<ButtonComponent>().ID = ButtonID.Accept;
             button.GetComponent<ViewComponent>().Transforms.Add(button.transform);
             Wake<Button>(button.gameObject);
@@ -133,7 +89,7 @@ public class InventoryTests
     public void AConfirmingButtonDropsBackAfterFiveSeconds()
     {
         ConfirmableButtonComponent button = null;
-        GameStart.Compose(StartTests.DataFolder(), _ => button = Wake<ConfirmableButtonComponent>(Entity("Reset", typeof(ConfirmableButtonComponent), typeof(Animator))));
+        GameStart.Compose(StartTests.DataFolder(), _ => button = Wake<ConfirmableButtonComponent>(Asleep("Reset", typeof(ConfirmableButtonComponent), typeof(Animator))));
         var animator = button.GetComponent<Animator>();
         EngineHost.Step();
         button.IsConfirming.Value = true;
@@ -154,7 +110,7 @@ public class InventoryTests
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             foreach (var name in new[] { "Next", "Back", "Hidden" })
             {
-                var button = Entity(name, typeof(HintableComponent), typeof(Button), typeof(Animator), typeof(ViewComponent));
+                var button = Asleep(name, typeof(HintableComponent), typeof(Button), typeof(Animator), typeof(ViewComponent));
                 button.GetComponent<ViewComponent>().Transforms.Add(button.transform);
                 buttons.Add(Wake<Animator>(button));
             }
@@ -177,7 +133,7 @@ public class InventoryTests
             var group = new GameObject("Tabs").AddComponent<StageToggleGroup>();
             for (int i = 0; i < 3; i++)
             {
-                var toggle = Entity("Tab" + i, typeof(StageToggle)).GetComponent<StageToggle>();
+                var toggle = Asleep("Tab" + i, typeof(StageToggle)).GetComponent<StageToggle>();
                 toggle.group = group;
                 toggles.Add(Wake<StageToggle>(toggle.gameObject));
             }
@@ -195,9 +151,9 @@ public class InventoryTests
         StageToggle parent = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            parent = Wake<StageToggle>(Entity("Panel", typeof(StageToggle)));
+            parent = Wake<StageToggle>(Asleep("Panel", typeof(StageToggle)));
             parent.IsOn = true;
-            popup = Entity("Popup", typeof(UITween), typeof(StageToggle)).GetComponent<UITween>();
+            popup = Asleep("Popup", typeof(UITween), typeof(StageToggle)).GetComponent<UITween>();
             popup.transform.SetParent(parent.transform);
             popup.button = new GameObject("Open").AddComponent<Button>();
             popup.target = new GameObject("Arrow", typeof(RectTransform));
@@ -221,7 +177,7 @@ public class InventoryTests
         CameraComponent camera = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            panel = Entity("FridgePanel", typeof(InteractivePanel), typeof(StageToggle), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+            panel = Asleep("FridgePanel", typeof(InteractivePanel), typeof(StageToggle), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
             panel.alpha = 0;
             panel.GetComponent<InteractivePanel>().operations.Add(new InteractiveOperation { Name = CameraTargetTag.Fridge, state = CameraState.Idle, isOn = true });
             panel.GetComponent<InteractivePanel>().operations.Add(new InteractiveOperation { Name = CameraTargetTag.Table, state = CameraState.Transitioning, isOn = false });
@@ -250,8 +206,8 @@ public class InventoryTests
         CameraComponent camera = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            fridge = Wake<InventoriesContainerComponent>(Entity("Fridge", typeof(InventoriesContainerComponent), typeof(Animator), typeof(InteractableComponent)));
-            pad = Wake<Animator>(Entity("Pad", typeof(PandaPadComponent), typeof(Animator)));
+            fridge = Wake<InventoriesContainerComponent>(Asleep("Fridge", typeof(InventoriesContainerComponent), typeof(Animator), typeof(InteractableComponent)));
+            pad = Wake<Animator>(Asleep("Pad", typeof(PandaPadComponent), typeof(Animator)));
             camera = Camera(CameraTargetTag.Table);
         });
         EngineHost.Step();
@@ -318,8 +274,8 @@ public class InventoryTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             Icons(FoodType.Tomato, FoodType.Apple);
-            Wake<InventoriesContainerComponent>(Entity("Fridge", typeof(InventoriesContainerComponent), typeof(Animator))).IsOpen.Value = true;
-            tomato = Entity("Tomato", typeof(InventoryItemComponent), typeof(DragComponent), typeof(Animator)).GetComponent<DragComponent>();
+            Wake<InventoriesContainerComponent>(Asleep("Fridge", typeof(InventoriesContainerComponent), typeof(Animator))).IsOpen.Value = true;
+            tomato = Asleep("Tomato", typeof(InventoryItemComponent), typeof(DragComponent), typeof(Animator)).GetComponent<DragComponent>();
             tomato.GetComponent<InventoryItemComponent>().Ingredient = Food(Prefab("TomatoFood", FoodParts), FoodType.Tomato);
             tomato.GetComponent<InventoryItemComponent>().Substitute = Prefab("TomatoModel");
             Wake<DragComponent>(tomato.gameObject);
@@ -371,8 +327,8 @@ public class InventoryTests
         {
             Icons(FoodType.Carrot);
             slot = Slot("Slot");
-            panel = Wake<StageToggle>(Entity("InventoryPanel", typeof(StageToggle)));
-            tray = Entity("Container", typeof(StageToggle)).GetComponent<StageToggle>();
+            panel = Wake<StageToggle>(Asleep("InventoryPanel", typeof(StageToggle)));
+            tray = Asleep("Container", typeof(StageToggle)).GetComponent<StageToggle>();
             tray.transform.SetParent(panel.transform);
             Wake<StageToggle>(tray.gameObject);
             camera = Camera(CameraTargetTag.Fridge, CameraState.Transitioning);
@@ -399,7 +355,7 @@ public class InventoryTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             slot = Slot("Slot");
-            piece = Wake<ViewComponent>(Food(Entity("Carrot", FoodParts), FoodType.Carrot)).gameObject;
+            piece = Wake<ViewComponent>(Food(Asleep("Carrot", FoodParts), FoodType.Carrot)).gameObject;
         });
         EngineHost.Step();
         var food = new GameObject("SlotIngredient").AddComponent<OutsideFoodComponent>();
@@ -436,7 +392,7 @@ public class InventoryTests
         InventoriesContainerComponent fridge = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            fridge = Entity("Fridge", typeof(InventoriesContainerComponent), typeof(DragComponent)).GetComponent<InventoriesContainerComponent>();
+            fridge = Asleep("Fridge", typeof(InventoriesContainerComponent), typeof(DragComponent)).GetComponent<InventoriesContainerComponent>();
             fridge.MovementType = MovementType.Clamped;
             fridge.ViewBounds = new Bounds(Vector3.zero, new Vector3(0, 2, 0));
             for (int i = 0; i < 2; i++)
@@ -466,7 +422,7 @@ public class InventoryTests
         var cells = new List<RectTransform>();
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            scroll = Entity("Recipes", typeof(RectTransform), typeof(ScrollRect), typeof(ScrollViewComponent), typeof(GridLayoutGroup)).GetComponent<ScrollRect>();
+            scroll = Asleep("Recipes", typeof(RectTransform), typeof(ScrollRect), typeof(ScrollViewComponent), typeof(GridLayoutGroup)).GetComponent<ScrollRect>();
             scroll.horizontal = false;
             scroll.GetComponent<ScrollViewComponent>().GridLayoutGroup = scroll.GetComponent<GridLayoutGroup>();
             scroll.viewport = (RectTransform)new GameObject("Viewport", typeof(RectTransform)).transform;
@@ -583,11 +539,11 @@ public class InventoryTests
             var trash = GameStart.SystemOf<MoveToTrashCanSystem>();
             trash.SmokePrefab = Prefab("Smoke", typeof(ParticleSystem));
             trash.InitTransform = trash.transform;
-            bin = Entity("TrashCan", typeof(TrashCanComponent), typeof(Animator)).GetComponent<TrashCanComponent>();
+            bin = Asleep("TrashCan", typeof(TrashCanComponent), typeof(Animator)).GetComponent<TrashCanComponent>();
             bin.Walls = new[] { new GameObject("Wall") };
             new GameObject("Inside", typeof(AbsorbComponent)).transform.SetParent(bin.transform);
             Wake<TrashCanComponent>(bin.gameObject);
-            dropZone = Entity("DropZone", typeof(MoveToTrashCanComponent)).GetComponent<MoveToTrashCanComponent>();
+            dropZone = Asleep("DropZone", typeof(MoveToTrashCanComponent)).GetComponent<MoveToTrashCanComponent>();
             dropZone.InputAnchor = new GameObject("Mouth").transform;
             dropZone.InputAnchor.position = new Vector3(0, 1, 0);
             Wake<MoveToTrashCanComponent>(dropZone.gameObject);
@@ -629,16 +585,16 @@ public class InventoryTests
         Collider food = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            retriever = Entity("Retriever", typeof(ObjectRetrieverComponent), typeof(CameraTagComponent), typeof(ViewComponent)).GetComponent<ObjectRetrieverComponent>();
+            retriever = Asleep("Retriever", typeof(ObjectRetrieverComponent), typeof(CameraTagComponent), typeof(ViewComponent)).GetComponent<ObjectRetrieverComponent>();
             retriever.GetComponent<CameraTagComponent>().Tag = CameraTargetTag.Table;
             retriever.GetComponent<ViewComponent>().Transforms.Add(retriever.transform);
             retriever.TriggerArea = new GameObject("Floor").AddComponent<BoxCollider>();
-            var anchor = Entity("Anchor", typeof(InputAnchorComponent)).GetComponent<InputAnchorComponent>();
+            var anchor = Asleep("Anchor", typeof(InputAnchorComponent)).GetComponent<InputAnchorComponent>();
             anchor.InputAnchor = anchor.transform;
             anchor.transform.position = new Vector3(0, 2, 0);
             retriever.InputAnchor = Wake<InputAnchorComponent>(anchor.gameObject);
             Wake<ObjectRetrieverComponent>(retriever.gameObject);
-            food = Wake<BoxCollider>(Entity("Olive", typeof(FoodTypeComponent), typeof(Rigidbody), typeof(BoxCollider)));
+            food = Wake<BoxCollider>(Asleep("Olive", typeof(FoodTypeComponent), typeof(Rigidbody), typeof(BoxCollider)));
             Camera(CameraTargetTag.Table);
         });
         var completed = Published<ObjectRetrievalCompleted>();
@@ -689,7 +645,7 @@ public class InventoryTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             Camera(CameraTargetTag.Table);
-            station = Entity("Wok", typeof(DragTapComponent), typeof(StageToggle), typeof(ViewComponent)).GetComponent<DragTapComponent>();
+            station = Asleep("Wok", typeof(DragTapComponent), typeof(StageToggle), typeof(ViewComponent)).GetComponent<DragTapComponent>();
             station.Drag = station.Tap = true;
             station.DragPlane = DragPlane.Vertical;
             station.GetComponent<StageToggle>().IsOn = true;
@@ -730,11 +686,11 @@ public class InventoryTests
         BucketComponent bucket = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            menu = Wake<Animator>(Entity("FoodMenu", typeof(FoodOrderComponent), typeof(InteractableComponent), typeof(StageToggle), typeof(Animator), typeof(ViewComponent)));
-            var customer = Entity("Moo", typeof(CharacterComponent), typeof(CustomerComponent), typeof(EaterComponent), typeof(Animator));
+            menu = Wake<Animator>(Asleep("FoodMenu", typeof(FoodOrderComponent), typeof(InteractableComponent), typeof(StageToggle), typeof(Animator), typeof(ViewComponent)));
+            var customer = Asleep("Moo", typeof(CharacterComponent), typeof(CustomerComponent), typeof(EaterComponent), typeof(Animator));
             customer.GetComponent<CharacterComponent>().State.Value = CharacterState.Sitting;
             Wake<CharacterComponent>(customer);
-            bucket = Wake<BucketComponent>(Entity("Bucket", typeof(BucketComponent)));
+            bucket = Wake<BucketComponent>(Asleep("Bucket", typeof(BucketComponent)));
         });
         var interactable = menu.GetComponent<InteractableComponent>().IsInteractable;
         EngineHost.Step();
@@ -752,7 +708,7 @@ public class InventoryTests
 
     static IEntity Recipe(RecipeType type)
     {
-        var recipe = Entity(type + "Recipe", typeof(RecipeTagComponent));
+        var recipe = Asleep(type + "Recipe", typeof(RecipeTagComponent));
         recipe.GetComponent<RecipeTagComponent>().RecipeName = type;
         return Wake<EntityBehaviour>(recipe).Entity;
     }
@@ -776,7 +732,7 @@ public class InventoryTests
             enabler.NotInteractablePreference = Preference();
             enabler.HintPreference = Preference();
             enabler.Interactable = new GameObject("MenuButton").AddComponent<InteractableComponent>();
-            menu = Wake<FoodMenuComponent>(Entity("FoodMenu", typeof(FoodMenuComponent)));
+            menu = Wake<FoodMenuComponent>(Asleep("FoodMenu", typeof(FoodMenuComponent)));
         });
         var preferences = Published<EnablerPreferenceChangedEvent>();
         EngineHost.Run(2);
@@ -806,21 +762,21 @@ public class InventoryTests
         FoodMenuTurnPageButton next = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            Wake<FoodMenuComponent>(Entity("FoodMenu", typeof(FoodMenuComponent))).IsOrdering.Value = true;
+            Wake<FoodMenuComponent>(Asleep("FoodMenu", typeof(FoodMenuComponent))).IsOrdering.Value = true;
             for (int i = 0; i < 3; i++)
             {
-                var anchor = Entity("Anchor" + i, typeof(RecipeAnchorComponent));
+                var anchor = Asleep("Anchor" + i, typeof(RecipeAnchorComponent));
                 anchor.GetComponent<RecipeAnchorComponent>().Index = new IntReactiveProperty(2 - i);
                 anchor.transform.position = new Vector3(2 - i, 1, 0);
                 Wake<RecipeAnchorComponent>(anchor);
             }
             for (int i = 0; i < 5; i++)
             {
-                var recipe = Entity("Recipe" + i, typeof(RecipeContainerComponent));
+                var recipe = Asleep("Recipe" + i, typeof(RecipeContainerComponent));
                 recipe.GetComponent<RecipeContainerComponent>().Index = i;
                 recipes.Add(Wake<Transform>(recipe));
             }
-            next = Entity("Next", typeof(FoodMenuTurnPageButton), typeof(Animator)).GetComponent<FoodMenuTurnPageButton>();
+            next = Asleep("Next", typeof(FoodMenuTurnPageButton), typeof(Animator)).GetComponent<FoodMenuTurnPageButton>();
             next.PagesToTurn = 1;
             Wake<FoodMenuTurnPageButton>(next.gameObject);
         });
@@ -854,7 +810,7 @@ public class InventoryTests
             scenes.RecipeCoreSetup = scenes.FridgeSetup = scenes.StoveSetup = scenes.OvenSetup = scenes.BBQSetup = scenes.CuttingBoardSetup = ScriptableObject.CreateInstance<MultiSceneSetup>();
             scenes.RecipeCoreSetup.Setups = new Utilities.SceneSetup[0];
             Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", Holder());
-            pizza = Entity("Pizza", typeof(StageNavigationComponent), typeof(RecipeTagComponent)).GetComponent<StageNavigationComponent>();
+            pizza = Asleep("Pizza", typeof(StageNavigationComponent), typeof(RecipeTagComponent)).GetComponent<StageNavigationComponent>();
             pizza.GetComponent<RecipeTagComponent>().RecipeName = RecipeType.Pizza;
             Wake<StageNavigationComponent>(pizza.gameObject);
             Camera(CameraTargetTag.Table);

@@ -1,52 +1,21 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Scene;
 
 // The cooking jobs of the kitchen, each run through the start with the entities a kitchen scene holds.
 public class KitchenTests
 {
-    // An entity as a scene holds it: a GameObject with its parts and an EntityBehaviour, asleep until Wake.
-    static GameObject Entity(string name, Transform parent, params Type[] parts)
-    {
-        var gameObject = new GameObject(name);
-        gameObject.SetActive(false);
-        gameObject.transform.SetParent(parent, false);
-        foreach (var part in parts) gameObject.AddComponent(part);
-        gameObject.AddComponent<EntityBehaviour>();
-        return gameObject;
-    }
-
-    // A prefab: an entity kept under an inactive holder, so that it sleeps while its copies wake.
-    static GameObject Prefab(string name, params Type[] parts)
-    {
-        var holder = new GameObject("Prefabs");
-        holder.SetActive(false);
-        var prefab = Entity(name, holder.transform, parts);
-        prefab.SetActive(true);
-        return prefab;
-    }
-
-    static T Wake<T>(GameObject entity) where T : Component
-    {
-        GameStart.Container.InjectGameObject(entity);
-        entity.SetActive(true);
-        return entity.GetComponent<T>();
-    }
-
-    static void Publish<T>(T e) => GameStart.Container.Resolve<IEventSystem>().Publish(e);
-
     // A pot of the given heat type standing on a stove at the given heat, its absorb area holding one heatable.
     static (HeaterComponent heater, HeatableComponent food) PotOnStove(HeatType type, float stoveHeat, params Type[] potParts)
     {
         var stove = new GameObject("Stove").AddComponent<StoveComponent>();
         stove.stoveHeat.Value = stoveHeat;
-        var pot = Entity("Pot", null, typeof(HeaterComponent), typeof(ViewComponent));
+        var pot = Asleep("Pot", typeof(HeaterComponent), typeof(ViewComponent));
         foreach (var part in potParts) pot.AddComponent(part);
         var heater = pot.GetComponent<HeaterComponent>();
         heater.HeatType.Value = type;
@@ -57,7 +26,7 @@ public class KitchenTests
         pot.GetComponent<ViewComponent>().Transforms.Add(pot.transform);
         var absorb = new GameObject("Absorb").AddComponent<AbsorbComponent>();
         absorb.transform.SetParent(pot.transform);
-        var food = Entity("Dumpling", null, typeof(HeatableComponent), typeof(MeshFilter), typeof(MeshRenderer));
+        var food = Asleep("Dumpling", typeof(HeatableComponent), typeof(MeshFilter), typeof(MeshRenderer));
         food.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
         absorb.Items.Add(food);
         return (Wake<HeaterComponent>(pot), Wake<HeatableComponent>(food));
@@ -86,7 +55,7 @@ public class KitchenTests
             pot = PotOnStove(HeatType.Boil, 2, typeof(TemperatureComponent));
             var temperature = pot.heater.GetComponent<TemperatureComponent>();
             temperature.HeatingSpeed = 0.1f;
-            var potWater = Entity("Water", pot.heater.transform, typeof(PotWaterComponent), typeof(WaterComponent));
+            var potWater = Asleep("Water", pot.heater.transform, typeof(PotWaterComponent), typeof(WaterComponent));
             potWater.GetComponent<PotWaterComponent>().Temperature = temperature;
             water = potWater.GetComponent<PotWaterComponent>().Water = potWater.GetComponent<WaterComponent>();
             Wake<PotWaterComponent>(potWater);
@@ -124,7 +93,7 @@ public class KitchenTests
     // under itself; its shape takes food from its origin up to 0.1 above it, within 0.1 of its middle.
     static AbsorbComponent Bowl(string name, Transform parent)
     {
-        var bowl = Entity(name, parent, typeof(AbsorbComponent), typeof(ContainerComponent), typeof(StageToggle), typeof(ViewComponent), typeof(BoxCollider));
+        var bowl = Asleep(name, parent, typeof(AbsorbComponent), typeof(ContainerComponent), typeof(StageToggle), typeof(ViewComponent), typeof(BoxCollider));
         var absorb = bowl.GetComponent<AbsorbComponent>();
         absorb.InteractionArea.Value = absorb.Container.Value = bowl.transform;
         var container = bowl.GetComponent<ContainerComponent>();
@@ -181,13 +150,13 @@ public class KitchenTests
     public void ACondimentSeasonsTheDishesUntilFiveFramesAfterItIsGone()
     {
         DishComponent soup = null;
-        GameStart.Compose(StartTests.DataFolder(), _ => soup = Wake<DishComponent>(Entity("Soup", null, typeof(DishComponent))));
+        GameStart.Compose(StartTests.DataFolder(), _ => soup = Wake<DishComponent>(Asleep("Soup", typeof(DishComponent))));
         var chili = new GameObject("Chili");
         chili.AddComponent<SpicyComponent>().Level = 3;
         Publish(new CondimentAddedRecord(chili));
         Assert.Equal(3, soup.SpicyLevel.Value);
 
-        var salad = Wake<DishComponent>(Entity("Salad", null, typeof(DishComponent)));
+        var salad = Wake<DishComponent>(Asleep("Salad", typeof(DishComponent)));
         UnityEngine.Object.Destroy(chili);
         EngineHost.Run(5);
         Assert.Equal(3, soup.SpicyLevel.Value);
@@ -200,12 +169,12 @@ public class KitchenTests
     // once it looks at it.
     static (CameraComponent camera, CameraTarget view) CameraAndView(CameraTargetTag kind, bool looking = true)
     {
-        var camera = Entity("Camera", null, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera));
+        var camera = Asleep("Camera", typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera));
         var nested = camera.GetComponent<NestedCamera>();
         nested.TranslationTransform = camera.transform;
         nested.RotationTransform = new GameObject("Rotation").transform;
         nested.ZoomTransform = new GameObject("Zoom").transform;
-        var view = Entity(kind + "View", null, typeof(CameraTarget)).GetComponent<CameraTarget>();
+        var view = Asleep(kind + "View", typeof(CameraTarget)).GetComponent<CameraTarget>();
         view.Type = kind;
         view.TargetTransform = new GameObject("Spot").transform;
         view.TargetTransform.position = new Vector3(1, 2, 3);
@@ -220,21 +189,19 @@ public class KitchenTests
     {
         var preference = ScriptableObject.CreateInstance<StagePreference>();
         preference.Stages.AddRange(stages);
-        var recipe = Entity("Recipe", null, typeof(StageNavigationComponent), typeof(RecipeTagComponent));
+        var recipe = Asleep("Recipe", typeof(StageNavigationComponent), typeof(RecipeTagComponent));
         recipe.GetComponent<RecipeTagComponent>().RecipeName = RecipeType.None;
         recipe.GetComponent<StageNavigationComponent>().Preference = preference;
         return Wake<StageNavigationComponent>(recipe);
     }
 
-    static void Click(Component target) => ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
-
     static void Tap(Component target)
     {
-        ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerDownHandler);
-        ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerUpHandler);
+        Send(target.gameObject, ExecuteEvents.pointerDownHandler);
+        Send(target.gameObject, ExecuteEvents.pointerUpHandler);
     }
 
-    static StageToggle Toggle(string name, Transform parent = null) => Wake<StageToggle>(Entity(name, parent, typeof(StageToggle)));
+    static StageToggle Toggle(string name, Transform parent = null) => Wake<StageToggle>(Asleep(name, parent, typeof(StageToggle)));
 
     [Fact]
     public void AStageMovesTheCameraToItsViewAndSwitchesItsPanelsOnceThere()
@@ -253,7 +220,7 @@ public class KitchenTests
             navigation = Recipe(new StagePreference.StageStep { Step = Step.Step1, Stage = Stage.Stage1, Camera = stove, Targets = new List<StagePreference.StageTarget> { target } });
         });
         var idle = 0;
-        GameStart.Container.Resolve<IEventSystem>().OnEvent<StageNavigationEvent>().Where(e => e.CameraState == CameraState.Idle).Subscribe(_ => idle++);
+        Events.OnEvent<StageNavigationEvent>().Where(e => e.CameraState == CameraState.Idle).Subscribe(_ => idle++);
         EngineHost.Step();
 
         navigation.CurrentStage.Value = new StepStage(Step.Step1, Stage.Stage1);
@@ -277,7 +244,7 @@ public class KitchenTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             navigation = Recipe(new StagePreference.StageStep(Step.Step1, Stage.Stage1), new StagePreference.StageStep(Step.Step2, Stage.Stage1));
-            var stagePanel = Entity("StagePanel", null, typeof(StagePanelComponent), typeof(CanvasGroup), typeof(StageToggle), typeof(UnityEngine.UI.Image));
+            var stagePanel = Asleep("StagePanel", typeof(StagePanelComponent), typeof(CanvasGroup), typeof(StageToggle), typeof(UnityEngine.UI.Image));
             panel = stagePanel.GetComponent<StagePanelComponent>();
             panel.InputBlocker = stagePanel.GetComponent<UnityEngine.UI.Image>();
             panel.Next = Toggle("Next", stagePanel.transform);
@@ -303,9 +270,9 @@ public class KitchenTests
         StageNavigationComponent navigation = null;
         GameStart.Compose(StartTests.DataFolder(), _ => navigation = Recipe(new StagePreference.StageStep(Step.Step1, Stage.Stage1)));
         navigation.CurrentStage.Value = new StepStage(Step.Step1, Stage.Stage1);
-        var knife = Entity("Knife", null, typeof(StepActivableComponent));
+        var knife = Asleep("Knife", typeof(StepActivableComponent));
         knife.GetComponent<StepActivableComponent>().ActiveSteps = new[] { Step.Step1 };
-        var board = Entity("Board", null, typeof(StepActivableComponent));
+        var board = Asleep("Board", typeof(StepActivableComponent));
         board.GetComponent<StepActivableComponent>().ActiveSteps = new[] { Step.Step2 };
         Wake<StepActivableComponent>(knife);
         Wake<StepActivableComponent>(board);
@@ -325,7 +292,7 @@ public class KitchenTests
     {
         Toggle("OvenPanel");
         CameraAndView(CameraTargetTag.Oven);
-        var oven = Entity("Oven", null, typeof(HeaterComponent), typeof(OvenComponent), typeof(StageToggle), typeof(Animator));
+        var oven = Asleep("Oven", typeof(HeaterComponent), typeof(OvenComponent), typeof(StageToggle), typeof(Animator));
         var ovenComponent = oven.GetComponent<OvenComponent>();
         ovenComponent.OvenDoor = new GameObject("Door");
         ovenComponent.OvenButton = new GameObject("Button");
@@ -341,7 +308,7 @@ public class KitchenTests
         OvenComponent oven = null;
         GameStart.Compose(StartTests.DataFolder(), _ => oven = Oven());
         OvenHeatingCompleted completed = null;
-        GameStart.Container.Resolve<IEventSystem>().OnEvent<OvenHeatingCompleted>().Subscribe(e => completed = e);
+        Events.OnEvent<OvenHeatingCompleted>().Subscribe(e => completed = e);
         var toggle = oven.GetComponent<StageToggle>();
         toggle.IsOn = true;
         Assert.Same(oven.Light.CookingOn, oven.Light.Light.material);
@@ -363,7 +330,7 @@ public class KitchenTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             oven = Oven();
-            var margherita = Entity("Margherita", null, typeof(PizzaComponent));
+            var margherita = Asleep("Margherita", typeof(PizzaComponent));
             pizza = margherita.GetComponent<PizzaComponent>();
             pizza.State.Value = PizzaState.GoIntoOven;
             pizza.PizzaDough = new GameObject("Dough").AddComponent<DoughComponent>();
@@ -390,7 +357,7 @@ public class KitchenTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             CameraAndView(CameraTargetTag.Stove);
-            var entity = Entity("Stove", null, typeof(InteractableComponent), typeof(StoveComponent), typeof(ViewComponent), typeof(Animator));
+            var entity = Asleep("Stove", typeof(InteractableComponent), typeof(StoveComponent), typeof(ViewComponent), typeof(Animator));
             stove = entity.GetComponent<StoveComponent>();
             stove.Button = new GameObject("Knob").transform;
             stove.Light = new GameObject("Light").AddComponent<MeshRenderer>().transform;
@@ -422,13 +389,13 @@ public class KitchenTests
     static (BlenderComponent blender, StageToggle button) Blender()
     {
         CameraAndView(CameraTargetTag.Blender);
-        var entity = Entity("Blender", null, typeof(BlenderComponent), typeof(StageToggle), typeof(Animator));
+        var entity = Asleep("Blender", typeof(BlenderComponent), typeof(StageToggle), typeof(Animator));
         var blender = entity.GetComponent<BlenderComponent>();
         blender.liquidRenderer = new GameObject("Liquid").AddComponent<SkinnedMeshRenderer>();
         blender.liquidRenderer.sharedMaterial = new Material((Shader)null);
         blender.OnLight = new Material((Shader)null);
         Bowl("Absorb", entity.transform);
-        var button = Entity("Button", null, typeof(BlenderButtonComponent), typeof(StageToggle));
+        var button = Asleep("Button", typeof(BlenderButtonComponent), typeof(StageToggle));
         button.GetComponent<BlenderButtonComponent>().Speed = 2;
         return (Wake<BlenderComponent>(entity), Wake<StageToggle>(button));
     }
@@ -439,7 +406,7 @@ public class KitchenTests
         (BlenderComponent blender, StageToggle button) kitchen = default;
         GameStart.Compose(StartTests.DataFolder(), _ => kitchen = Blender());
         var completed = new List<float>();
-        GameStart.Container.Resolve<IEventSystem>().OnEvent<BlendCompleted>().Subscribe(e => completed.Add(e.Capacity));
+        Events.OnEvent<BlendCompleted>().Subscribe(e => completed.Add(e.Capacity));
         // Apple pieces dropped in from outside: 800 to blend.
         var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
         apple.Prefab = new GameObject("ApplePrefab");
@@ -470,7 +437,7 @@ public class KitchenTests
         {
             kitchen = Blender();
             kitchen.blender.maxCapacity = 1000;
-            var vfx = Entity("BlenderVFX", null, typeof(BlenderVFXComponent));
+            var vfx = Asleep("BlenderVFX", typeof(BlenderVFXComponent));
             for (var i = 0; i < sprays.Length; i++) sprays[i] = new GameObject("Spray" + i, typeof(ParticleColorComponent));
             vfx.GetComponent<BlenderVFXComponent>().overflowParticles = sprays;
             Wake<BlenderVFXComponent>(vfx);
@@ -498,7 +465,7 @@ public class KitchenTests
         DeepFryerComponent fryer = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            var entity = Entity("DeepFryer", null, typeof(HeaterComponent), typeof(DeepFryerComponent));
+            var entity = Asleep("DeepFryer", typeof(HeaterComponent), typeof(DeepFryerComponent));
             fryer = entity.GetComponent<DeepFryerComponent>();
             fryer.Pot = new GameObject("Pot").transform;
             fryer.Basket = new GameObject("Basket").transform;
@@ -525,14 +492,14 @@ public class KitchenTests
         var container = new GameObject("Container").transform;
         container.SetParent(plate);
         var absorb = Bowl("Absorb", container);
-        var addDish = Wake<AddDishComponent>(Entity("AddDish", container, typeof(AddDishComponent), typeof(StageToggle)));
+        var addDish = Wake<AddDishComponent>(Asleep("AddDish", container, typeof(AddDishComponent), typeof(StageToggle)));
         addDish.Container.Value = absorb.transform;
         return (absorb, addDish);
     }
 
     static GameObject Bread(string name, bool woken)
     {
-        var bread = Entity(name, null, typeof(BreadComponent));
+        var bread = Asleep(name, typeof(BreadComponent));
         bread.GetComponent<BreadComponent>().FullBread = new GameObject("Full");
         return woken ? Wake<BreadComponent>(bread).gameObject : bread;
     }
@@ -546,7 +513,7 @@ public class KitchenTests
         {
             view = CameraAndView(CameraTargetTag.Slice).view;
             Plate("SandwichPlate");
-            knife = Wake<KnifeComponent>(Entity("Knife", null, typeof(KnifeComponent)));
+            knife = Wake<KnifeComponent>(Asleep("Knife", typeof(KnifeComponent)));
             Bread("Baguette", true).GetComponent<BreadComponent>().IsSelected.Value = true;
             var sandwiches = GameStart.SystemOf<SandwichSystem>();
             sandwiches.BreadPrefabs = new[] { Bread("Baguette", false) };
@@ -577,7 +544,7 @@ public class KitchenTests
             plate.addDish.InputAnchor = new GameObject("Anchor").AddComponent<InputAnchorComponent>();
             plate.addDish.InputAnchor.InputAnchor = plate.addDish.InputAnchor.transform;
             plate.addDish.InputAnchor.transform.position = new Vector3(0, 1, 0);
-            dish = Wake<DishComponent>(Entity("Dish", null, typeof(DishComponent)));
+            dish = Wake<DishComponent>(Asleep("Dish", typeof(DishComponent)));
         });
         var tomato = Food("Tomato", new Vector3(0, 0.05f, 0));
         var meatballs = new GameObject("Meatballs").transform;
@@ -585,7 +552,7 @@ public class KitchenTests
         EngineHost.Step();
         EngineHost.SendTrigger("OnTriggerEnter", plate.absorb.GetComponent<Collider>(), tomato);
         Transform[] added = null;
-        GameStart.Container.Resolve<IEventSystem>().OnEvent<AddToDishEvent>().Subscribe(e => added = e.Ingredients);
+        Events.OnEvent<AddToDishEvent>().Subscribe(e => added = e.Ingredients);
 
         var toggle = plate.addDish.GetComponent<StageToggle>();
         toggle.IsOn = true;
@@ -610,8 +577,8 @@ public class KitchenTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             view = CameraAndView(CameraTargetTag.Stove).view;
-            stoveUser = Wake<StoveUserComponent>(Entity("StoveUser", null, typeof(StoveUserComponent)));
-            pot = Entity("Pot", null, typeof(HeaterComponent)).GetComponent<HeaterComponent>();
+            stoveUser = Wake<StoveUserComponent>(Asleep("StoveUser", typeof(StoveUserComponent)));
+            pot = Asleep("Pot", typeof(HeaterComponent)).GetComponent<HeaterComponent>();
             pot.HeatType.Value = HeatType.Boil;
             Wake<HeaterComponent>(pot.gameObject);
             GameStart.SystemOf<PastaSystem>().PastaPrefab = Prefab("Spaghetti", typeof(PastaComponent));
@@ -659,7 +626,7 @@ public class KitchenTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             view = CameraAndView(CameraTargetTag.Stove).view;
-            box = Wake<StageToggle>(Entity("CondimentsBox", null, typeof(StageToggle), typeof(Animator)));
+            box = Wake<StageToggle>(Asleep("CondimentsBox", typeof(StageToggle), typeof(Animator)));
         });
         box.IsOn = true;
         Assert.True(box.GetComponent<Animator>().GetBool(AnimatorParameters.IsOpen));
@@ -679,7 +646,7 @@ public class KitchenTests
             view = CameraAndView(CameraTargetTag.Slice).view;
             absorb = Plate("Bowl").absorb.GetComponent<StageToggle>();
             var parts = new[] { typeof(LettuceComponent), typeof(ViewComponent), typeof(InteractableComponent) };
-            romaine = Entity("Romaine", null, parts);
+            romaine = Asleep("Romaine", parts);
             romaine.GetComponent<LettuceComponent>().IsSelected.Value = true;
             Wake<LettuceComponent>(romaine);
             GameStart.SystemOf<SaladSystem>().LettucePrefabs = new[] { Prefab("Romaine", parts) };
@@ -699,11 +666,11 @@ public class KitchenTests
     // The ingredient held on the cutting board: the inventory slot it came from holds it as cut pieces.
     static (InventoryComponent slot, OutsideFoodComponent food) Ingredient(params float[] pieceVolumes)
     {
-        var slot = Wake<InventoryComponent>(Entity("Slot", null, typeof(DragComponent), typeof(InventoryComponent), typeof(DragOutsideComponent), typeof(Animator), typeof(AnimationEvents)));
+        var slot = Wake<InventoryComponent>(Asleep("Slot", typeof(DragComponent), typeof(InventoryComponent), typeof(DragOutsideComponent), typeof(Animator), typeof(AnimationEvents)));
         var food = new GameObject("Carrot").AddComponent<OutsideFoodComponent>();
         foreach (var volume in pieceVolumes)
         {
-            var piece = Entity("Piece", null, typeof(SliceComponent));
+            var piece = Asleep("Piece", typeof(SliceComponent));
             piece.GetComponent<SliceComponent>().Volume.Value = volume;
             food.Pieces.Add(Wake<EntityBehaviour>(piece).Entity);
         }
@@ -717,11 +684,11 @@ public class KitchenTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             CameraAndView(CameraTargetTag.Slice);
-            Wake<KnifeComponent>(Entity("Knife", null, typeof(KnifeComponent)));
+            Wake<KnifeComponent>(Asleep("Knife", typeof(KnifeComponent)));
             carrot = Ingredient(100, 500);
         });
         var done = 0;
-        GameStart.Container.Resolve<IEventSystem>().OnEvent<CutToTheLimit>().Where(e => e.OutsideFoodComponent == carrot.food).Subscribe(_ => done++);
+        Events.OnEvent<CutToTheLimit>().Where(e => e.OutsideFoodComponent == carrot.food).Subscribe(_ => done++);
         carrot.slot.ItemContainer.Value = carrot.food;
         var big = carrot.food.Pieces[1];
         Publish(new IngredientVolumeChanged(big));
@@ -745,13 +712,13 @@ public class KitchenTests
         {
             camera = CameraAndView(CameraTargetTag.Slice).camera.GetComponent<Camera>();
             GameStart.SystemOf<UndoSystem>().UndoPanelToggle = Toggle("UndoPanel");
-            carrot = Entity("Carrot", null, typeof(SliceComponent), typeof(ViewComponent), typeof(Sliceable), typeof(MeshFilter), typeof(MeshRenderer));
+            carrot = Asleep("Carrot", typeof(SliceComponent), typeof(ViewComponent), typeof(Sliceable), typeof(MeshFilter), typeof(MeshRenderer));
             carrot.GetComponent<SliceComponent>().Volume.Value = 1000;
             carrot.GetComponent<ViewComponent>().Transforms.Add(carrot.transform);
             var corners = new List<Vector3>();
             foreach (var x in new[] { -0.05f, 0.05f }) foreach (var y in new[] { -0.05f, 0.05f }) foreach (var z in new[] { -0.05f, 0.05f }) corners.Add(new Vector3(x, y, z));
             carrot.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = corners.ToArray() };
-            var held = Entity("Ingredient", null, typeof(OutsideFoodComponent), typeof(ViewComponent));
+            var held = Asleep("Ingredient", typeof(OutsideFoodComponent), typeof(ViewComponent));
             held.GetComponent<ViewComponent>().Transforms.Add(held.transform);
             ingredient = Wake<OutsideFoodComponent>(held);
             ingredient.Pieces.Add(Wake<EntityBehaviour>(carrot).Entity);
@@ -789,7 +756,7 @@ public class KitchenTests
             Wake<BreadComponent>(loaf);
         });
         var refused = 0;
-        GameStart.Container.Resolve<IEventSystem>().OnEvent<LineEnterEvent>().Where(e => !e.CanSlice).Subscribe(_ => refused++);
+        Events.OnEvent<LineEnterEvent>().Where(e => !e.CanSlice).Subscribe(_ => refused++);
         Publish(Stroke(KnifeType.BreadKnife, new Plane(Vector3.up, new Vector3(0, 0.09f, 0))));
         Assert.Equal(1, refused);
         Assert.True(bread.FullBread.activeSelf);
@@ -807,7 +774,7 @@ public class KitchenTests
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             CameraAndView(CameraTargetTag.Barbecue);
-            var skewer = Entity("Skewer", null, typeof(SkewerComponent));
+            var skewer = Asleep("Skewer", typeof(SkewerComponent));
             tip = new GameObject("Tip").AddComponent<BoxCollider>();
             tip.transform.SetParent(skewer.transform);
             Wake<SkewerComponent>(skewer);
@@ -827,7 +794,7 @@ public class KitchenTests
 
     static BarbecueToolComponent BarbecueTool(BarbecueToolType type)
     {
-        var tool = Entity(type + "Tool", null, typeof(BarbecueToolComponent), typeof(StageToggle));
+        var tool = Asleep(type + "Tool", typeof(BarbecueToolComponent), typeof(StageToggle));
         tool.GetComponent<BarbecueToolComponent>().ToolType = type;
         tool.GetComponent<BarbecueToolComponent>().ToolPrefab = Prefab(type.ToString());
         return Wake<BarbecueToolComponent>(tool);
@@ -841,16 +808,16 @@ public class KitchenTests
         {
             CameraAndView(CameraTargetTag.Barbecue);
             Toggle("Container", new GameObject("BarbecuePanel").transform);
-            var barbecue = Entity("Barbecue", null, typeof(BarbecueComponent), typeof(HeaterComponent), typeof(StageToggle));
+            var barbecue = Asleep("Barbecue", typeof(BarbecueComponent), typeof(HeaterComponent), typeof(StageToggle));
             barbecue.GetComponent<HeaterComponent>().SupportedHeatTypes = new HeatType[1];
             bbq = (Wake<BarbecueComponent>(barbecue), BarbecueTool(BarbecueToolType.Grill), BarbecueTool(BarbecueToolType.Skewer));
             // The recipe's station scenes and the outside ingredient holder, which its start needs.
             var scenes = GameStart.SystemOf<RecipeSceneDependencyLoadingSystem>();
             scenes.RecipeCoreSetup = scenes.FridgeSetup = scenes.StoveSetup = scenes.OvenSetup = scenes.BBQSetup = scenes.CuttingBoardSetup = ScriptableObject.CreateInstance<MultiSceneSetup>();
             scenes.RecipeCoreSetup.Setups = new Utilities.SceneSetup[0];
-            typeof(DragOutsideSystem).GetField("ingredientPrefab", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GameStart.SystemOf<DragOutsideSystem>(), new GameObject("Ingredient"));
+            Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", new GameObject("Ingredient"));
         });
-        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Entity("Recipe", null, typeof(RecipeTagComponent))).Entity;
+        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
         var heater = bbq.barbecue.GetComponent<HeaterComponent>();
 
         Tap(bbq.grill);

@@ -1,32 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AlphaECS;
 using AlphaECS.Unity;
-using UniRx;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Scene;
 
 // The jobs that find things by the project's layers (Sprite, Food.., Kitchenware, Static, Character), each run
 // through the start with what a scene holds.
 public class LayerTests
 {
-    // An entity as a scene holds it (a view shows the object itself), set up, injected and woken.
-    static GameObject Entity(string name, Action<GameObject> setUp, params Type[] parts)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (var part in parts) go.AddComponent(part);
-        go.GetComponent<ViewComponent>()?.Transforms.Add(go.transform);
-        setUp?.Invoke(go);
-        go.AddComponent<EntityBehaviour>();
-        GameStart.Container.InjectGameObject(go);
-        go.SetActive(true);
-        return go;
-    }
-
     static int Layer(string name) => LayerMask.NameToLayer(name);
 
     static GameObject FoodOn(string layer) => new GameObject("Pea", typeof(Rigidbody)) { layer = Layer(layer) };
@@ -47,13 +32,6 @@ public class LayerTests
         go.transform.position = position;
         go.transform.rotation = rotation;
     }, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent)).GetComponent<Camera>();
-
-    static List<T> Published<T>()
-    {
-        var list = new List<T>();
-        GameStart.Container.Resolve<IEventSystem>().OnEvent<T>().Subscribe(list.Add);
-        return list;
-    }
 
     static void Send<T>(GameObject target, ExecuteEvents.EventFunction<T> handler, Vector2 position) where T : IEventSystemHandler
         => ExecuteEvents.Execute(target, new PointerEventData(null) { position = position }, handler);

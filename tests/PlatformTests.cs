@@ -10,6 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // The platform jobs (audio, device quality, screen, time, camera, game data), each run through the
 // start with what a scene holds. The device values a test sets are put back after it.
@@ -19,24 +20,10 @@ public class PlatformTests : IDisposable
 
     public void Dispose() => (EngineHost.ScreenWidth, EngineHost.ScreenHeight, EngineHost.SystemMemorySize) = device;
 
-    // An entity as a scene holds it, awake (its view is its own transform): made in the scene callback.
-    static GameObject Entity(string name, params Type[] parts)
-    {
-        var gameObject = new GameObject(name);
-        gameObject.SetActive(false);
-        foreach (var part in parts) gameObject.AddComponent(part);
-        var view = gameObject.GetComponent<ViewComponent>();
-        if (view != null) view.Transforms.Add(gameObject.transform);
-        gameObject.AddComponent<EntityBehaviour>();
-        GameStart.Container.InjectGameObject(gameObject);
-        gameObject.SetActive(true);
-        return gameObject;
-    }
-
     // The main camera, which the camera transition system moves to a target in half a second.
     static CameraComponent MainCamera()
     {
-        var camera = Entity("Main Camera", typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera));
+        var camera = Entity("Main Camera", null, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera));
         var rig = camera.GetComponent<NestedCamera>();
         rig.TranslationTransform = camera.transform;
         rig.RotationTransform = rig.ZoomTransform = new GameObject("Rig").transform;
@@ -45,15 +32,13 @@ public class PlatformTests : IDisposable
 
     static CameraTarget Target(CameraTargetTag tag)
     {
-        var target = Entity(tag + "View", typeof(CameraTarget)).GetComponent<CameraTarget>();
+        var target = Entity(tag + "View", null, typeof(CameraTarget)).GetComponent<CameraTarget>();
         target.Type = tag;
         target.TargetTransform = target.transform;
         target.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
         target.SequenceOptions.Duration = 0.5f;
         return target;
     }
-
-    static void Publish<T>(T e) => GameStart.Container.Resolve<IEventSystem>().Publish(e);
 
     [Fact]
     public void ALowMemoryDeviceGetsTheLowTierAndLosesTheViewsThatNeedMore()
@@ -65,9 +50,9 @@ public class PlatformTests : IDisposable
         {
             // The tier the scene saved, evaluated before the device's: the top one destroys nothing.
             GameStart.SystemOf<QualitySettingsSystem>().Performance.Value = DevicePerformance.VeryHigh;
-            medium = Entity("Steam", typeof(ViewComponent), typeof(DevicePerformanceComponent));
+            medium = Entity("Steam", null, typeof(ViewComponent), typeof(DevicePerformanceComponent));
             medium.GetComponent<DevicePerformanceComponent>().Performance = DevicePerformance.Medium;
-            low = Entity("Table", typeof(ViewComponent), typeof(DevicePerformanceComponent));
+            low = Entity("Table", null, typeof(ViewComponent), typeof(DevicePerformanceComponent));
             low.GetComponent<DevicePerformanceComponent>().Performance = DevicePerformance.Low;
         });
         EngineHost.Step();
@@ -88,10 +73,10 @@ public class PlatformTests : IDisposable
     {
         GameObject button = null;
         var sounds = new List<string>();
-        GameStart.Compose(StartTests.DataFolder(), _ => button = Entity("Play", typeof(Image), typeof(Button), typeof(ViewComponent)));
+        GameStart.Compose(StartTests.DataFolder(), _ => button = Entity("Play", null, typeof(Image), typeof(Button), typeof(ViewComponent)));
         EngineHost.Step();
-        GameStart.Container.Resolve<IEventSystem>().OnEvent<AudioEvent>().Subscribe(e => sounds.Add(e.EventName));
-        ExecuteEvents.Execute(button, new PointerEventData(null), ExecuteEvents.pointerDownHandler);
+        Events.OnEvent<AudioEvent>().Subscribe(e => sounds.Add(e.EventName));
+        Send(button, ExecuteEvents.pointerDownHandler);
         Assert.Equal(new[] { "uiClick" }, sounds);
     }
 
@@ -104,10 +89,10 @@ public class PlatformTests : IDisposable
         GameObject panel = null, canvas = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            panel = Entity("Menu", typeof(RectTransform), typeof(PanelAdaptionComponent), typeof(ViewComponent), typeof(Animator));
+            panel = Entity("Menu", null, typeof(RectTransform), typeof(PanelAdaptionComponent), typeof(ViewComponent), typeof(Animator));
             panel.GetComponent<Animator>().enabled = !animated;
             ((RectTransform)panel.transform).offsetMin = new Vector2(10, 0);
-            canvas = Entity("Canvas", typeof(Canvas), typeof(CanvasScaler));
+            canvas = Entity("Canvas", null, typeof(Canvas), typeof(CanvasScaler));
             canvas.GetComponent<CanvasScaler>().matchWidthOrHeight = 0.5f;
         });
         EngineHost.Run(2);
@@ -123,9 +108,9 @@ public class PlatformTests : IDisposable
         GameObject mainCamera = null, world = null, screen = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            world = Entity("Labels", typeof(Canvas));
+            world = Entity("Labels", null, typeof(Canvas));
             world.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-            screen = Entity("Hud", typeof(Canvas));
+            screen = Entity("Hud", null, typeof(Canvas));
             mainCamera = MainCamera().gameObject;
             new GameObject("UI Camera", typeof(Camera)).transform.SetParent(mainCamera.transform);
         });
@@ -140,9 +125,9 @@ public class PlatformTests : IDisposable
         GameObject here = null, elsewhere = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            here = Entity("Quit", typeof(PlatformDependentComponent));
+            here = Entity("Quit", null, typeof(PlatformDependentComponent));
             here.GetComponent<PlatformDependentComponent>().ActivePlatforms = new[] { RuntimePlatform.Android, Application.platform };
-            elsewhere = Entity("Rate", typeof(PlatformDependentComponent));
+            elsewhere = Entity("Rate", null, typeof(PlatformDependentComponent));
             elsewhere.GetComponent<PlatformDependentComponent>().ActivePlatforms = new[] { RuntimePlatform.IPhonePlayer };
         });
         EngineHost.Step();
@@ -157,7 +142,7 @@ public class PlatformTests : IDisposable
         {
             EngineHost.RegisterScene("Kitchen", () => { });
             SceneManager.LoadScene("Kitchen", LoadSceneMode.Additive);
-            Entity("Kitchen", typeof(ActiveSceneComponent)).GetComponent<ActiveSceneComponent>().ActiveScene = "Kitchen";
+            Entity("Kitchen", null, typeof(ActiveSceneComponent)).GetComponent<ActiveSceneComponent>().ActiveScene = "Kitchen";
         });
         EngineHost.Run(10);
         Assert.Equal("Kitchen", SceneManager.GetActiveScene().name);
@@ -169,7 +154,7 @@ public class PlatformTests : IDisposable
         ClockComponent clock = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            clock = Entity("Clock", typeof(ViewComponent), typeof(ClockComponent)).GetComponent<ClockComponent>();
+            clock = Entity("Clock", null, typeof(ViewComponent), typeof(ClockComponent)).GetComponent<ClockComponent>();
             clock.HourHand = new GameObject("Hour").transform;
             clock.MinuteHand = new GameObject("Minute").transform;
             clock.MinuteOffset = 90;
@@ -192,7 +177,7 @@ public class PlatformTests : IDisposable
         HeatableComponent sausage = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            tongs = Entity("Tongs", typeof(BarbecueTapComponent), typeof(DragTapComponent)).GetComponent<DragTapComponent>();
+            tongs = Entity("Tongs", null, typeof(BarbecueTapComponent), typeof(DragTapComponent)).GetComponent<DragTapComponent>();
             sausage = new GameObject("Sausage").AddComponent<HeatableComponent>();
         });
         EngineHost.Step();
@@ -214,7 +199,7 @@ public class PlatformTests : IDisposable
         {
             camera = MainCamera();
             (blender, table) = (Target(CameraTargetTag.Blender), Target(CameraTargetTag.Table));
-            var tagged = Entity("Jars", typeof(CameraTagComponent), typeof(StageToggle), typeof(ViewComponent));
+            var tagged = Entity("Jars", null, typeof(CameraTagComponent), typeof(StageToggle), typeof(ViewComponent));
             tagged.GetComponent<CameraTagComponent>().Tag = CameraTargetTag.Blender;
             jars = tagged.GetComponent<StageToggle>();
         });
@@ -235,7 +220,7 @@ public class PlatformTests : IDisposable
         CameraVFXComponent vfx = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            vfx = Entity("Main Camera", typeof(ViewComponent), typeof(Camera), typeof(CameraVFXComponent)).GetComponent<CameraVFXComponent>();
+            vfx = Entity("Main Camera", null, typeof(ViewComponent), typeof(Camera), typeof(CameraVFXComponent)).GetComponent<CameraVFXComponent>();
             vfx.CameraMask = new GameObject("Mask").AddComponent<Image>();
             vfx.CameraMask.color = Color.clear;
         });
@@ -254,9 +239,9 @@ public class PlatformTests : IDisposable
         GameObject sun = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            sun = Entity("Sun", typeof(Light));
+            sun = Entity("Sun", null, typeof(Light));
             GameStart.SystemOf<LightTransitionSystem>().DirectionalLight = sun.GetComponent<EntityBehaviour>();
-            var blenderLight = Entity("BlenderLight", typeof(LightTarget)).GetComponent<LightTarget>();
+            var blenderLight = Entity("BlenderLight", null, typeof(LightTarget)).GetComponent<LightTarget>();
             blenderLight.transform.position = new Vector3(1, 2, 3);
             blenderLight.CameraTargetTag = (CameraTargetTag)(1 << (int)CameraTargetTag.Blender);
             blenderLight.SequenceDelegate = ScriptableObject.CreateInstance<LightTweenSequence>();
@@ -279,14 +264,14 @@ public class PlatformTests : IDisposable
         IEntity recipe = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            recipe = Entity("Recipe", typeof(RecipeTagComponent)).GetComponent<EntityBehaviour>().Entity;
+            recipe = Entity("Recipe", null, typeof(RecipeTagComponent)).GetComponent<EntityBehaviour>().Entity;
             // The recipe's scenes, which a recipe start loads: none here.
             var scenes = GameStart.SystemOf<RecipeSceneDependencyLoadingSystem>();
             foreach (var field in scenes.GetType().GetFields().Where(f => f.FieldType == typeof(MultiSceneSetup)))
                 field.SetValue(scenes, ScriptableObject.CreateInstance<MultiSceneSetup>());
             EngineHost.RegisterResource("RuntimeControllers/ChefMainAnimator", main);
             EngineHost.RegisterResource("RuntimeControllers/ChefFridgeAnimator", fridge);
-            chef = Entity("Chef(Clone)", typeof(ViewComponent), typeof(CharacterComponent), typeof(Animator)).GetComponent<Animator>();
+            chef = Entity("Chef(Clone)", null, typeof(ViewComponent), typeof(CharacterComponent), typeof(Animator)).GetComponent<Animator>();
             chef.runtimeAnimatorController = main;
         });
         EngineHost.Step();
@@ -326,7 +311,7 @@ public class PlatformTests : IDisposable
     public void TheLevelAndTheAwardsSeenAreThereInTheNextSession()
     {
         var folder = StartTests.DataFolder();
-        Action<Zenject.DiContainer> scene = _ => ShopTests.Wire(GameStart.SystemOf<GameDataSystem>(), ("inventoryPath", "Inventory"));
+        Action<Zenject.DiContainer> scene = _ => Wire(GameStart.SystemOf<GameDataSystem>(), ("inventoryPath", "Inventory"));
         GameStart.Compose(folder, scene);
         EngineHost.Step();
         GameStart.SystemOf<GameDataSystem>().PlayerLevel.Value = 3;

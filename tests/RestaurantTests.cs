@@ -1,38 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using AlphaECS;
 using AlphaECS.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class RestaurantTests
 {
-    // What a scene holds: an inactive GameObject with its parts (a view shows the object itself),
-    // set up, injected as the scene context injects, then woken into an entity.
-    static GameObject Entity(string name, Action<GameObject> setUp, params Type[] parts)
-    {
-        var go = Thing(name, parts);
-        setUp?.Invoke(go);
-        go.AddComponent<EntityBehaviour>();
-        GameStart.Container.InjectGameObject(go);
-        go.SetActive(true);
-        return go;
-    }
-
-    static GameObject Thing(string name, params Type[] parts)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (var part in parts) go.AddComponent(part);
-        go.GetComponent<ViewComponent>()?.Transforms.Add(go.transform);
-        return go;
-    }
-
     // A prefab: an entity kept under an inactive root, so it wakes only as a copy, as an asset does.
     static GameObject Prefab(string name, params Type[] parts)
     {
@@ -46,8 +24,6 @@ public class RestaurantTests
 
     static T Part<T>(GameObject go) => go.GetComponent<T>();
 
-    static IEventSystem Events => GameStart.Container.Resolve<IEventSystem>();
-
     // The main camera, its nested transforms for the tweens, idle.
     static CameraComponent Camera() => Part<CameraComponent>(Entity("Camera", go =>
     {
@@ -56,10 +32,6 @@ public class RestaurantTests
         nested.RotationTransform = nested.ZoomTransform = new GameObject("Lens").transform;
         Part<CameraComponent>(go).State.Value = CameraState.Idle;
     }, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera)));
-
-    // An inspector field the scene would set, private ones too.
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
     // A camera target the camera tweens to in half a second.
     static CameraTarget Target(CameraTargetTag type, Vector3 position, params Type[] more) => Part<CameraTarget>(Entity(type + "Target", go =>
@@ -71,9 +43,6 @@ public class RestaurantTests
         target.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
         target.SequenceOptions.Duration = 0.5f;
     }, more.Append(typeof(CameraTarget)).Append(typeof(InteractableComponent)).ToArray()));
-
-    static void Click(Component target) =>
-        ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
 
     [Fact]
     public void APayingCustomerLeavesCoinsThatTheTapPutsIntoThePlayersTotal()
@@ -316,7 +285,7 @@ public class RestaurantTests
             });
         });
         Assert.Equal(0, stars.Amount.Value);
-        Events.Publish(new StageNavigationEvent(default, default, CameraState.Idle, Target(CameraTargetTag.Feeding, Vector3.zero), CameraTargetTag.Feeding));
+        Publish(new StageNavigationEvent(default, default, CameraState.Idle, Target(CameraTargetTag.Feeding, Vector3.zero), CameraTargetTag.Feeding));
 
         part.IsSelected.Value = true;
         EngineHost.Step();
@@ -360,7 +329,7 @@ public class RestaurantTests
         var data = GameStart.SystemOf<GameDataSystem>();
         data.PlayerLevel.Value = 1;
         var meal = new FinishedEatingMealEvent();
-        Events.Publish(meal);
+        Publish(meal);
         Assert.True(meal.IsBlocked.Value);
         EngineHost.Run(60);
         Assert.Equal(award.MichelinStarAwardTarget, camera.CameraTarget.Value);
@@ -373,7 +342,7 @@ public class RestaurantTests
         Assert.Equal(Vector3.right, chef.transform.position);
         Assert.False(meal.IsBlocked.Value);
 
-        Events.Publish(meal = new FinishedEatingMealEvent());
+        Publish(meal = new FinishedEatingMealEvent());
         Assert.False(meal.IsBlocked.Value);
     }
 
@@ -617,10 +586,10 @@ public class RestaurantTests
         });
         var dirty = GameStart.Container.Resolve<DirtyTablecloths>();
         var feeding = new GameObject("Feeding").AddComponent<CameraTarget>();
-        Events.Publish(new StageNavigationEvent(new StepStage(Step.Step4, Stage.Stage1), RecipeType.Salad, CameraState.Idle, feeding, CameraTargetTag.Overview));
+        Publish(new StageNavigationEvent(new StepStage(Step.Step4, Stage.Stage1), RecipeType.Salad, CameraState.Idle, feeding, CameraTargetTag.Overview));
         Assert.Equal(4, cloth.DirtySpotsPool.Count(spot => !spot.activeSelf));
 
-        Events.Publish(new FoodEatenEvent(Part<EntityBehaviour>(customer).Entity, part));
+        Publish(new FoodEatenEvent(Part<EntityBehaviour>(customer).Entity, part));
         var stains = cloth.DirtySpotsPool.Where(spot => spot.activeSelf).ToList();
         Assert.Equal(2, stains.Count);
         Assert.All(stains, spot => Assert.Equal(Color.red, Part<SpriteRenderer>(spot).color));
@@ -656,13 +625,6 @@ public class RestaurantTests
         EngineHost.Run(3);
         Assert.True(dish == null);
         Assert.False(clear.IsOn);
-    }
-
-    static MultiSceneSetup Setup(params string[] scenes)
-    {
-        var setup = ScriptableObject.CreateInstance<MultiSceneSetup>();
-        setup.Setups = scenes.Select(scene => new Utilities.SceneSetup { path = scene }).ToArray();
-        return setup;
     }
 
     [Fact]
@@ -772,7 +734,7 @@ public class RestaurantTests
         Part<StageNavigationComponent>(pizza).CurrentStage.Value = customised;
         var menuOpens = ScriptableObject.CreateInstance<EnablerPreference>();
         menuOpens.Enablables = new() { new EnablableCommand(EnablableType.FoodMenu, AnimatorCommands.Maximizing, Vector2.zero) };
-        Events.Publish(new EnablerPreferenceChangedEvent(new UniRx.EnablerPreferenceReactiveProperty(menuOpens)));
+        Publish(new EnablerPreferenceChangedEvent(new UniRx.EnablerPreferenceReactiveProperty(menuOpens)));
         Assert.Equal(Step.None, Part<StageNavigationComponent>(pizza).CurrentStage.Value.Step);
     }
 
@@ -832,11 +794,11 @@ public class RestaurantTests
         Assert.Equal(1, data.PlayerLevel.Value);
 
         foreach (var guest in new[] { fan, critic })
-            Events.Publish(new FoodEatenEvent(Part<EntityBehaviour>(guest).Entity, part));
+            Publish(new FoodEatenEvent(Part<EntityBehaviour>(guest).Entity, part));
         Assert.Equal(8, Part<EaterComponent>(fan).CurrentAffectionLevel.Value);
         Assert.Equal(4, Part<EaterComponent>(critic).CurrentAffectionLevel.Value);
 
-        Events.Publish(new FinishedEatingDishEvent(part.ParentDish));
+        Publish(new FinishedEatingDishEvent(part.ParentDish));
         Assert.Equal(52, data.Score.Value);
         Assert.Equal(2, data.PlayerLevel.Value);
         Assert.Empty(Part<EaterComponent>(fan).FoodEaten);

@@ -9,6 +9,7 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class SdkTests
 {
@@ -32,7 +33,7 @@ public class SdkTests
     {
         GameStart.Compose(dataFolder, container =>
         {
-            ShopTests.Wire(GameStart.SystemOf<GameDataSystem>(), ("inventoryPath", "Inventory"));
+            Wire(GameStart.SystemOf<GameDataSystem>(), ("inventoryPath", "Inventory"));
             GameStart.SystemOf<SceneLoadingSystem>().FadeMask = new GameObject("Fade").AddComponent<Image>();
             EngineHost.RegisterScene("Intro", () => new GameObject("Logo"));
             EngineHost.RegisterScene("Kitchen", () => new GameObject("Stove"));
@@ -48,18 +49,11 @@ public class SdkTests
             var skip = new GameObject("Skip", typeof(Image), typeof(Button)).GetComponent<Button>();
             skip.targetGraphic = skip.GetComponent<Image>();
             var intro = GameStart.SystemOf<IntroSceneSystem>();
-            ShopTests.Wire(intro, ("IntroUIPrefabs", Enumerable.Repeat(ui, 19).ToList()), ("SkipIntroButton", skip));
+            Wire(intro, ("IntroUIPrefabs", Enumerable.Repeat(ui, 19).ToList()), ("SkipIntroButton", skip));
             intro.IntroSetup = GameStart.SystemOf<InterstitialSystem>().IntroSetup = Setup("Intro");
             intro.OpenKitchenSetup = GameStart.SystemOf<InterstitialSystem>().KitchenCoreSetup = Setup("Kitchen");
         });
         EngineHost.Run(60);
-    }
-
-    static MultiSceneSetup Setup(params string[] paths)
-    {
-        var setup = ScriptableObject.CreateInstance<MultiSceneSetup>();
-        setup.Setups = paths.Select(path => new Utilities.SceneSetup { path = path, isLoaded = true }).ToArray();
-        return setup;
     }
 
     static Animator IntroUI => GameStart.SystemOf<IntroSceneSystem>().GetComponentInChildren<Animator>();
@@ -85,7 +79,7 @@ public class SdkTests
         Assert.False(GameObject.Find("Skip").GetComponent<Image>().raycastTarget);
         // The intro's animation reaches Idle, as the engine's state machine tells it.
         IntroUI.Play(IntroStates.Idle, 0);
-        GameStart.Container.Resolve<IEventSystem>().Publish(new AnimatorStateEvent(IntroUI, IntroStates.Idle, default, 0, AnimatorState.Enter));
+        Publish(new AnimatorStateEvent(IntroUI, IntroStates.Idle, default, 0, AnimatorState.Enter));
         EngineHost.Run(5);
 
         ComposeIntro(dataFolder);
@@ -98,7 +92,7 @@ public class SdkTests
         var sounds = new List<string>();
         GameStart.Compose(StartTests.DataFolder(), container =>
         {
-            ShopTests.Wire(GameStart.SystemOf<VolumeAudioSystem>(), ("SoundsOn", new AudioMixerSnapshot()),
+            Wire(GameStart.SystemOf<VolumeAudioSystem>(), ("SoundsOn", new AudioMixerSnapshot()),
                 ("SoundsOff", new AudioMixerSnapshot()), ("MuteMX", new AudioMixerSnapshot()), ("MuteSFX", new AudioMixerSnapshot()));
             container.Resolve<IEventSystem>().OnEvent<AudioEvent>().Subscribe(e => sounds.Add(e.EventName));
         });

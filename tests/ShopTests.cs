@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using AlphaECS.Unity;
 using DPBackend;
 using DPParentsLock;
@@ -13,6 +12,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class ShopTests : IDisposable
 {
@@ -110,19 +110,6 @@ public class ShopTests : IDisposable
         return part;
     }
 
-    // Sets a part's inspector fields, as the scene file would.
-    internal static T Wire<T>(T part, params (string name, object value)[] fields)
-    {
-        foreach (var (name, value) in fields)
-        {
-            var type = part.GetType();
-            while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) == null)
-                type = type.BaseType;
-            type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(part, value);
-        }
-        return part;
-    }
-
     static T Button<T>(Component parent) where T : UIButton
     {
         var button = Part<T>(parent);
@@ -137,7 +124,7 @@ public class ShopTests : IDisposable
 
     internal static void Click(GameObject target)
     {
-        ExecuteEvents.Execute(target, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+        Send(target, ExecuteEvents.pointerClickHandler);
         EngineHost.Run(5);
     }
 

@@ -1,9 +1,9 @@
 using System.IO;
-using AlphaECS;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // The engine stand-in is one static world, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -29,7 +29,7 @@ public class StartTests
         EngineHost.Run(60);
         Assert.Equal(FadeState.FadedIn, sceneLoading.FadingState.Value);
 
-        GameStart.Container.Resolve<IEventSystem>().Publish(new LoadSceneEvent("Kitchen"));
+        Publish(new LoadSceneEvent("Kitchen"));
         EngineHost.Step();
         EngineHost.Step();
         Assert.Equal(FadeState.FadingOut, sceneLoading.FadingState.Value);
