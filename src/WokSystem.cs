@@ -91,7 +91,8 @@ public class WokSystem : SystemBehaviour
                       }).AddTo(Disposer);
             }
             // Once condiments are in, disabling the wok destroys it one frame later. This
-            // subscription is added again on every wok progression event.
+            // subscription is added again on every wok progression event that finds a wok.
+            if (wokComponent != null)
             Observable.Where(wokComponent.OnDisableAsObservable(), _ =>
                        wokComponent.State.Value == WokState.AddedCondiments)
                       .DelayFrame(1).Subscribe(_ => {
