@@ -600,7 +600,7 @@ public class KitchenTests
     }
 
     [Fact]
-    public void TheWokIsMadeForTheRecipesCookingStepAndFollowsItsStages()
+    public void TheWokIsMadeOnceTheRecipeLeavesItsFirstStepAndFollowsItsStagesToTheCondiments()
     {
         CameraTarget view = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
@@ -610,12 +610,18 @@ public class KitchenTests
             GameStart.SystemOf<WokSystem>().WokCurryPrefab = Prefab("Curry", typeof(CurryComponent));
         });
         var woks = GameStart.SystemOf<WokSystem>().transform;
+        Progress(RecipeType.Wok, Step.Step1, Stage.Stage1, view);
+        Assert.Equal(0, woks.childCount);
         Progress(RecipeType.Wok, Step.Step2, Stage.Stage1, view);
         var wok = woks.GetComponentInChildren<WokComponent>();
         Assert.Equal(WokState.Raw, wok.State.Value);
         Assert.Same(wok.transform, wok.Curry.transform.parent);
         Progress(RecipeType.Wok, Step.Step3, Stage.Stage2, view);
         Assert.Equal(WokState.AddedIngredients, wok.State.Value);
+        Progress(RecipeType.Wok, Step.Step3, Stage.Stage3, view);
+        Assert.Equal(WokState.MoveToPlate, wok.State.Value);
+        Progress(RecipeType.Wok, Step.Step4, Stage.Stage1, view);
+        Assert.Equal(WokState.AddedCondiments, wok.State.Value);
     }
 
     [Fact]
