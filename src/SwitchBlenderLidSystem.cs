@@ -39,7 +39,7 @@ public class SwitchBlenderLidSystem : SystemBehaviour
 					.DistinctUntilChanged()
 					.Subscribe(b =>
 					{
-						base.EventSystem.Publish<BlenderLidChangedEvent>(new BlenderLidChangedEvent(b));
+						base.EventSystem.Publish<BlenderLidChangedEvent>(new BlenderLidChangedEvent(!b));
 						// Publishing and driving the animator both follow IsOpen, so taps and
 						// drags only need to set that value.
 						animator.SetBool(AnimatorParameters.IsOpen, b);

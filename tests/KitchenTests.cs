@@ -429,6 +429,28 @@ public class KitchenTests
     }
 
     [Fact]
+    public void TappingTheBlendersLidOpensItWithTheOpenSoundAndClosesItWithTheCloseSoundAfterItsDelay()
+    {
+        BlenderLidComponent lid = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            GameStart.SystemOf<BlenderAudioSystem>().LidCloseDelay = 0.5f;
+            Blender();
+            var entity = Asleep("Lid", typeof(BlenderLidComponent), typeof(DragComponent), typeof(MeshRenderer));
+            entity.GetComponent<BlenderLidComponent>().Lid = new GameObject("LooseLid");
+            lid = Wake<BlenderLidComponent>(entity);
+        });
+        var sounds = Published<AudioEvent>();
+        Click(lid);
+        Assert.Equal(new[] { "blender/lid/open" }, sounds.ConvertAll(e => e.EventName));
+        Click(lid);
+        EngineHost.Run(29);
+        Assert.Single(sounds);
+        EngineHost.Step();
+        Assert.Equal(new[] { "blender/lid/open", "blender/lid/close" }, sounds.ConvertAll(e => e.EventName));
+    }
+
+    [Fact]
     public void ABlenderOverflowsPastItsSpeedsThresholdAndSpraysForTwoSeconds()
     {
         (BlenderComponent blender, StageToggle button) kitchen = default;
