@@ -11,7 +11,7 @@ using Zenject;
 /// <summary>
 /// Does Unity's part of the start, as the game's scenes and contexts would: resets the engine, builds
 /// the project container with what AlphaECS and the game bind, makes one GameObject for each system,
-/// injects it (which runs its Initialize) and then wakes it. The player and the tests both start here.
+/// injects it (which runs its Initialize) and then wakes it, GameDataSystem first. The player and the tests both start here.
 /// </summary>
 public static class GameStart
 {
@@ -63,7 +63,9 @@ public static class GameStart
             try { Container.InjectGameObject(system.gameObject); }
             catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
         }
-        foreach (var system in Systems.Values)
+        // GameDataSystem wakes first, as its scene with the game's data is loaded before the
+        // restaurant's: the reset it publishes on waking is over before CoinSystem listens.
+        foreach (var system in Systems.Values.OrderBy(system => !(system is GameDataSystem)))
             system.gameObject.SetActive(true);
     }
 

@@ -45,44 +45,51 @@ public class RestaurantTests
     }, more.Append(typeof(CameraTarget)).Append(typeof(InteractableComponent)).ToArray()));
 
     [Fact]
-    public void APayingCustomerLeavesCoinsThatTheTapPutsIntoThePlayersTotal()
+    public void APayingCustomerLeavesCoinsThatTheTapAddsToTheCoinsSavedInTheLastSession()
     {
-        CustomerComponent customer = null;
-        CoinComponent player = null;
-        GameStart.Compose(StartTests.DataFolder(), container =>
+        var folder = StartTests.DataFolder();
+        var saved = 0;
+        for (var session = 0; session < 2; session++)
         {
-            var coins = GameStart.SystemOf<CoinSystem>();
-            coins.CoinText = new GameObject("Coins").AddComponent<Text>();
-            coins.TweenTarget = new GameObject("Counter").AddComponent<RectTransform>();
-            Camera();
-            player = Part<CoinComponent>(Entity("Player", go => Part<PlayerDataComponent>(go).PlayerID = "P1",
-                typeof(ViewComponent), typeof(CoinComponent), typeof(PlayerDataComponent)));
-            var coin = Prefab("Coin", typeof(ViewComponent), typeof(CoinComponent), typeof(CollectableItemComponent), typeof(Rigidbody));
-            Part<CoinComponent>(coin).Amount.Value = 1;
-            customer = Part<CustomerComponent>(Entity("Customer", go =>
+            CustomerComponent customer = null;
+            CoinComponent player = null;
+            GameStart.Compose(folder, container =>
             {
-                Part<CustomerComponent>(go).CoinPrefab = coin;
-                Part<CustomerComponent>(go).CoinAnchor = go.transform;
-            }, typeof(ViewComponent), typeof(CustomerComponent), typeof(Animator), typeof(AnimationEvents)));
-            Entity("Seat", go =>
-            {
-                Part<SeatComponent>(go).CustomerTransform = customer.transform;
-                Part<SeatComponent>(go).CoinAnchor = go.transform;
-            }, typeof(SeatComponent));
-        });
-        EngineHost.Step();
+                var coins = GameStart.SystemOf<CoinSystem>();
+                coins.CoinText = new GameObject("Coins").AddComponent<Text>();
+                coins.TweenTarget = new GameObject("Counter").AddComponent<RectTransform>();
+                Camera();
+                player = Part<CoinComponent>(Entity("Player", go => Part<PlayerDataComponent>(go).PlayerID = "P1",
+                    typeof(ViewComponent), typeof(CoinComponent), typeof(PlayerDataComponent)));
+                var coin = Prefab("Coin", typeof(ViewComponent), typeof(CoinComponent), typeof(CollectableItemComponent), typeof(Rigidbody));
+                Part<CoinComponent>(coin).Amount.Value = 1;
+                customer = Part<CustomerComponent>(Entity("Customer", go =>
+                {
+                    Part<CustomerComponent>(go).CoinPrefab = coin;
+                    Part<CustomerComponent>(go).CoinAnchor = go.transform;
+                }, typeof(ViewComponent), typeof(CustomerComponent), typeof(Animator), typeof(AnimationEvents)));
+                Entity("Seat", go =>
+                {
+                    Part<SeatComponent>(go).CustomerTransform = customer.transform;
+                    Part<SeatComponent>(go).CoinAnchor = go.transform;
+                }, typeof(SeatComponent));
+            });
+            EngineHost.Step();
+            Assert.Equal(saved, player.Amount.Value);
 
-        customer.SendMessage("PublishEvent", new AnimationEvent { stringParameter = "Pay" });
-        EngineHost.Run(30);
-        var dropped = UnityEngine.Object.FindObjectsOfType<CollectableItemComponent>().Where(c => c.gameObject.activeInHierarchy).ToList();
-        Assert.True(customer.HasPaid);
-        Assert.InRange(dropped.Count, 2, 9);
+            customer.SendMessage("PublishEvent", new AnimationEvent { stringParameter = "Pay" });
+            EngineHost.Run(30);
+            var dropped = UnityEngine.Object.FindObjectsOfType<CollectableItemComponent>().Where(c => c.gameObject.activeInHierarchy).ToList();
+            Assert.True(customer.HasPaid);
+            Assert.InRange(dropped.Count, 2, 9);
 
-        Click(dropped[0]);
-        EngineHost.Run(120);
-        Assert.Equal(dropped.Count, player.Amount.Value);
-        Assert.Equal(dropped.Count, PlayerPrefs.GetInt("P1" + PlayerKeys.Coins));
-        Assert.Equal(dropped.Count.ToString(), GameStart.SystemOf<CoinSystem>().CoinText.text);
+            Click(dropped[0]);
+            EngineHost.Run(120);
+            saved += dropped.Count;
+            Assert.Equal(saved, player.Amount.Value);
+            Assert.Equal(saved, PlayerPrefs.GetInt("P1" + PlayerKeys.Coins));
+            Assert.Equal(saved.ToString(), GameStart.SystemOf<CoinSystem>().CoinText.text);
+        }
     }
 
     static PathComponent Path(params Vector3[] points)
