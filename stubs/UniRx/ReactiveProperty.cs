@@ -1,5 +1,5 @@
-// Stand-in for UniRx's ReactiveProperty<T> and its typed forms: keeps a value, gives it to each new
-// subscriber and then every change (an equal value is no change unless forced).
+// Stand-in for UniRx's ReactiveProperty<T> and its typed forms: keeps a value in a serialized field (so a copy
+// keeps it), gives it to each new subscriber and then every change (an equal value is no change unless forced).
 using System;
 using System.Collections.Generic;
 using System.Reactive.Subjects;
@@ -9,7 +9,7 @@ namespace UniRx
     [Serializable]
     public class ReactiveProperty<T> : IObservable<T>, IDisposable
     {
-        T value;
+        [UnityEngine.SerializeField] T value;
         [NonSerialized] Subject<T> changed;
 
         public ReactiveProperty()

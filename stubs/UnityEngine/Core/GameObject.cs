@@ -77,17 +77,18 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) => components.Where(type.IsInstanceOfType).ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
 
+        // The object itself is always searched, as in Unity; includeInactive decides only about the others.
         IEnumerable<GameObject> Tree(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
             foreach (Transform child in transform)
-                foreach (var g in child.gameObject.Tree(includeInactive)) yield return g;
+                if (includeInactive || child.gameObject.activeInHierarchy)
+                    foreach (var g in child.gameObject.Tree(includeInactive)) yield return g;
         }
         IEnumerable<GameObject> Ancestors(bool includeInactive)
         {
             for (var t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) yield return t.gameObject;
+                if (includeInactive || t == transform || t.gameObject.activeInHierarchy) yield return t.gameObject;
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.components.OfType<T>()).FirstOrDefault();
