@@ -3,6 +3,7 @@ using System.Linq;
 using AlphaECS;
 using DRATEREX.Base.GameSettings;
 using DRATEREX.IAP;
+using Fabric;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -87,20 +88,22 @@ public class SdkTests
     }
 
     [Fact]
-    public void MusicSwitchedBackOnInTheSettingsRestartsTheIdleMusic()
+    public void MusicSwitchedOffInTheSettingsMutesTheMusicAndSwitchedBackOnRestartsTheIdleMusic()
     {
-        var sounds = new List<string>();
+        AudioMixerSnapshot soundsOn = new AudioMixerSnapshot(), muteMusic = new AudioMixerSnapshot();
         GameStart.Compose(StartTests.DataFolder(), container =>
         {
-            Wire(GameStart.SystemOf<VolumeAudioSystem>(), ("SoundsOn", new AudioMixerSnapshot()),
-                ("SoundsOff", new AudioMixerSnapshot()), ("MuteMX", new AudioMixerSnapshot()), ("MuteSFX", new AudioMixerSnapshot()));
-            container.Resolve<IEventSystem>().OnEvent<AudioEvent>().Subscribe(e => sounds.Add(e.EventName));
+            Wire(GameStart.SystemOf<VolumeAudioSystem>(), ("SoundsOn", soundsOn),
+                ("SoundsOff", new AudioMixerSnapshot()), ("MuteMX", muteMusic), ("MuteSFX", new AudioMixerSnapshot()));
+            EventManager.Instance.EventNames.Add("music/idle");
         });
         EngineHost.Run(5);
 
         DPGameSettingsController.SetModuleStatus(DPGameSettingsModuleType.MUSIC, false);
-        Assert.DoesNotContain("music/idle", sounds);
+        Assert.Same(muteMusic, AudioMixerSnapshot.Current);
+        Assert.DoesNotContain("music/idle", EventManager.Instance.Playing);
         DPGameSettingsController.SetModuleStatus(DPGameSettingsModuleType.MUSIC, true);
-        Assert.Contains("music/idle", sounds);
+        Assert.Same(soundsOn, AudioMixerSnapshot.Current);
+        Assert.Contains("music/idle", EventManager.Instance.Playing);
     }
 }

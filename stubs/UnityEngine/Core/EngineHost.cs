@@ -42,6 +42,7 @@ namespace UnityEngine
             SceneManager.ResetScenes();
             Resources.assets.Clear();
             PlayerPrefs.Forget();
+            Audio.AudioMixerSnapshot.Current = null;
             Resetting?.Invoke();
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's AudioListener and UnityEngine.Audio's AudioMixerSnapshot: no sound is played; a snapshot
-// transition only drives the speaker, so it does nothing.
+// transition makes the snapshot current, kept for the host and tests to read (one mixer).
 namespace UnityEngine
 {
     public sealed class AudioListener : Behaviour
@@ -11,6 +11,8 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerSnapshot : Object
     {
-        public void TransitionTo(float timeToReach) { }
+        public static AudioMixerSnapshot Current { get; internal set; }
+
+        public void TransitionTo(float timeToReach) => Current = this;
     }
 }
