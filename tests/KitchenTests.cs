@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using AlphaECS;
 using AlphaECS.Unity;
 using UniRx;
 using UnityEngine;
@@ -663,19 +665,41 @@ public class KitchenTests
         Assert.True(absorb.IsOn);
     }
 
-    // The ingredient held on the cutting board: the inventory slot it came from holds it as cut pieces.
-    static (InventoryComponent slot, OutsideFoodComponent food) Ingredient(params float[] pieceVolumes)
+    // A box of that size about its origin, its faces turned outward: a closed mesh, so ShapeSystem measures its volume.
+    static Mesh BoxMesh(Vector3 size)
     {
+        var corners = new List<Vector3>();
+        foreach (var x in new[] { -0.5f, 0.5f }) foreach (var y in new[] { -0.5f, 0.5f }) foreach (var z in new[] { -0.5f, 0.5f }) corners.Add(Vector3.Scale(new Vector3(x, y, z), size));
+        return new Mesh { vertices = corners.ToArray(), triangles = new[] { 0, 1, 2, 1, 3, 2, 4, 6, 5, 5, 6, 7, 0, 4, 1, 4, 5, 1, 2, 3, 6, 6, 3, 7, 0, 2, 4, 2, 6, 4, 1, 5, 3, 3, 5, 7 } };
+    }
+
+    // The ingredient held on the cutting board, as pieces the knife cuts (boxes of the sizes given, at the origin): the
+    // inventory slot it came from holds it, and the board's undo panel shows.
+    static (InventoryComponent slot, OutsideFoodComponent food) Ingredient(params Vector3[] pieceSizes)
+    {
+        GameStart.SystemOf<UndoSystem>().UndoPanelToggle = Toggle("UndoPanel");
         var slot = Wake<InventoryComponent>(Asleep("Slot", typeof(DragComponent), typeof(InventoryComponent), typeof(DragOutsideComponent), typeof(Animator), typeof(AnimationEvents)));
-        var food = new GameObject("Carrot").AddComponent<OutsideFoodComponent>();
-        foreach (var volume in pieceVolumes)
+        var held = Asleep("Carrot", typeof(OutsideFoodComponent), typeof(ViewComponent));
+        held.GetComponent<ViewComponent>().Transforms.Add(held.transform);
+        var food = Wake<OutsideFoodComponent>(held);
+        foreach (var size in pieceSizes)
         {
-            var piece = Asleep("Piece", typeof(SliceComponent));
-            piece.GetComponent<SliceComponent>().Volume.Value = volume;
+            var piece = Asleep("Piece", typeof(SliceComponent), typeof(ShapeComponent), typeof(ViewComponent), typeof(Sliceable), typeof(MeshFilter), typeof(MeshRenderer));
+            piece.GetComponent<ViewComponent>().Transforms.Add(piece.transform);
+            piece.GetComponent<MeshFilter>().sharedMesh = BoxMesh(size);
             food.Pieces.Add(Wake<EntityBehaviour>(piece).Entity);
         }
         return (slot, food);
     }
+
+    // A chef's knife stroke released across the triangle its blade swept, cutting in that triangle's plane.
+    static SliceData Sweep(params Vector3[] triangle) => new SliceData
+    {
+        Vertices = triangle, Start = triangle[0], End = triangle[2], Release = true,
+        Plane = new Plane(triangle[0], triangle[1], triangle[2]), KnifeType = KnifeType.ChefsKnife
+    };
+
+    static float Volume(IEntity piece) => piece.GetComponent<SliceComponent>().Volume.Value;
 
     [Fact]
     public void CuttingIsDoneTheFrameAfterEveryPieceIsBelowTheSmallestSize()
@@ -685,54 +709,52 @@ public class KitchenTests
         {
             CameraAndView(CameraTargetTag.Slice);
             Wake<KnifeComponent>(Asleep("Knife", typeof(KnifeComponent)));
-            carrot = Ingredient(100, 500);
+            // 20 by 2 by 12 cm: 480 cm³, the smallest size being 128.
+            carrot = Ingredient(new Vector3(0.2f, 0.02f, 0.12f));
         });
-        var done = 0;
-        Events.OnEvent<CutToTheLimit>().Where(e => e.OutsideFoodComponent == carrot.food).Subscribe(_ => done++);
+        var done = new List<int>();
+        var measured = 0;
+        Events.OnEvent<CutToTheLimit>().Where(e => e.OutsideFoodComponent == carrot.food).Subscribe(_ => done.Add(Time.frameCount));
+        Events.OnEvent<IngredientVolumeChanged>().Where(e => carrot.food.Pieces.Contains(e.Entity)).Subscribe(_ => measured = Time.frameCount);
         carrot.slot.ItemContainer.Value = carrot.food;
-        var big = carrot.food.Pieces[1];
-        Publish(new IngredientVolumeChanged(big));
-        EngineHost.Run(2);
-        Assert.Equal(0, done);
+        Assert.Equal(480, Volume(carrot.food.Pieces[0]), 1);
 
-        big.GetComponent<SliceComponent>().Volume.Value = 120;
-        Publish(new IngredientVolumeChanged(big));
-        Assert.Equal(0, done);
-        EngineHost.Step();
-        Assert.Equal(1, done);
+        // Across its length: two halves of 240.
+        Publish(Sweep(new Vector3(0, 1, -1), new Vector3(0, -1, -1), new Vector3(0, 0, 1)));
+        EngineHost.Run(10);
+        Assert.Equal(new[] { 240f, 240f }, carrot.food.Pieces.Select(p => MathF.Round(Volume(p))));
+        Assert.Empty(done);
+
+        // One stroke across both halves: four quarters of 120, each below the smallest size.
+        Publish(Sweep(new Vector3(-1, -1, 0), new Vector3(3, -1, 0), new Vector3(-1, 3, 0)));
+        EngineHost.Run(10);
+        Assert.Equal(new[] { 120f, 120f, 120f, 120f }, carrot.food.Pieces.Select(p => MathF.Round(Volume(p))));
+        Assert.Equal(new[] { measured + 1 }, done);
     }
 
     [Fact]
     public void AKnifeStrokeReleasedAcrossAPieceCutsItInTwoInItsIngredient()
     {
-        Camera camera = null;
-        GameObject carrot = null;
         OutsideFoodComponent ingredient = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
-            camera = CameraAndView(CameraTargetTag.Slice).camera.GetComponent<Camera>();
-            GameStart.SystemOf<UndoSystem>().UndoPanelToggle = Toggle("UndoPanel");
-            carrot = Asleep("Carrot", typeof(SliceComponent), typeof(ViewComponent), typeof(Sliceable), typeof(MeshFilter), typeof(MeshRenderer));
-            carrot.GetComponent<SliceComponent>().Volume.Value = 1000;
-            carrot.GetComponent<ViewComponent>().Transforms.Add(carrot.transform);
-            var corners = new List<Vector3>();
-            foreach (var x in new[] { -0.05f, 0.05f }) foreach (var y in new[] { -0.05f, 0.05f }) foreach (var z in new[] { -0.05f, 0.05f }) corners.Add(new Vector3(x, y, z));
-            carrot.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = corners.ToArray() };
-            var held = Asleep("Ingredient", typeof(OutsideFoodComponent), typeof(ViewComponent));
-            held.GetComponent<ViewComponent>().Transforms.Add(held.transform);
-            ingredient = Wake<OutsideFoodComponent>(held);
-            ingredient.Pieces.Add(Wake<EntityBehaviour>(carrot).Entity);
+            CameraAndView(CameraTargetTag.Slice);
+            // A 10 cm cube: 1000 cm³.
+            ingredient = Ingredient(Vector3.one * 0.1f).food;
         });
-        // A stroke down the middle of the carrot, in the plane x = 0.
-        Publish(new SliceData
-        {
-            Vertices = new[] { new Vector3(0, 1, -1), new Vector3(0, -1, -1), new Vector3(0, 0, 1) },
-            Start = new Vector3(0, 0, -1), End = new Vector3(0, 0, 1), Release = true, Camera = camera,
-            Plane = new Plane(Vector3.right, Vector3.zero), KnifeType = KnifeType.ChefsKnife
-        });
+        var carrot = ingredient.Pieces[0];
+        var whole = Volume(carrot);
+        // A stroke in the plane x = 0.02, 3 cm from one side.
+        Publish(Sweep(new Vector3(0.02f, 1, -1), new Vector3(0.02f, -1, -1), new Vector3(0.02f, 0, 1)));
         EngineHost.Run(5);
         Assert.Equal(2, ingredient.Pieces.Count);
-        Assert.DoesNotContain(carrot.GetComponent<EntityBehaviour>().Entity, ingredient.Pieces);
+        Assert.DoesNotContain(carrot, ingredient.Pieces);
+        // The parts, 7 and 3 cm wide, meet at the stroke, their measured volumes adding up to the whole's.
+        var parts = ingredient.Pieces.OrderBy(p => p.GetComponent<Renderer>().bounds.center.x).ToArray();
+        Assert.Equal(0.02f, parts[0].GetComponent<Renderer>().bounds.max.x, 5);
+        Assert.Equal(0.02f, parts[1].GetComponent<Renderer>().bounds.min.x, 5);
+        Assert.Equal(new[] { 700f, 300f }, parts.Select(p => MathF.Round(Volume(p))));
+        Assert.Equal(whole, parts.Sum(Volume), 1);
     }
 
     static SliceData Stroke(KnifeType knife, Plane plane) => new SliceData { KnifeType = knife, Plane = plane, Release = true };
