@@ -621,6 +621,15 @@ public class KitchenTests
         Assert.Equal(PastaState.Raw, pastas.GetComponentInChildren<PastaComponent>().State.Value);
     }
 
+    // The recipe's station scenes and the outside ingredient holder, which a recipe's start needs.
+    static void RecipeScenes()
+    {
+        var scenes = GameStart.SystemOf<RecipeSceneDependencyLoadingSystem>();
+        scenes.RecipeCoreSetup = scenes.FridgeSetup = scenes.StoveSetup = scenes.OvenSetup = scenes.BBQSetup = scenes.CuttingBoardSetup = ScriptableObject.CreateInstance<MultiSceneSetup>();
+        scenes.RecipeCoreSetup.Setups = new Utilities.SceneSetup[0];
+        Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", new GameObject("Ingredient"));
+    }
+
     [Fact]
     public void TheWokIsMadeOnceTheRecipeLeavesItsFirstStepAndFollowsItsStagesToTheCondiments()
     {
@@ -839,11 +848,7 @@ public class KitchenTests
             var barbecue = Asleep("Barbecue", typeof(BarbecueComponent), typeof(HeaterComponent), typeof(StageToggle));
             barbecue.GetComponent<HeaterComponent>().SupportedHeatTypes = new HeatType[1];
             bbq = (Wake<BarbecueComponent>(barbecue), BarbecueTool(BarbecueToolType.Grill), BarbecueTool(BarbecueToolType.Skewer));
-            // The recipe's station scenes and the outside ingredient holder, which its start needs.
-            var scenes = GameStart.SystemOf<RecipeSceneDependencyLoadingSystem>();
-            scenes.RecipeCoreSetup = scenes.FridgeSetup = scenes.StoveSetup = scenes.OvenSetup = scenes.BBQSetup = scenes.CuttingBoardSetup = ScriptableObject.CreateInstance<MultiSceneSetup>();
-            scenes.RecipeCoreSetup.Setups = new Utilities.SceneSetup[0];
-            Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", new GameObject("Ingredient"));
+            RecipeScenes();
         });
         GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
         var heater = bbq.barbecue.GetComponent<HeaterComponent>();
