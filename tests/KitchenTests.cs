@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AlphaECS.Unity;
 using UniRx;
 using UnityEngine;
@@ -628,6 +629,61 @@ public class KitchenTests
         scenes.RecipeCoreSetup = scenes.FridgeSetup = scenes.StoveSetup = scenes.OvenSetup = scenes.BBQSetup = scenes.CuttingBoardSetup = ScriptableObject.CreateInstance<MultiSceneSetup>();
         scenes.RecipeCoreSetup.Setups = new Utilities.SceneSetup[0];
         Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", new GameObject("Ingredient"));
+    }
+
+    [Fact]
+    public void ThePastaBoxShakenOpenOverThePotPoursPiecesIntoIt()
+    {
+        PastaPackageComponent box = null;
+        Collider water = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            RecipeScenes();
+            new GameObject("Pot", typeof(BoxCollider)).layer = LayerMask.NameToLayer("Kitchenware");
+            water = new GameObject("Water", typeof(PotWaterComponent), typeof(BoxCollider)).GetComponent<Collider>();
+            var penne = Prefab("Penne", typeof(Rigidbody), typeof(BoxCollider), typeof(TransformDataComponent), typeof(BuoyancyComponent),
+                typeof(ViewComponent), typeof(GravityScaleComponent), typeof(HeatableComponent));
+            penne.GetComponent<ViewComponent>().Transforms.Add(penne.transform);
+            box = Prefab("PastaBox", typeof(PastaPackageComponent)).GetComponent<PastaPackageComponent>();
+            box.Pasta = penne;
+            box.ClosedModel = new GameObject("Closed").transform;
+            box.OpenedModel = new GameObject("Opened").transform;
+            box.SpawnNum = 3;
+            box.SpawnInterval = new RangedFloat(0.1f, 0.1f);
+        });
+        // The pasta recipe (a tag's first value) starts.
+        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
+        // The recipe's scene brings the box's selector; the player drags the box 1 above the pot.
+        var drag = Entity("PastaSelector", go =>
+        {
+            go.GetComponent<PastaSelectorComponent>().PastaPackage = box.gameObject;
+            go.GetComponent<DragComponent>().TouchObject = new GameObject("Touch");
+            go.GetComponent<DragComponent>().TouchObject.transform.position = Vector3.up;
+        }, typeof(PastaSelectorComponent), typeof(DragComponent)).GetComponent<DragComponent>();
+        var spawner = GameStart.SystemOf<SpawnPastaSystem>();
+        var pieces = spawner.GetComponentsInChildren<Rigidbody>(true);
+        Assert.Equal(spawner.MaxCount, pieces.Length);
+        drag.Dragging.Value = true;
+        var package = drag.GetComponent<PastaSelectorComponent>().CurrentPackage.Value;
+        EngineHost.Run(30); // it tips over the pot in 0.4 s and opens
+        Assert.True(package.IsOpened.Value);
+
+        // Three shakes: each quick move that slows down the next frame is one.
+        foreach (var x in new[] { 0.2f, 0.25f, 0.05f, 0f, 0.2f, 0.25f })
+        {
+            drag.Target.Value.transform.position = new Vector3(x, 0, 0);
+            EngineHost.Step();
+        }
+        EngineHost.Run(10);
+        var poured = pieces.Where(piece => piece.gameObject.activeSelf).ToList();
+        Assert.Single(poured);
+        Assert.Equal(package.transform.position, poured[0].position);
+        Assert.False(poured[0].isKinematic);
+
+        // It falls into the pot's water: two seconds after it left the box, it counts as poured.
+        EngineHost.SendTrigger("OnTriggerEnter", poured[0].GetComponent<Collider>(), water);
+        EngineHost.Run(120);
+        Assert.Equal(spawner.MaxCount - 1, spawner.Count.Value);
     }
 
     [Fact]
