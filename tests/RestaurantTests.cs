@@ -134,6 +134,43 @@ public class RestaurantTests
     }
 
     [Fact]
+    public void SpawnedCustomersKeepTheirPrefabsPatrollingAndTheOneNearestTheEntryIsSentIn()
+    {
+        CharacterSpawningSystem spawner = null;
+        PathComponent entry = null;
+        var memory = EngineHost.SystemMemorySize;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            EngineHost.SystemMemorySize = 1000; // a low device: two characters
+            spawner = GameStart.SystemOf<CharacterSpawningSystem>();
+            foreach (var name in new[] { "A", "B" })
+            {
+                var prefab = Prefab(name, typeof(ViewComponent), typeof(CharacterComponent), typeof(WalkerComponent), typeof(Animator));
+                Part<CharacterComponent>(prefab).State.Value = CharacterState.Patrolling;
+                EngineHost.RegisterResource("Characters/" + name, prefab);
+            }
+            Set(spawner, "CharacterPrefabPaths", new List<string> { "A", "B" });
+            var points = new List<Transform> { Thing("Spawn0").transform, Thing("Spawn1").transform };
+            points[1].position = new Vector3(0, 0, 4);
+            Set(spawner, "SpawnPositions", points);
+            var queueing = GameStart.SystemOf<QueueingSystem>();
+            queueing.EntryPaths = new() { (entry = Path(new Vector3(0, 0, 5), new Vector3(0, 0, 10))) };
+            entry.transform.position = new Vector3(0, 0, 5);
+            queueing.ExitPaths = new() { Path(new Vector3(10, 0, 10)) };
+        });
+        EngineHost.SystemMemorySize = memory;
+        var far = spawner.transform.GetChild(0).gameObject;
+        var near = spawner.transform.GetChild(1).gameObject;
+        Assert.Equal(CharacterState.Patrolling, Part<CharacterComponent>(near).State.Value);
+
+        EngineHost.Run(70);
+        Assert.Equal(CharacterState.Patrolling, Part<CharacterComponent>(far).State.Value);
+        Assert.Equal(CharacterState.Entering, Part<CharacterComponent>(near).State.Value);
+        Assert.Equal(entry, Part<WalkerComponent>(near).Path.Value);
+        Assert.Equal(near.transform, entry.CurrentOccupant.Value);
+    }
+
+    [Fact]
     public void CharactersSpawnUpToTheDevicesCapAndOneThatHasLeftIsReplacedByAnother()
     {
         CharacterSpawningSystem spawner = null;
