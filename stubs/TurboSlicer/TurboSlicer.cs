@@ -115,8 +115,9 @@ namespace NobleMuffins.TurboSlicer
                     polygons[s].Add(sides[s].Of((i, i), () => At(i)));
                     if (d[i] > 0f == d[j] > 0f) continue;
                     var edge = (Math.Min(i, j), Math.Max(i, j));
-                    for (s = 0; s < 2; s++) polygons[s].Add(sides[s].Of(edge, () => Crossing(edge)));
-                    crossed.Add(Crossing(edge));
+                    var crossing = Crossing(edge);
+                    for (s = 0; s < 2; s++) polygons[s].Add(sides[s].Of(edge, () => crossing));
+                    crossed.Add(crossing);
                 }
                 for (int s = 0; s < 2; s++) sides[s].Fan(polygons[s]);
                 if (crossed.Count == 2) cut.Add(d[triangles[t]] > 0f ? (crossed[0], crossed[1]) : (crossed[1], crossed[0]));
