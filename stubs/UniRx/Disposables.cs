@@ -1,4 +1,4 @@
-// Stand-in for UniRx's CompositeDisposable and AddTo: the container disposes what it holds on Clear
+// Stand-in for UniRx's CompositeDisposable, SerialDisposable and AddTo: the container disposes what it holds on Clear
 // and on Dispose (an item added after Dispose is disposed at once); AddTo an engine object disposes
 // when the GameObject is destroyed (through its ObservableDestroyTrigger), or at once if it is gone.
 using System;
@@ -34,6 +34,20 @@ namespace UniRx
             isDisposed = true;
             Clear();
         }
+    }
+
+    // Holds one disposable at a time: setting another disposes the one before.
+    public sealed class SerialDisposable : IDisposable
+    {
+        readonly System.Reactive.Disposables.SerialDisposable inner = new System.Reactive.Disposables.SerialDisposable();
+
+        public IDisposable Disposable
+        {
+            get { return inner.Disposable; }
+            set { inner.Disposable = value; }
+        }
+
+        public void Dispose() => inner.Dispose();
     }
 
     public static class DisposableExtensions

@@ -71,6 +71,12 @@ namespace UniRx
             return Rx.CombineLatest(s1, s2, s3, s4, s5, s6, s7, selector);
         }
 
+        public static IObservable<T> TakeUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => Rx.TakeUntil(source, other);
+
+        public static System.Reactive.Subjects.IConnectableObservable<T> Replay<T>(this IObservable<T> source) => Rx.Replay(source);
+
+        public static System.Reactive.Subjects.IConnectableObservable<T> Replay<T>(this IObservable<T> source, int bufferSize) => Rx.Replay(source, bufferSize);
+
         public static IObservable<T> StartWith<T>(this IObservable<T> source, params T[] values) => Rx.StartWith(source, values);
 
         public static IObservable<T> StartWith<T>(this IObservable<T> source, IEnumerable<T> values) => Rx.StartWith(source, values);
