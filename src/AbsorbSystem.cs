@@ -66,11 +66,12 @@ public class AbsorbSystem : SystemBehaviour {
                 container.Max = container.Shape.keys[container.Shape.length - 1].time;
                 container.Origin.ObserveEveryValueChanged(x => x.position)
                     .Merge(container.Origin.ObserveEveryValueChanged(x => x.eulerAngles))
+                    .Merge(toggle.ObserveEveryValueChanged(t => t.IsOn).Select(_ => container.Origin.position))
                     .Where(_ => toggle.IsOn)
                     .Subscribe(x =>
                 {
-                    // The plane is rebuilt only when the origin moves or rotates while the stage
-                    // is on, so IsInContainer can use a cached plane.
+                    // The plane is rebuilt when the stage turns on, or when the origin moves or
+                    // rotates while the stage is on, so IsInContainer can use a cached plane.
                     container.Plane = new Plane(container.Origin.up, container.Origin.position);
                 }).AddTo(Disposer).AddTo(view.Disposer);
 
