@@ -62,13 +62,13 @@ public class AbsorberSteamSystem : SystemBehaviour
 					var emission = steamParticles.OverallParticle.emission;
 					emission.rateOverTime = steamParticles.CurrentQuantity.Value;
 					TryPlayParticles(steamParticles.OverallParticle);
-					IndividualParticles.Where(p => p.Parent != null).Select(p => p.Particle).ForEachRun(p => {
+					IndividualParticles.Where(p => p.Parent != null && absorber.Items.Contains(p.Parent.gameObject)).Select(p => p.Particle).ForEachRun(p => {
 						TryStopParticles(p);
 					});
 
 				} else {
 					TryStopParticles(steamParticles.OverallParticle);
-					IndividualParticles.Where(p => p.Parent != null).Select(p => p.Particle).ForEachRun(p => {
+					IndividualParticles.Where(p => p.Parent != null && absorber.Items.Contains(p.Parent.gameObject)).Select(p => p.Particle).ForEachRun(p => {
 						TryPlayParticles(p);
 						var emission = p.emission;
 						// Each individual particle gets an equal share of the quantity, e.g. 10
@@ -208,7 +208,7 @@ public class AbsorberSteamSystem : SystemBehaviour
 				if (overall.Value) {
 					particles.Add(steamParticles.OverallParticle);
 				} else {
-					particles.AddRange(IndividualParticles.Where(p => p.Parent != null).Select(p => p.Particle));
+					particles.AddRange(IndividualParticles.Where(p => p.Parent != null && absorber.Items.Contains(p.Parent.gameObject)).Select(p => p.Particle));
 				}
     			particles.ForEach(p => {
     				if (currentQuantity < 0.1f) {
