@@ -52,9 +52,8 @@ public class ArrangeDecorationSystem : AlphaECS.Unity.SystemBehaviour
                 // parent changes between the two queries.
                 for (var i = 0; i < AfterArrange.Count; i++)
                 {
-                    // Item i goes into slot i+1 and the last item wraps to slot 0, so with three
-                    // items the order is slot1, slot2, slot0.
-                    var index = i + 1 < AfterArrange.Count ? i + 1 : 0;
+                    // Item i goes into slot i, so slots follow the price order.
+                    var index = i;
                     AfterArrange[i].transform.SetParent(BeforeArrange[index], false);
                 }
             })
