@@ -45,6 +45,7 @@ public class BlenderAudioSystem : SystemBehaviour
 		// "blender/blade/" name.
 		var currentBladeType = string.Empty;
 		var previousBlenderSpeed = 0.0f;
+		var playingBladeType = string.Empty;
 
 		var blenderSpeed = new FloatReactiveProperty (0.0f);
 		var processedIngredientsAmount = 0.0f;
@@ -133,6 +134,7 @@ public class BlenderAudioSystem : SystemBehaviour
 				// back; speed changes while running just update the parameter.
 				if(Mathf.Approximately(previousBlenderSpeed, 0.0f) && !Mathf.Approximately(s, 0.0f))
 				{
+					playingBladeType = currentBladeType;
 					EventSystem.Publish(new AudioEvent()
 						{
 							EventName = "blender/blade/" + currentBladeType,
@@ -146,7 +148,7 @@ public class BlenderAudioSystem : SystemBehaviour
 				{
 					EventSystem.Publish(new AudioEvent()
 						{
-							EventName = "blender/blade/" + currentBladeType,
+							EventName = "blender/blade/" + playingBladeType,
 							Options = new AudioOptions
 							{
 								PlayType = PlayType.Stop
