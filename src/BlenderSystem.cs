@@ -137,6 +137,7 @@ public class BlenderSystem : SystemBehaviour
                 // mixed in.
                 Color liquidColor = new Color(1f, 1f, 1f, 0f);
                 CompositeDisposable disposer = new CompositeDisposable();
+                bool? wasRunning = null;
                 var animator = entity.GetComponent<Animator>();
                 BlenderComponent blenderComponent = entity.GetComponent<BlenderComponent>();
                 AbsorbComponent absorbComponent = blenderComponent.GetComponentInChildren<AbsorbComponent>();
@@ -206,6 +207,10 @@ public class BlenderSystem : SystemBehaviour
                             if (BladeTool != null && BladePrefab != null)
                             {
                                 BladeTool.SetActive(false);
+                                if (!Pool.ContainsKey(BladePrefab))
+                                {
+                                    Pool.Add(BladePrefab, new List<GameObject>());
+                                }
                                 Pool[BladePrefab].Add(BladeTool);
                                 BladeTool = null;
                             }
@@ -430,8 +435,15 @@ public class BlenderSystem : SystemBehaviour
 
                 blenderComponent.Speed.DistinctUntilChanged().Subscribe(speed =>
                     {
-                        // Ends the previous per-frame fill loop so only one runs for each speed
-                        // value.
+                        if (wasRunning == (speed > 0))
+                        {
+                            animator.SetFloat(AnimatorParameters.BlenderWaveSpeed, speed);
+                            return;
+                        }
+                        wasRunning = speed > 0;
+
+                        // Ends the previous per-frame fill loop so only one runs each time the
+                        // blender starts.
                         disposer.Clear();
 
                         if (speed > 0)
@@ -463,9 +475,12 @@ public class BlenderSystem : SystemBehaviour
                                 foreach (var item in absorbComponent.Items)
                                 {
                                     item.transform.DOShakeRotation(1f, new Vector3(0.3f, 0.5f, 0.3f), 10, 90f, true);
-                                    // BladeTool must be mounted while the blender runs, or this
-                                    // orbit around it throws.
-                                    item.transform.RotateAround(BladeTool.transform.position, Vector3.up, 8f);
+                                    // Items orbit the mounted BladeTool; the orbit is skipped
+                                    // while no blade is mounted.
+                                    if (BladeTool != null)
+                                    {
+                                        item.transform.RotateAround(BladeTool.transform.position, Vector3.up, 8f);
+                                    }
                                 }
 
 
