@@ -35,10 +35,10 @@ public class CameraTagToggleSystem : SystemBehaviour
     {
         base.OnEnable();
 
-        // CombineLatest re-runs the selector for every pairing, so a camera added later also
-        // subscribes against the latest toggle entity. The selector's result is unused; it exists
+        // SelectMany runs the selector for each camera paired with every toggle entity, so a camera
+        // added later also subscribes against each toggle entity. The selector's result is unused; it exists
         // only to set up subscriptions.
-        CameraGroup.OnAdd().CombineLatest(cameraTagToggleGroup.OnAdd(), (cameraEntity, entity) =>
+        CameraGroup.OnAdd().SelectMany(cameraEntity => cameraTagToggleGroup.OnAdd(), (cameraEntity, entity) =>
         {
             var cameraTag = entity.GetComponent<CameraTagComponent>();
             var toggle = entity.GetComponent<StageToggle>();
