@@ -117,8 +117,8 @@ public class CharacterSpawningSystem : SystemBehaviour
 	}
 
 	/// <summary>
-	/// SelectedPrefabs runs parallel to SpawnedCharacters by index, and DespawnCharacter depends on
-	/// that pairing.
+	/// SelectedPrefabs holds the prefabs used since it was last cleared; it is not kept parallel to
+	/// SpawnedCharacters, so DespawnCharacter does not rely on matching indices.
 	/// </summary>
 	void SpawnCharacter() {
 		// Reset SelectedPrefabs after spawning all the Prefabs, or number of available CharactersPrefab for spawn is equal to SelectedPrefabs's. 
@@ -132,10 +132,10 @@ public class CharacterSpawningSystem : SystemBehaviour
 		var newCharacterPrefab = Resources.Load<GameObject>("Characters/" + CharacterPrefabPaths[newCharacterIndex]);
 
 		// Respawn another character when newCharacterPrefab is any of the already spawned characters
-		if (newCharacterPrefab == PreviousPrefab || SelectedPrefabs.Contains(newCharacterPrefab)) {
-			// Retries until an unused prefab comes up, and no prefab is used twice in a row, even
-			// right after the history is cleared. With a single path that prefab always matches
-			// PreviousPrefab, so the retries never end.
+		if ((newCharacterPrefab == PreviousPrefab && CharacterPrefabPaths.Count > 1) || SelectedPrefabs.Contains(newCharacterPrefab)) {
+			// Retries until an unused prefab comes up, and with more than one path no prefab is
+			// used twice in a row, even right after the history is cleared. With a single path
+			// that prefab is allowed to repeat.
 			SpawnCharacter();
 		} else {
 
@@ -204,7 +204,7 @@ public class CharacterSpawningSystem : SystemBehaviour
 			return;
 		}
 		// Get prefab of characred gameObject at "index" from selected array
-		var prefab = SelectedPrefabs[index];
+		var prefab = index < SelectedPrefabs.Count ? SelectedPrefabs[index] : null;
 		// Remove gameObject from characters array
 		SpawnedCharacters.RemoveAt(index);
 		// Detroy characterGameObject created from prefab
