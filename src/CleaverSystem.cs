@@ -29,6 +29,7 @@ public class CleaverSystem : SystemBehaviour
     IGroup Cameras;
     IGroup KnifeEntities;
     IGroup InteractableEntities;
+    bool dependenciesLoaded;
 
     public override void Initialize(IEventSystem eventSystem, IPoolManager poolManager, GroupFactory groupFactory)
     {
@@ -41,15 +42,20 @@ public class CleaverSystem : SystemBehaviour
     public override void OnEnable()
     {
         base.OnEnable();
+        dependenciesLoaded = false;
 
-        // CombineLatest fires again whenever a new camera or knife is added, which calls
-        // OnDependenciesLoaded again and subscribes once more.
+        // CombineLatest fires again whenever a new camera or knife is added; OnDependenciesLoaded
+        // runs only the first time.
         Cameras.OnAdd().CombineLatest(KnifeEntities.OnAdd(), (cameraEntity, knifeEntity) =>
         {
             Camera = cameraEntity.GetComponent<Camera>();
             CameraComponent = cameraEntity.GetComponent<CameraComponent>();
             KnifeComponent = knifeEntity.GetComponent<KnifeComponent>();
-            OnDependenciesLoaded();
+            if (!dependenciesLoaded)
+            {
+                dependenciesLoaded = true;
+                OnDependenciesLoaded();
+            }
             return true;
         }).Subscribe().AddTo(Disposer);
     }
