@@ -133,9 +133,10 @@ public class CoinSystem : SystemBehaviour
         })
         .AddTo(Disposer);
 
-        // CombineLatest waits until a camera exists, then runs again for each new coin or camera,
-        // so one coin can be wired twice.
-        collectableCoins.OnAdd().CombineLatest(Cameras.OnAdd(), (entity, cameraEntity) =>
+        // Each coin waits until a camera exists, then is wired once with the latest camera.
+        var latestCamera = Cameras.OnAdd().Replay(1);
+        latestCamera.Connect().AddTo(Disposer);
+        collectableCoins.OnAdd().SelectMany(entity => latestCamera.Take(1), (entity, cameraEntity) =>
         {
             var view = entity.GetComponent<ViewComponent>();
             var coin = entity.GetComponent<CoinComponent>();
@@ -168,7 +169,7 @@ public class CoinSystem : SystemBehaviour
             .AddTo(Disposer)
             .AddTo(view.Disposer);
 
-            // The result only exists to drive CombineLatest.
+            // The result only exists to drive the subscription.
             return true;
 
         }).Subscribe()
