@@ -40,7 +40,7 @@ public class CombineMeshSystem : SystemBehaviour
             {
                 // Each time the toggle turns on, a new collision subscription starts; it ends when
                 // the toggle turns off.
-                combineMesh.OnCollisionEnterAsObservable().TakeWhile(__ => toggle.IsOn).Subscribe(col =>
+                combineMesh.OnCollisionEnterAsObservable().TakeUntil(toggle.isOn.Where(b => b == false)).TakeWhile(__ => toggle.IsOn).Subscribe(col =>
                 {
                     if (combineMesh.layerMask.Contains(col.gameObject.layer))
                     {
