@@ -39,9 +39,9 @@ public class CustomerPaymentSystem : SystemBehaviour {
 				var coinCount = UnityEngine.Random.Range(2,10);
 				customer.HasPaid = true;
 
-				// Null if no seat holds this customer's transform; seat.CoinAnchor below then
-				// throws before any coin is placed.
+				// Null if no seat holds this customer's transform; no coins are placed then.
 				var seat = Seats.Entities.Select(e=>e.GetComponent<SeatComponent>()).Where(sc=>sc.CustomerTransform == customer.transform).FirstOrDefault();
+				if (seat == null) return;
 				
 				for (int i = 0;i<coinCount;i++) {
 					var coin = PrefabFactory.Instantiate(customer.CoinPrefab, null, true);
