@@ -82,8 +82,8 @@ public class CustomerSystem : SystemBehaviour
         #endregion
 
         #region Food Orders
-        // Each new food order adds two subscriptions that live until the system is disposed, not
-        // until the order goes, so they build up over many orders.
+        // Each new food order adds two subscriptions that live until the order leaves the group
+        // or the system is disposed.
         foodOrders.OnAdd().Subscribe(entity =>
         {
             var foodOrderComponent = entity.GetComponent<FoodOrderComponent>();
@@ -91,6 +91,7 @@ public class CustomerSystem : SystemBehaviour
             // back to Sitting.
             base.EventSystem.OnEvent<EnablerPreferenceChangedEvent>()
             .Where(evt => evt.Preference.Value != null && evt.Preference.Value.Enablables.Any(ec => ec.Type == EnablableType.FoodMenu && ec.Command == AnimatorCommands.Maximizing))
+            .TakeUntil(foodOrders.OnRemove().Where(e => e == entity))
             .Subscribe(_ =>
             {
                 foodOrderComponent.Customer.Value.GetComponent<CharacterComponent>().State.Value = CharacterState.Ordering;
@@ -98,6 +99,7 @@ public class CustomerSystem : SystemBehaviour
             .AddTo(base.Disposer);
             base.EventSystem.OnEvent<EnablerPreferenceChangedEvent>()
             .Where(evt => evt.Preference.Value != null && evt.Preference.Value.Enablables.Any(ec => ec.Type == EnablableType.FoodMenu && ec.Command == AnimatorCommands.Minimizing))
+            .TakeUntil(foodOrders.OnRemove().Where(e => e == entity))
             .Subscribe(_ =>
             {
                 foodOrderComponent.Customer.Value.GetComponent<CharacterComponent>().State.Value = CharacterState.Sitting;
