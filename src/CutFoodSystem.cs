@@ -749,7 +749,7 @@ public class CutFoodSystem : SystemBehaviour
         {
             if (slicedMeshParts[i] != null)
             {
-                targetArray[i] = new SlicePart(slicedMeshParts[i].GetComponent<Renderer>().bounds.center, slicedMeshParts[i].transform);
+                targetArray[hullAmount] = new SlicePart(slicedMeshParts[i].GetComponent<Renderer>().bounds.center, slicedMeshParts[i].transform);
                 hullAmount++;
             }
         }
