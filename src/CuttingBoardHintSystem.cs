@@ -156,6 +156,10 @@ public class CuttingBoardHintSystem : SystemBehaviour
             SlicerGraterHintIsSwipe = !SlicerGraterHintIsSwipe;
         }
 
+		if (targethint == null) {
+			return;
+		}
+
 		Renderer renderer = targetSlicable.GetComponent<Renderer>();
 		// Uses the renderer's bounds centre when there is a renderer, otherwise the transform
 		// position, then applies Offset.
