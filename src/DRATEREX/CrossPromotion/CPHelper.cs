@@ -39,7 +39,8 @@ namespace DRATEREX.CrossPromotion
 
         /// <summary>
         /// True when currentVersion is at least targetVersion, compared part by part over the
-        /// shorter of the two. For target "10.3" and current "10.3.1" only "10.3" is compared, so
+        /// parts of targetVersion, a missing current part counting as 0. For target "10.3" and
+        /// current "10.3.1" only "10.3" is compared, so
         /// the result is true. For target "10.0" and current "9.9" the first part decides false. A
         /// null string or a non-numeric part is logged and gives false.
         /// </summary>
@@ -52,11 +53,11 @@ namespace DRATEREX.CrossPromotion
                 string[] targetVersions = targetVersion.Split('.');
                 string[] currentVersions = currentVersion.Split('.');
 
-                int minVersionLength = Math.Min(targetVersions.Length, currentVersions.Length);
+                int minVersionLength = targetVersions.Length;
 
                 for (int i = 0; i < minVersionLength; i++)
                 {
-                    int currentPart = int.Parse(currentVersions[i]);
+                    int currentPart = i < currentVersions.Length ? int.Parse(currentVersions[i]) : 0;
                     int targetPart = int.Parse(targetVersions[i]);
 
                     // The first part that is greater decides; equal parts move on to the next
