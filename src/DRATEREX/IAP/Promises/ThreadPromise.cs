@@ -48,8 +48,15 @@ namespace DRATEREX.IAP.Promises
 			return (() =>
 			{
 				// Action runs off the main thread, so it must not touch Unity objects; it reports
-				// failure by setting Error.
-				threadPromise.Action.Invoke();
+				// failure by setting Error, and an exception it throws is kept as Error.
+				try
+				{
+					threadPromise.Action.Invoke();
+				}
+				catch(Exception e)
+				{
+					threadPromise.Error = e.ToString();
+				}
 				
 				// Resolve and Reject are queued back to the main thread so callbacks can use Unity
 				// APIs.
@@ -76,7 +83,14 @@ namespace DRATEREX.IAP.Promises
 		{
 			return (() =>
 			{
-				threadPromise.Action.Invoke();
+				try
+				{
+					threadPromise.Action.Invoke();
+				}
+				catch(Exception e)
+				{
+					threadPromise.Error = e.ToString();
+				}
 				
 				DPBaseThreadManager.QueueOnMainThread(() =>
 				{
