@@ -21,9 +21,9 @@ namespace DRATEREX.IAP.Promises
 		public UnityPromise(IEnumerator coroutine, bool autostart = true)
 		{
 			Coroutine = coroutine;
-			// This constructor always starts the task at once; the autostart argument is not
-			// passed on here.
-			_task  = UnityPromiseRunner.Execute(this);
+			// This constructor starts the task at once only when autostart is true; the
+			// autostart argument is passed on here.
+			_task  = UnityPromiseRunner.Execute(this, autostart);
 		}
  
 		/// <summary>
