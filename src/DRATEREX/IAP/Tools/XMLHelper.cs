@@ -25,9 +25,9 @@ namespace DRATEREX.IAP.Tools
 
         public static void RemoveNodes(string nodesPath, XmlDocument doc, XmlNamespaceManager nsm)
         {
-            // SelectNodes returns a list taken at query time, so removing nodes while looping over
+            // The matches are copied into a list before the loop, so removing nodes while looping over
             // it doesn't skip any. If the path matches nothing, nothing is removed.
-            var nodeList = doc.DocumentElement.SelectNodes(nodesPath, nsm);
+            var nodeList = doc.DocumentElement.SelectNodes(nodesPath, nsm).Cast<XmlNode>().ToList();
             foreach (XmlNode node in nodeList)
             {
                 node.ParentNode.RemoveChild(node);
