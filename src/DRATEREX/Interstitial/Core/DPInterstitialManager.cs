@@ -106,14 +106,14 @@ namespace DRATEREX.Interstitial.Core
 		public void ShowInterstitial()
 		{
 			// The flag blocks a second show until the fade-out finishes.
-			if (DPInterstitial.IsInterstitialEnabled && isInterstitialShowing == false)
+			if (DPInterstitial.IsInterstitialEnabled && isInterstitialShowing == false && interstitialToShowList.Count > 0)
 			{
 				isInterstitialShowing = true;
 
 				deviceOrientationObject.SetActive(true);
 
-				// Throws if the rotation list is empty, which happens if data became enabled
-				// without being set up.
+				// Nothing is shown while the rotation list is empty, which happens if data became
+				// enabled without being set up or has no showable entries.
 				interstitialComponetsController.LoadIntersitial(interstitialToShowList[interstitialToShowIndex]);
 				InterstitialFadeIn();
 
