@@ -146,7 +146,7 @@ public class DeepFryerSystem : SystemBehaviour
 				}).AddTo(Disposer).AddTo(deepFryer.Disposer);
 
 				absorb.Items.ObserveAdd()
-					.Where(_ => deepFryer.OilSmokeParticles != null && heater.HeatIntensity.Value > 0 && deepFryer.transform.localPosition.y < basketTopPosition.y)
+					.Where(_ => deepFryer.OilSmokeParticles != null && heater.HeatIntensity.Value > 0 && deepFryer.Basket.localPosition.y < basketTopPosition.y)
 					.Buffer(TimeSpan.FromSeconds(.5f))
 					.Where(l => l.Count > 0)
 					.Subscribe(list =>
