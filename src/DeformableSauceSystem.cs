@@ -214,7 +214,10 @@ public class DeformableSauceSystem : SystemBehaviour
                                         Pool.Add(fs.SauceParticlePrefab, new List<GameObject>());
                                     }
 
-                                    Pool[fs.SauceParticlePrefab].Add(particle.gameObject);
+                                    if (!Pool[fs.SauceParticlePrefab].Contains(particle.gameObject))
+                                    {
+                                        Pool[fs.SauceParticlePrefab].Add(particle.gameObject);
+                                    }
 
                                 }).AddTo(Disposer);
                             }
@@ -288,12 +291,17 @@ public class DeformableSauceSystem : SystemBehaviour
                             particle.Clear();
 
                             // The particle is taken out of the pool while it plays. The collision
-                            // timer adds it back afterwards, and an unused particle never returns.
+                            // timer adds it back afterwards, or it returns once it stops playing.
                             SelectedSauceParticles.Remove(particle.gameObject);
 
                             Pool[sauceComponent.SauceParticlePrefab] = SelectedSauceParticles;
 
                             particle.Play();
+
+                            Observable.EveryUpdate().SkipWhile(_ => particle != null && particle.isPlaying).First().Where(_ => particle != null && Pool.ContainsKey(sauceComponent.SauceParticlePrefab) && !Pool[sauceComponent.SauceParticlePrefab].Contains(particle.gameObject)).Subscribe(_ =>
+                            {
+                                Pool[sauceComponent.SauceParticlePrefab].Add(particle.gameObject);
+                            }).AddTo(Disposer);
                         }
                     }
 
@@ -362,7 +370,7 @@ public class DeformableSauceSystem : SystemBehaviour
                 mesh.colors = deformableSauce.CurrentMesh.colors;
 
                 // This assigns a reference, not a copy. previewHeighMap and heighMap then point to
-                // the same array, so Previous restores the mesh but not separate heights.
+                // the same array, so Previous rebuilds the heights from the restored mesh.
                 previewHeighMap = heighMap;
 
                 if (op == DeformableSauceOption.UpdateAll)
@@ -391,9 +399,9 @@ public class DeformableSauceSystem : SystemBehaviour
 
             deformableSauce.State.Where(state => state == SauceState.Origin || state == SauceState.Previous || state == SauceState.Completed).Subscribe(state =>
             {
-                // Any state change drops every pending spread entry, including entries for other
-                // surfaces, because the list is shared.
-                DeformSauceList.Clear();
+                // Any state change drops the pending spread entries of this surface. Entries for
+                // other surfaces in the shared list are kept.
+                DeformSauceList.RemoveAll(d => d.DeformableSauceComponent == deformableSauce);
 
                 if (state == SauceState.Previous)
                 {
@@ -412,6 +420,11 @@ public class DeformableSauceSystem : SystemBehaviour
                     }
 
                     heighMap = previewHeighMap;
+
+                    for (int i = 0; i < heighMap.Length && i < deformableSauce.CurrentMesh.vertices.Length && i < deformableSauce.OriginMesh.vertices.Length; i++)
+                    {
+                        heighMap[i] = deformableSauce.CurrentMesh.vertices[i].y - deformableSauce.OriginMesh.vertices[i].y;
+                    }
 
                     deformableSauce.CurrentPercentage.Value = deformableSauce.PreviewPercentage;
                 }
