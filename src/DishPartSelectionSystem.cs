@@ -171,10 +171,10 @@ public class DishPartSelectionSystem : SystemBehaviour
                                                   {
                                                       return;
                                                   }
-                                                  // The pointer is projected at the part's own z and z
-                                                  // is then forced back, so dragging moves the part
-                                                  // only in x and y.
-                                                  var delta = MainCamera.ScreenToWorldPoint(new Vector3(e.position.x, e.position.y, dishPart.transform.position.z));
+                                                  // The pointer is projected at the part's own depth
+                                                  // from the camera and z is then forced back, so
+                                                  // dragging moves the part only in x and y.
+                                                  var delta = MainCamera.ScreenToWorldPoint(new Vector3(e.position.x, e.position.y, MainCamera.WorldToScreenPoint(dishPart.transform.position).z));
                                                   delta.z = dishPart.transform.position.z;
                                                   // Multiplying by deltaTime gives
                                                   // frame-rate-dependent easing; at 60 fps each step
@@ -198,6 +198,10 @@ public class DishPartSelectionSystem : SystemBehaviour
                                                 // stays BackSpeed whatever the drop point.
                                                 // ClampHeight runs on every update so the path never
                                                 // dips into the surface.
+                                                if (tweener != null)
+                                                {
+                                                    tweener.Kill();
+                                                }
                                                 tweener = dishPart.transform.DOMove(origin, duration)
                                                                  .SetEase(Ease.Linear)
                                                                  .OnUpdate(() =>
