@@ -43,6 +43,7 @@ public class DivideDishSystem : SystemBehaviour
 
                         if (dish.Ingredients.Count > 0)
                         {
+                            var firstPart = dish.DishParts.Count;
                             for (int i = 0; i < divideDish.Count; i++)
                             {
                                 var go = this.PrefabFactory.Instantiate(dish.DishPartPrefab, divideDish.Container, true);
@@ -60,17 +61,16 @@ public class DivideDishSystem : SystemBehaviour
                             // With at least as many parts as ingredients, each ingredient gets its
                             // own part moved onto it, and extra parts stay empty and are destroyed
                             // below.
-                            if (divideDish.Count >= dish.Ingredients.Count)
+                            if (dish.DishParts.Count - firstPart >= dish.Ingredients.Count)
                             {
                                 for (int i = 0; i < dish.Ingredients.Count; i++)
                                 {
                                     var ingredient = dish.Ingredients[i];
-                                    // Indexing by ingredient assumes DishParts holds at least
-                                    // Ingredients.Count entries; a skipped prefab, or parts left
-                                    // in the list by an earlier split, breaks that.
-                                    dish.DishParts[i].transform.position = ingredient.position;
-                                    dish.DishParts[i].Pieces.Add(ingredient);
-                                    ingredient.SetParent(dish.DishParts[i].transform);
+                                    // Parts made by this split start at firstPart, after any
+                                    // parts left in the list by an earlier split.
+                                    dish.DishParts[firstPart + i].transform.position = ingredient.position;
+                                    dish.DishParts[firstPart + i].Pieces.Add(ingredient);
+                                    ingredient.SetParent(dish.DishParts[firstPart + i].transform);
                                 }
                             }
                             else
@@ -78,14 +78,14 @@ public class DivideDishSystem : SystemBehaviour
                                 // Min guards against fewer parts than requested when a prefab
                                 // lacks DishPartComponent, so sectors still cover the whole
                                 // circle.
-                                var angle = 360f / Mathf.Min(dish.DishParts.Count, divideDish.Count);
+                                var angle = 360f / Mathf.Min(dish.DishParts.Count - firstPart, divideDish.Count);
                                 if (divideDish.Count == 1)
                                 {
                                     for (int i = 0; i < dish.Ingredients.Count; i++)
                                     {
                                         var ingredient = dish.Ingredients[i];
-                                        dish.DishParts[0].Pieces.Add(ingredient);
-                                        ingredient.SetParent(dish.DishParts[0].transform, true);
+                                        dish.DishParts[firstPart].Pieces.Add(ingredient);
+                                        ingredient.SetParent(dish.DishParts[firstPart].transform, true);
                                     }
                                 }
                                 else
@@ -106,10 +106,10 @@ public class DivideDishSystem : SystemBehaviour
 
                                         // Each sector spans angle degrees from Center.right, so
                                         // with 4 parts (angle 90) an ingredient at 135 degrees
-                                        // gets index 1. A skipped part prefab shrinks DishParts,
-                                        // and any index at or past its count drops the ingredient
-                                        // unassigned.
-                                        int index = (int) (targetAngle / angle);
+                                        // gets index 1, counted from firstPart. A skipped part
+                                        // prefab leaves fewer parts, and any index at or past
+                                        // their count drops the ingredient unassigned.
+                                        int index = firstPart + (int) (targetAngle / angle);
                                         if (index < dish.DishParts.Count)
                                         {
                                             dish.DishParts[index].Pieces.Add(ingredient);
