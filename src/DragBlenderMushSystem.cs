@@ -75,7 +75,7 @@ public class DragBlenderMushSystem : SystemBehaviour
 					{
 						GameObject mushObject = base.PrefabFactory.Instantiate(mushComponent.Prefab, null, true);
 						mushObject.GetComponent<ColorComponent>().BlenderColor.Value = item.targetColor;
-						mushObject.GetComponent<MeshRenderer>().sharedMaterial.color = item.targetColor;
+						mushObject.GetComponent<MeshRenderer>().material.color = item.targetColor;
 						SliceComponent slice = mushObject.GetComponent<SliceComponent>();
 						VolumeComponent volume = mushObject.GetComponent<VolumeComponent>();
 						// Capacity is split evenly. With 6 and five portions, each slice and its
@@ -119,6 +119,12 @@ public class DragBlenderMushSystem : SystemBehaviour
 						item.CurrentCapacity.Value = lastCapacity;
 						item.TargetCapacity = lastCapacity;
 						item.Percent.Value = 1f;
+						foreach (GameObject portion in IngredientList)
+						{
+							Object.Destroy(portion);
+						}
+						IngredientList.Clear();
+						ingredient = null;
 					}
 					else
 					{
