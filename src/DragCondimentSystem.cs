@@ -205,13 +205,14 @@ public class DragCondimentSystem : SystemBehaviour
                                                 // Particles follow this instance until the timer
                                                 // below clears the target.
                                                 pourableParticlesComponent.Target.Value = condiment.transform;
+                                                var releasedTransform = condiment.transform;
                                                     pourableParticlesComponent.Particle
                                                     .DistinctUntilChanged ()
                                                     .Where (ps => ps != null)
                                                     .FirstOrDefault ()
                                                     .Subscribe (ps => {
-                                                        var t = condiment.transform;
-                                                        ps.transform.position = condiment.transform.position;
+                                                        var t = releasedTransform;
+                                                        ps.transform.position = releasedTransform.position;
                                                         // After MaxLifeTime seconds the target is cleared,
                                                         // but only if it still points at this instance. A
                                                         // newer pour is not cut short.
