@@ -123,6 +123,7 @@ public class DragFridgeSystem : SystemBehaviour
                 var addToInventoryCommand = new ReactiveCommand();
 
                 GameObject target = null;
+                var dragStarts = 0;
 
                 // The drag target is kept after release so this system can return it to the pool
                 // itself.
@@ -146,6 +147,19 @@ public class DragFridgeSystem : SystemBehaviour
                     .Subscribe(unused =>
                     {
                         IsDragging.Value = true;
+                        dragStarts++;
+
+                        // A copy still out from the previous release goes back to the pool first.
+                        if (target != null)
+                        {
+                            target.SetActive(false);
+                            List<GameObject> returned;
+                            if (Pool.TryGetValue(fridgeInventory.Substitute, out returned))
+                            {
+                                returned.Add(target);
+                            }
+                            target = null;
+                        }
 
                         // TryGetValue stores the pool's own list in SelectedItems, so the removals
                         // below change the pooled list directly, not a copy.
@@ -258,9 +272,12 @@ public class DragFridgeSystem : SystemBehaviour
 
                         // Runs after the drag's Duration in seconds. Target may already be null
                         // when the drop path returned the copy, so it is pooled at most once.
+                        var releaseDrag = dragStarts;
                         Observable.Timer(System.TimeSpan.FromSeconds(dragComponent.Duration))
                             .Subscribe(_ =>
                             {
+                                if (releaseDrag != dragStarts) return;
+
                                 if (fridgeInventory.Substitute != null && target != null)
                                 {
                                     target.SetActive(false);
