@@ -190,8 +190,23 @@ public class DragSystem : SystemBehaviour
                         }
                     }
 
-                    // Deactivation drops the Target and forgets saved layers without restoring
-                    // them, so any layers switched for a live drag stay on IgnorePhysicsLayer.
+                    // Deactivation restores saved layers and physics of a held Target before
+                    // dropping it, so nothing stays on IgnorePhysicsLayer.
+                    for (var iter = 0; iter < targets.Count && iter < layers.Count; iter++)
+                    {
+                        if (targets[iter] == null) continue;
+                        targets[iter].layer = layers[iter];
+                    }
+
+                    if (dragComponent.Target.Value != null)
+                    {
+                        for (var iter = 0; iter < rigidbodies.Count; iter++)
+                        {
+                            if (rigidbodies[iter] == null) continue;
+                            rigidbodies[iter].isKinematic = false;
+                        }
+                    }
+
                     dragComponent.Target.Value = null;
                     targets.Clear();
                     layers.Clear();
