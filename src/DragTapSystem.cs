@@ -283,9 +283,9 @@ public class DragTapSystem : SystemBehaviour
                                         constrainArea.bounds.extents.y - targetBounds.extents.y);
 
                                     // On a wall plane only one horizontal axis is clamped. The
-                                    // wide-x case is chosen by comparing the target's x extent
+                                    // wide-x case is chosen by comparing the area's x extent
                                     // against the area's z extent.
-                                    if (targetBounds.extents.x > constrainArea.bounds.extents.z)
+                                    if (constrainArea.bounds.extents.x > constrainArea.bounds.extents.z)
                                     {
                                         x = Mathf.Clamp(point.x, -constrainArea.bounds.extents.x + targetBounds.extents.x,
                                             constrainArea.bounds.extents.x - targetBounds.extents.x);
