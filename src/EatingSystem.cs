@@ -344,7 +344,7 @@ public class EatingSystem: SystemBehaviour
                 {
                     // Catching only on a new piece keeps MouthPosition from being reset every
                     // frame while the same piece stays in range.
-                    if (eaterComponents[i].CaughtFood != eaterComponents[i].SelectedFood.Value)
+                    if (eaterComponents[i].CaughtFood != eaterComponents[i].SelectedFood.Value.transform)
                     {
                         eaterComponents[i].MouthPosition = eaterComponents[i].MouthPoint.position;
                         eaterComponents[i].CaughtFood = eaterComponents[i].SelectedFood.Value.transform;
