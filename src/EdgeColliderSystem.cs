@@ -63,17 +63,17 @@ public class EdgeColliderSystem : SystemBehaviour
 								}
 
 								// Calculate angle of rotation (in degrees) for each subdivision in the surface
-								int rotationAngle = 360 / edgeComponent.Subdivisions.Value;
+								float rotationAngle = 360f / edgeComponent.Subdivisions.Value;
 
 								// Get the angle of the collider (rotation around local x-axis) and rotate every subdivision by that angle
-								float colliderAngle = Vector3.Angle(edgeComponent.transform.up, Vector3.Normalize(edgeComponent.TopPoint.Value - edgeComponent.BottomPoint.Value));
+								float colliderAngle = Vector3.Angle(Vector3.up, Vector3.Normalize(edgeComponent.TopPoint.Value - edgeComponent.BottomPoint.Value));
 
 								// Compute the radius of the edge collider, using the furthest away point
 								Vector3 colliderPosition = Vector3.Max(edgeComponent.BottomPoint.Value, edgeComponent.TopPoint.Value);
-								// The horizontal distance from the axis in world units, which
-								// includes the object's scale.
+								// The horizontal distance from the axis in local units, as the
+								// parent's scale is applied to the children.
 								float colliderRadius = Vector3
-									.ProjectOnPlane(edgeComponent.transform.TransformVector(colliderPosition), edgeComponent.transform.up)
+									.ProjectOnPlane(colliderPosition, Vector3.up)
 									.magnitude;
 
 								// Compute sidewall width, where 'x' is the length of the subdivisions and 'a' is the angle of the rotation
