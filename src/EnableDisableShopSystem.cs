@@ -51,9 +51,8 @@ public class EnableDisableShopSystem : AlphaECS.Unity.SystemBehaviour
 		where changedPreference.Preference.Value != null && changedPreference.Preference.Value.Enablables.Any((EnablableCommand e) => e.Type >= EnablableType.DefaultShop && e.Type <= EnablableType.BBQShop && e.Command == AnimatorCommands.Enabling)
 		select changedPreference).Subscribe(delegate(EnablerPreferenceChangedEvent evt)
 		{
-			// Only the first command's type is named, even if the matching special panel is a
-			// later entry in the list.
-			IAP.ShowStoreUI(EnablableUtilities.AsString(evt.Preference.Value.Enablables[0].Type));
+			// The first enabling shop command in the list names the store.
+			IAP.ShowStoreUI(EnablableUtilities.AsString(evt.Preference.Value.Enablables.First((EnablableCommand e) => e.Type >= EnablableType.DefaultShop && e.Type <= EnablableType.BBQShop && e.Command == AnimatorCommands.Enabling).Type));
 		}).AddTo(base.Disposer);
 		bool foodMenuIsOpen = false;
 		this.StreamSystem.FoodMenuStream.Subscribe(delegate(bool isOpen)
