@@ -72,20 +72,18 @@ public class ExitBlenderSystem : SystemBehaviour
 				select _ into _
 				select true, from _ in onExitBlenderTarget
 				select false);
+			SerialDisposable exitOnIdle = new SerialDisposable().AddTo(base.Disposer).AddTo(cameraComponent.Disposer);
 			cameraComponent.CameraTarget.DistinctUntilChanged().Pairwise()
 				.Where((Pair<CameraTarget> c) => c.Previous.Type == CameraTargetTag.Blender && 
 				                                 c.Current.Type != CameraTargetTag.Blender).Subscribe(delegate(Pair<CameraTarget> unused)
 			{
-				// This inner subscription is made again on every move away from the blender, and
-				// none is disposed until the camera or system goes, so one later idle can fire the
-				// exit several times.
-				cameraComponent.State.DistinctUntilChanged().Pairwise()
-					.Where((Pair<CameraState> s) => s.Previous == CameraState.Transitioning && s.Current == CameraState.Idle).Subscribe(delegate
+				// This inner subscription is made again on every move away from the blender; it
+				// replaces any earlier one and fires once on the next idle.
+				exitOnIdle.Disposable = cameraComponent.State.DistinctUntilChanged().Pairwise()
+					.Where((Pair<CameraState> s) => s.Previous == CameraState.Transitioning && s.Current == CameraState.Idle).Take(1).Subscribe(delegate
 				{
 					onExitBlenderTarget.Execute();
-				})
-					.AddTo(base.Disposer)
-					.AddTo(cameraComponent.Disposer);
+				});
 			}).AddTo(base.Disposer)
 				.AddTo(cameraComponent.Disposer);
 
