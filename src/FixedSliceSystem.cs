@@ -116,8 +116,9 @@ public class FixedSliceSystem : SystemBehaviour
     {
         base.OnEnable();
 
-        // Runs only once both a camera entity and a knife entity exist. It runs again with the
-        // latest pair whenever either group gains another entity.
+        // Runs only once both a camera entity and a knife entity exist. It caches the latest pair
+        // again whenever either group gains another entity, but sets up the handlers only once.
+        var dependenciesLoaded = false;
         Cameras.OnAdd()
                .CombineLatest(KnifeEntities.OnAdd(),
                               (cameraEntity, knifeEntity) =>
@@ -126,7 +127,11 @@ public class FixedSliceSystem : SystemBehaviour
                                   Camera = cameraEntity.GetComponent<Camera>();
                                   KnifeComponent = knifeEntity.GetComponent<KnifeComponent>();
                                   // Do any system initialization that depends upon Camera
-                                  OnDependenciesLoaded();
+                                  if (!dependenciesLoaded)
+                                  {
+                                      dependenciesLoaded = true;
+                                      OnDependenciesLoaded();
+                                  }
                                   return true;
                               })
                .Subscribe()
