@@ -148,7 +148,7 @@ public class FluidStirringSystem : SystemBehaviour
 									(stirComponent.transform.right - stirComponent.transform.forward) *
 									MassRange.Evaluate(collider.attachedRigidbody.mass * MassFactor);
 
-								collider.attachedRigidbody.AddForceAtPosition(forceDirection, collider.attachedRigidbody.centerOfMass);
+								collider.attachedRigidbody.AddForceAtPosition(forceDirection, collider.attachedRigidbody.worldCenterOfMass);
 								EventSystem.Publish(new DraggedIngredientEvent());
 							}
 						)
