@@ -89,7 +89,7 @@ public class FridgeOpenCloseSystem : SystemBehaviour
 
             cameraComponent.State
                 .DistinctUntilChanged()
-                .Where(state => state == CameraState.Idle && cameraComponent.CameraTarget.Value.Type == CameraTargetTag.Fridge)
+                .Where(state => state == CameraState.Idle && cameraComponent.CameraTarget.Value != null && cameraComponent.CameraTarget.Value.Type == CameraTargetTag.Fridge)
                 .Subscribe(_ => 
                 {
                     pandaPadAnimator.SetBool(AnimatorParameters.IsOpen, true);
