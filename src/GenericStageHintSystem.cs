@@ -25,6 +25,7 @@ public class GenericStageHintSystem : SystemBehaviour
 	HintPreference hintPreference;
 
 	IDisposable pointerDisposer;
+	IDisposable sliceDisposer;
 	bool hintsDisabled;
 	bool busy;
 
@@ -85,7 +86,7 @@ public class GenericStageHintSystem : SystemBehaviour
 			if (hintPreference != null && hintPreference.Hint.EnablerPreference != null) {
 				EventSystem.Publish( new EnablerPreferenceChangedEvent( hintPreference.Hint.EnablerPreference ) );
 				
-				// Only this subscription is stopped on the next progression; it is also added to
+				// This subscription is stopped on the next progression; it is also added to
 				// Disposer, which holds it until the system is disabled.
 				pointerDisposer = Observable.EveryUpdate ().Where (_ => !busy).Subscribe (_ => {
 					// Hints hide on press and return on release; skipped while a slice is busy so
@@ -100,9 +101,12 @@ public class GenericStageHintSystem : SystemBehaviour
 					}
 				}).AddTo(Disposer);
 
-				// Subscribed again on every matching progression and never disposed here, so each
-				// match adds another listener.
-				EventSystem.OnEvent<SliceProgressEvent>().Where(_ => hintPreference != null).Subscribe(e => {
+				// Subscribed again on every matching progression; the previous listener is disposed
+				// first, so only one is active.
+				if (sliceDisposer != null) {
+					sliceDisposer.Dispose ();
+				}
+				sliceDisposer = EventSystem.OnEvent<SliceProgressEvent>().Where(_ => hintPreference != null).Subscribe(e => {
 					// A progress below 1 marks a slice as underway; reaching 1 restores the
 					// current preference's hint.
 					if (e.Progress < 1f && !busy) {
