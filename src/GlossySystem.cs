@@ -45,14 +45,13 @@ public class GlossySystem : SystemBehaviour
                     .Subscribe(value =>
                     {
                         // sharedMaterial is the asset shared by every renderer using it, so
-                        // raising it here also raises it for every other entity with this
+                        // setting it here also sets it for every other entity with this
                         // material.
                         var material = renderer.sharedMaterial;
                         var oldValue = material.GetFloat(smoothnessID);
-                        // Smoothness only rises: a lower or repeated value keeps the current one,
-                        // so after reaching 0.8 an incoming 0.5 leaves 0.8, and an incoming 1.4 is
-                        // clamped to 1.
-                        var newValue = Mathf.Max(oldValue, Mathf.Clamp01(value));
+                        // Smoothness follows the incoming value, so after reaching 0.8 an
+                        // incoming 0.5 sets 0.5, and an incoming 1.4 is clamped to 1.
+                        var newValue = Mathf.Clamp01(value);
                         material.SetFloat(smoothnessID, newValue);
                     }).AddTo(Disposer).AddTo(glossy.Disposer);
             }
