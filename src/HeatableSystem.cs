@@ -69,6 +69,7 @@ public class HeatableSystem : SystemBehaviour
 
 					heatType = heater.HeatType.Value;
 					interval = heater.HeatInterval;
+					heatable.HeatPlane = new Plane(heater.HeatOrigin.up, heater.HeatOrigin.transform.position);
 
 
 					if (heater.HeatType.Value == HeatType.Fry
@@ -195,13 +196,11 @@ public class HeatableSystem : SystemBehaviour
 					)
 					.Subscribe((p) =>
 					{
-						var mat = renderer.sharedMaterial;
+						var mat = renderer.material;
 						if (mat.HasProperty(curingID))
 						{
-							var curing = mat.GetFloat(curingID);
-							// Curing reaches 1 at half cooked, and never goes down here.
-							curing = Mathf.Max(Mathf.Clamp01(p*2), curing);
-							mat.SetFloat(curingID, curing);
+							// Curing follows the cooked value and reaches 1 at half cooked.
+							mat.SetFloat(curingID, Mathf.Clamp01(p*2));
 						}
 					})
 					.AddTo(Disposer)
