@@ -26,14 +26,15 @@ public class HotFluidParticleSystem : SystemBehaviour
     {
         base.OnEnable();
         
-        IDisposable particleDisablingSequence = null;
         var particleDisablingDelay = TimeSpan.FromSeconds(0);
         var particleDisablingInterval = TimeSpan.FromSeconds(0.25);
         
         // Runs once for each pairing of a hot-fluid entity with a camera entity, so every
         // subscription below is made per pairing. The returned value is unused and only satisfies
         // the selector.
-        hotFluidParticles.OnAdd().CombineLatest(cameraGroup.OnAdd(), (entity, cameraEntity) =>
+        var cameraEntities = cameraGroup.OnAdd().Replay();
+        cameraEntities.Connect().AddTo(Disposer);
+        hotFluidParticles.OnAdd().SelectMany(entity => cameraEntities.Select(cameraEntity =>
         {
             var hotFluidParticle = entity.GetComponent<HotFluidParticleComponent>();
             var view = entity.GetComponent<ViewComponent>();
@@ -61,6 +62,7 @@ public class HotFluidParticleSystem : SystemBehaviour
             var lifeTimes = mains.Select(m => m.startLifetime).ToArray();
             var sizes = mains.Select(m => m.startSize).ToArray();
 
+            IDisposable particleDisablingSequence = null;
             var previousTemperature = 0f;
             hotFluidParticle.Temperature.Temperature.DistinctUntilChanged().Subscribe(temperature =>
             {
@@ -330,6 +332,6 @@ public class HotFluidParticleSystem : SystemBehaviour
             #endregion
             
             return true;
-        }).Subscribe().AddTo(Disposer);
+        })).Subscribe().AddTo(Disposer);
     }
 }
