@@ -71,17 +71,17 @@ public class IAPSetupSystem : SystemBehaviour
                     compositeDataProxies.ForEach(compositeDataProxy =>
                     {
                         // Pulls state back up: the bundle is unlocked exactly when all members
-                        // are. Here a null member is not skipped.
-                        var hasUnlockeds = compositeDataProxy.DataProxies.Select(dp => dp.HasUnlocked.DistinctUntilChanged());
+                        // are. Here too null members are skipped.
+                        var hasUnlockeds = compositeDataProxy.DataProxies.Where(dp => dp != null).Select(dp => dp.HasUnlocked.DistinctUntilChanged());
                         var obs = Observable.Merge(hasUnlockeds);
 
                         obs.Subscribe(_1 =>
                         {
                             // Writing only when the value differs, plus DistinctUntilChanged on
                             // both sides, stops the two rules from feeding each other endlessly.
-                            if (compositeDataProxy.DataProxies.All(dp => dp.HasUnlocked.Value) && !compositeDataProxy.HasUnlocked.Value)
+                            if (compositeDataProxy.DataProxies.Where(dp => dp != null).All(dp => dp.HasUnlocked.Value) && !compositeDataProxy.HasUnlocked.Value)
                                 compositeDataProxy.HasUnlocked.Value = true;
-                            else if (compositeDataProxy.DataProxies.Any(dp => !dp.HasUnlocked.Value) && compositeDataProxy.HasUnlocked.Value)
+                            else if (compositeDataProxy.DataProxies.Where(dp => dp != null).Any(dp => !dp.HasUnlocked.Value) && compositeDataProxy.HasUnlocked.Value)
                                 compositeDataProxy.HasUnlocked.Value = false;
 
                         }).AddTo(Disposer);
