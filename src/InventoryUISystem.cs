@@ -44,6 +44,8 @@ public class InventoryUISystem : SystemBehaviour {
             Transform wholePiece = null;
             Transform pieces = null;
 
+            SerialDisposable prefabSubscription = new SerialDisposable().AddTo(Disposer);
+
             // when inventory entity is ready or undo, change icon
             Observable.NextFrame()
                 .Select(_ => inventoryComponent)
@@ -51,7 +53,7 @@ public class InventoryUISystem : SystemBehaviour {
                 .Where(e => e.inventoryComponent == inventoryComponent)
                 .Select(_ => inventoryComponent))
                 .Subscribe(_ => {
-                    inventoryComponent.ItemPrefab.DistinctUntilChanged().Subscribe(prefab => {
+                    prefabSubscription.Disposable = inventoryComponent.ItemPrefab.DistinctUntilChanged().Subscribe(prefab => {
                         // destroy all instantiated icons
                         Transform childTransform;
                         // Children are detached before Destroy so that childCount drops at once;
@@ -80,7 +82,7 @@ public class InventoryUISystem : SystemBehaviour {
 						wholePiece = go2.transform.Find("Whole");
 						pieces = go2.transform.Find("Pieces");
 
-                    }).AddTo(Disposer);
+                    });
                 }).AddTo(Disposer);
 
             // update icon count
@@ -123,7 +125,7 @@ public class InventoryUISystem : SystemBehaviour {
                 }).AddTo(Disposer, inventoryComponent.Disposer);
 
             // when number or intact changes its value, update the number on the icon
-            dragOutsideComponent.Count.DelayFrame(1).Subscribe(count => {
+            dragOutsideComponent.Count.CombineLatest(inventoryComponent.Intact, (count, intact) => count).DelayFrame(1).Subscribe(count => {
 
                 if(wholePiece != null) {
                     wholePiece.gameObject.SetActive(inventoryComponent.Intact.Value);
