@@ -202,12 +202,12 @@ public class KneadDoughSystem : SystemBehaviour
 						Vector3 Direction = Vector3.zero;
 
 						doughComponent.Dragger
-						              .OnEndDragAsObservable()
+						              .OnBeginDragAsObservable()
 						              .Where(a => pizzaComponent.State.Value == PizzaState.Raw)
 						              .Subscribe(a =>
 						              {
 							              // This subscriber was registered before the one that
-							              // starts the rebound. On each drag end the previous
+							              // starts the rebound. On each drag begin the previous
 							              // spring-back is disposed first, so only one rebound
 							              // loop runs. The field is shared by every dough this
 							              // system handles.
@@ -279,7 +279,7 @@ public class KneadDoughSystem : SystemBehaviour
 						              .Where(a => pizzaComponent.State.Value == PizzaState.Raw)
 						              .Subscribe(a =>
 						              {
-							              // The rebound runs every frame until the next drag end
+							              // The rebound runs every frame until the next drag begin
 							              // disposes it or an owning disposer fires.
 							              reboundDisposable = Observable.EveryUpdate().Subscribe(x =>
 							              {
