@@ -57,12 +57,14 @@ public class LineSystem : SystemBehaviour
     private void OnDependenciesLoaded()
     {
         // CombineLatest fires again whenever a line or knife entity is added, so each later add
-        // pairs with the latest of the other and subscribes another full set of handlers.
+        // pairs with the latest of the other; a line entity is wired only on its first pairing.
+        var wiredLines = new HashSet<object>();
         Observable.CombineLatest(
             LineEntities.OnAdd(),
             KnifeEntities.OnAdd(),
             (lineEntity, knifeEntity) =>
             {
+                if (!wiredLines.Add(lineEntity)) return false;
                 var interactable = lineEntity.GetComponent<InteractableComponent>();
                 var knifeComponent = knifeEntity.GetComponent<KnifeComponent>();
                 var view = lineEntity.GetComponent<ViewComponent>();
