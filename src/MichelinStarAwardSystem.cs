@@ -142,7 +142,8 @@ public class MichelinStarAwardSystem : SystemBehaviour
                                 .AddTo(viewComponent.Disposer);
                         }
                     })
-                    .AddTo(Disposer);
+                    .AddTo(Disposer)
+                    .AddTo(viewComponent.Disposer);
             })
             .AddTo(Disposer);
     }
