@@ -29,6 +29,7 @@ public class MovableTweenSequence : SequenceDelegate
         var target = sequenceData.GetComponent<MovableTargetComponent>();
 
         var rigidBody = sequenceTarget.GetComponent<Rigidbody>();
+        var wasKinematic = rigidBody != null && rigidBody.isKinematic;
 
         if (rigidBody != null)
         {
@@ -44,6 +45,16 @@ public class MovableTweenSequence : SequenceDelegate
         sequence.Join(xyz);
 
         sequence.OnStart(() => { movable.gameObject.SetActive(target.ActiveOnStart); });
+
+        // A kill for a new target, as well as the end of the sequence, gives the body back its
+        // own physics state.
+        sequence.OnKill(() =>
+        {
+            if (rigidBody != null)
+            {
+                rigidBody.isKinematic = wasKinematic;
+            }
+        });
 
         sequence.OnComplete(() =>
         {
