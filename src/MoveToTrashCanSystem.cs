@@ -149,7 +149,9 @@ public class MoveToTrashCanSystem : SystemBehaviour
                                     {
                                         if (hit == moveToTransCanComponent.gameObject)
                                         {
-                                            target = dragComponent.Target.Value.transform.GetChild(0);
+                                            target = dragComponent.Target.Value.transform.childCount > 0
+                                                ? dragComponent.Target.Value.transform.GetChild(0)
+                                                : null;
                                         }
                                         else
                                         {
@@ -190,7 +192,7 @@ public class MoveToTrashCanSystem : SystemBehaviour
                     ParticleSystem particle = null;
                     // Assigns the pooled list itself, so removals below change the pool directly;
                     // if the pool has no smoke entry, no smoke is shown.
-                    if (Pool.TryGetValue(SmokePrefab, out SelectedSmokeParticles))
+                    if (SmokePrefab != null && Pool.TryGetValue(SmokePrefab, out SelectedSmokeParticles))
                     {
                         foreach (var go in SelectedSmokeParticles)
                         {
