@@ -115,14 +115,14 @@ public class MoveUISystem : SystemBehaviour {
 				}
 
 				// scale the duration by the remaining distance
-				duration *= Vector2.Distance(rectTransform.anchoredPosition, endValue) / Mathf.Abs(uiMoveComponent.Range.MaxValue - uiMoveComponent.Range.MinValue);
+				duration = (duration > 0 ? uiMoveComponent.Duration : 0) * Vector2.Distance(rectTransform.anchoredPosition, endValue) / Mathf.Abs(uiMoveComponent.Range.MaxValue - uiMoveComponent.Range.MinValue);
 
 				// The check runs before tweener is reassigned below, because after that point the
 				// old tween could no longer be reached to stop it.
 				if(tweener != null && tweener.IsPlaying()) {
-					// Kill(true) completes the running tween, so its OnComplete snaps to the old
-					// end and restores the duration before the new tween starts.
-					tweener.Kill(true);
+					// Kill() stops the running tween where it is, without running its OnComplete,
+					// so the new tween starts from the current position with the duration above.
+					tweener.Kill();
 				}
 
 				tweener = DOTween.To(() => rectTransform.anchoredPosition, setter => rectTransform.anchoredPosition = setter, endValue, duration);
