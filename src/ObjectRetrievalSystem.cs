@@ -192,14 +192,15 @@ public class ObjectRetrievalSystem : SystemBehaviour
 				                                 
 				                                 sequence.Append(scale);
 
-				                                 // Disabling the rigidbody kills the tween so it
-				                                 // never runs on a pooled or hidden object; nulling
-				                                 // the sequence stops further kills.
+				                                 // Disabling the rigidbody completes and kills the
+				                                 // tween so it never keeps running on a pooled or
+				                                 // hidden object; nulling the sequence stops further
+				                                 // kills.
 				                                 collider.attachedRigidbody.OnDisableAsObservable()
 				                                        .TakeWhile(_ => collider != null && sequence != null)
 				                                        .Subscribe(_ =>
 				                                        {
-					                                        sequence.Kill();
+					                                        sequence.Kill(true);
 					                                        sequence = null;
 				                                        })
 				                                        .AddTo(Disposer)
