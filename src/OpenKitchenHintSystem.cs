@@ -49,11 +49,8 @@ public class OpenKitchenHintSystem : SystemBehaviour
 		}).AddTo (Disposer);
 
 		OpenKitchenHints.OnPreRemove ().Subscribe (entity => {
-			// Assumes HintsTable keeps the same order as the group's entities; dictionary
-			// enumeration order is not guaranteed to follow insertion once keys are removed.
-			var index = OpenKitchenHints.Entities.IndexOf(entity);
-			var keyValue = HintsTable.ElementAt(index);
-			HintsTable.Remove(keyValue.Key);
+			// Removes the entry keyed by this entity's own hint tag.
+			HintsTable.Remove(entity.GetComponent<OpenKitchenHintComponent>().Tag);
 		}).AddTo (Disposer);
 
 		StreamSystem.ProgressionStream.Subscribe (evt => {
