@@ -224,7 +224,7 @@ public class OpenKitchenSystem : SystemBehaviour
                                 !p.HasComponent<ViewComponent>() ||
                                 p.GetComponent<ViewComponent>().Transforms[0] == null ||
                                 !p.GetComponent<ViewComponent>().Transforms[0].gameObject.activeSelf))
-                            .FirstOrDefault()
+                            .Take(1)
                             .Delay(System.TimeSpan.FromSeconds(0.5))
                             .Subscribe(_ =>
                             {
