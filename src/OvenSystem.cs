@@ -419,9 +419,13 @@ public class OvenSystem : SystemBehaviour
                         }
                         ovenComponent.Light.Light.material = ovenComponent.Light.Off;
                         tool.Value.gameObject.SetActive(false);
-                        // Pool[toolPrefab] throws if this prefab's entry has been removed, for
-                        // example by the Pool.Clear that runs after the camera goes idle on the
-                        // cleaning target.
+                        // This prefab's entry is recreated if it has been removed, for example by
+                        // the Pool.Clear that runs after the camera goes idle on the cleaning
+                        // target.
+                        if (!Pool.ContainsKey(toolPrefab))
+                        {
+                            Pool.Add(toolPrefab, new List<GameObject>());
+                        }
                         Pool[toolPrefab].Add(tool.Value.gameObject);
                         tool.Value = default(OvenTool);
                     }
