@@ -34,6 +34,7 @@ public class OverflowBlenderSystem : SystemBehaviour
 				BlenderComponent blenderComponent = entity.GetComponent<BlenderComponent>();
 				BlenderVFXComponent vfxComponent = vfxEntity.GetComponent<BlenderVFXComponent>();
 				int speedMultiplier = 200;
+				int activeIndex = -1;
 
 				// Hides every spray one frame later, after the particle objects have run their own
 				// setup.
@@ -86,6 +87,11 @@ public class OverflowBlenderSystem : SystemBehaviour
 							// the blender.
 							MinMaxGradient minMaxGradient = new MinMaxGradient(blenderComponent.liquidRenderer.sharedMaterial.GetColor(liquidColorID));
 							vfxComponent.overflowParticles[index].GetComponent<ParticleColorComponent>().Color.Value = minMaxGradient;
+							if (activeIndex >= 0 && activeIndex != index)
+							{
+								vfxComponent.overflowParticles[activeIndex].SetActive(false);
+							}
+							activeIndex = index;
 							vfxComponent.overflowParticles[index].SetActive(true);
 							base.EventSystem.Publish<BlenderOverflowEvent>(new BlenderOverflowEvent());
 
