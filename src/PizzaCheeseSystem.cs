@@ -40,6 +40,8 @@ public class PizzaCheeseSystem : SystemBehaviour
                 List<Vector3> cheeseList = new List<Vector3>();
 
                 PizzaCheeseEntities.OnAdd()
+                    .Where(cheeseEntity => cheeseEntity.GetComponent<PizzaCheeseComponent>().transform
+                        .IsChildOf(pizzaComponent.transform))
                     .Subscribe(cheeseEntity =>
                     {
                         var transformPrefsComponent = cheeseEntity.GetComponent<TransformDataComponent>();
