@@ -223,8 +223,15 @@ public class PizzaIngredientSystem : SystemBehaviour
                 {
                     // Each snapshot entry claims the first unclaimed ingredient of the same food
                     // type; removing it from this list stops two entries from restoring into one
-                    // entity.
-                    var ReusedList = IngredientEntities.Entities.ToList();
+                    // entity. Pieces still held by an inventory container are left out.
+                    var activePieces = InventoryEntities.Entities
+                        .Select(e => e.GetComponent<InventoryComponent>())
+                        .Where(i => i.ItemContainer.Value != null)
+                        .SelectMany(i => i.ItemContainer.Value.Pieces).ToArray();
+
+                    var ReusedList = IngredientEntities.Entities
+                        .Where(e => !activePieces.Any(p => p.GetComponent<ViewComponent>().Transforms[0] == e.GetComponent<ViewComponent>().Transforms[0]))
+                        .ToList();
 
                     foreach (var item in UndoData[pairwise.Current])
                     {
