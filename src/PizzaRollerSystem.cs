@@ -125,10 +125,10 @@ public class PizzaRollerSystem : SystemBehaviour {
                                     }
 
                                     float distance = plane.GetDistanceToPoint(pizzaComponent.transform.position);
-                                    // Distance is signed, so only a positive value beyond Radius
-                                    // takes this branch; the roller is then set on the cut plane
-                                    // opposite the pizza centre.
-                                    if (distance > Radius)
+                                    // Distance is signed, so its magnitude is compared with Radius;
+                                    // when the cut misses the pizza the roller is set on the cut
+                                    // plane opposite the pizza centre.
+                                    if (Mathf.Abs(distance) > Radius)
                                     {
                                         start = pizzaComponent.transform.position - plane.normal * distance;
                                     }
@@ -143,10 +143,10 @@ public class PizzaRollerSystem : SystemBehaviour {
                                         float p1 = Mathf.Sqrt(distancePoints * distancePoints - distance * distance);
                                         float p2 = Mathf.Sqrt(Radius * Radius - distance * distance);
                                         float d = p1 - p2;
-                                        // From outside the disc the wheel advances d, to where the
-                                        // cut enters the rim; from inside it advances p1 - d,
-                                        // which equals p2.
-                                        start += distancePoints < Radius ? d * direction : (p1 - d) * direction;
+                                        // The wheel advances d, to where the cut enters the rim;
+                                        // from inside the disc d is negative, so it steps back to
+                                        // that point.
+                                        start += d * direction;
                                     }
 
                                     pizzaRoller.transform.position = start;
