@@ -196,7 +196,7 @@ public class PizzaStageSystem : SystemBehaviour
                     // Polling continues until an item with a PizzaComponent sits in the pizza
                     // absorber, then completes after one hit.
                     Observable.EveryUpdate()
-                        .Where(_ => pizzaAbsorber.Items.Any(i => i.GetComponent<PizzaComponent>() != null))
+                        .Where(_ => pizzaAbsorber.Items.Any(i => i != null && i.GetComponent<PizzaComponent>() != null))
                         .First()
                         .Subscribe(unused =>
                         {
