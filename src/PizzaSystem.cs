@@ -218,7 +218,7 @@ public class PizzaSystem : SystemBehaviour
                 return;
             }
 
-            if (stepStage.Step == Step.Step4)
+            if (stepStage.Step == Step.Step4 && pizza != null)
             {
                 Object.Destroy(pizza.gameObject);
                 return;
@@ -298,6 +298,10 @@ public class PizzaSystem : SystemBehaviour
                         for (int i = 0; i < PizzaAbsorber.Items.Count; i++)
                         {
                             GameObject currItem = PizzaAbsorber.Items[i];
+                            if (currItem == null)
+                            {
+                                continue;
+                            }
                             IEntity itemIEntity = currItem.GetComponent<EntityBehaviour>().Entity;
 
                             // The pizza root and any dough entity are skipped, so the dough is not
