@@ -56,7 +56,7 @@ public class PlayAnimationSystem : SystemBehaviour
                 }
 
                 animatorToggleComponent.OnEnableAsObservable()
-                    .Select(_ => animatorToggleComponent.Options.All(op => op.Toggle.IsOn))
+                    .Select(_ => animatorToggleComponent.Options.Where(op => op.Toggle != null).All(op => op.Toggle.IsOn != op.Opposite))
                     .Merge(onAnyOn.DelayFrame(1))
                     .Subscribe(b =>
                     {
