@@ -122,11 +122,11 @@ public class RecipeLayoutSystem : SystemBehaviour
                 // Initial enabled state is computed here without playing an animation; the
                 // subscription below only animates on changes, which is why it skips the current
                 // value.
-                var targetPage = recipeIndex.Value + turnPageButton.PagesToTurn;
+                var targetPage = recipeIndex.Value + (turnPageButton.PagesToTurn * RecipeAnchors.Entities.Count);
 
-                // The upper bound is Count - 1 rather than Count, so a button is disabled when the
-                // target is the last recipe or beyond.
-                if (targetPage < 0 || targetPage >= Recipes.Entities.Count - 1)
+                // A button is disabled when the target page starts before the first recipe or
+                // past the last one.
+                if (targetPage < 0 || targetPage >= Recipes.Entities.Count)
                     enable = false;
                 else
                     enable = true;
@@ -136,9 +136,9 @@ public class RecipeLayoutSystem : SystemBehaviour
                     .Skip (1)
                     .Subscribe (index => {
 
-                    targetPage = index + turnPageButton.PagesToTurn;
+                    targetPage = index + (turnPageButton.PagesToTurn * RecipeAnchors.Entities.Count);
 
-                    if (targetPage < 0 || targetPage >= Recipes.Entities.Count - 1) {
+                    if (targetPage < 0 || targetPage >= Recipes.Entities.Count) {
                         // enable tracks the last played state so the Enabling and Disabling
                         // animations fire only on transitions.
                         if (enable) {
