@@ -186,13 +186,10 @@ public class SaladSystem : SystemBehaviour
                            LettuceRotationTween.Kill();
                        }
 
-                       // When no leaves remain, the head object is destroyed. SetActive(false)
-                       // hides it right away, because Destroy only takes effect at the end of the
-                       // frame.
+                       // When no leaves remain, the head is not turned. It is destroyed once the
+                       // last leaf's move tween completes, so that leaf is not lost with it.
                        if (count == 0)
                        {
-                           Destroy(lettuce.gameObject);
-                           lettuce.gameObject.SetActive(false);
                            return;
                        }
                        Vector3 dir = new Vector3(0, lettuce.RotateDegree, 0);
@@ -325,8 +322,9 @@ public class SaladSystem : SystemBehaviour
                             }
 
                             // Removing the leaf changes Leaves.Count. The count watcher then turns
-                            // the head, or destroys it once the last leaf is gone.
+                            // the head while leaves remain.
                             lettuce.Leaves.Remove(leaf);
+                            var isLastLeaf = lettuce.Leaves.Count == 0;
 
                             leaf.transform.DOMove(inputAnchor.InputAnchor.position, LeafTweenTime)
                                           .OnComplete(() =>
@@ -364,6 +362,11 @@ public class SaladSystem : SystemBehaviour
 
                                               // trying sever parent leaf object and its all children objects, and reactivate their rigidbodies
                                               leaf.DetachChildren();
+
+                                              if (isLastLeaf)
+                                              {
+                                                  Destroy(lettuce.gameObject);
+                                              }
                                           }
                                             );
                         }).AddTo(Disposer, viewComponent.Disposer, bowlPlate.Disposer);
