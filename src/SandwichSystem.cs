@@ -251,9 +251,9 @@ public class SandwichSystem : SystemBehaviour
                          .TakeWhile(_ => !upper.isKinematic)
                          .Subscribe(v => 
                          {
-                             // Euler angles run 0 to 360, so a small tilt to the negative side
-                             // reads near 360 and also passes this check.
-                             if (Mathf.Abs(v.x) > 15f || Mathf.Abs(v.z) > 15f)
+                             // Euler angles run 0 to 360, so each is mapped to -180..180 before
+                             // this check.
+                             if (Mathf.Abs(Mathf.DeltaAngle(0f, v.x)) > 15f || Mathf.Abs(Mathf.DeltaAngle(0f, v.z)) > 15f)
                              {
                                 upper.isKinematic = true;
                                 upper.constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePosition;
