@@ -23,9 +23,9 @@ public class SauceMushFollowSystem : SystemBehaviour
         SauceMushEntities.OnAdd().Subscribe(entity =>
         {
             var sauceMush = entity.GetComponent<SauceMushComponent>();
-            // Captured once at add time from BottomJoint, then written back to TopJoint after
+            // Captured once at add time from TopJoint, then written back to TopJoint after
             // every change.
-            var topJointLocalPosition = sauceMush.BottomJoint.localPosition;
+            var topJointLocalPosition = sauceMush.TopJoint.localPosition;
 
             sauceMush.IsSelected.DistinctUntilChanged().Subscribe(b => 
             {
