@@ -291,10 +291,18 @@ public class PourSauceSystem: SystemBehaviour
 																pourableParticles.Particle.Value.Clear(true);
 														}
 														pourableParticles.Particle.Value.Stop();
-														// Assumes the pool still holds this prefab key.
-														// After a reset has cleared Pool, the indexer throws
-														// KeyNotFoundException.
-														Pool[pourableParticles.DripdownParticle].Add(pourableParticles.Particle.Value.gameObject);
+														// After a reset has cleared Pool, the instance is
+														// destroyed like the rest of the pool instead of
+														// being returned.
+														List<GameObject> pooled;
+														if (Pool.TryGetValue(pourableParticles.DripdownParticle, out pooled))
+														{
+																pooled.Add(pourableParticles.Particle.Value.gameObject);
+														}
+														else
+														{
+																Destroy(pourableParticles.Particle.Value.gameObject);
+														}
 														pourableParticles.Particle.Value = null;
 												}
 										}
