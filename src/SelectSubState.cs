@@ -24,9 +24,9 @@ public class SelectSubState : StateMachineAction
 		}
 		else
 		{
-			// Sequential mode cycles 1..ChildStates then 0, e.g. ChildStates 3 gives 1, 2, 3, 0.
+			// Sequential mode cycles 1..ChildStates-1 then 0, e.g. ChildStates 3 gives 1, 2, 0.
 			State ++;
-			if(State > ChildStates)
+			if(State >= ChildStates)
 			{
 				State = 0;
 			}
