@@ -16,7 +16,7 @@ public class SetFloatParameter : StateMachineAction
 
     public override void Execute(StateMachineActionObject smao)
     {
-        // Value is written with SetInteger, so the target must be an int parameter.
-        smao.Animator.SetInteger(ParameterHash, Value);
+        // Value is written with SetFloat, so the target must be a float parameter.
+        smao.Animator.SetFloat(ParameterHash, Value);
     }
 }
