@@ -53,7 +53,7 @@ public class SlowDownProcessSystem : SystemBehaviour
                         var originSpeed = heatable.GrillSpeed;
 
                         Observable.EveryUpdate()
-                        .TakeWhile(_ => dragTapComponent.Target.Value != null && heatable != null)
+                        .TakeWhile(_ => dragTapComponent.Target.Value == t && heatable != null)
                         .DoOnCompleted(() =>
                         {
                             heatable.GrillSpeed = originSpeed;
