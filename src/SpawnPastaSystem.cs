@@ -380,7 +380,17 @@ public class SpawnPastaSystem : SystemBehaviour
                                                         collider.isTrigger = false;
                                                         pasta.SetActive(false);
 
-                                                        Pool[pastaPackageComponent.Pasta].Add(pasta);
+                                                        // A reset may have removed the pool since; the
+                                                        // piece is then destroyed like the pool was.
+                                                        List<GameObject> pool;
+                                                        if (Pool.TryGetValue(pastaPackageComponent.Pasta, out pool))
+                                                        {
+                                                            pool.Add(pasta);
+                                                        }
+                                                        else
+                                                        {
+                                                            Destroy(pasta);
+                                                        }
                                                     }
                                                     else
                                                     {
