@@ -117,8 +117,12 @@ public class StageNavigationSystem : SystemBehaviour
                                                          cameraStateStream.Skip(1).Select(_ => stageNavigation.CurrentStage.Value))
                                         .Subscribe(state =>
                                         {
-                                            // This dereferences the current camera target, so the
-                                            // target set on this stage change must not be null.
+                                            // This dereferences the current camera target, so
+                                            // nothing runs while that target is null.
+                                            if (cameraComponent.CameraTarget.Value == null)
+                                            {
+                                                return;
+                                            }
                                             this.StageNavigationEntities.CurrentStageEvent = new StageNavigationEvent(state, recipeType.RecipeName, cameraComponent.State.Value, cameraComponent.CameraTarget.Value, cameraComponent.CameraTarget.Value.Type);
                                             EventSystem.Publish(this.StageNavigationEntities.CurrentStageEvent);
 
