@@ -103,8 +103,11 @@ public class StickDecorationSystem : SystemBehaviour
             {
                 // Takes the first inactive copy out of the pool while it is being dragged; it
                 // returns on a cancelled drop or is replaced after destruction.
-                GameObject findObj = Pool[stickDecoration.StickPrefab][0];
-                Pool[stickDecoration.StickPrefab].Remove(findObj);
+                GameObject findObj = Pool.ContainsKey(stickDecoration.StickPrefab) && Pool[stickDecoration.StickPrefab].Count > 0
+                    ? Pool[stickDecoration.StickPrefab][0]
+                    : CreateStickDecoration(stickDecoration, drag);
+                if (findObj == null) return;
+                if (Pool.ContainsKey(stickDecoration.StickPrefab)) Pool[stickDecoration.StickPrefab].Remove(findObj);
                 findObj.SetActive(true);
 
                 // One active copy per drag handle; a new drag replaces the previous entry.
@@ -160,9 +163,9 @@ public class StickDecorationSystem : SystemBehaviour
                                     // rotate, so it stays where it hit.
                                     rigidbody.constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionZ;
                                     go.transform.eulerAngles = new Vector3(
-                                        UnityEngine.Random.Range(stickDecoration.DipAngle.MinValue, stickDecoration.DipAngle.MinValue),
+                                        UnityEngine.Random.Range(stickDecoration.DipAngle.MinValue, stickDecoration.DipAngle.MaxValue),
                                         45.0f * (UnityEngine.Random.Range(0, 3) * 2 + 1),
-                                        UnityEngine.Random.Range(stickDecoration.DipAngle.MinValue, stickDecoration.DipAngle.MinValue));
+                                        UnityEngine.Random.Range(stickDecoration.DipAngle.MinValue, stickDecoration.DipAngle.MaxValue));
 
                                     // A single particle instance is created lazily and reused for
                                     // every landing.
