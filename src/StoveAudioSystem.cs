@@ -392,9 +392,10 @@ public class StoveAudioSystem : SystemBehaviour
 
             PourComponent pourComponent = c.GetComponent<PourComponent>();
 
-            // Every change in drag state, including a release, adds one more single-use
-            // subscription for the open sound. This means several open sounds can fire on the next
+            // Every change in drag state, including a release, replaces the single-use
+            // subscription for the open sound. Only one open sound can fire on the next
             // pour start.
+            SerialDisposable openDisposer = new SerialDisposable().AddTo(Disposer).AddTo(pourComponent.Disposer);
             dc.Dragging.DistinctUntilChanged().Subscribe(d =>
             {
                 if (d)
@@ -407,14 +408,14 @@ public class StoveAudioSystem : SystemBehaviour
                 }
 
                 // Open
-                pourComponent.State.DistinctUntilChanged().Where(s => s == PourState.Start).Take(1).Subscribe(_ =>
+                openDisposer.Disposable = pourComponent.State.DistinctUntilChanged().Where(s => s == PourState.Start).Take(1).Subscribe(_ =>
                 {
                     EventSystem.Publish(new AudioEvent
                     {
                         EventName = "stove/curry/open",
                         Options = new AudioOptions { PlayType = PlayType.Play }
                     });
-                }).AddTo(Disposer).AddTo(pourComponent.Disposer);
+                });
 
             }).AddTo(Disposer).AddTo(dc.Disposer);
 
