@@ -92,9 +92,9 @@ public class StoveSystem : SystemBehaviour
 					if (angle > stoveComponent.TuningAngle) {
 						var cross = Vector3.Cross(startDir, endDir);
 
-						// A positive z cross product means the drag turned one way around the
+						// A negative z cross product means the drag turned clockwise around the
 						// knob; the opposite direction never steps the heat.
-						if (cross.z > 0) {
+						if (cross.z < 0) {
 							return true;
 						}
 					}
