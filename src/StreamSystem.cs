@@ -228,6 +228,8 @@ public class StreamSystem : SystemBehaviour
         EventSystem.OnEvent<UtilitiesAndModulesLaunchedEvent>().Subscribe(evt => CurrentUtilitiesAndModulesEvent = evt).AddTo(Disposer);
         EventSystem.OnEvent<SettingsDataChangedEvent>().Subscribe(evt => CurrentSettingsDataEvent = evt).AddTo(Disposer);
         EventSystem.OnEvent<SettingsDataChangedEvent>().Where(evt => evt.Type == GameSettingsModuleType.CUSTOM).Subscribe(evt => CurrentCustomSettingsEvent = evt).AddTo(Disposer);
+        EventSystem.OnEvent<SettingsDataChangedEvent>().Where(evt => evt.Type == GameSettingsModuleType.MUSIC).Subscribe(evt => CurrentMusicSettingsEvent = evt).AddTo(Disposer);
+        EventSystem.OnEvent<SettingsDataChangedEvent>().Where(evt => evt.Type == GameSettingsModuleType.SFX).Subscribe(evt => CurrentSFXSettingsEvent = evt).AddTo(Disposer);
         // Recomputed on every navigation event. It is true only while the Feeding target is idle.
         EventSystem.OnEvent<StageNavigationEvent>().Subscribe(evt => FoodReady = evt.CameraTarget.Type == CameraTargetTag.Feeding && evt.CameraState == CameraState.Idle).AddTo(Disposer);
         EventSystem.OnEvent<LoadSceneEvent>().Subscribe(evt => CurrentLoadSceneEvent = evt).AddTo(Disposer);
