@@ -131,7 +131,7 @@ public class SwipeInventorySystem : SystemBehaviour
 
                     // Replaces the incremental move with the difference between where the
                     // rubber-banded position should be and where the lead inventory sits now.
-                    targetPosition = position - inventoriesContainer.LeadInventory.transform.position;
+                    targetPosition = inventoriesContainer.LeadInventory.transform.InverseTransformVector(position - inventoriesContainer.LeadInventory.transform.position);
                 }
 
                 currentDelta = currentPosition - previousPosition;
@@ -177,7 +177,7 @@ public class SwipeInventorySystem : SystemBehaviour
                             // so it cannot push against the spring.
                             var position = Vector3.SmoothDamp(inventoriesContainer.LeadInventory.transform.position, inventoriesContainer.LeadInventory.transform.position + offset, ref currentVelocity, inventoriesContainer.Elasticity);
 
-                            targetPosition = position - inventoriesContainer.LeadInventory.transform.position;
+                            targetPosition = inventoriesContainer.LeadInventory.transform.InverseTransformVector(position - inventoriesContainer.LeadInventory.transform.position);
 
                             inertiaTweener.Kill();
                             inertiaTweener = null;
