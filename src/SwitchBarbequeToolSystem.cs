@@ -80,6 +80,13 @@ public class SwitchBarbequeToolSystem : SystemBehaviour
             // Destroys every pooled list, so the next recipe creates its instances again.
             StartCoroutine(DestroyUtilities.Destroy(Pool.Values.ToList(), 0));
             Pool.Clear();
+
+            // The shown tool is not in the pool, so it is destroyed here as well.
+            if (BarbequeTool != null)
+            {
+               Destroy(BarbequeTool);
+               BarbequeTool = null;
+            }
          })
          .AddTo(Disposer);
 
