@@ -16,12 +16,6 @@ public class WaitForDoorSequence : WaypointSequence
 
     public bool ShouldKnock;
 
-    /// <summary>
-    /// This lives on the asset, so every sequence built from this asset shares it. Clearing it ends
-    /// door subscriptions for all of them.
-    /// </summary>
-    CompositeDisposable WaitForDoor = new CompositeDisposable();
-
     public override Sequence GetSequence(ISystem system, IEntity walkerEntity, WaypointComponent target)
     {
         if (!walkerEntity.HasComponent<ViewComponent>())
@@ -51,6 +45,7 @@ public class WaitForDoorSequence : WaypointSequence
         // Per built sequence. Once set, it stops a second resume and stops a later OnStart from
         // pausing again.
         bool hasFired = false;
+        var doorWait = new CompositeDisposable();
         waitForDoor.OnStart(() =>
        {
            if (walker != null && walker.CurrentWaypointSequence != null && !hasFired)
@@ -88,9 +83,9 @@ public class WaitForDoorSequence : WaypointSequence
                                        walker.CurrentWaypointSequence.Play();
                                        // Drops the IsOpen subscriptions so later door changes no
                                        // longer touch this animator.
-                                       WaitForDoor.Clear();
+                                       doorWait.Clear();
                                    }
-                               }).AddTo(WaitForDoor);
+                               }).AddTo(doorWait);
                        })
                        .AddTo(walker.Disposer);
            }
