@@ -63,9 +63,9 @@ public class WalkingAvoidanceSystem : SystemBehaviour
                     // Otherwise, continue walking.
                     if (hits.Count() > 0)
                     {
-                        // Only the first hit is checked for an agent; if the first hit is not an
-                        // agent, BlockAgent clears even when a later hit is one.
-                        var blockingAgent = hits.Select(r => r.transform.GetComponentInChildren<NavMeshAgent>()).FirstOrDefault();
+                        // The first hit that carries an agent becomes BlockAgent; it clears only
+                        // when no hit is an agent.
+                        var blockingAgent = hits.Select(r => r.transform.GetComponentInChildren<NavMeshAgent>()).Where(a => a != null).FirstOrDefault();
                         if (blockingAgent != null)
                         {
                             avoidance.BlockAgent.Value = blockingAgent.transform;
