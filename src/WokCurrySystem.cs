@@ -26,6 +26,8 @@ public class WokCurrySystem : SystemBehaviour
 
     private Dictionary<GameObject, List<GameObject>> Pool = new Dictionary<GameObject, List<GameObject>>();
 
+    private Dictionary<WokComponent, Vector3[]> MouthColliderBase = new Dictionary<WokComponent, Vector3[]>();
+
     private Dictionary<GameObject, ColorComponent> ColorTable = new Dictionary<GameObject, ColorComponent>();    
 
     private IGroup WokEntities;
@@ -206,9 +208,16 @@ public class WokCurrySystem : SystemBehaviour
 
                     // The original collider centre and size are captured once so every percentage
                     // update scales from the same base.
-                    var center = wokPanMouthComponent.Collider.center;
+                    if (!this.MouthColliderBase.ContainsKey(wokPanMouthComponent))
+                    {
+                        this.MouthColliderBase.Add(wokPanMouthComponent, new[] { wokPanMouthComponent.Collider.center, wokPanMouthComponent.Collider.size });
+                    }
+
+                    var center = this.MouthColliderBase[wokPanMouthComponent][0];
 
                     var size = wokPanMouthComponent.Collider.size;                   
+
+                    size = this.MouthColliderBase[wokPanMouthComponent][1];
 
                     this.CurryEntities.OnAdd().Subscribe(curryEntity =>
                     {
