@@ -30,6 +30,10 @@ public class WokRiceSystem : SystemBehaviour
     /// </summary>
     readonly Dictionary<GameObject, List<GameObject>> Pool = new Dictionary<GameObject, List<GameObject>>();
     readonly CompositeDisposable RiceDisposer = new CompositeDisposable();
+    /// <summary>
+    /// Instances taken out of the pool, keyed by instance, with the prefab they came from.
+    /// </summary>
+    readonly Dictionary<GameObject, GameObject> CheckedOutRices = new Dictionary<GameObject, GameObject>();
 
     /// <summary>
     /// This is not an owned list. The drag handler points it at the pool's own list through
@@ -112,6 +116,13 @@ public class WokRiceSystem : SystemBehaviour
 						}
 						else
                         {
+							foreach (var pair in CheckedOutRices.Where(p => p.Value == addRice.RicePrefab).ToList())
+                            {
+								// An instance whose return handler is still live goes back through
+								// that handler; otherwise it is returned here.
+								if (pair.Key != null) pair.Key.SetActive(false);
+								if (CheckedOutRices.Remove(pair.Key) && pair.Key != null) Pool[addRice.RicePrefab].Add(pair.Key);
+							}
 							foreach (var rice in Pool[addRice.RicePrefab])
                             {
 								if (rice == null) continue;
@@ -242,6 +253,7 @@ public class WokRiceSystem : SystemBehaviour
                                                 // the same list back under its key leaves the pool's
                                                 // contents unchanged.
                                                 SelectedRices.Remove(rice);
+                                                CheckedOutRices[rice] = ricePrefab;
                                                 Pool[ricePrefab] = SelectedRices;
 
                                                 // FirstOrDefault returns the rice to the pool only
@@ -251,6 +263,7 @@ public class WokRiceSystem : SystemBehaviour
                     								.FirstOrDefault()
                     								.Subscribe(_ =>
                                                     {
+                    									CheckedOutRices.Remove(rice);
                     									Pool[ricePrefab].Add(rice);
                     								})
                     								.AddTo(Disposer)
