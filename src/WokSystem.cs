@@ -62,6 +62,10 @@ public class WokSystem : SystemBehaviour
                     wokComponent.State.Value = WokState.Raw;
                 }
             }
+            if (wokComponent == null) {
+                previousStepStage = e.State;
+                return;
+            }
 
             if (e.State.Step == Step.Step3 && e.State.Stage == Stage.Stage1) {
                 wokComponent.State.Value = WokState.Raw;
