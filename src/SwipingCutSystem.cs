@@ -49,11 +49,12 @@ public class SwipingCutSystem : SystemBehaviour
 
     private void OnDependenciesLoaded()
     {
-        // CombineLatest fires again whenever either group adds an entity, so an existing line
-        // entity can be paired again with a new knife and its touch areas subscribed a second
-        // time.
+        // CombineLatest fires again whenever either group adds an entity, so each later add
+        // pairs with the latest of the other; a line entity is wired only on its first pairing.
+        var wiredLines = new System.Collections.Generic.HashSet<object>();
         Observable.CombineLatest(LineEntities.OnAdd(), KnifeEntities.OnAdd(), (lineEntity, knifeEntity) =>
         {
+            if (!wiredLines.Add(lineEntity)) return false;
             var interactable = lineEntity.GetComponent<InteractableComponent>();
             var knifeComponent = knifeEntity.GetComponent<KnifeComponent>();
             // Just past the near clip plane, so ScreenToWorldPoint puts the trail in front of
