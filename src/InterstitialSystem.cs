@@ -52,7 +52,18 @@ public class InterstitialSystem : SystemBehaviour
                     // the kitchen.
                     if (DPInterstitial.InterstitialData.interstitialEnabled && !IsUnlocked && GameDataSystem.HasEnteredKitchenAnySession.Value == true && QualitySettingsSystem.Performance.Value > DevicePerformance.Low)
                     {
+                        // Data can be enabled with nothing to show; then no hide follows, so the
+                        // kitchen loads at once.
+                        bool shown = false;
+                        System.Action onShown = () => shown = true;
+                        DPInterstitial.OnShowInterstitial += onShown;
                         DPInterstitial.ShowInterstitial();
+                        DPInterstitial.OnShowInterstitial -= onShown;
+                        if (!shown)
+                        {
+                            LoadScenes();
+                            return;
+                        }
                         // LoadScenes removes this handler itself, so the kitchen loads once when
                         // the ad hides.
                         DPInterstitial.OnHideInterstitial += LoadScenes;
