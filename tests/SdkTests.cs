@@ -3,6 +3,8 @@ using System.Linq;
 using AlphaECS;
 using DRATEREX.Base.GameSettings;
 using DRATEREX.IAP;
+using DRATEREX.Interstitial;
+using DRATEREX.Interstitial.Core;
 using Fabric;
 using UniRx;
 using UnityEngine;
@@ -70,6 +72,36 @@ public class SdkTests
         Assert.False(SceneManager.GetSceneByName("Intro").isLoaded);
         Assert.True(SceneManager.GetSceneByName("Kitchen").isLoaded);
         Assert.NotNull(GameObject.Find("Stove"));
+    }
+
+    [Fact]
+    public void AReturningPlayerGoesOnToTheKitchenWhenTheInterstitialsAreOnButNoneMayShow()
+    {
+        var dataFolder = StartTests.DataFolder();
+        ComposeIntro(dataFolder);
+        ShopTests.Click(IntroUI.GetComponentInChildren<Button>().gameObject);
+        EngineHost.Run(120);
+
+        // The next session, on a device above the low tier: the interstitial prefab, and a config
+        // that switches interstitials on while its only entry may not show.
+        ComposeIntro(dataFolder);
+        Publish(new QualityLevelEvent(2));
+        var prefab = new GameObject("DPInterstitial", typeof(DPInterstitialManager));
+        var orientation = new GameObject("Landscape");
+        orientation.SetActive(false);
+        orientation.transform.SetParent(prefab.transform);
+        Wire(prefab.GetComponent<DPInterstitialManager>(), ("landscape", orientation), ("portrait", orientation));
+        EngineHost.RegisterResource("DPInterstitial", prefab);
+        var config = new DPInterstitialData { APIVersion = "3", interstitialEnabled = true, interstitialDisplayDurationTime = 5 };
+        config.interstitialsData.Add(new InterstitialData { interstitialImageName = "Promo", canShow = false });
+        DPInterstitial.InitializeTest(JsonUtility.ToJson(config));
+
+        ShopTests.Click(IntroUI.GetComponentInChildren<Button>().gameObject);
+        EngineHost.Run(120);
+        Assert.False(SceneManager.GetSceneByName("Intro").isLoaded);
+        Assert.True(SceneManager.GetSceneByName("Kitchen").isLoaded);
+        // The interstitial settings outlive a session, as statics do: switch them off for the next test.
+        DPInterstitial.InitializeTest("{}");
     }
 
     [Fact]

@@ -19,6 +19,7 @@ public class ShopTests : IDisposable
     const string BundleID = IAPSetupSystem.DPIAPItemIDPrefix + "recipe_bundle01";
     readonly List<string> log = new List<string>();
     DataProxy bundle;
+    readonly List<DataProxy> bundleMembers = new List<DataProxy>();
     UIItem item;
     GameObject restoreButton;
     GameObject shopSign;
@@ -56,6 +57,7 @@ public class ShopTests : IDisposable
             bundle = ScriptableObject.CreateInstance<DataProxy>();
             bundle.Id = Id.recipe_bundle01;
             bundle.HasUnlocked = new BoolReactiveProperty(false);
+            bundle.DataProxies = bundleMembers;
             EngineHost.RegisterResource("CompositeDataProxies/recipe_bundle01", bundle);
             EngineHost.RegisterScene(UILoader.OverlayScenePath, Overlay);
 
@@ -169,6 +171,18 @@ public class ShopTests : IDisposable
     }
 
     [Fact]
+    public void AnOwnedBundleWithAnUnassignedMemberSlotUnlocksItsPacks()
+    {
+        var recipes = ScriptableObject.CreateInstance<DataProxy>();
+        recipes.HasUnlocked = new BoolReactiveProperty(false);
+        // The bundle's member list holds one slot left unassigned in the inspector.
+        bundleMembers.AddRange(new[] { recipes, null });
+        Compose("google", BundleID);
+        Assert.True(bundle.HasUnlocked.Value);
+        Assert.True(recipes.HasUnlocked.Value);
+    }
+
+    [Fact]
     public void AProductOwnedSinceTheLastSessionShowsBought()
     {
         var dataFolder = StartTests.DataFolder();
@@ -197,6 +211,24 @@ public class ShopTests : IDisposable
         Assert.False(EngineHost.QuitRequested);
         PressBack();
         Assert.True(EngineHost.QuitRequested);
+    }
+
+    [Fact]
+    public void ASignThatOpensTheFoodMenuAndTheFridgeShopOpensTheStore()
+    {
+        Compose("google");
+        var preference = ScriptableObject.CreateInstance<EnablerPreference>();
+        preference.Enablables = new List<EnablableCommand>
+        {
+            new EnablableCommand(EnablableType.FoodMenu, AnimatorCommands.Enabling, Vector2.zero),
+            new EnablableCommand(EnablableType.FridgeShop, AnimatorCommands.Enabling, Vector2.zero)
+        };
+        var fridgeSign = Entity("FridgeSign", go => go.GetComponent<EnablerComponent>().Preference = new EnablerPreferenceReactiveProperty(preference),
+            typeof(EnablerComponent));
+        Assert.False(item.isActiveAndEnabled);
+
+        Click(fridgeSign);
+        Assert.True(item.isActiveAndEnabled);
     }
 
     [Fact]
