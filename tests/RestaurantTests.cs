@@ -92,6 +92,33 @@ public class RestaurantTests
         }
     }
 
+    [Fact]
+    public void CoinsLyingThereBeforeTheCameraAreEachSavedOnceByATapEvenWhenAnotherCameraComes()
+    {
+        CollectableItemComponent[] coins = null;
+        CoinComponent player = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            var system = GameStart.SystemOf<CoinSystem>();
+            system.CoinText = new GameObject("Coins").AddComponent<Text>();
+            system.TweenTarget = new GameObject("Counter").AddComponent<RectTransform>();
+            player = Part<CoinComponent>(Entity("Player", go => Part<PlayerDataComponent>(go).PlayerID = "P1",
+                typeof(ViewComponent), typeof(CoinComponent), typeof(PlayerDataComponent)));
+            coins = new[] { 1, 10 }.Select(amount => Part<CollectableItemComponent>(Entity("Coin", go => Part<CoinComponent>(go).Amount.Value = amount,
+                typeof(ViewComponent), typeof(CoinComponent), typeof(CollectableItemComponent), typeof(Rigidbody)))).ToArray();
+            Camera();
+        });
+        EngineHost.Step();
+        Camera();
+        EngineHost.Step();
+
+        Click(coins[1]);
+        EngineHost.Run(60);
+        Assert.All(coins, coin => Assert.True(coin.IsCollected.Value));
+        Assert.Equal(11, player.Amount.Value);
+        Assert.Equal(11, PlayerPrefs.GetInt("P1" + PlayerKeys.Coins));
+    }
+
     static PathComponent Path(params Vector3[] points)
     {
         var path = new GameObject("Path").AddComponent<PathComponent>();
@@ -131,6 +158,39 @@ public class RestaurantTests
         Assert.Null(Part<WalkerComponent>(customer).Path.Value);
         Assert.Null(entry.CurrentOccupant.Value);
         Assert.Null(exit.CurrentOccupant.Value);
+    }
+
+    [Fact]
+    public void TwoCustomersKnockingAtTheShutDoorBothWalkInWhenItOpens()
+    {
+        var knock = ScriptableObject.CreateInstance<WaitForDoorSequence>();
+        knock.ShouldKnock = true;
+        DoorComponent door = null;
+        GameObject[] customers = null;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            door = Part<DoorComponent>(Entity("Door", go => Part<DoorComponent>(go).IsOpen = new UniRx.BoolReactiveProperty(false), typeof(DoorComponent)));
+            customers = new[] { -2f, 2f }.Select(x => Entity("Customer", go =>
+            {
+                go.transform.position = new Vector3(x, 0, 0);
+                Part<CharacterComponent>(go).State.Value = CharacterState.Entering;
+                Part<WalkerComponent>(go).MovementSpeed = 10;
+            }, typeof(ViewComponent), typeof(WalkerComponent), typeof(Animator), typeof(CharacterComponent))).ToArray();
+        });
+        var walkers = customers.Select(Part<WalkerComponent>).ToList();
+        foreach (var walker in walkers)
+        {
+            walker.Path.Value = Path(walker.transform.position + Vector3.forward);
+            walker.Path.Value.Waypoints[0].Sequences.Add(knock);
+        }
+        EngineHost.Run(60);
+        Assert.All(customers, customer => Assert.True(Part<Animator>(customer).GetBool(AnimatorParameters.Knocking)));
+        Assert.All(walkers, walker => Assert.NotNull(walker.Path.Value));
+
+        door.IsOpen.Value = true;
+        Assert.All(customers, customer => Assert.False(Part<Animator>(customer).GetBool(AnimatorParameters.Knocking)));
+        EngineHost.Run(90);
+        Assert.All(walkers, walker => Assert.Null(walker.Path.Value));
     }
 
     [Fact]
@@ -202,6 +262,35 @@ public class RestaurantTests
         Assert.Equal(2, spawner.transform.childCount);
         Assert.NotEqual(second.name, spawner.transform.GetChild(1).name);
         Assert.Equal(Vector3.zero, spawner.transform.GetChild(1).position);
+    }
+
+    [Fact]
+    public void OnALowDeviceEachCharacterThatLeavesIsReplacedRoundAfterRound()
+    {
+        CharacterSpawningSystem spawner = null;
+        var memory = EngineHost.SystemMemorySize;
+        GameStart.Compose(StartTests.DataFolder(), container =>
+        {
+            EngineHost.SystemMemorySize = 1000;
+            spawner = GameStart.SystemOf<CharacterSpawningSystem>();
+            foreach (var name in new[] { "A", "B", "C" })
+                EngineHost.RegisterResource("Characters/" + name, Prefab(name, typeof(ViewComponent), typeof(CharacterComponent), typeof(WalkerComponent)));
+            Set(spawner, "CharacterPrefabPaths", new List<string> { "A", "B", "C" });
+            Set(spawner, "SpawnPositions", new List<Transform> { Thing("Spawn0").transform, Thing("Spawn1").transform });
+        });
+        EngineHost.SystemMemorySize = memory;
+        EngineHost.Step();
+
+        for (var round = 0; round < 6; round++)
+        {
+            var last = spawner.transform.GetChild(spawner.transform.childCount - 1);
+            var state = Part<CharacterComponent>(last.gameObject).State;
+            state.Value = CharacterState.Leaving;
+            state.Value = CharacterState.Patrolling;
+            EngineHost.Step();
+            Assert.True(last == null);
+            Assert.Equal(2, spawner.transform.childCount);
+        }
     }
 
     static readonly Type[] CustomerParts = { typeof(ViewComponent), typeof(CharacterComponent), typeof(EaterComponent), typeof(WalkerComponent),
