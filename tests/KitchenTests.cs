@@ -431,6 +431,66 @@ public class KitchenTests
     }
 
     [Fact]
+    public void ABlenderPressedBeforeAnyBladeIsChosenStillBlendsWhatFellIntoIt()
+    {
+        (BlenderComponent blender, StageToggle button) kitchen = default;
+        GameStart.Compose(StartTests.DataFolder(), _ => kitchen = Blender());
+        var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
+        apple.Prefab = new GameObject("ApplePrefab");
+        apple.Prefab.AddComponent<FoodTypeComponent>().Type = FoodType.Apple;
+        Publish(new OutsideFoodComponentAdd(apple));
+        // A slice of it falls into the blender's absorb area.
+        var slice = Food("AppleSlice", new Vector3(0, 0.05f, 0));
+        slice.gameObject.AddComponent<SliceComponent>().StartingVolume = 10;
+        slice.GetComponent<SliceComponent>().Volume.Value = 10;
+        slice.gameObject.AddComponent<VolumeComponent>();
+        slice.gameObject.AddComponent<ColorComponent>();
+        EngineHost.Step();
+        EngineHost.SendTrigger("OnTriggerEnter", kitchen.blender.GetComponentInChildren<AbsorbComponent>().GetComponent<Collider>(), slice);
+
+        Tap(kitchen.button);
+        Assert.True(kitchen.button.IsOn);
+        EngineHost.Run(48);
+        Assert.Equal(800f, kitchen.blender.CurrentCapacity.Value);
+        Assert.Equal(1f, kitchen.blender.Percent.Value);
+    }
+
+    [Fact]
+    public void FoodDroppedInWhileTheCameraComesBackToTheBlenderStaysThereOnceItArrives()
+    {
+        (BlenderComponent blender, StageToggle button) kitchen = default;
+        CameraTarget table = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            kitchen = Blender();
+            Wake<BlenderMushComponent>(Asleep("Mush", typeof(BlenderMushComponent), typeof(DragComponent)));
+            table = Asleep("TableView", typeof(CameraTarget)).GetComponent<CameraTarget>();
+            table.Type = CameraTargetTag.Table;
+            table.TargetTransform = new GameObject("TableSpot").transform;
+            table.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
+            table.SequenceOptions.Duration = 1;
+            Wake<CameraTarget>(table.gameObject);
+        });
+        var camera = UnityEngine.Object.FindObjectOfType<CameraComponent>();
+        var blenderView = camera.CameraTarget.Value;
+        EngineHost.Run(65);
+
+        // Off to the table and back; the apple goes in while the camera is still on its way.
+        camera.CameraTarget.Value = table;
+        EngineHost.Run(65);
+        Assert.False(kitchen.blender.IsOpen.Value);
+        camera.CameraTarget.Value = blenderView;
+        var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
+        apple.Prefab = new GameObject("ApplePrefab");
+        apple.Prefab.AddComponent<FoodTypeComponent>().Type = FoodType.Apple;
+        Publish(new OutsideFoodComponentAdd(apple));
+        EngineHost.Run(65);
+        Assert.Equal(CameraState.Idle, camera.State.Value);
+        Assert.True(kitchen.blender.IsOpen.Value);
+        Assert.Equal(800f, kitchen.blender.TargetCapacity);
+    }
+
+    [Fact]
     public void TappingTheBlendersLidOpensItWithTheOpenSoundAndClosesItWithTheCloseSoundAfterItsDelay()
     {
         BlenderLidComponent lid = null;
@@ -755,6 +815,55 @@ public class KitchenTests
         Assert.False(absorb.IsOn);
         EngineHost.Step();
         Assert.True(absorb.IsOn);
+    }
+
+    [Fact]
+    public void TheLastLeafPulledFromALettuceFallsIntoTheBowlAndOnlyThenIsTheHeadGone()
+    {
+        CameraTarget view = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            view = CameraAndView(CameraTargetTag.Slice).view;
+            var addDish = Plate("Bowl").addDish;
+            addDish.InputAnchor = new GameObject("Anchor").AddComponent<InputAnchorComponent>();
+            addDish.InputAnchor.InputAnchor = addDish.InputAnchor.transform;
+            addDish.InputAnchor.transform.position = new Vector3(5, 2, 20);
+            var parts = new[] { typeof(LettuceComponent), typeof(ViewComponent), typeof(InteractableComponent) };
+            var romaine = Asleep("Romaine", parts);
+            romaine.GetComponent<LettuceComponent>().IsSelected.Value = true;
+            Wake<LettuceComponent>(romaine);
+            // The head's one leaf holds one piece, kinematic until it reaches the bowl.
+            var prefab = Prefab("Romaine", parts);
+            var leaf = new GameObject("Leaf").transform;
+            leaf.SetParent(prefab.transform);
+            leaf.position = new Vector3(0, 2, 20);
+            var piece = new GameObject("Piece", typeof(Rigidbody), typeof(MeshFilter));
+            piece.transform.SetParent(leaf, false);
+            piece.GetComponent<Rigidbody>().isKinematic = true;
+            piece.GetComponent<MeshFilter>().sharedMesh = BoxMesh(Vector3.one * 0.1f);
+            prefab.GetComponent<LettuceComponent>().Leaves = new List<Transform> { leaf };
+            prefab.GetComponent<LettuceComponent>().PickForce = 0.01f;
+            GameStart.SystemOf<SaladSystem>().LettucePrefabs = new[] { prefab };
+            GameStart.SystemOf<SaladSystem>().LettuceParent = new GameObject("Board").transform;
+        });
+        Progress(RecipeType.Salad, Step.Step1, Stage.Stage2, view);
+        var fresh = GameStart.SystemOf<SaladSystem>().LettuceParent.GetComponentInChildren<LettuceComponent>();
+        var pulled = fresh.Leaves[0];
+        var piece = pulled.GetChild(0).gameObject;
+        EngineHost.Run(90);
+
+        // The leaf is dragged toward the bowl and let go.
+        var drag = new PointerEventData(null) { delta = new Vector2(200, 0), pointerCurrentRaycast = new RaycastResult { worldPosition = pulled.position } };
+        Send(pulled.gameObject, ExecuteEvents.dragHandler, drag);
+        Send(pulled.gameObject, ExecuteEvents.endDragHandler);
+        Assert.Empty(fresh.Leaves);
+        EngineHost.Run(10);
+        Assert.True(fresh != null);
+        EngineHost.Run(30);
+        Assert.True(piece != null);
+        Assert.False(piece.GetComponent<Rigidbody>().isKinematic);
+        Assert.Null(piece.transform.parent);
+        Assert.True(fresh == null);
     }
 
     // A box of that size about its origin, its faces turned outward: a closed mesh, so ShapeSystem measures its volume.
