@@ -322,6 +322,50 @@ public class KitchenTests
         Assert.Same(oven.Light.FinshOn, oven.Light.Light.material);
     }
 
+    // Turns the camera to the cleaning view and lets it settle there, as at the end of a recipe.
+    static void SettleOnTheCleaningView()
+    {
+        var cleaning = Asleep("CleaningView", typeof(CameraTarget)).GetComponent<CameraTarget>();
+        cleaning.Type = CameraTargetTag.Cleaning;
+        cleaning.TargetTransform = new GameObject("Sink").transform;
+        cleaning.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
+        UnityEngine.Object.FindObjectOfType<CameraComponent>().CameraTarget.Value = Wake<CameraTarget>(cleaning.gameObject);
+        EngineHost.Run(61);
+        Assert.Equal(CameraState.Idle, UnityEngine.Object.FindObjectOfType<CameraComponent>().State.Value);
+    }
+
+    static StageToggle OvenToolToggle(OvenToolType type)
+    {
+        var tool = Asleep(type + "Tool", typeof(OvenToolComponent), typeof(StageToggle));
+        var prefab = Prefab(type.ToString(), typeof(OvenTool));
+        prefab.GetComponent<OvenTool>().Type = type;
+        tool.GetComponent<OvenToolComponent>().ToolPrefab = prefab;
+        return Wake<StageToggle>(tool);
+    }
+
+    [Fact]
+    public void AfterTheCleaningViewTheOvenPutsItsToolBackWhenAnotherIsChosen()
+    {
+        (StageToggle plate, StageToggle grill) tools = default;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            Oven();
+            tools = (OvenToolToggle(OvenToolType.Plate), OvenToolToggle(OvenToolType.Grill));
+            RecipeScenes();
+        });
+        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
+        var changed = Published<OvenToolChangedEvent>();
+        Tap(tools.plate);
+        var plate = GameStart.SystemOf<OvenSystem>().GetComponentInChildren<OvenTool>();
+        Assert.Equal(OvenToolType.Plate, plate.Type);
+
+        SettleOnTheCleaningView();
+        changed.Clear();
+        Tap(tools.grill);
+        Assert.False(plate.gameObject.activeSelf);
+        Assert.Equal(new[] { OvenToolType.None }, changed.Select(e => e.Type));
+    }
+
     [Fact]
     public void APizzaBakesInAnOvenSwitchedOn()
     {
@@ -352,8 +396,8 @@ public class KitchenTests
         Assert.Equal(0.45f, pizza.PizzaSauce.GetComponent<MeshFilter>().mesh.colors[0].b, 4);
     }
 
-    [Fact]
-    public void TappingTheStoveKnobStepsTheHeatInThirdsAndWrapsToOff()
+    // A stove as the kitchen holds it, its knob the touch area, and the camera settled on it.
+    static StoveComponent Stove()
     {
         StoveComponent stove = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
@@ -371,6 +415,13 @@ public class KitchenTests
             Wake<StoveComponent>(entity);
         });
         EngineHost.Run(61);
+        return stove;
+    }
+
+    [Fact]
+    public void TappingTheStoveKnobStepsTheHeatInThirdsAndWrapsToOff()
+    {
+        var stove = Stove();
 
         Click(stove.Button);
         EngineHost.Run(5);
@@ -385,6 +436,28 @@ public class KitchenTests
         EngineHost.Run(6);
         Assert.Equal(0f, stove.stoveHeat.Value);
         Assert.Same(stove.LightMaterials[1], stove.Light.GetComponent<MeshRenderer>().sharedMaterial);
+    }
+
+    [Fact]
+    public void DraggingTheStoveKnobClockwisePastItsTuningAngleStepsTheHeat()
+    {
+        var stove = Stove();
+        var knob = (Vector2)UnityEngine.Object.FindObjectOfType<Camera>().WorldToScreenPoint(stove.Button.position);
+        void Drag(Vector2 from, Vector2 to)
+        {
+            Send(stove.Button.gameObject, ExecuteEvents.pointerDownHandler, new PointerEventData(null) { position = knob + from });
+            Send(stove.Button.gameObject, ExecuteEvents.pointerUpHandler, new PointerEventData(null) { position = knob + to });
+            EngineHost.Run(7);
+        }
+
+        // From right of the knob round to below it: clockwise, 96 degrees.
+        Drag(new Vector2(100, 0), new Vector2(-10, -100));
+        Assert.Equal(1f, stove.stoveHeat.Value);
+        Assert.Equal(90f, stove.Button.localEulerAngles.y, 3);
+
+        // The same turn back is counter-clockwise and leaves the heat as it is.
+        Drag(new Vector2(-10, -100), new Vector2(100, 0));
+        Assert.Equal(1f, stove.stoveHeat.Value);
     }
 
     // A blender as the kitchen holds it, with its speed-2 button and the camera looking at it.
@@ -1023,8 +1096,8 @@ public class KitchenTests
         return Wake<BarbecueToolComponent>(tool);
     }
 
-    [Fact]
-    public void ChoosingABarbecueToolMountsItsCopyAndSetsHowTheBarbecueHeats()
+    // A barbecue as the kitchen holds it, with its grill and skewer tools, in a recipe just started.
+    static (BarbecueComponent barbecue, BarbecueToolComponent grill, BarbecueToolComponent skewer) Barbecue()
     {
         (BarbecueComponent barbecue, BarbecueToolComponent grill, BarbecueToolComponent skewer) bbq = default;
         GameStart.Compose(StartTests.DataFolder(), _ =>
@@ -1037,6 +1110,13 @@ public class KitchenTests
             RecipeScenes();
         });
         GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
+        return bbq;
+    }
+
+    [Fact]
+    public void ChoosingABarbecueToolMountsItsCopyAndSetsHowTheBarbecueHeats()
+    {
+        var bbq = Barbecue();
         var heater = bbq.barbecue.GetComponent<HeaterComponent>();
 
         Tap(bbq.grill);
@@ -1050,5 +1130,22 @@ public class KitchenTests
         Assert.Equal("Skewer(Clone)", bbq.barbecue.CurrentTool.Value.name);
         Assert.Equal(HeatType.Fry, heater.HeatType.Value);
         Assert.Equal(0.03f, heater.HeatDepth, 5);
+    }
+
+    [Fact]
+    public void TheCleaningViewDropsTheShownBarbecueToolSoAnotherCanBeChosen()
+    {
+        var bbq = Barbecue();
+        Tap(bbq.grill);
+        var grill = bbq.barbecue.CurrentTool.Value;
+        Assert.True(grill.activeSelf);
+
+        SettleOnTheCleaningView();
+        Assert.True(grill == null);
+        Assert.True(bbq.barbecue.CurrentTool.Value == null);
+
+        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
+        Tap(bbq.skewer);
+        Assert.Equal("Skewer(Clone)", bbq.barbecue.CurrentTool.Value.name);
     }
 }
