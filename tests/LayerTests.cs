@@ -71,6 +71,51 @@ public class LayerTests
         Assert.Equal(board, (Vector2)slices[1].Start);
     }
 
+    // The camera, a cutting line (drawn when lineParts has a LineRenderer) and two knives, each set to the given type.
+    static (Camera, GameObject area) LineAndTwoKnives(KnifeType type, params Type[] lineParts)
+    {
+        Camera camera = null;
+        GameObject area = null;
+        var knives = new List<KnifeComponent>();
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            camera = Camera(Vector3.zero, Quaternion.identity);
+            area = new GameObject("TouchArea");
+            Entity("Line", go => go.GetComponent<InteractableComponent>().TouchAreas = new[] { area.transform },
+                lineParts.Concat(new[] { typeof(InteractableComponent), typeof(LineComponent) }).ToArray());
+            for (int i = 0; i < 2; i++)
+                knives.Add(Entity("Knife", null, typeof(KnifeComponent), typeof(StageToggle)).GetComponent<KnifeComponent>());
+        });
+        // The player picks the knife (a tap on a cutting board sets every knife so).
+        knives.ForEach(knife => knife.Type.Value = type);
+        EngineHost.Step();
+        return (camera, area);
+    }
+
+    [Fact]
+    public void WithTwoKnivesAboutEachChefsKnifeSwipeOverFoodCutsOnce()
+    {
+        var (camera, area) = LineAndTwoKnives(KnifeType.ChefsKnife);
+        var slices = Published<SliceData>();
+        Vector2 carrot = camera.WorldToScreenPoint(Box("Carrot", "Food00", new Vector3(0, 0, 2), 0.5f).transform.position);
+
+        Send(area, ExecuteEvents.beginDragHandler, carrot + Vector2.left * 100);
+        Send(area, ExecuteEvents.dragHandler, carrot);
+        Assert.Single(slices);
+    }
+
+    [Fact]
+    public void WithTwoKnivesAboutABreadKnifeStrokeIsDrawnOnceAndCutsOnceOnRelease()
+    {
+        var (_, area) = LineAndTwoKnives(KnifeType.BreadKnife, typeof(ViewComponent), typeof(LineRenderer));
+        var slices = Published<SliceData>();
+
+        Send(area, ExecuteEvents.pointerDownHandler, new Vector2(100, 100));
+        EngineHost.Step();
+        Send(area, ExecuteEvents.pointerUpHandler, new Vector2(300, 100));
+        Assert.Equal(new[] { false, true }, slices.Select(slice => slice.Release));
+    }
+
     [Fact]
     public void TheSpongeWipesTheSpotsItPassesOverAndTheClothIsCleanOnceAnEighthIsLeft()
     {
@@ -259,6 +304,16 @@ public class LayerTests
         other.transform.position = new Vector3(5, 0, 1);
         EngineHost.Run(2);
         Assert.Equal(target.position, walker.destination);
+    }
+
+    [Fact]
+    public void AWalkerMeetingAnotherHeadOnStepsAsideThoughSomethingThatIsNoWalkerIsNearer()
+    {
+        var (walker, _, _) = Walkers(180);
+        // A bench on the NavMesh layer, between the two and nearer the walker.
+        Box("Bench", "NavMesh", new Vector3(0, 0, 0.4f), 0.3f);
+        EngineHost.Step();
+        Assert.Equal(new Vector3(-1.5f, 0, 0), walker.destination);
     }
 
     [Fact]

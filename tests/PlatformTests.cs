@@ -20,10 +20,11 @@ public class PlatformTests : IDisposable
 
     public void Dispose() => (EngineHost.ScreenWidth, EngineHost.ScreenHeight, EngineHost.SystemMemorySize) = device;
 
-    // The main camera, which the camera transition system moves to a target in half a second.
+    // The main camera, which the camera transition system moves to a target in half a second. Its rig
+    // comes first, so that a camera made after the start has it when it joins the camera group.
     static CameraComponent MainCamera()
     {
-        var camera = Entity("Main Camera", null, typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent), typeof(NestedCamera));
+        var camera = Entity("Main Camera", null, typeof(NestedCamera), typeof(Camera), typeof(PhysicsRaycaster), typeof(CameraComponent));
         var rig = camera.GetComponent<NestedCamera>();
         rig.TranslationTransform = camera.transform;
         rig.RotationTransform = rig.ZoomTransform = new GameObject("Rig").transform;
@@ -212,6 +213,35 @@ public class PlatformTests : IDisposable
 
         camera.CameraTarget.Value = table;
         Assert.False(jars.IsOn);
+    }
+
+    [Fact]
+    public void StageTogglesMadeBeforeTheCameraEachSwitchOnAtTheirOwnTag()
+    {
+        CameraTarget blender = null, table = null;
+        StageToggle jars = null, plates = null;
+        StageToggle Tagged(string name, CameraTargetTag tag)
+        {
+            var tagged = Entity(name, null, typeof(CameraTagComponent), typeof(StageToggle), typeof(ViewComponent));
+            tagged.GetComponent<CameraTagComponent>().Tag = tag;
+            return tagged.GetComponent<StageToggle>();
+        }
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            (jars, plates) = (Tagged("Jars", CameraTargetTag.Blender), Tagged("Plates", CameraTargetTag.Table));
+            (blender, table) = (Target(CameraTargetTag.Blender), Target(CameraTargetTag.Table));
+        });
+        EngineHost.Step();
+        // The camera comes after the start, as a scene loaded later brings it.
+        var camera = MainCamera();
+        EngineHost.Step();
+        camera.CameraTarget.Value = blender;
+        EngineHost.Run(31);
+        Assert.Equal((true, false), (jars.IsOn, plates.IsOn));
+
+        camera.CameraTarget.Value = table;
+        EngineHost.Run(31);
+        Assert.Equal((false, true), (jars.IsOn, plates.IsOn));
     }
 
     [Fact]
