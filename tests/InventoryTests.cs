@@ -199,6 +199,42 @@ public class InventoryTests
     }
 
     [Fact]
+    public void TheOpenKitchenButtonLeavesTheCameraWhereItIsWhenItsTargetGoesWhileFoodIsStillOut()
+    {
+        OpenKitchenPanelComponent panel = null;
+        CameraComponent camera = null;
+        InventoryComponent slot = null;
+        GameObject piece = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            GameStart.SystemOf<OpenKitchenSystem>().BackPanelToggle = new GameObject("Back").AddComponent<StageToggle>();
+            panel = Asleep("OpenKitchen", typeof(OpenKitchenPanelComponent), typeof(StageToggle)).GetComponent<OpenKitchenPanelComponent>();
+            panel.Toggle = new GameObject("Button").AddComponent<StageToggle>();
+            panel.InputBlocker = new GameObject("Blocker").AddComponent<Image>();
+            panel.Target = Target(CameraTargetTag.Stove);
+            Wake<OpenKitchenPanelComponent>(panel.gameObject);
+            slot = Slot("Slot");
+            piece = Wake<ViewComponent>(Food(Asleep("Carrot", FoodParts), FoodType.Carrot)).gameObject;
+            camera = Camera(CameraTargetTag.Table);
+        });
+        EngineHost.Step();
+        var table = camera.CameraTarget.Value;
+        var food = new GameObject("SlotIngredient").AddComponent<OutsideFoodComponent>();
+        food.Pieces.Add(piece.GetComponent<EntityBehaviour>().Entity);
+        slot.ItemContainer.Value = food;
+        // A finger taps the button while a piece of the slot's food is still out: the camera waits for it.
+        EngineHost.SetTouches(new Touch());
+        Click(panel.Toggle);
+        EngineHost.Run(60);
+        Assert.Same(table, camera.CameraTarget.Value);
+
+        // The panel's target goes before the piece does: the wait stops and the camera stays.
+        UnityEngine.Object.Destroy(panel.Target.gameObject);
+        EngineHost.Run(60);
+        Assert.Same(table, camera.CameraTarget.Value);
+    }
+
+    [Fact]
     public void TheFridgeOpensWhileTheCameraIsOnItAndItsPadOnceTheCameraSettles()
     {
         InventoriesContainerComponent fridge = null;
@@ -296,6 +332,67 @@ public class InventoryTests
         Assert.Same(tomato.GetComponent<InventoryItemComponent>().Ingredient, slots[2].ItemPrefab.Value);
         Send(tomato.gameObject, ExecuteEvents.pointerClickHandler);
         Assert.Equal(2, added.Count);
+    }
+
+    // The fridge open before the camera with a tomato whose model (a renderer on a body) is pooled once a recipe starts.
+    static (DragComponent tomato, CameraComponent camera) FridgeScene()
+    {
+        DragComponent tomato = null;
+        CameraComponent camera = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            Wake<InventoriesContainerComponent>(Asleep("Fridge", typeof(InventoriesContainerComponent), typeof(Animator), typeof(InteractableComponent)));
+            Wake<Animator>(Asleep("Pad", typeof(PandaPadComponent), typeof(Animator)));
+            tomato = Asleep("Tomato", typeof(InventoryItemComponent), typeof(DragComponent), typeof(Animator)).GetComponent<DragComponent>();
+            tomato.GetComponent<InventoryItemComponent>().Ingredient = Food(Prefab("TomatoFood", FoodParts), FoodType.Tomato);
+            tomato.GetComponent<InventoryItemComponent>().Substitute = Prefab("TomatoModel", typeof(FoodTypeComponent), typeof(MeshRenderer), typeof(BoxCollider), typeof(Rigidbody));
+            Wake<DragComponent>(tomato.gameObject);
+            camera = Camera(CameraTargetTag.Fridge);
+            Set(GameStart.SystemOf<DragOutsideSystem>(), "ingredientPrefab", Holder());
+            var scenes = GameStart.SystemOf<RecipeSceneDependencyLoadingSystem>();
+            scenes.RecipeCoreSetup = scenes.FridgeSetup = scenes.StoveSetup = scenes.OvenSetup = scenes.BBQSetup = scenes.CuttingBoardSetup = Setup();
+        });
+        EngineHost.Run(2);
+        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Recipe(RecipeType.Salad);
+        EngineHost.Step();
+        return (tomato, camera);
+    }
+
+    // Presses a fridge food and starts dragging it sideways.
+    static GameObject PickUp(DragComponent food)
+    {
+        Send(food.gameObject, ExecuteEvents.pointerDownHandler, new PointerEventData(null) { position = new Vector2(960, 540) });
+        Send(food.gameObject, ExecuteEvents.beginDragHandler, new PointerEventData(null) { position = new Vector2(960, 540), delta = Vector2.right, pointerDrag = food.gameObject });
+        Send(food.gameObject, ExecuteEvents.dragHandler, new PointerEventData(null) { position = new Vector2(1000, 540) });
+        return food.Target.Value;
+    }
+
+    [Fact]
+    public void AFridgeFoodLetGoAwayFromTheSlotsAndPickedUpAgainAtOnceStaysUnderTheFinger()
+    {
+        var (tomato, _) = FridgeScene();
+        // Let go away from any slot, then picked up again before the drag's Duration (0.2 s) is over.
+        PickUp(tomato);
+        Send(tomato.gameObject, ExecuteEvents.endDragHandler, new PointerEventData(null) { position = new Vector2(1000, 540) });
+        EngineHost.Run(6);
+        var model = PickUp(tomato);
+        Assert.True(model.activeSelf);
+        EngineHost.Run(20);
+        Assert.True(model.activeSelf);
+        Assert.True(tomato.GetComponent<Animator>().GetBool(AnimatorParameters.Drag));
+    }
+
+    [Fact]
+    public void AFridgeFoodHeldWhenTheCameraLeavesTheFridgeGetsBackItsLayerAndItsPhysics()
+    {
+        var (tomato, camera) = FridgeScene();
+        var model = PickUp(tomato);
+        Assert.Equal(LayerUtilities.IgnorePhysicsLayer, model.layer);
+        Assert.True(model.GetComponent<Rigidbody>().isKinematic);
+        camera.CameraTarget.Value = Target(CameraTargetTag.Table);
+        Assert.False(tomato.Activate.Value);
+        Assert.Equal(0, model.layer);
+        Assert.False(model.GetComponent<Rigidbody>().isKinematic);
     }
 
     [Fact]
@@ -607,6 +704,16 @@ public class InventoryTests
         Assert.Single(completed);
         Assert.Equal(Vector3.one, food.transform.localScale);
         Assert.Equal(new Vector3(0, 2, 0), food.transform.position);
+        Assert.False(food.attachedRigidbody.isKinematic);
+
+        // Food put away while it shrinks still comes back whole, with its physics and its completion.
+        EngineHost.SendTrigger("OnTriggerEnter", retriever.TriggerArea, food);
+        EngineHost.Run(6);
+        food.gameObject.SetActive(false);
+        EngineHost.Step();
+        food.gameObject.SetActive(true);
+        Assert.Equal(2, completed.Count);
+        Assert.Equal(Vector3.one, food.transform.localScale);
         Assert.False(food.attachedRigidbody.isKinematic);
     }
 
