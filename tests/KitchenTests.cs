@@ -322,6 +322,50 @@ public class KitchenTests
         Assert.Same(oven.Light.FinshOn, oven.Light.Light.material);
     }
 
+    // Turns the camera to the cleaning view and lets it settle there, as at the end of a recipe.
+    static void SettleOnTheCleaningView()
+    {
+        var cleaning = Asleep("CleaningView", typeof(CameraTarget)).GetComponent<CameraTarget>();
+        cleaning.Type = CameraTargetTag.Cleaning;
+        cleaning.TargetTransform = new GameObject("Sink").transform;
+        cleaning.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
+        UnityEngine.Object.FindObjectOfType<CameraComponent>().CameraTarget.Value = Wake<CameraTarget>(cleaning.gameObject);
+        EngineHost.Run(61);
+        Assert.Equal(CameraState.Idle, UnityEngine.Object.FindObjectOfType<CameraComponent>().State.Value);
+    }
+
+    static StageToggle OvenToolToggle(OvenToolType type)
+    {
+        var tool = Asleep(type + "Tool", typeof(OvenToolComponent), typeof(StageToggle));
+        var prefab = Prefab(type.ToString(), typeof(OvenTool));
+        prefab.GetComponent<OvenTool>().Type = type;
+        tool.GetComponent<OvenToolComponent>().ToolPrefab = prefab;
+        return Wake<StageToggle>(tool);
+    }
+
+    [Fact]
+    public void AfterTheCleaningViewTheOvenPutsItsToolBackWhenAnotherIsChosen()
+    {
+        (StageToggle plate, StageToggle grill) tools = default;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            Oven();
+            tools = (OvenToolToggle(OvenToolType.Plate), OvenToolToggle(OvenToolType.Grill));
+            RecipeScenes();
+        });
+        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
+        var changed = Published<OvenToolChangedEvent>();
+        Tap(tools.plate);
+        var plate = GameStart.SystemOf<OvenSystem>().GetComponentInChildren<OvenTool>();
+        Assert.Equal(OvenToolType.Plate, plate.Type);
+
+        SettleOnTheCleaningView();
+        changed.Clear();
+        Tap(tools.grill);
+        Assert.False(plate.gameObject.activeSelf);
+        Assert.Equal(new[] { OvenToolType.None }, changed.Select(e => e.Type));
+    }
+
     [Fact]
     public void APizzaBakesInAnOvenSwitchedOn()
     {
@@ -352,8 +396,8 @@ public class KitchenTests
         Assert.Equal(0.45f, pizza.PizzaSauce.GetComponent<MeshFilter>().mesh.colors[0].b, 4);
     }
 
-    [Fact]
-    public void TappingTheStoveKnobStepsTheHeatInThirdsAndWrapsToOff()
+    // A stove as the kitchen holds it, its knob the touch area, and the camera settled on it.
+    static StoveComponent Stove()
     {
         StoveComponent stove = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
@@ -371,6 +415,13 @@ public class KitchenTests
             Wake<StoveComponent>(entity);
         });
         EngineHost.Run(61);
+        return stove;
+    }
+
+    [Fact]
+    public void TappingTheStoveKnobStepsTheHeatInThirdsAndWrapsToOff()
+    {
+        var stove = Stove();
 
         Click(stove.Button);
         EngineHost.Run(5);
@@ -385,6 +436,28 @@ public class KitchenTests
         EngineHost.Run(6);
         Assert.Equal(0f, stove.stoveHeat.Value);
         Assert.Same(stove.LightMaterials[1], stove.Light.GetComponent<MeshRenderer>().sharedMaterial);
+    }
+
+    [Fact]
+    public void DraggingTheStoveKnobClockwisePastItsTuningAngleStepsTheHeat()
+    {
+        var stove = Stove();
+        var knob = (Vector2)UnityEngine.Object.FindObjectOfType<Camera>().WorldToScreenPoint(stove.Button.position);
+        void Drag(Vector2 from, Vector2 to)
+        {
+            Send(stove.Button.gameObject, ExecuteEvents.pointerDownHandler, new PointerEventData(null) { position = knob + from });
+            Send(stove.Button.gameObject, ExecuteEvents.pointerUpHandler, new PointerEventData(null) { position = knob + to });
+            EngineHost.Run(7);
+        }
+
+        // From right of the knob round to below it: clockwise, 96 degrees.
+        Drag(new Vector2(100, 0), new Vector2(-10, -100));
+        Assert.Equal(1f, stove.stoveHeat.Value);
+        Assert.Equal(90f, stove.Button.localEulerAngles.y, 3);
+
+        // The same turn back is counter-clockwise and leaves the heat as it is.
+        Drag(new Vector2(-10, -100), new Vector2(100, 0));
+        Assert.Equal(1f, stove.stoveHeat.Value);
     }
 
     // A blender as the kitchen holds it, with its speed-2 button and the camera looking at it.
@@ -428,6 +501,66 @@ public class KitchenTests
         EngineHost.Run(61);
         Assert.Equal(new[] { 800f }, completed);
         Assert.False(kitchen.button.IsOn);
+    }
+
+    [Fact]
+    public void ABlenderPressedBeforeAnyBladeIsChosenStillBlendsWhatFellIntoIt()
+    {
+        (BlenderComponent blender, StageToggle button) kitchen = default;
+        GameStart.Compose(StartTests.DataFolder(), _ => kitchen = Blender());
+        var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
+        apple.Prefab = new GameObject("ApplePrefab");
+        apple.Prefab.AddComponent<FoodTypeComponent>().Type = FoodType.Apple;
+        Publish(new OutsideFoodComponentAdd(apple));
+        // A slice of it falls into the blender's absorb area.
+        var slice = Food("AppleSlice", new Vector3(0, 0.05f, 0));
+        slice.gameObject.AddComponent<SliceComponent>().StartingVolume = 10;
+        slice.GetComponent<SliceComponent>().Volume.Value = 10;
+        slice.gameObject.AddComponent<VolumeComponent>();
+        slice.gameObject.AddComponent<ColorComponent>();
+        EngineHost.Step();
+        EngineHost.SendTrigger("OnTriggerEnter", kitchen.blender.GetComponentInChildren<AbsorbComponent>().GetComponent<Collider>(), slice);
+
+        Tap(kitchen.button);
+        Assert.True(kitchen.button.IsOn);
+        EngineHost.Run(48);
+        Assert.Equal(800f, kitchen.blender.CurrentCapacity.Value);
+        Assert.Equal(1f, kitchen.blender.Percent.Value);
+    }
+
+    [Fact]
+    public void FoodDroppedInWhileTheCameraComesBackToTheBlenderStaysThereOnceItArrives()
+    {
+        (BlenderComponent blender, StageToggle button) kitchen = default;
+        CameraTarget table = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            kitchen = Blender();
+            Wake<BlenderMushComponent>(Asleep("Mush", typeof(BlenderMushComponent), typeof(DragComponent)));
+            table = Asleep("TableView", typeof(CameraTarget)).GetComponent<CameraTarget>();
+            table.Type = CameraTargetTag.Table;
+            table.TargetTransform = new GameObject("TableSpot").transform;
+            table.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
+            table.SequenceOptions.Duration = 1;
+            Wake<CameraTarget>(table.gameObject);
+        });
+        var camera = UnityEngine.Object.FindObjectOfType<CameraComponent>();
+        var blenderView = camera.CameraTarget.Value;
+        EngineHost.Run(65);
+
+        // Off to the table and back; the apple goes in while the camera is still on its way.
+        camera.CameraTarget.Value = table;
+        EngineHost.Run(65);
+        Assert.False(kitchen.blender.IsOpen.Value);
+        camera.CameraTarget.Value = blenderView;
+        var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
+        apple.Prefab = new GameObject("ApplePrefab");
+        apple.Prefab.AddComponent<FoodTypeComponent>().Type = FoodType.Apple;
+        Publish(new OutsideFoodComponentAdd(apple));
+        EngineHost.Run(65);
+        Assert.Equal(CameraState.Idle, camera.State.Value);
+        Assert.True(kitchen.blender.IsOpen.Value);
+        Assert.Equal(800f, kitchen.blender.TargetCapacity);
     }
 
     [Fact]
@@ -757,6 +890,55 @@ public class KitchenTests
         Assert.True(absorb.IsOn);
     }
 
+    [Fact]
+    public void TheLastLeafPulledFromALettuceFallsIntoTheBowlAndOnlyThenIsTheHeadGone()
+    {
+        CameraTarget view = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            view = CameraAndView(CameraTargetTag.Slice).view;
+            var addDish = Plate("Bowl").addDish;
+            addDish.InputAnchor = new GameObject("Anchor").AddComponent<InputAnchorComponent>();
+            addDish.InputAnchor.InputAnchor = addDish.InputAnchor.transform;
+            addDish.InputAnchor.transform.position = new Vector3(5, 2, 20);
+            var parts = new[] { typeof(LettuceComponent), typeof(ViewComponent), typeof(InteractableComponent) };
+            var romaine = Asleep("Romaine", parts);
+            romaine.GetComponent<LettuceComponent>().IsSelected.Value = true;
+            Wake<LettuceComponent>(romaine);
+            // The head's one leaf holds one piece, kinematic until it reaches the bowl.
+            var prefab = Prefab("Romaine", parts);
+            var leaf = new GameObject("Leaf").transform;
+            leaf.SetParent(prefab.transform);
+            leaf.position = new Vector3(0, 2, 20);
+            var piece = new GameObject("Piece", typeof(Rigidbody), typeof(MeshFilter));
+            piece.transform.SetParent(leaf, false);
+            piece.GetComponent<Rigidbody>().isKinematic = true;
+            piece.GetComponent<MeshFilter>().sharedMesh = BoxMesh(Vector3.one * 0.1f);
+            prefab.GetComponent<LettuceComponent>().Leaves = new List<Transform> { leaf };
+            prefab.GetComponent<LettuceComponent>().PickForce = 0.01f;
+            GameStart.SystemOf<SaladSystem>().LettucePrefabs = new[] { prefab };
+            GameStart.SystemOf<SaladSystem>().LettuceParent = new GameObject("Board").transform;
+        });
+        Progress(RecipeType.Salad, Step.Step1, Stage.Stage2, view);
+        var fresh = GameStart.SystemOf<SaladSystem>().LettuceParent.GetComponentInChildren<LettuceComponent>();
+        var pulled = fresh.Leaves[0];
+        var piece = pulled.GetChild(0).gameObject;
+        EngineHost.Run(90);
+
+        // The leaf is dragged toward the bowl and let go.
+        var drag = new PointerEventData(null) { delta = new Vector2(200, 0), pointerCurrentRaycast = new RaycastResult { worldPosition = pulled.position } };
+        Send(pulled.gameObject, ExecuteEvents.dragHandler, drag);
+        Send(pulled.gameObject, ExecuteEvents.endDragHandler);
+        Assert.Empty(fresh.Leaves);
+        EngineHost.Run(10);
+        Assert.True(fresh != null);
+        EngineHost.Run(30);
+        Assert.True(piece != null);
+        Assert.False(piece.GetComponent<Rigidbody>().isKinematic);
+        Assert.Null(piece.transform.parent);
+        Assert.True(fresh == null);
+    }
+
     // A box of that size about its origin, its faces turned outward: a closed mesh, so ShapeSystem measures its volume.
     static Mesh BoxMesh(Vector3 size)
     {
@@ -914,8 +1096,8 @@ public class KitchenTests
         return Wake<BarbecueToolComponent>(tool);
     }
 
-    [Fact]
-    public void ChoosingABarbecueToolMountsItsCopyAndSetsHowTheBarbecueHeats()
+    // A barbecue as the kitchen holds it, with its grill and skewer tools, in a recipe just started.
+    static (BarbecueComponent barbecue, BarbecueToolComponent grill, BarbecueToolComponent skewer) Barbecue()
     {
         (BarbecueComponent barbecue, BarbecueToolComponent grill, BarbecueToolComponent skewer) bbq = default;
         GameStart.Compose(StartTests.DataFolder(), _ =>
@@ -928,6 +1110,13 @@ public class KitchenTests
             RecipeScenes();
         });
         GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
+        return bbq;
+    }
+
+    [Fact]
+    public void ChoosingABarbecueToolMountsItsCopyAndSetsHowTheBarbecueHeats()
+    {
+        var bbq = Barbecue();
         var heater = bbq.barbecue.GetComponent<HeaterComponent>();
 
         Tap(bbq.grill);
@@ -941,5 +1130,22 @@ public class KitchenTests
         Assert.Equal("Skewer(Clone)", bbq.barbecue.CurrentTool.Value.name);
         Assert.Equal(HeatType.Fry, heater.HeatType.Value);
         Assert.Equal(0.03f, heater.HeatDepth, 5);
+    }
+
+    [Fact]
+    public void TheCleaningViewDropsTheShownBarbecueToolSoAnotherCanBeChosen()
+    {
+        var bbq = Barbecue();
+        Tap(bbq.grill);
+        var grill = bbq.barbecue.CurrentTool.Value;
+        Assert.True(grill.activeSelf);
+
+        SettleOnTheCleaningView();
+        Assert.True(grill == null);
+        Assert.True(bbq.barbecue.CurrentTool.Value == null);
+
+        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
+        Tap(bbq.skewer);
+        Assert.Equal("Skewer(Clone)", bbq.barbecue.CurrentTool.Value.name);
     }
 }
