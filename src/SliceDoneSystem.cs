@@ -59,9 +59,13 @@ public class SliceDoneSystem : SystemBehaviour
 		.Subscribe(performance => MaxCount = MaxCounts[performance])
 		.AddTo(Disposer);
 
+		// CombineLatest fires again whenever a camera or knife is added; a camera entity is wired
+		// only on its first pairing, so a second knife does not subscribe everything again.
+		var wiredCameras = new HashSet<object>();
 		CameraEntities.OnAdd()
 		.CombineLatest(KnifeEntities.OnAdd(), (cameraEntity, knifeEntity) =>
 		{
+			if (!wiredCameras.Add(cameraEntity)) return false;
 			var cameraComponent = cameraEntity.GetComponent<CameraComponent>();
 			var knifeComponent = knifeEntity.GetComponent<KnifeComponent>();
 

@@ -983,6 +983,8 @@ public class KitchenTests
         {
             CameraAndView(CameraTargetTag.Slice);
             Wake<KnifeComponent>(Asleep("Knife", typeof(KnifeComponent)));
+            // A second knife about does not make the cut done twice.
+            Wake<KnifeComponent>(Asleep("SecondKnife", typeof(KnifeComponent)));
             // 20 by 2 by 12 cm: 480 cm³, the smallest size being 128.
             carrot = Ingredient(new Vector3(0.2f, 0.02f, 0.12f));
         });
