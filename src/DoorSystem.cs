@@ -42,35 +42,35 @@ public class DoorSystem : AlphaECS.Unity.SystemBehaviour
 			// Starts at negative infinity so the first tap is accepted; later taps must wait
 			// Interval seconds after the last accepted toggle.
 			float clickTime = float.NegativeInfinity;
-			foreach (UnityEngine.Transform current in interactable.TouchAreas)
+			foreach (UnityEngine.Transform touchArea in interactable.TouchAreas)
 			{
-				if (!(current == null))
+				if (!(touchArea == null))
 				{
-					current.OnPointerClickAsObservable().Where(delegate(PointerEventData _)
+					touchArea.OnPointerClickAsObservable().Where(delegate(PointerEventData _)
 					{
 						return interactable.IsInteractable.Value && UnityEngine.Time.time >= clickTime + Interval;
 					}).Subscribe(delegate(PointerEventData _)
 					{
-						bool flag = !door.IsOpen.Value;
+						bool willOpen = !door.IsOpen.Value;
 						// Closing is refused while any character is Entering or Leaving; opening
 						// is always allowed. A refused tap does not reset the cooldown.
-						if (!flag && (from ce in this.Characters.Entities.Select((AlphaECS.IEntity ce) => ce.GetComponent<CharacterComponent>())
+						if (!willOpen && (from ce in this.Characters.Entities.Select((AlphaECS.IEntity ce) => ce.GetComponent<CharacterComponent>())
 						where ce.State.Value == CharacterState.Entering || ce.State.Value == CharacterState.Leaving
 						select ce).Any<CharacterComponent>())
 						{
 							return;
 						}
-						door.IsOpen.Value = flag;
+						door.IsOpen.Value = willOpen;
 						clickTime = UnityEngine.Time.time;
 					}).AddTo(base.Disposer).AddTo(view.Disposer);
 				}
 			}
 			// DistinctUntilChanged means setting the same value twice neither replays the animator
 			// nor republishes DoorOpenedEvent.
-			door.IsOpen.DistinctUntilChanged<bool>().Subscribe(delegate(bool b)
+			door.IsOpen.DistinctUntilChanged<bool>().Subscribe(delegate(bool isOpen)
 			{
-				animator.SetBool(AnimatorParameters.IsOpen, b);
-				if (!b)
+				animator.SetBool(AnimatorParameters.IsOpen, isOpen);
+				if (!isOpen)
 				{
 					door.IsKnocked = false;
 				}
@@ -99,10 +99,10 @@ public class DoorSystem : AlphaECS.Unity.SystemBehaviour
 						{
 							// Opens only when every character that is neither Patrolling nor
 							// Entering is Leaving; with none such, All is true and the door opens.
-							bool flag = (from c in this.Characters.Entities.Select((AlphaECS.IEntity c) => c.GetComponent<CharacterComponent>())
+							bool allOthersLeaving = (from c in this.Characters.Entities.Select((AlphaECS.IEntity c) => c.GetComponent<CharacterComponent>())
 							where c.State.Value != CharacterState.Patrolling && c.State.Value != CharacterState.Entering
 							select c).All((CharacterComponent c) => c.State.Value == CharacterState.Leaving);
-							if (flag)
+							if (allOthersLeaving)
 							{
 								door.IsOpen.Value = true;
 								return;
