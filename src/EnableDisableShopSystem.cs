@@ -43,7 +43,7 @@ public class EnableDisableShopSystem : AlphaECS.Unity.SystemBehaviour
 		}).AddTo(base.Disposer);
 		(from changedPreference in base.EventSystem.OnEvent<EnablerPreferenceChangedEvent>()
 		where changedPreference.Preference.Value != null && changedPreference.Preference.Value.Enablables.Any((EnablableCommand e) => e.Type == EnablableType.ShopPanel && e.Command == AnimatorCommands.Enabling)
-		select changedPreference).Subscribe(delegate(EnablerPreferenceChangedEvent oepc)
+		select changedPreference).Subscribe(delegate(EnablerPreferenceChangedEvent _)
 		{
 			IAP.ShowStoreUI("Start");
 		}).AddTo(base.Disposer);
@@ -75,7 +75,7 @@ public class EnableDisableShopSystem : AlphaECS.Unity.SystemBehaviour
 		}).DelayFrame(1, FrameCountType.Update).Merge(new IObservable<bool>[]
 		{
 			this.StreamSystem.CameraStream.Throttle(timeSpan).Select((CameraComponent _) => true)
-		}).DelayFrame(1, FrameCountType.Update).Subscribe(delegate(bool isOn)
+		}).DelayFrame(1, FrameCountType.Update).Subscribe(delegate(bool _)
 		{
 			// Ignores the all-themes bundle; the starter offer is considered only while some other
 			// proxy is still locked.
