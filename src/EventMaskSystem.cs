@@ -84,22 +84,22 @@ public class EventMaskSystem : AlphaECS.Unity.SystemBehaviour
 				where this.GeneralEventMasks.Count > 0 || this.RecipesEventMasks.Count > 0
 				select e).DelayFrame(1, FrameCountType.Update).Subscribe(delegate(StageNavigationEvent e)
 				{
-					EventMask[] array = (from mask in this.RecipesEventMasks.SelectMany((EventMaskComponent rem) => rem.Masks)
+					EventMask[] matchingMasks = (from mask in this.RecipesEventMasks.SelectMany((EventMaskComponent maskComponent) => maskComponent.Masks)
 					where mask.TargetName.Equals(e.CameraTargetTag)
 					select mask).ToArray<EventMask>();
-					if (array.Length > 0)
+					if (matchingMasks.Length > 0)
 					{
 						// When several masks match, the first one in the list wins.
-						physicsRaycaster.eventMask = array[0].LayerMask;
+						physicsRaycaster.eventMask = matchingMasks[0].LayerMask;
 					}
 					else
 					{
-						array = (from mask in this.GeneralEventMasks.SelectMany((EventMaskComponent rem) => rem.Masks)
+						matchingMasks = (from mask in this.GeneralEventMasks.SelectMany((EventMaskComponent maskComponent) => maskComponent.Masks)
 						where mask.TargetName.Equals(e.CameraTargetTag)
 						select mask).ToArray<EventMask>();
-						if (array.Length > 0)
+						if (matchingMasks.Length > 0)
 						{
-							physicsRaycaster.eventMask = array[0].LayerMask;
+							physicsRaycaster.eventMask = matchingMasks[0].LayerMask;
 						}
 						else
 						{
