@@ -38,27 +38,27 @@ public class DragBlenderMushSystem : SystemBehaviour
 		int liquidColorID = Shader.PropertyToID("_Color1");
 		BlenderEntities.OnAdd().Subscribe(delegate(IEntity entity)
 		{
-			BlenderComponent item = entity.GetComponent<BlenderComponent>();
-			absorbComponent = item.GetComponentInChildren<AbsorbComponent>();
+			BlenderComponent blender = entity.GetComponent<BlenderComponent>();
+			absorbComponent = blender.GetComponentInChildren<AbsorbComponent>();
 			MushEntities.OnAdd().Subscribe(delegate(IEntity mushEntity)
 			{
 				float lastCapacity = 0f;
 				BlenderMushComponent mushComponent = mushEntity.GetComponent<BlenderMushComponent>();
 				DragComponent dragComponent = mushEntity.GetComponent<DragComponent>();
 				(from _ in mushComponent.OnBeginDragAsObservable()
-					where mushComponent.Prefab != null && item.Percent.Value >= 1f && item.Speed.Value <= 0f
+					where mushComponent.Prefab != null && blender.Percent.Value >= 1f && blender.Speed.Value <= 0f
 					select _).Subscribe(delegate
 				{
 					IngredientList.Clear();
-					item.liquidRenderer.sharedMaterial.SetColor(liquidColorID, item.targetColor);
+					blender.liquidRenderer.sharedMaterial.SetColor(liquidColorID, blender.targetColor);
 					// One portion per Mush piece of each outside food, or one for a food with no
 					// Mush piece. Two plain foods plus one food holding three Mush pieces give
 					// five portions.
 					int mushCount = 0;
-					foreach (OutsideFoodComponent element in item.OutsideFoodComponentCollection)
+					foreach (OutsideFoodComponent outsideFood in blender.OutsideFoodComponentCollection)
 					{
 						bool hasMush = false;
-						foreach (IEntity piece in element.Pieces)
+						foreach (IEntity piece in outsideFood.Pieces)
 						{
 							if (piece.GetComponent<FoodTypeComponent>().Type == FoodType.Mush)
 							{
@@ -74,13 +74,13 @@ public class DragBlenderMushSystem : SystemBehaviour
 					for (int i = 0; i < mushCount; i++)
 					{
 						GameObject mushObject = base.PrefabFactory.Instantiate(mushComponent.Prefab, null, true);
-						mushObject.GetComponent<ColorComponent>().BlenderColor.Value = item.targetColor;
-						mushObject.GetComponent<MeshRenderer>().material.color = item.targetColor;
+						mushObject.GetComponent<ColorComponent>().BlenderColor.Value = blender.targetColor;
+						mushObject.GetComponent<MeshRenderer>().material.color = blender.targetColor;
 						SliceComponent slice = mushObject.GetComponent<SliceComponent>();
 						VolumeComponent volume = mushObject.GetComponent<VolumeComponent>();
 						// Capacity is split evenly. With 6 and five portions, each slice and its
 						// MaxVolume get 1.2.
-						slice.Volume.Value = item.CurrentCapacity.Value / mushCount;
+						slice.Volume.Value = blender.CurrentCapacity.Value / mushCount;
 						volume.MaxVolume = slice.Volume.Value;
 						mushObject.transform.position = dragComponent.Position;
 						List<FoodType> foodTypes = mushObject.GetComponent<FoodTypeCollection>().FoodTypes;
@@ -93,9 +93,9 @@ public class DragBlenderMushSystem : SystemBehaviour
 								foodTypes.Add(absorbed.GetComponent<FoodTypeComponent>().Type);
 							}
 						}
-						if (item.MushInsideList.Count != 0)
+						if (blender.MushInsideList.Count != 0)
 						{
-							foodTypes.AddRange(item.MushInsideList);
+							foodTypes.AddRange(blender.MushInsideList);
 						}
 						IngredientList.Add(mushObject);
 						// Only the last portion is handed to the drag target. The rest travel in
@@ -105,20 +105,20 @@ public class DragBlenderMushSystem : SystemBehaviour
 					dragComponent.Target.Value = ingredient;
 					// The blender is emptied while dragging, and lastCapacity keeps the amount so
 					// a failed drop can put it back.
-					lastCapacity = item.TargetCapacity;
-					item.CurrentCapacity.Value = 0f;
-					item.TargetCapacity = 0f;
+					lastCapacity = blender.TargetCapacity;
+					blender.CurrentCapacity.Value = 0f;
+					blender.TargetCapacity = 0f;
 				}).AddTo(base.Disposer).AddTo(mushComponent.Disposer)
-					.AddTo(item.Disposer);
+					.AddTo(blender.Disposer);
 				mushComponent.OnEndDragAsObservable().Where(_ => ingredient != null).Subscribe(delegate
 				{
-					if (!TryAddMushToInventory(item, dragComponent, mushComponent))
+					if (!TryAddMushToInventory(blender, dragComponent, mushComponent))
 					{
 						// Drop missed a slot, so capacity is restored and Percent is forced to 1
 						// so the begin-drag filter passes again.
-						item.CurrentCapacity.Value = lastCapacity;
-						item.TargetCapacity = lastCapacity;
-						item.Percent.Value = 1f;
+						blender.CurrentCapacity.Value = lastCapacity;
+						blender.TargetCapacity = lastCapacity;
+						blender.Percent.Value = 1f;
 						foreach (GameObject portion in IngredientList)
 						{
 							Object.Destroy(portion);
@@ -128,22 +128,22 @@ public class DragBlenderMushSystem : SystemBehaviour
 					}
 					else
 					{
-						item.targetColor = new Color(0f, 0f, 0f, 1f);
-						item.OutsideFoodComponentCollection.Clear();
+						blender.targetColor = new Color(0f, 0f, 0f, 1f);
+						blender.OutsideFoodComponentCollection.Clear();
 					}
 				}).AddTo(base.Disposer)
 					.AddTo(mushComponent.Disposer)
-					.AddTo(item.Disposer);
-				InventoryEntity.DistinctUntilChanged().Subscribe(delegate(IEntity x)
+					.AddTo(blender.Disposer);
+				InventoryEntity.DistinctUntilChanged().Subscribe(delegate(IEntity hoveredInventory)
 				{
 					// Release tells the drag whether the pointer is over a slot that can take the
 					// mush.
-					dragComponent.Release = x != null;
+					dragComponent.Release = hoveredInventory != null;
 				}).AddTo(base.Disposer)
 					.AddTo(mushComponent.Disposer)
-					.AddTo(item.Disposer);
+					.AddTo(blender.Disposer);
 			}).AddTo(base.Disposer)
-				.AddTo(item.Disposer);
+				.AddTo(blender.Disposer);
 			InventoryEntities.OnAdd().Subscribe(delegate(IEntity inventoryEntity)
 			{
 				InventoryComponent inventory = inventoryEntity.GetComponent<InventoryComponent>();
@@ -154,7 +154,7 @@ public class DragBlenderMushSystem : SystemBehaviour
 					InventoryEntity.Value = inventoryEntity;
 				}).AddTo(base.Disposer)
 					.AddTo(inventory.Disposer)
-					.AddTo(item.Disposer);
+					.AddTo(blender.Disposer);
 				(from _ in inventory.OnPointerExitAsObservable()
 					where ingredient != null && InventoryEntity.Value.GetComponent<InventoryComponent>() == inventory
 					select _).Subscribe(delegate
@@ -162,9 +162,9 @@ public class DragBlenderMushSystem : SystemBehaviour
 					InventoryEntity.Value = null;
 				}).AddTo(base.Disposer)
 					.AddTo(inventory.Disposer)
-					.AddTo(item.Disposer);
+					.AddTo(blender.Disposer);
 			}).AddTo(base.Disposer)
-				.AddTo(item.Disposer);
+				.AddTo(blender.Disposer);
 		}).AddTo(base.Disposer);
 	}
 
