@@ -63,7 +63,7 @@ public class ExitBlenderSystem : SystemBehaviour
 			CameraComponent cameraComponent = cameraEntity.GetComponent<CameraComponent>();
 			BlenderComponent blenderComponent = blenderEntity.GetComponent<BlenderComponent>();
 			BlenderMushComponent mushComponent = mushEntity.GetComponent<BlenderMushComponent>();
-			AbsorbComponent blend = blenderComponent.gameObject.GetComponentInChildren<AbsorbComponent>();
+			AbsorbComponent blenderAbsorb = blenderComponent.gameObject.GetComponentInChildren<AbsorbComponent>();
 
 			// true comes from the accept button and false from leaving the view. It ends up in
 			// IsOpen after the reset.
@@ -87,7 +87,7 @@ public class ExitBlenderSystem : SystemBehaviour
 			}).AddTo(base.Disposer)
 				.AddTo(cameraComponent.Disposer);
 
-			exitRequests.Subscribe(delegate(bool b)
+			exitRequests.Subscribe(delegate(bool isOpen)
 			{
 				// A running blender is not emptied, but the reset below still runs and stops it.
 				if (blenderComponent.Speed.Value == 0f)
@@ -101,10 +101,10 @@ public class ExitBlenderSystem : SystemBehaviour
 						// Same portion count as when dragging: one per Mush piece, or one per food
 						// without any.
 						int mushCount = 0;
-						foreach (OutsideFoodComponent element in blenderComponent.OutsideFoodComponentCollection)
+						foreach (OutsideFoodComponent outsideFood in blenderComponent.OutsideFoodComponentCollection)
 						{
 							bool hasMush = false;
-							foreach (IEntity piece in element.Pieces)
+							foreach (IEntity piece in outsideFood.Pieces)
 							{
 								if (piece.GetComponent<FoodTypeComponent>().Type == FoodType.Mush)
 								{
@@ -128,7 +128,7 @@ public class ExitBlenderSystem : SystemBehaviour
 							slice.Volume.Value = blenderComponent.CurrentCapacity.Value / mushCount;
 							volume.MaxVolume = slice.Volume.Value;
 							List<FoodType> foodTypes = mushObject.GetComponent<FoodTypeCollection>().FoodTypes;
-							foreach (GameObject absorbed in blend.Items)
+							foreach (GameObject absorbed in blenderAbsorb.Items)
 							{
 								if (!foodTypes.Contains(absorbed.GetComponent<FoodTypeComponent>().Type))
 								{
@@ -153,15 +153,15 @@ public class ExitBlenderSystem : SystemBehaviour
 						// MushList is cleared after publishing. The event keeps its own array
 						// copy.
 						MushList.Clear();
-						while (blend.Items.Count > 0)
+						while (blenderAbsorb.Items.Count > 0)
 						{
 							// Absorbed objects that are pieces of some slot's container are only
 							// removed from the list and not destroyed.
-							if (!InventoryEntities.Entities.Any((IEntity e) => e.GetComponent<InventoryComponent>().ItemContainer.Value != null && e.GetComponent<InventoryComponent>().ItemContainer.Value.Pieces.Select((IEntity p) => p.GetComponent<ViewComponent>().Transforms[0]).Contains(blend.Items[0].transform)))
+							if (!InventoryEntities.Entities.Any((IEntity e) => e.GetComponent<InventoryComponent>().ItemContainer.Value != null && e.GetComponent<InventoryComponent>().ItemContainer.Value.Pieces.Select((IEntity p) => p.GetComponent<ViewComponent>().Transforms[0]).Contains(blenderAbsorb.Items[0].transform)))
 							{
-								Object.Destroy(blend.Items[0]);
+								Object.Destroy(blenderAbsorb.Items[0]);
 							}
-							blend.Items.RemoveAt(0);
+							blenderAbsorb.Items.RemoveAt(0);
 						}
 						blenderComponent.MushInsideList.Clear();
 					}
@@ -173,7 +173,7 @@ public class ExitBlenderSystem : SystemBehaviour
 				blenderComponent.TargetCapacity = 0f;
 				blenderComponent.targetColor = new Color(0f, 0f, 0f, 1f);
 				blenderComponent.liquidRenderer.sharedMaterial.SetColor(liquidColorID, new Color(1f, 1f, 1f, 0f));
-				blenderComponent.IsOpen.Value = b;
+				blenderComponent.IsOpen.Value = isOpen;
 			}).AddTo(base.Disposer).AddTo(cameraComponent.Disposer);
 			// The combined value is unused. The selector only exists to set up subscriptions for
 			// each camera, blender and mush trio.
