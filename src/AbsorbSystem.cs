@@ -155,19 +155,19 @@ public class AbsorbSystem : SystemBehaviour {
                     .Where(e => toggle.IsOn && e.Entities != null && e.Entities.Length != 0)
                     .Subscribe(e =>
                     {
-                        foreach (var entity1 in e.Entities)
+                        foreach (var addedEntity in e.Entities)
                         {
-                            if (entity1 == null)
+                            if (addedEntity == null)
                             {
                                 continue;
                             }
 
-                            if (!entity1.HasComponent<ViewComponent>())
+                            if (!addedEntity.HasComponent<ViewComponent>())
                             {
                                 continue;
                             }
 
-                            TryToRemove(entity1, absorb);
+                            TryToRemove(addedEntity, absorb);
                         }
                     }).AddTo(Disposer).AddTo(absorb.Disposer);
 
@@ -178,17 +178,17 @@ public class AbsorbSystem : SystemBehaviour {
                         var inventoryComponent = e.inventoryComponent;
                         if (inventoryComponent.ItemContainer.Value != null)
                         {
-                            foreach (var entity1 in inventoryComponent.ItemContainer.Value.Pieces)
+                            foreach (var piece in inventoryComponent.ItemContainer.Value.Pieces)
                             {
-                                if (entity1 == null)
+                                if (piece == null)
                                 {
                                     continue;
                                 }
-                                if (!entity1.HasComponent<ViewComponent>())
+                                if (!piece.HasComponent<ViewComponent>())
                                 {
                                     continue;
                                 }
-                                TryToRemove(entity1, absorb);
+                                TryToRemove(piece, absorb);
                             }
                         }
                     }).AddTo(Disposer).AddTo(absorb.Disposer);
