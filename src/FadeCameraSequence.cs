@@ -36,19 +36,19 @@ public class FadeCameraSequence : CameraSequence
 
 		// Timing is 25% fade in, 50% hold, then 25% fade out. A Duration of 2 gives 0.5s, 1s and
 		// 0.5s.
-		var t1 = fade.CameraMask.DOFade(1f, options.Duration * 0.25f);
+		var fadeToOpaque = fade.CameraMask.DOFade(1f, options.Duration * 0.25f);
 
 
 
 		var start = options.Duration * 0.5f;
 		var time = start;
 		// Tweens only a local value, so the sequence waits while the screen stays masked.
-		var t4 = DOTween.To(() => time, x => time = x, 0f, start);
+		var waitTween = DOTween.To(() => time, x => time = x, 0f, start);
 
 
-		var t5 = fade.CameraMask.DOFade(0f, options.Duration * 0.25f);
+		var fadeToClear = fade.CameraMask.DOFade(0f, options.Duration * 0.25f);
 		// The camera jumps while the mask is fully opaque, so the move is hidden.
-		t1.OnComplete(() =>
+		fadeToOpaque.OnComplete(() =>
 		{
 			nestedCamera.TranslationTransform.position = cameraTarget.TargetTransform.position;
 			nestedCamera.RotationTransform.localRotation = cameraTarget.TargetTransform.rotation;
@@ -56,9 +56,9 @@ public class FadeCameraSequence : CameraSequence
 		});
 
 		var s = DOTween.Sequence();
-		s.Append(t1);
-		s.Append(t4);
-		s.Append(t5);
+		s.Append(fadeToOpaque);
+		s.Append(waitTween);
+		s.Append(fadeToClear);
 		// The delay comes before the first fade.
 		s.SetDelay(options.Delay);
 		return s;
