@@ -10,7 +10,7 @@ public class CameraVFXSystem : SystemBehaviour
     /// <summary>
     /// Kept past the subscription so Dispose can fade the mask in.
     /// </summary>
-    private CameraVFXComponent MainCameraSFX;
+    private CameraVFXComponent MainCameraVFX;
 
     private IGroup Cameras;
     public override void Initialize(IEventSystem eventSystem, IPoolManager poolManager, GroupFactory groupFactory)
@@ -31,9 +31,9 @@ public class CameraVFXSystem : SystemBehaviour
             {
                 var viewComponent = entity.GetComponent<ViewComponent>();
                 var targetTransform = viewComponent.Transforms[0];
-                var SFXComponent = entity.GetComponent<CameraVFXComponent>();
+                var vfxComponent = entity.GetComponent<CameraVFXComponent>();
                 // Only the first camera with the VFX component receives effects.
-                MainCameraSFX = SFXComponent;
+                MainCameraVFX = vfxComponent;
 
                 Tweener tween = null;
 
@@ -42,14 +42,14 @@ public class CameraVFXSystem : SystemBehaviour
                     {
                         // Events only set the reactive value; the subscription below starts the
                         // tween.
-                        SFXComponent.VFX.Value = e.VFX;
+                        vfxComponent.VFX.Value = e.VFX;
                     })
                     .AddTo(Disposer)
                     .AddTo(viewComponent.Disposer);
 
                 // None is the idle value, so it starts nothing; because of DistinctUntilChanged
                 // the same effect can only replay after it has gone back to None.
-                SFXComponent.VFX
+                vfxComponent.VFX
                     .DistinctUntilChanged()
                     .Where(a => a != CameraVFX.None)
                     .Subscribe(e =>
@@ -64,22 +64,22 @@ public class CameraVFXSystem : SystemBehaviour
                         {
                             case CameraVFX.Shake:
                                 tween = targetTransform
-                                    .DOShakePosition(SFXComponent.ShakeDuration, SFXComponent.ShakeStrength);
+                                    .DOShakePosition(vfxComponent.ShakeDuration, vfxComponent.ShakeStrength);
                                 break;
                             case CameraVFX.FadeIn:
-                                tween = SFXComponent.CameraMask
-                                    .DOFade(1, SFXComponent.FadeDuration);
+                                tween = vfxComponent.CameraMask
+                                    .DOFade(1, vfxComponent.FadeDuration);
                                 break;
                             case CameraVFX.FadeOut:
-                                tween = SFXComponent.CameraMask
-                                    .DOFade(0, SFXComponent.FadeDuration);
+                                tween = vfxComponent.CameraMask
+                                    .DOFade(0, vfxComponent.FadeDuration);
                                 break;
                             default:
                                 break;
                         }
                         // Resetting to None on completion allows the same effect to be requested
                         // again.
-                        tween.OnComplete(() => SFXComponent.VFX.Value = CameraVFX.None);
+                        tween.OnComplete(() => vfxComponent.VFX.Value = CameraVFX.None);
                     })
                     .AddTo(Disposer)
                     .AddTo(viewComponent.Disposer);
@@ -89,10 +89,10 @@ public class CameraVFXSystem : SystemBehaviour
     public override void Dispose()
     {
         base.Dispose();
-        if (MainCameraSFX != null)
+        if (MainCameraVFX != null)
         {
             // On shutdown the mask is faded in.
-            MainCameraSFX.VFX.Value = CameraVFX.FadeIn;
+            MainCameraVFX.VFX.Value = CameraVFX.FadeIn;
         }
     }
 }
