@@ -247,9 +247,9 @@ public class StreamSystem : SystemBehaviour
         StepStage previousStepStage = new StepStage();
         // Delayed one frame so the restart filter below still sees the stage that came before the
         // current one.
-        StageStream.DelayFrame(1).Subscribe(stepStage =>
+        StageStream.DelayFrame(1).Subscribe(stageEntity =>
         {
-            previousStepStage = stepStage.GetComponent<StageNavigationComponent>().CurrentStage.Value;
+            previousStepStage = stageEntity.GetComponent<StageNavigationComponent>().CurrentStage.Value;
         }).AddTo(Disposer);
 
         IDisposable startedSequence = null;
