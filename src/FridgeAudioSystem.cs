@@ -80,12 +80,12 @@ public class FridgeAudioSystem : SystemBehaviour
         })
         .AddTo(Disposer);
 
-        InventoryComponents.OnAdd().Subscribe(inventoryComponent =>
+        InventoryComponents.OnAdd().Subscribe(inventoryEntity =>
         {
-            var component = inventoryComponent.GetComponent<InventoryComponent>();
+            var inventory = inventoryEntity.GetComponent<InventoryComponent>();
             // Plays the place sound when an inventory slot gets a new non-null prefab while the
             // fridge is shown. Clearing a slot, or assigning the same prefab again, stays silent.
-            component.ItemPrefab.DistinctUntilChanged()
+            inventory.ItemPrefab.DistinctUntilChanged()
                 .Where(ip => ip != null && currentStation == CameraTargetTag.Fridge)
                 .Subscribe(_ =>
                 {
@@ -99,7 +99,7 @@ public class FridgeAudioSystem : SystemBehaviour
                     });
                 })
                 .AddTo(Disposer)
-                .AddTo(component.Disposer);
+                .AddTo(inventory.Disposer);
         })
         .AddTo(Disposer);
     }
