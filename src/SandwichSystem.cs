@@ -85,10 +85,10 @@ public class SandwichSystem : SystemBehaviour
         {
             if (evt.State.Step == Step.None)
             {
-                foreach (var entity in BreadEntities.Entities.Where(e => e.HasComponent<BreadComponent>()).Select(e => e.GetComponent<BreadComponent>()))
+                foreach (var bread in BreadEntities.Entities.Where(e => e.HasComponent<BreadComponent>()).Select(e => e.GetComponent<BreadComponent>()))
                 {
-                    Destroy(entity.LowerHalfBread);
-                    Destroy(entity.UpperHalfBread);
+                    Destroy(bread.LowerHalfBread);
+                    Destroy(bread.UpperHalfBread);
                 }
 
                 // Step0 resets everything: the halves inside the pooled bread entities and any
