@@ -40,24 +40,24 @@ public class SteamPanSystem : SystemBehaviour
 				{
 					var steamTime = heatType == HeatType.Steam;
 
-					foreach (var potComponent in steamPan.potComponents)
+					foreach (var potObject in steamPan.potComponents)
 					{
-						var stageToggle = potComponent.GetComponent<StageToggle>();
+						var stageToggle = potObject.GetComponent<StageToggle>();
 						if (stageToggle != null)
 						{
 							stageToggle.IsOn = !steamTime;
 						}
-						potComponent.SetActive(!steamTime);
+						potObject.SetActive(!steamTime);
 					}
 
-					foreach (var steamPanComponent in steamPan.steamPanComponents)
+					foreach (var panObject in steamPan.steamPanComponents)
 					{
-						var stageToggle = steamPanComponent.GetComponent<StageToggle>();
+						var stageToggle = panObject.GetComponent<StageToggle>();
 						if (stageToggle != null)
 						{
 							stageToggle.IsOn = steamTime;
 						}
-						steamPanComponent.SetActive(steamTime);
+						panObject.SetActive(steamTime);
 					}
 					
 					if (steamPan.steamParticle != null)
