@@ -48,8 +48,8 @@ public class DragCondimentSystem : SystemBehaviour
         base.OnEnable ();
 
         SauceSimulationSpaceEntities.OnAdd ().Subscribe (entity => {
-            var viewableEntity = entity.GetComponent<ViewComponent> ();
-            SauceSimulationSpace = viewableEntity.Transforms.FirstOrDefault ();
+            var viewComponent = entity.GetComponent<ViewComponent> ();
+            SauceSimulationSpace = viewComponent.Transforms.FirstOrDefault ();
 
             // Setup runs only after the simulation space entity has a transform.
             if (SauceSimulationSpace != null) {
@@ -114,9 +114,9 @@ public class DragCondimentSystem : SystemBehaviour
                         .Count ()) {
                         var list = !Pool.ContainsKey (dc.Condiment) ? new List<GameObject> () : Pool[dc.Condiment];
                         for (var i = 0; i < WarmUpCount; i++) {
-                            var instantiateD = PrefabFactory.Instantiate (dc.Condiment, transform, true);
-                            instantiateD.SetActive (false);
-                            list.Add (instantiateD);
+                            var instance = PrefabFactory.Instantiate (dc.Condiment, transform, true);
+                            instance.SetActive (false);
+                            list.Add (instance);
                         }
 
                         if (!Pool.ContainsKey (dc.Condiment)) {
@@ -127,9 +127,9 @@ public class DragCondimentSystem : SystemBehaviour
                     } else {
                         // Once the pool already has enough instances, the existing ones are only
                         // deactivated so none stays visible from an earlier use.
-                        foreach (var instantiateD in Pool[dc.Condiment]) {
-                            if (instantiateD != null) {
-                                instantiateD.SetActive (false);
+                        foreach (var instance in Pool[dc.Condiment]) {
+                            if (instance != null) {
+                                instance.SetActive (false);
                             }
                         }
                     }
@@ -268,9 +268,9 @@ public class DragCondimentSystem : SystemBehaviour
                                             return;
                                         }
 
-                                        var instantiateD = PrefabFactory.Instantiate (dragCondimentComponent.Condiment, transform, true);
-                                        instantiateD.SetActive (false);
-                                        Pool[dragCondimentComponent.Condiment].Add (instantiateD);
+                                        var instance = PrefabFactory.Instantiate (dragCondimentComponent.Condiment, transform, true);
+                                        instance.SetActive (false);
+                                        Pool[dragCondimentComponent.Condiment].Add (instance);
                                         dragCondimentComponent.gameObject.SetActive (true);
 
                                     })
