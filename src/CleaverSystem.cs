@@ -82,14 +82,14 @@ public class CleaverSystem : SystemBehaviour
                     Vector3 rightCorner = source + 0.5f * new Vector3(Vector.x, Vector.y, 0);
                     Vector3 leftCorner  = source - 0.5f * new Vector3(Vector.x, Vector.y, 0);
 
-                    Vector3 sceen = Camera.transform.position;
+                    Vector3 cameraPosition = Camera.transform.position;
                     Vector3 dest = Camera.ScreenToWorldPoint(new Vector3(rightCorner.x, rightCorner.y, Camera.farClipPlane));
                     Vector3 top = Camera.ScreenToWorldPoint(new Vector3(leftCorner.x, leftCorner.y, Camera.farClipPlane));
                     // The cutting plane runs through the camera position and the far projections
                     // of both cut ends.
-                    Plane p = new Plane(sceen, dest, top);
+                    Plane p = new Plane(cameraPosition, dest, top);
 
-                    EventSystem.Publish(new SliceData {Start = rightCorner, Vertices = new[]{sceen, dest, top}, End = leftCorner, Camera = Camera, Release = true, Plane = p, KnifeType = KnifeType.Cleaver});
+                    EventSystem.Publish(new SliceData {Start = rightCorner, Vertices = new[]{cameraPosition, dest, top}, End = leftCorner, Camera = Camera, Release = true, Plane = p, KnifeType = KnifeType.Cleaver});
                     // Each cleaver tap publishes a slice and a camera shake.
                     EventSystem.Publish(new CameraVFXEvent {VFX = CameraVFX.Shake});
                 }).AddTo(Disposer).AddTo(interactable.Disposer);

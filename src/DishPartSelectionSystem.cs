@@ -252,29 +252,29 @@ public class DishPartSelectionSystem : SystemBehaviour
         {
             var all = allBounds.ToList();
             var intersects = all;
-            var containt = all.Where(b => b.Contains(target.transform.position)).ToList();
-            if (containt.Count == 0)
+            var connected = all.Where(b => b.Contains(target.transform.position)).ToList();
+            if (connected.Count == 0)
             {
-                containt.Add(all.OrderBy(b => b.ClosestPoint(target.transform.position).magnitude).FirstOrDefault());
+                connected.Add(all.OrderBy(b => b.ClosestPoint(target.transform.position).magnitude).FirstOrDefault());
             }
             allBounds.Clear();
             // Flood fill: it repeats until a pass adds no new overlapping box, so boxes that touch
             // only through others are still included.
-            while (allBounds.Count != containt.Count)
+            while (allBounds.Count != connected.Count)
             {
-                allBounds = containt.ToList();
-                intersects = all.Except(containt).ToList();
+                allBounds = connected.ToList();
+                intersects = all.Except(connected).ToList();
                 foreach (var b in allBounds)
                 {
-                    foreach (var b2 in intersects)
+                    foreach (var other in intersects)
                     {
-                        if (containt.Contains(b2))
+                        if (connected.Contains(other))
                         {
                             continue;
                         }
-                        if (b.Intersects(b2))
+                        if (b.Intersects(other))
                         {
-                            containt.Add(b2);
+                            connected.Add(other);
                         }
                     }
                 }

@@ -75,12 +75,12 @@ public class InventoryUISystem : SystemBehaviour {
 
                         // instantiate corresponding icon
                         inventoryComponent.IconPrefab.Value = this.UIPrefabs.Where(go => go.GetComponent<FoodTypeComponent>().Type == foodType).FirstOrDefault();
-                        GameObject go2 = GameObject.Instantiate(inventoryComponent.IconPrefab.Value, dragOutsideComponent.IconParent);
+                        GameObject icon = GameObject.Instantiate(inventoryComponent.IconPrefab.Value, dragOutsideComponent.IconParent);
 
 						// These references are captured for the count subscription below; they
 						// stay null until an icon exists, which is why that code checks them.
-						wholePiece = go2.transform.Find("Whole");
-						pieces = go2.transform.Find("Pieces");
+						wholePiece = icon.transform.Find("Whole");
+						pieces = icon.transform.Find("Pieces");
 
                     });
                 }).AddTo(Disposer);

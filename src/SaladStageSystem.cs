@@ -113,11 +113,11 @@ public class SaladStageSystem : SystemBehaviour
  							{   
 								var rb = f.GetComponent<Rigidbody>();
                                 var viewComponent = f.GetComponent<ViewComponent>();          
-                                var randomao = new Vector3(Random.Range(inputAnchor.SpreadX.MinValue, inputAnchor.SpreadX.MaxValue),
+                                var randomOffset = new Vector3(Random.Range(inputAnchor.SpreadX.MinValue, inputAnchor.SpreadX.MaxValue),
                                                            Random.Range(inputAnchor.SpreadY.MinValue, inputAnchor.SpreadY.MaxValue),
                                                            Random.Range(inputAnchor.SpreadZ.MinValue, inputAnchor.SpreadZ.MaxValue));
                                 viewComponent.Transforms[0].SetParent(this.bowlAbsorb.Container.Value, false);
-                                viewComponent.Transforms[0].position = inputAnchor.InputAnchor.position - 0.15f * Vector3.up + randomao;
+                                viewComponent.Transforms[0].position = inputAnchor.InputAnchor.position - 0.15f * Vector3.up + randomOffset;
                                 // Turning physics on after placement lets the pieces fall and
                                 // settle in the bowl.
                                 rb.isKinematic = false;
