@@ -21,8 +21,7 @@ public class AnimatorParameter
                 data = animator.GetInteger(parameterHash);
                 break;
             case AnimatorControllerParameterType.Float:
-                // GetFloat already returns float, so the cast does not change the value.
-                data = (float)animator.GetFloat(parameterHash);
+                data = animator.GetFloat(parameterHash);
                 break;
             case AnimatorControllerParameterType.Bool:
                 data = animator.GetBool(parameterHash);
@@ -42,7 +41,7 @@ public class AnimatorParameter
                 data = animator.GetInteger(parameterHash);
                 break;
             case AnimatorControllerParameterType.Float:
-                data = (float)animator.GetFloat(parameterHash);
+                data = animator.GetFloat(parameterHash);
                 break;
             case AnimatorControllerParameterType.Bool:
                 data = animator.GetBool(parameterHash);

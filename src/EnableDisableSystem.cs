@@ -70,7 +70,7 @@ public class EnableDisableSystem : AlphaECS.Unity.SystemBehaviour
 							}
 							// Delay is picked between DelayMinMax.x and DelayMinMax.y, e.g. 0.2
 							// and 0.6 gives a wait somewhere in that range.
-							animatorDisposer = Observable.Timer(TimeSpan.FromSeconds((double)UnityEngine.Random.Range(c.DelayMinMax.x, c.DelayMinMax.y))).Subscribe(delegate(long l)
+							animatorDisposer = Observable.Timer(TimeSpan.FromSeconds(UnityEngine.Random.Range(c.DelayMinMax.x, c.DelayMinMax.y))).Subscribe(delegate(long l)
 							{
 								foreach (UnityEngine.Animator animator in enablableComponent.Animators)
 								{

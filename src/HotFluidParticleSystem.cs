@@ -150,9 +150,9 @@ public class HotFluidParticleSystem : SystemBehaviour
                     // Each pool maps an effect to the item it follows, with null marking a free
                     // effect. An item has at most one effect in each pool.
                     var surfaceParticle = hotFluidParticle.SurfaceParticlePool.Where(p => p.Value == g)
-                        .Select(p => (ParticleSystem)p.Key).FirstOrDefault();
+                        .Select(p => p.Key).FirstOrDefault();
                     var bottomParticle = hotFluidParticle.BottomParticlePool.Where(p => p.Value == g)
-                        .Select(p => (ParticleSystem)p.Key).FirstOrDefault();
+                        .Select(p => p.Key).FirstOrDefault();
 
                     #region Activate BottomParticle and SurfaceParticle separately
 
@@ -168,7 +168,7 @@ public class HotFluidParticleSystem : SystemBehaviour
                                 // Takes a free pooled effect. If none is free, the item gets no
                                 // surface effect.
                                 surfaceParticle = hotFluidParticle.SurfaceParticlePool.Where(p => p.Value == null)
-                                    .Select(p => (ParticleSystem) p.Key).FirstOrDefault();
+                                    .Select(p => p.Key).FirstOrDefault();
                             }
                             if (surfaceParticle == null)
                             {
@@ -203,7 +203,7 @@ public class HotFluidParticleSystem : SystemBehaviour
                         if (bottomParticle == null)
                         {
                             bottomParticle = hotFluidParticle.BottomParticlePool.Where(p => p.Value == null)
-                                .Select(p => (ParticleSystem) p.Key).FirstOrDefault();
+                                .Select(p => p.Key).FirstOrDefault();
                         }
                         // Pool is exhausted, so this item is skipped.
                         if (bottomParticle == null)
@@ -248,9 +248,9 @@ public class HotFluidParticleSystem : SystemBehaviour
             hotFluidParticle.Absorb.Items.ObserveRemove().Select(e => e.Value).Subscribe(g =>
             {
                 var surfaceParticle = hotFluidParticle.SurfaceParticlePool.Where(p => p.Value == g)
-                    .Select(p => (ParticleSystem) p.Key).FirstOrDefault();
+                    .Select(p => p.Key).FirstOrDefault();
                 var bottomParticle = hotFluidParticle.BottomParticlePool.Where(p => p.Value == g)
-                    .Select(p => (ParticleSystem) p.Key).FirstOrDefault();
+                    .Select(p => p.Key).FirstOrDefault();
                 if (surfaceParticle != null)
                 {
                     hotFluidParticle.SurfaceParticlePool[surfaceParticle] = null;

@@ -22,13 +22,12 @@ namespace DRATEREX.IAP.Overlay.Unity
 
         public IStarterUI GetStarterUI(bool isLandscape)
         {
-            // The cast gives both branches of the conditional the interface type.
-            return isLandscape ? _starterLandscape : (IStarterUI)_starterPortrait;
+            return isLandscape ? _starterLandscape : _starterPortrait;
         }
 
         public IStoreUI GetStoreUI(bool isLandscape)
         {
-            return isLandscape ? _storeLandscape : (IStoreUI)_storePortrait;
+            return isLandscape ? _storeLandscape : _storePortrait;
         }
     }
 }
