@@ -197,7 +197,7 @@ public class AbsorbSystem : SystemBehaviour {
             absorb.Items.ObserveAdd()
                 .Subscribe(evt =>
                 {
-                    var go = evt.Value as GameObject;
+                    var go = evt.Value;
                     // Parenting to the container is what marks membership. The watcher below
                     // removes the item once it is reparented elsewhere.
                     go.transform.SetParent(absorb.Container.Value);
@@ -243,7 +243,7 @@ public class AbsorbSystem : SystemBehaviour {
             absorb.Items.ObserveRemove()
                 .Subscribe(evt =>
                 {
-                    var go = evt.Value as GameObject;
+                    var go = evt.Value;
                     // A removed item falls back under this system's transform, which the recipe or
                     // dish reset clears.
                     go.transform.SetParent(transform);
@@ -365,7 +365,7 @@ public class AbsorbSystem : SystemBehaviour {
                 .Where(_ => absorb.Container.Value != null && absorb.SuppressIngredients)
                 .Subscribe(e =>
             {
-                var go = e.Value as GameObject;
+                var go = e.Value;
                 var rigidbody = go.GetComponent<Rigidbody>();
                 if (rigidbody == null)
                 {
@@ -407,7 +407,7 @@ public class AbsorbSystem : SystemBehaviour {
                 .Where(_ => absorb.Container.Value != null && absorb.SuppressIngredients)
                 .Subscribe(e =>
             {
-                var go = e.Value as GameObject;
+                var go = e.Value;
                 var rigidbody = go.GetComponent<Rigidbody>();
                 if (rigidbody == null)
                 {

@@ -90,7 +90,7 @@ public class LanguageSwitchSystem : SystemBehaviour
 					textMesh.text = dialogueValue;
 					if (textMesh.font != CurrentFont)
 					{
-						textMesh.font = CurrentFont as TMP_FontAsset;
+						textMesh.font = CurrentFont;
 					}
 				}
 				else if (textMeshUGUI != null)
@@ -98,7 +98,7 @@ public class LanguageSwitchSystem : SystemBehaviour
 					textMeshUGUI.text = dialogueValue;
 					if (textMeshUGUI.font != CurrentFont)
 					{
-						textMeshUGUI.font = CurrentFont as TMP_FontAsset;
+						textMeshUGUI.font = CurrentFont;
 					}
 				}
 			}).AddTo(textComponent.Disposer).AddTo(Disposer);

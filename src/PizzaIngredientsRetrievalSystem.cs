@@ -56,7 +56,7 @@ public class PizzaIngredientsRetrievalSystem : SystemBehaviour
                             .TakeWhile( _ => pizzaComponent.PizzaDough != null)
                             .Where(b => !b && 
                                    target != null && 
-                                   dragTapComponent.Target.Value == target as Transform)
+                                   dragTapComponent.Target.Value == target)
                             .Subscribe(_ =>
                             {
                                 var collider = target.GetComponentInChildren<Collider>();
