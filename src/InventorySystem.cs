@@ -112,9 +112,9 @@ public class InventorySystem : SystemBehaviour {
         // Each source is turned into one AddToInventoryInfo, so every path below shares the same
         // checks and mapping.
         this.EventSystem.OnEvent<AddToInventoryWhenExitingToOverview>().Select(e => new AddToInventoryInfo(null, null, null, false, false, false, true))
-            .Merge(this.EventSystem.OnEvent<AutoCutFoodEvent>().Select(e => { var de = e.Entities; var de1 = e.Inventory; return new AddToInventoryInfo(de, null, de1, e.Prefab, false, true, false, true); }))
-            .Merge(this.EventSystem.OnEvent<AddMushToInventory>().Select(e => { var de = e.Entities; var de1 = e.Inventory; return new AddToInventoryInfo(de, null, de1, e.MushPrefab, false, true, false, true); }))
-            .Merge(this.EventSystem.OnEvent<ExitBlenderEvent>().Select(e => { var de = e.Entities; var de1 = e.Inventory; return new AddToInventoryInfo(de, null, de1, e.MushPrefab, true, true, false, true); }))
+            .Merge(this.EventSystem.OnEvent<AutoCutFoodEvent>().Select(e => new AddToInventoryInfo(e.Entities, null, e.Inventory, e.Prefab, false, true, false, true)))
+            .Merge(this.EventSystem.OnEvent<AddMushToInventory>().Select(e => new AddToInventoryInfo(e.Entities, null, e.Inventory, e.MushPrefab, false, true, false, true)))
+            .Merge(this.EventSystem.OnEvent<ExitBlenderEvent>().Select(e => new AddToInventoryInfo(e.Entities, null, e.Inventory, e.MushPrefab, true, true, false, true)))
             .Merge(this.EventSystem.OnEvent<AcceptButtonClicked>().Select(e => new AddToInventoryInfo(null, null, null, true, false, false, true)).Delay(TimeSpan.FromSeconds(1f)))
             .Merge(this.EventSystem.OnEvent<ItemReturnedToInventoryEvent>().Select(e => new AddToInventoryInfo(e.Pieces, e.OutsideFoodComponent, null, null, false, false, false, true)))
             .Merge(this.EventSystem.OnEvent<CutToTheLimit>().Delay(TimeSpan.FromSeconds(1f)).Where(e => e.OutsideFoodComponent != null && e.OutsideFoodComponent.Pieces.Count > 0).Select(e => new AddToInventoryInfo(e.OutsideFoodComponent, null, null, true, false, false, true)))
@@ -122,7 +122,7 @@ public class InventorySystem : SystemBehaviour {
             .Merge(this.EventSystem.OnEvent<OvenToolChangedEvent>().Select(e => new AddToInventoryInfo(null, null, null, false, false, false, true)))
             .Merge(this.EventSystem.OnEvent<BBQToolChanged>().Select(e => new AddToInventoryInfo(null, null, null, false, false, false, true)))
             .Merge(this.EventSystem.OnEvent<UndoIngredientEvent>().Select(e => new AddToInventoryInfo(new IEntity[] { e.Entity }, null, null, null, true, false, true, true)))
-            .Merge(this.EventSystem.OnEvent<AddIngredientFromFridgeToInventory>().Select(e => { var de = e.Targets; var de1 = e.Inventory; return new AddToInventoryInfo(de, null, de1, e.IngredientPrefab, false, true, false, true); }))
+            .Merge(this.EventSystem.OnEvent<AddIngredientFromFridgeToInventory>().Select(e => new AddToInventoryInfo(e.Targets, null, e.Inventory, e.IngredientPrefab, false, true, false, true)))
             .Merge(this.EventSystem.OnEvent<FinishedEatingDishEvent>().Select(e => new AddToInventoryInfo()))
             .Subscribe(info => {
 
