@@ -113,8 +113,7 @@ public class CustomerSystem : SystemBehaviour
         base.EventSystem.OnEvent<RecipeOrderedEvent>()
         .Subscribe(evt =>
         {
-            var SeatedCustomers = this.SeatedCustomers.Entities;
-            SeatedCustomers.ForEachRun(e =>
+            this.SeatedCustomers.Entities.ForEachRun(e =>
             {
                 var view = e.GetComponent<ViewComponent>();
                 var eater = e.GetComponent<EaterComponent>();
