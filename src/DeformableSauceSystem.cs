@@ -575,7 +575,7 @@ public class DeformableSauceSystem : SystemBehaviour
                 // Starts the Low-performance window five entries before the newest hit. Update
                 // then only advances entries index..index+5, so with 12 entries index is 6 and
                 // entries 6 to 11 move. If index falls outside the list, Update resets it to 0.
-                index = DeformSauceList.Count - 1 - 5;
+                index = DeformSauceList.Count - 1 - max;
                 
                 deformableSauce.State.Value = SauceState.Transitioning;
 

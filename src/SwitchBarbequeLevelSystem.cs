@@ -71,7 +71,7 @@ public class SwitchBarbequeLevelSystem : SystemBehaviour
                 float targetAngle = StartAngle;
                 float maxAngle = Mathf.Abs(EndAngle - StartAngle);    
                 // 90 degrees over three levels gives 30 degrees per level.
-                float unitAngle = maxAngle / 3; 
+                float unitAngle = maxAngle / MaxIntensity; 
                 float duration = RotateDuration;
                 bool isDragging = false;
                 
