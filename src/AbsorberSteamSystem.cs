@@ -183,7 +183,7 @@ public class AbsorberSteamSystem : SystemBehaviour
 				}
 				// Fading runs only while the shared particle is visible; each half second the
 				// quantity drops by FadeOutSpeed, e.g. 10 at 0.2 becomes 8.
-				fadeOut = Observable.Interval(TimeSpan.FromSeconds(0.5)).Where(_1 => {
+				fadeOut = Observable.Interval(StaticVariables.TS_0_5).Where(_1 => {
 					return steamParticles.CurrentQuantity.Value > 0 && toggle.isOn.Value;
 				}).Subscribe(_1 => {
 					var newQuantity = steamParticles.CurrentQuantity.Value * (1 - steamParticles.FadeOutSpeed);

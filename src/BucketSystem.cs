@@ -38,8 +38,8 @@ public class BucketSystem : SystemBehaviour
 	{
 		base.OnEnable();
 
-		var bucketDisableDelay = System.TimeSpan.FromSeconds(0.25f);
-		var bucketEnableDelay = System.TimeSpan.FromSeconds(0.5f);
+		var bucketDisableDelay = StaticVariables.TS_0_25;
+		var bucketEnableDelay = StaticVariables.TS_0_5;
 
 		this.buckets.OnAdd()
 			.Subscribe(entity =>

@@ -57,7 +57,7 @@ public class CleaningAudioSystem : SystemBehaviour
 			}).AddTo(Disposer).AddTo(view.Disposer);
 
 			// Stop Sponge
-			spongeTransform.OnDragAsObservable().Throttle(System.TimeSpan.FromSeconds(0.5f)).Subscribe(e =>
+			spongeTransform.OnDragAsObservable().Throttle(StaticVariables.TS_0_5).Subscribe(e =>
 			{
 				EventSystem.Publish(new AudioEvent { EventName = "cleaning/apply/sponge", Options = new AudioOptions { PlayType = PlayType.Stop } });
 			}).AddTo(Disposer);

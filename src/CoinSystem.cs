@@ -32,7 +32,7 @@ public class CoinSystem : SystemBehaviour
     private IGroup collectableCoins;
     private IGroup savedCoins;
 
-    private readonly TimeSpan destroyDelay = TimeSpan.FromSeconds(0.5);
+    private readonly TimeSpan destroyDelay = StaticVariables.TS_0_5;
 
     public override void Initialize(IEventSystem eventSystem, IPoolManager poolManager, GroupFactory groupFactory)
     {

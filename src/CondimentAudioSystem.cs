@@ -97,7 +97,7 @@ public class CondimentAudioSystem : SystemBehaviour
                             condiment.ContainerType == ContainerType.PizzaSauce ||
                             condiment.ContainerType == ContainerType.SaladDressing)
                         {
-                            Observable.Timer(TimeSpan.FromSeconds(0.75))
+                            Observable.Timer(StaticVariables.TS_0_75)
                                 .Subscribe(l => {
                                     EventSystem.Publish(new AudioEvent()
                                     {

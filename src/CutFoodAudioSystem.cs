@@ -80,7 +80,7 @@ public class CutFoodAudioSystem : SystemBehaviour
         // cut play no drop-in or drop-out sound.
         int cutDropInBuffer = 0;
         EventSystem.OnEvent<IngredientSliced>()
-            .ThrottleFirst(System.TimeSpan.FromSeconds(0.5f))
+            .ThrottleFirst(StaticVariables.TS_0_5)
             .Subscribe(e => {
 
                 // Pizza cutting at step 3, stage 4 happens on the recipe view, so it gets its own
@@ -124,7 +124,7 @@ public class CutFoodAudioSystem : SystemBehaviour
 
                 i.Items.ObserveAdd()
                     .Where(_ => cutDropInBuffer == 0)
-                    .ThrottleFirst(System.TimeSpan.FromSeconds(0.25f))
+                    .ThrottleFirst(StaticVariables.TS_0_25)
                     .Subscribe(_ => {
                         EventSystem.Publish(new AudioEvent {
                             EventName = "cuttingBoard/ingredients/dropIn",

@@ -147,7 +147,7 @@ public class DeepFryerSystem : SystemBehaviour
 
 				absorb.Items.ObserveAdd()
 					.Where(_ => deepFryer.OilSmokeParticles != null && heater.HeatIntensity.Value > 0 && deepFryer.Basket.localPosition.y < basketTopPosition.y)
-					.Buffer(TimeSpan.FromSeconds(.5f))
+					.Buffer(StaticVariables.TS_0_5)
 					.Where(l => l.Count > 0)
 					.Subscribe(list =>
 					{

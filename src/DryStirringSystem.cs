@@ -190,7 +190,7 @@ public class DryStirringSystem : SystemBehaviour
 					// Drag dryer
 					view.OnDragAsObservable()
 						.Where(_ => interactableComponent.IsSelected.Value)
-						.ThrottleFirst(TimeSpan.FromSeconds(0.5f))
+						.ThrottleFirst(StaticVariables.TS_0_5)
 						.Subscribe(
 							e =>
 							{

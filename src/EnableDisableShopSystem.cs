@@ -59,7 +59,6 @@ public class EnableDisableShopSystem : AlphaECS.Unity.SystemBehaviour
 		{
 			foodMenuIsOpen = isOpen;
 		}).AddTo(base.Disposer);
-		TimeSpan timeSpan = TimeSpan.FromSeconds(0.25);
 		// Each DelayFrame shifts the sources merged before it by one more frame, so exit toggles
 		// arrive five frames late and camera changes one frame after the throttle. Every source
 		// only triggers a recheck; its value is ignored.
@@ -74,7 +73,7 @@ public class EnableDisableShopSystem : AlphaECS.Unity.SystemBehaviour
 			this.StreamSystem.DataProxyStream.Select((DataProxy _) => true)
 		}).DelayFrame(1, FrameCountType.Update).Merge(new IObservable<bool>[]
 		{
-			this.StreamSystem.CameraStream.Throttle(timeSpan).Select((CameraComponent _) => true)
+			this.StreamSystem.CameraStream.Throttle(StaticVariables.TS_0_25).Select((CameraComponent _) => true)
 		}).DelayFrame(1, FrameCountType.Update).Subscribe(delegate(bool _)
 		{
 			// Ignores the all-themes bundle; the starter offer is considered only while some other

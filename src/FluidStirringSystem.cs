@@ -170,7 +170,7 @@ public class FluidStirringSystem : SystemBehaviour
 					// Drag stirring stick
 					view.OnDragAsObservable()
 						.Where(_ => interactableComponent.IsSelected.Value)
-						.ThrottleFirst(TimeSpan.FromSeconds(0.5f))
+						.ThrottleFirst(StaticVariables.TS_0_5)
 						.Subscribe(
 							e =>
 							{

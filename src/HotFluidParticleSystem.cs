@@ -27,7 +27,7 @@ public class HotFluidParticleSystem : SystemBehaviour
         base.OnEnable();
         
         var particleDisablingDelay = TimeSpan.FromSeconds(0);
-        var particleDisablingInterval = TimeSpan.FromSeconds(0.25);
+        var particleDisablingInterval = StaticVariables.TS_0_25;
         
         // Runs once for each pairing of a hot-fluid entity with a camera entity, so every
         // subscription below is made per pairing. The returned value is unused and only satisfies

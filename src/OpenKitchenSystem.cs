@@ -225,7 +225,7 @@ public class OpenKitchenSystem : SystemBehaviour
                                 p.GetComponent<ViewComponent>().Transforms[0] == null ||
                                 !p.GetComponent<ViewComponent>().Transforms[0].gameObject.activeSelf))
                             .Take(1)
-                            .Delay(System.TimeSpan.FromSeconds(0.5))
+                            .Delay(StaticVariables.TS_0_5)
                             .Subscribe(_ =>
                             {
                                 MainCamera.CameraTarget.Value = openKitchenPanel.Target;

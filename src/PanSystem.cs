@@ -173,7 +173,7 @@ public class PanSystem : SystemBehaviour
                         // together give one smoke puff; empty windows are dropped.
                         absorb.Items.ObserveAdd()
                             .Where(_ => { return pan.OilSmokeParticle != null && heater.HeatIntensity.Value > 0; })
-                            .Buffer(TimeSpan.FromSeconds(.5))
+                            .Buffer(StaticVariables.TS_0_5)
                             .Where(l => { return l.Count > 0; })
                             .Subscribe(list =>
                             {

@@ -593,7 +593,7 @@ public class PastaSauceSystem : SystemBehaviour
                                                                                                                            Vector3.Distance(mushComponent.transform.position, mushComponent.EnterPosition) > 0.01f)
                                                                                                                        {
 
-                                                                                                                           Observable.Timer(System.TimeSpan.FromSeconds(0.5))
+                                                                                                                           Observable.Timer(StaticVariables.TS_0_5)
                                                                                                                                      .Subscribe(_ =>
                                                                                                                                      {
                                                                                                                                          // The deformed vertices are copied to the rendered

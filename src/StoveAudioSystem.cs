@@ -161,7 +161,7 @@ public class StoveAudioSystem : SystemBehaviour
 
         // Set up drag stream to play audio on dragging ingredients over the cooker. 
         // Throttle the stream so that the audio event is not triggered excessively.
-        TimeSpan throttleTime = TimeSpan.FromSeconds(0.75f);
+        TimeSpan throttleTime = StaticVariables.TS_0_75;
         EventSystem.OnEvent<DraggedIngredientEvent>()
             .Where(_ => currentStation == CameraTargetTag.Stove)
             .ThrottleFirst(throttleTime)
@@ -301,7 +301,7 @@ public class StoveAudioSystem : SystemBehaviour
         }).AddTo(Disposer);
 
         // From absorber add streams, iterate through absorbers and set up absorb and ingredientsOut audio streams.
-        TimeSpan absorbAudiothrottleTime = TimeSpan.FromSeconds(0.25f);
+        TimeSpan absorbAudiothrottleTime = StaticVariables.TS_0_25;
         StoveAbsorbers.OnAdd().Subscribe(a =>
         {
             AbsorbComponent absorber = a.GetComponent<AbsorbComponent>();

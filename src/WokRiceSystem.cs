@@ -409,7 +409,7 @@ public class WokRiceSystem : SystemBehaviour
                                                                              mushComponent.EnterPosition) > 0.01f)
 														{
 															Observable
-	                    										.Timer(TimeSpan.FromSeconds(0.5f))
+	                    										.Timer(StaticVariables.TS_0_5)
 	                    										.Subscribe(_ => {
 																	mesh.vertices = deformableSauce.CurrentMesh.vertices;
 	                    										}).AddTo(Disposer)
