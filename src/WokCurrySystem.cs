@@ -670,7 +670,7 @@ public class WokCurrySystem : SystemBehaviour
                                 // time to move back first.
                                 if (!b && mushComponent.gameObject.activeInHierarchy && Vector3.Distance(mushComponent.transform.position, mushComponent.EnterPosition) > 0.010f)
                                 {
-                                    Observable.Timer(TimeSpan.FromSeconds(0.50)).Subscribe(_ =>
+                                    Observable.Timer(StaticVariables.TS_0_5).Subscribe(_ =>
                                     {
                                         mesh.vertices = deformableSauce.CurrentMesh.vertices;
 
