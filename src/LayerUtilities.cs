@@ -23,11 +23,11 @@ public class LayerUtilities
 	/// <summary>
 	/// Bit mask of all four food layers, for physics queries and Contains checks.
 	/// </summary>
-	public static int CombinedFoodLayer = CombinedFoodLayer = ((1 << FoodLayer) | (1 << FoodLayer00) | (1 << FoodLayer01) | (1 << FoodLayerBase));
+	public static int CombinedFoodLayer = ((1 << FoodLayer) | (1 << FoodLayer00) | (1 << FoodLayer01) | (1 << FoodLayerBase));
 	/// <summary>
 	/// Same as the combined food mask, without FoodBase.
 	/// </summary>
-	public static int CombinedFoodLayerWithoutBase = CombinedFoodLayerWithoutBase = 1 << FoodLayer | 1 << FoodLayer00 | 1 << FoodLayer01;
+	public static int CombinedFoodLayerWithoutBase = 1 << FoodLayer | 1 << FoodLayer00 | 1 << FoodLayer01;
 }
 
 public class LayerMaskUtilities
