@@ -69,7 +69,7 @@ public class DragCondimentSystem : SystemBehaviour
             StreamSystem.CameraStream.Where (cc => cc.CameraTarget.Value.Type == CameraTargetTag.Cleaning && cc.State.Value == CameraState.Idle).Select (_ => false),
             StreamSystem.RecipeRestartedAndFaded.Where (e => e != null).Select (_ => true))
             .Subscribe (immediately => {
-                // Per-recipe subscriptions, including the on-destroy refill at line 211, are
+                // Per-recipe subscriptions, including the on-destroy refill further down, are
                 // disposed before the instances are destroyed. Without this, destroying the pool
                 // would spawn replacements into it.
                 CondimentDisposer.Clear ();
@@ -160,8 +160,8 @@ public class DragCondimentSystem : SystemBehaviour
                     .Subscribe (_ => {
                         GameObject condiment = null;
                         // TryGetValue writes the pool's own list into SelectedCondiments, so the
-                        // removals below change the pool itself. Line 209 stores that same list
-                        // back.
+                        // removals below change the pool itself. Once an instance is taken, the
+                        // pool entry is set back to that same list.
                         if (Pool.TryGetValue (dragCondimentComponent.Condiment, out SelectedCondiments)) {
                             // The first live instance is used. Destroyed entries compare equal to
                             // null and are pruned.
@@ -194,8 +194,7 @@ public class DragCondimentSystem : SystemBehaviour
                                     .Subscribe (useless => {
                                         if (dragComponent.Release) {
                                             // The shelf item is hidden after a release. It is
-                                            // shown again only from the on-destroy handler at line
-                                            // 220.
+                                            // shown again only from the on-destroy handler below.
                                             dragCondimentComponent.gameObject.SetActive (false);
 
                                             if (entity.HasComponent<SauceParticleComponent> () && entity.HasComponent<PourableParticlesComponent> ()) {
