@@ -73,8 +73,8 @@ public class BuoyancySystem : SystemBehaviour
 			heatable.CookedPercent.DistinctUntilChanged().Subscribe(cookedPercent =>
 			{
 				if (buoyancyComponent.Water.Value == null) return;
-				// Cooked percent 0 gives 0.015, 0.5 gives 0, 1 gives -0.015 with extrapolation, so
-				// food sinks raw and rises when cooked.
+				// Cooked percent 0 gives 0.015 and 0.5 (well cooked) gives -0.015; 1 extrapolates to
+				// -0.045. So food sinks raw and rises when cooked.
 				var multiplier = cookedPercent / 0.5f;
 				gravity.Scale.Value = DOVirtual.EasedValue(0.015f, -0.015f, multiplier, Ease.Linear);
 			}).AddTo(Disposer).AddTo(heatable.Disposer);
