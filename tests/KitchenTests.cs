@@ -176,14 +176,21 @@ public class KitchenTests
         nested.TranslationTransform = camera.transform;
         nested.RotationTransform = new GameObject("Rotation").transform;
         nested.ZoomTransform = new GameObject("Zoom").transform;
+        var view = View(kind);
+        view.TargetTransform.position = new Vector3(1, 2, 3);
+        if (looking) camera.GetComponent<CameraComponent>().CameraTarget.Value = view;
+        return (Wake<CameraComponent>(camera), Wake<CameraTarget>(view.gameObject));
+    }
+
+    // A view of the given kind, not yet woken, which the camera reaches in one second.
+    static CameraTarget View(CameraTargetTag kind)
+    {
         var view = Asleep(kind + "View", typeof(CameraTarget)).GetComponent<CameraTarget>();
         view.Type = kind;
         view.TargetTransform = new GameObject("Spot").transform;
-        view.TargetTransform.position = new Vector3(1, 2, 3);
         view.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
         view.SequenceOptions.Duration = 1;
-        if (looking) camera.GetComponent<CameraComponent>().CameraTarget.Value = view;
-        return (Wake<CameraComponent>(camera), Wake<CameraTarget>(view.gameObject));
+        return view;
     }
 
     // A recipe's stage navigation through the given stages.
@@ -325,11 +332,7 @@ public class KitchenTests
     // Turns the camera to the cleaning view and lets it settle there, as at the end of a recipe.
     static void SettleOnTheCleaningView()
     {
-        var cleaning = Asleep("CleaningView", typeof(CameraTarget)).GetComponent<CameraTarget>();
-        cleaning.Type = CameraTargetTag.Cleaning;
-        cleaning.TargetTransform = new GameObject("Sink").transform;
-        cleaning.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
-        UnityEngine.Object.FindObjectOfType<CameraComponent>().CameraTarget.Value = Wake<CameraTarget>(cleaning.gameObject);
+        UnityEngine.Object.FindObjectOfType<CameraComponent>().CameraTarget.Value = Wake<CameraTarget>(View(CameraTargetTag.Cleaning).gameObject);
         EngineHost.Run(61);
         Assert.Equal(CameraState.Idle, UnityEngine.Object.FindObjectOfType<CameraComponent>().State.Value);
     }
@@ -475,6 +478,15 @@ public class KitchenTests
         return (Wake<BlenderComponent>(entity), Wake<StageToggle>(button));
     }
 
+    // Apple pieces dropped in from outside: 800 to blend.
+    static void DropAnAppleIn()
+    {
+        var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
+        apple.Prefab = new GameObject("ApplePrefab");
+        apple.Prefab.AddComponent<FoodTypeComponent>().Type = FoodType.Apple;
+        Publish(new OutsideFoodComponentAdd(apple));
+    }
+
     [Fact]
     public void ABlenderAtPowerFillsToItsTargetThenSlowsDownAndCompletes()
     {
@@ -482,11 +494,7 @@ public class KitchenTests
         GameStart.Compose(StartTests.DataFolder(), _ => kitchen = Blender());
         var completed = new List<float>();
         Events.OnEvent<BlendCompleted>().Subscribe(e => completed.Add(e.Capacity));
-        // Apple pieces dropped in from outside: 800 to blend.
-        var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
-        apple.Prefab = new GameObject("ApplePrefab");
-        apple.Prefab.AddComponent<FoodTypeComponent>().Type = FoodType.Apple;
-        Publish(new OutsideFoodComponentAdd(apple));
+        DropAnAppleIn();
         Assert.True(kitchen.blender.IsOpen.Value);
 
         // A press starts it only with something absorbed; the stage's switch starts it at the button's speed.
@@ -508,10 +516,7 @@ public class KitchenTests
     {
         (BlenderComponent blender, StageToggle button) kitchen = default;
         GameStart.Compose(StartTests.DataFolder(), _ => kitchen = Blender());
-        var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
-        apple.Prefab = new GameObject("ApplePrefab");
-        apple.Prefab.AddComponent<FoodTypeComponent>().Type = FoodType.Apple;
-        Publish(new OutsideFoodComponentAdd(apple));
+        DropAnAppleIn();
         // A slice of it falls into the blender's absorb area.
         var slice = Food("AppleSlice", new Vector3(0, 0.05f, 0));
         slice.gameObject.AddComponent<SliceComponent>().StartingVolume = 10;
@@ -537,12 +542,7 @@ public class KitchenTests
         {
             kitchen = Blender();
             Wake<BlenderMushComponent>(Asleep("Mush", typeof(BlenderMushComponent), typeof(DragComponent)));
-            table = Asleep("TableView", typeof(CameraTarget)).GetComponent<CameraTarget>();
-            table.Type = CameraTargetTag.Table;
-            table.TargetTransform = new GameObject("TableSpot").transform;
-            table.SequenceDelegate = ScriptableObject.CreateInstance<TweenCameraSequence>();
-            table.SequenceOptions.Duration = 1;
-            Wake<CameraTarget>(table.gameObject);
+            table = Wake<CameraTarget>(View(CameraTargetTag.Table).gameObject);
         });
         var camera = UnityEngine.Object.FindObjectOfType<CameraComponent>();
         var blenderView = camera.CameraTarget.Value;
@@ -553,10 +553,7 @@ public class KitchenTests
         EngineHost.Run(65);
         Assert.False(kitchen.blender.IsOpen.Value);
         camera.CameraTarget.Value = blenderView;
-        var apple = new GameObject("Apple").AddComponent<OutsideFoodComponent>();
-        apple.Prefab = new GameObject("ApplePrefab");
-        apple.Prefab.AddComponent<FoodTypeComponent>().Type = FoodType.Apple;
-        Publish(new OutsideFoodComponentAdd(apple));
+        DropAnAppleIn();
         EngineHost.Run(65);
         Assert.Equal(CameraState.Idle, camera.State.Value);
         Assert.True(kitchen.blender.IsOpen.Value);
