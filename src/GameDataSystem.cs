@@ -178,6 +178,10 @@ public class GameDataSystem : SystemBehaviour
                 fi.Delete();
             }
         }
+        else
+        {
+            Directory.CreateDirectory(basePath);
+        }
 
         for (var i = 0; i < InventoryEntities.Entities.Count; i++)
         {

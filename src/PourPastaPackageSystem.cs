@@ -107,9 +107,9 @@ using Zenject;
 					}
                 }).AddTo(Disposer).AddTo(PackageDisposer);
 			
-			// For any named recipe the pool built above is cleared again at once; only
-			// RecipeType.None keeps it.
-			if (recipeTag.RecipeName != RecipeType.None) {
+			// For RecipeType.None the pool built above is cleared again at once; a named recipe
+			// keeps it.
+			if (recipeTag.RecipeName == RecipeType.None) {
 				StartCoroutine(DestroyUtilities.Destroy(Pool.Values.ToList(), 0));
 				Pool.Clear();
 			}

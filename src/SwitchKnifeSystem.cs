@@ -55,11 +55,11 @@ public class SwitchKnifeSystem : SystemBehaviour
                 .Subscribe(type =>
                 {
                     // A bread knife uses the chef knife's cutting board.
-                    type = type == KnifeType.BreadKnife ? KnifeType.ChefsKnife : type;
+                    var boardType = type == KnifeType.BreadKnife ? KnifeType.ChefsKnife : type;
                     CuttingBoardEntities.Entities
                         .ForEachRun(e =>
                     {
-                        if (e.GetComponent<CuttingBoardComponent>().Type == type)
+                        if (e.GetComponent<CuttingBoardComponent>().Type == boardType)
                         {
                             e.GetComponent<StageToggle>().IsOn = true;
                         }

@@ -317,6 +317,10 @@ public class UndoSystem : SystemBehaviour
 
     IEnumerator UndoAsync(StepStage previousState, StepStage state, int index)
     {
+        // Every object recorded at or after the target position is rolled back, not only those
+        // from the step just left. They are taken before the wait, as going back to the start
+        // clears the records.
+        var objects = ObjectRecord.Where(y => StageLength * (int)y.State.Step + (int)y.State.Stage >= index).ToList();
         // Going from Step4 back to the start waits one second first.
         if (previousState.Step == Step.Step4 && state.Step == Step.None)
         {
@@ -325,9 +329,6 @@ public class UndoSystem : SystemBehaviour
         }
 
         var outsideFoods = InventoryEntities.Entities.Select(y => y.GetComponent<InventoryComponent>().ItemContainer.Value).Where(y => y != null).ToList();
-        // Every object recorded at or after the target position is rolled back, not only those
-        // from the step just left.
-        var objects = ObjectRecord.Where(y => StageLength * (int)y.State.Step + (int)y.State.Stage >= index).ToList();
         // Only an inventory snapshot taken at exactly the target position is restored; when
         // several exist, the last one wins.
         var records = InventoryRecord.Where(y => StageLength * (int)y.State.Step + (int)y.State.Stage == index).LastOrDefault();

@@ -274,6 +274,21 @@ public class KitchenTests
     }
 
     [Fact]
+    public void ServedAndBackAtTheStartTheCheeseAddedIsTakenAwayASecondLater()
+    {
+        StageNavigationComponent navigation = null;
+        GameStart.Compose(StartTests.DataFolder(), _ => navigation = Recipe(new StagePreference.StageStep(Step.Step4, Stage.Stage1)));
+        navigation.CurrentStage.Value = new StepStage(Step.Step4, Stage.Stage1);
+        var cheese = new GameObject("Cheese");
+        Publish(new CheeseAddRecord(cheese));
+        navigation.CurrentStage.Value = new StepStage(Step.None, Stage.Stage1);
+        EngineHost.Run(50);
+        Assert.True(cheese != null);
+        EngineHost.Run(20);
+        Assert.True(cheese == null);
+    }
+
+    [Fact]
     public void AStepActivableShowsOnlyDuringItsSteps()
     {
         StageNavigationComponent navigation = null;
@@ -687,6 +702,28 @@ public class KitchenTests
     }
 
     [Fact]
+    public void TappingTheBreadKnifesBoardShowsTheChefsBoardAndAnnouncesTheBreadKnife()
+    {
+        CuttingBoardComponent bread = null, chefs = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            CameraAndView(CameraTargetTag.Slice);
+            Wake<KnifeComponent>(Asleep("Knife", typeof(KnifeComponent), typeof(StageToggle)));
+            foreach (var type in new[] { KnifeType.BreadKnife, KnifeType.ChefsKnife })
+            {
+                var board = Asleep(type + "Board", typeof(CuttingBoardComponent), typeof(DragComponent), typeof(StageToggle));
+                board.GetComponent<CuttingBoardComponent>().Type = type;
+                if (type == KnifeType.BreadKnife) bread = Wake<CuttingBoardComponent>(board); else chefs = Wake<CuttingBoardComponent>(board);
+            }
+        });
+        var changes = Published<KnifeChangedEvent>();
+        Click(bread);
+        Assert.Equal(KnifeType.BreadKnife, changes.Last().Type);
+        Assert.True(chefs.GetComponent<StageToggle>().IsOn);
+        Assert.False(bread.GetComponent<StageToggle>().IsOn);
+    }
+
+    [Fact]
     public void AddingToTheDishTakesInWhatThePlateHoldsAndDropsTheRestAtItsAnchor()
     {
         (AbsorbComponent absorb, AddDishComponent addDish) plate = default;
@@ -815,6 +852,28 @@ public class KitchenTests
         EngineHost.SendTrigger("OnTriggerEnter", poured[0].GetComponent<Collider>(), water);
         EngineHost.Run(120);
         Assert.Equal(spawner.MaxCount - 1, spawner.Count.Value);
+    }
+
+    [Fact]
+    public void APastaBoxWhoseSelectorIsThereBeforeTheRecipeStartsIsPickedUpByTheDrag()
+    {
+        GameObject box = null;
+        GameStart.Compose(StartTests.DataFolder(), _ =>
+        {
+            RecipeScenes();
+            box = Prefab("PastaBox", typeof(PastaPackageComponent));
+            box.GetComponent<PastaPackageComponent>().Pasta = Prefab("Penne", typeof(TransformDataComponent));
+        });
+        // The stove's scene, still loaded from an earlier recipe, already holds the box's selector.
+        var drag = Entity("PastaSelector", go =>
+        {
+            go.GetComponent<PastaSelectorComponent>().PastaPackage = box;
+            go.GetComponent<DragComponent>().TouchObject = new GameObject("Touch");
+        }, typeof(PastaSelectorComponent), typeof(DragComponent)).GetComponent<DragComponent>();
+        GameStart.SystemOf<StreamSystem>().RecipeStartedAndFaded.Value = Wake<EntityBehaviour>(Asleep("Recipe", typeof(RecipeTagComponent))).Entity;
+        drag.Dragging.Value = true;
+        Assert.True(drag.Target.Value != null);
+        Assert.True(drag.GetComponent<PastaSelectorComponent>().CurrentPackage.Value != null);
     }
 
     [Fact]
