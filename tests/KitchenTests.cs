@@ -704,17 +704,19 @@ public class KitchenTests
     [Fact]
     public void TappingTheBreadKnifesBoardShowsTheChefsBoardAndAnnouncesTheBreadKnife()
     {
+        static CuttingBoardComponent Board(KnifeType type)
+        {
+            var board = Asleep(type + "Board", typeof(CuttingBoardComponent), typeof(DragComponent), typeof(StageToggle));
+            board.GetComponent<CuttingBoardComponent>().Type = type;
+            return Wake<CuttingBoardComponent>(board);
+        }
         CuttingBoardComponent bread = null, chefs = null;
         GameStart.Compose(StartTests.DataFolder(), _ =>
         {
             CameraAndView(CameraTargetTag.Slice);
             Wake<KnifeComponent>(Asleep("Knife", typeof(KnifeComponent), typeof(StageToggle)));
-            foreach (var type in new[] { KnifeType.BreadKnife, KnifeType.ChefsKnife })
-            {
-                var board = Asleep(type + "Board", typeof(CuttingBoardComponent), typeof(DragComponent), typeof(StageToggle));
-                board.GetComponent<CuttingBoardComponent>().Type = type;
-                if (type == KnifeType.BreadKnife) bread = Wake<CuttingBoardComponent>(board); else chefs = Wake<CuttingBoardComponent>(board);
-            }
+            bread = Board(KnifeType.BreadKnife);
+            chefs = Board(KnifeType.ChefsKnife);
         });
         var changes = Published<KnifeChangedEvent>();
         Click(bread);
